@@ -2,8 +2,6 @@ using System;
 using System.Web;
 using System.Xml;
 using System.Collections;
-using DirectoryAccess;
-using DirectoryServices;
 using System.Collections.Generic;
 using System.Text;
 using System.Web.UI.WebControls;
@@ -870,7 +868,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
                     if (UrlInfo.Length > 1)
                         QueryString = UrlInfo[1];
 
-                    InvokerChannel.MyContextData.Cachemanger.PrepareRedirectURL(AspxPath, QueryString, out MoreLinkUrl, ref InvokerChannel.MyContextData.InputData.Standardparameters);
+                    InvokerChannel.MyContextData.Cachemanger.PrepareRedirectURL(AspxPath, QueryString, ref MoreLinkUrl, ref InvokerChannel.MyContextData.InputData.Standardparameters);
 
                 }
             }
@@ -943,7 +941,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
             }
          
             // The cache manager builds the final URL from the page path and the joined parameters.
-            InvokerChannel.MyContextData.Cachemanger.PrepareRedirectURL(AspxPath, AdditionalParam, out RedirectURL, ref InvokerChannel.MyContextData.InputData.Standardparameters);
+            InvokerChannel.MyContextData.Cachemanger.PrepareRedirectURL(AspxPath, AdditionalParam, ref RedirectURL, ref InvokerChannel.MyContextData.InputData.Standardparameters);
             
             return RedirectURL;
         }
@@ -1426,7 +1424,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
             #endregion
 
             objSearch = new WelbezaSearch();
-            objSearch.GetHierarchialData(stringBuilderData.ToString(), out xmlSearchResult);
+            objSearch.GetHierarchialData(stringBuilderData.ToString(), ref xmlSearchResult);
             if (!string.IsNullOrEmpty(xmlSearchResult))
             {
                 xpdoc = new XPathDocument(new System.IO.StringReader(xmlSearchResult));
@@ -1711,7 +1709,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
 
         public static void GetALENTCONFIGInformation(string CommaSeparatedConfigNames, string PassedSessionLanguage, string PassesSessionTenantName
                                                             , string PassedSessionID, string PassedSessionUserID
-                                                             , out Dictionary<string, string> objDictConfigValues)
+                                                             , ref Dictionary<string, string> objDictConfigValues)
         {
             StringBuilder stringBuilderData = null;
             WelbezaSearch objSearch = null;
@@ -1784,7 +1782,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
             #endregion
 
             objSearch = new WelbezaSearch();
-            xmlSearchError = objSearch.GetHierarchialData(stringBuilderData.ToString(), out xmlSearchResult);
+            xmlSearchError = objSearch.GetHierarchialData(stringBuilderData.ToString(), ref xmlSearchResult);
 
             // On a search error, the dictionary comes back empty instead of throwing.
             if (string.IsNullOrEmpty(xmlSearchError) && xmlSearchResult != null)
