@@ -54,8 +54,8 @@ namespace DataMigrationCommonWorkSpaceForHotFix
                 // Registry Reading
                 isSolutionInstalled = null;
                 isWebServiceInstalled = null;
-                HotFixCommon.ReadWelbezaRegistry("SolutionsInstalled", ref isSolutionInstalled);
-                HotFixCommon.ReadWelbezaRegistry("WebServicesInstalled", ref isWebServiceInstalled);
+                HotFixCommon.ReadWelbezaRegistry("SolutionsInstalled", out isSolutionInstalled);
+                HotFixCommon.ReadWelbezaRegistry("WebServicesInstalled", out isWebServiceInstalled);
 
                 // The literal "\\\\" adds two backslashes. With base "C:\X\" and list "List.xml",
                 // the source is "C:\X\MigrationBinaries\\List.xml".
@@ -134,6 +134,7 @@ namespace DataMigrationCommonWorkSpaceForHotFix
                             objXPathTempNavigator.CreateAttribute("", "IsProcessed", "", "Yes");
 
                         HotFixCommon.WriteLog(TenantLogFileName, "Migration for Feature: " + DisplayText + " completed."); //Feature processing               
+                        objXMLDocument.Save(ProgramDataPath);
                     }
                     HotFixCommon.WriteLog(TenantLogFileName, "Migration for Solution " + SolutionName + " completed."); //Solution processing
                 }

@@ -50,8 +50,8 @@ namespace DataMigrationCommonWorkSpaceForHotFix
                 // Registry Reading
                 isSolutionInstalled = null;
                 isWebServiceInstalled = null;
-                HotFixCommon.ReadWelbezaRegistry("SolutionsInstalled", ref isSolutionInstalled);
-                HotFixCommon.ReadWelbezaRegistry("WebServicesInstalled", ref isWebServiceInstalled);
+                HotFixCommon.ReadWelbezaRegistry("SolutionsInstalled", out isSolutionInstalled);
+                HotFixCommon.ReadWelbezaRegistry("WebServicesInstalled", out isWebServiceInstalled);
 
                 // "\\\\" in the literal yields two backslashes between MigrationBinaries and the
                 // list name.
@@ -126,6 +126,7 @@ namespace DataMigrationCommonWorkSpaceForHotFix
                             objXPathTempNavigator.CreateAttribute("", "IsProcessed", "", "Yes");
 
                         HotFixCommon.WriteLog(TenantLogFileName, "Migration for Feature: " + DisplayText + " completed."); //Feature processing               
+                        objXMLDocument.Save(ProgramDataPath);
                     }
                     HotFixCommon.WriteLog(TenantLogFileName, "Migration for Solution " + SolutionName + " completed."); //Solution processing
                 }

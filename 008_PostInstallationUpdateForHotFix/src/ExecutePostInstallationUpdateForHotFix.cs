@@ -38,7 +38,7 @@ namespace PostInstallationUpdateForHotFix
         /// </summary>
         public ExecutePostInstallationUpdateForHotFix()
         {
-            HotFixCommon.getInstallationVersion(ref MajorNumber, ref MinorNumber, ref UpdateNumber, ref HotFixNumber);
+            HotFixCommon.getInstallationVersion(out MajorNumber, out MinorNumber, out UpdateNumber, out HotFixNumber);
             HotFixCommon.MajorNumber = MajorNumber;
             HotFixCommon.MinorNumber = MinorNumber;
             HotFixCommon.UpdateNumber = UpdateNumber;
@@ -1428,7 +1428,7 @@ namespace PostInstallationUpdateForHotFix
                 {
                     // Read from the registry rather than from installed components, and only when
                     // a Cataloger is present.
-                    HotFixCommon.ReadWelbezaRegistry("IsPrimaryCataloger", ref IsPrimaryCataloger);
+                    HotFixCommon.ReadWelbezaRegistry("IsPrimaryCataloger", out IsPrimaryCataloger);
                     try
                     {
                         FilePath = BasePath + @"Binaries\FileWatcher.exe.Config";
@@ -2788,10 +2788,10 @@ namespace PostInstallationUpdateForHotFix
 
             try
             {
-                HotFixCommon.ReadWelbezaRegistry("SolutionsInstalled", ref IsSolutionInstalled);
-                HotFixCommon.ReadWelbezaRegistry("WebServicesInstalled", ref IsWebServiceInstalled);
-                HotFixCommon.ReadWelbezaRegistry("CatalogerInstalled", ref IsCatalogerInstalled);
-                HotFixCommon.ReadWelbezaRegistry("MediaServer Installed", ref IsMediaServerInstalled);
+                HotFixCommon.ReadWelbezaRegistry("SolutionsInstalled", out IsSolutionInstalled);
+                HotFixCommon.ReadWelbezaRegistry("WebServicesInstalled", out IsWebServiceInstalled);
+                HotFixCommon.ReadWelbezaRegistry("CatalogerInstalled", out IsCatalogerInstalled);
+                HotFixCommon.ReadWelbezaRegistry("MediaServer Installed", out IsMediaServerInstalled);
                 InstallationDirectory = HotFixCommon.GetInstallationDir();
                 HotFixCommon.GetBasePath();
                 HotFixCommon.IsInstalledOSWin2008();
@@ -3060,7 +3060,7 @@ namespace PostInstallationUpdateForHotFix
         {
             // Overwrites the Solutions flag from the registry. CheckForInstalledComponents later
             // sets it again from the installed components.
-            HotFixCommon.ReadWelbezaRegistry("SolutionsInstalled", ref IsSolutionInstalled);
+            HotFixCommon.ReadWelbezaRegistry("SolutionsInstalled", out IsSolutionInstalled);
             if (IsSolutionInstalled == "1")
             {
                 HotFixCommon.CreateRegistryKey("CommunicationProtocol_For_ExternalAccess", "HTTP://");

@@ -23,7 +23,8 @@ namespace Welbeza
     {
         public const string RegistryKeyPath = @"HKEY_LOCAL_MACHINE\SOFTWARE\Welbeza";
         public const string InstalledPathValueName = "Installed Path";
-        public const string EncryptionKeyValueName = "Encryption Key";
+        public const string EncryptionKeyPath = @"SOFTWARE\Welbeza\BRALAVELEncryptionKey";
+        public const string EncryptionKeyValueName = "m_HashKey";
         public const string TenantSettingsFileName = "TenantSettings.xml";
         public const string FormatFileName = "Formats.xml";
 
@@ -390,7 +391,7 @@ namespace Welbeza
 
         private static byte[] GetKeyMaterial(string Purpose)
         {
-            string key = Registry.GetValue(RegistryKeyPath, EncryptionKeyValueName, null) as string;
+            string key = ReadRegistryValue(EncryptionKeyPath, EncryptionKeyValueName);
             if (string.IsNullOrEmpty(key))
             {
                 key = "Welbeza.ALCommon";
@@ -414,7 +415,8 @@ namespace Welbeza
         }
 
         /// <summary>
-        /// AES encryption (key from registry value "Encryption Key" when set), Base64 text.
+        /// AES encryption, Base64 text. The key is derived from the installation's hash key (registry
+        /// HKLM\SOFTWARE\Welbeza\BRALAVELEncryptionKey, value m_HashKey) when it is set.
         /// </summary>
         public static string Encrypt(string PlainText)
         {

@@ -4,8 +4,9 @@ using System.Xml;
 namespace Welbeza.Services.Engines.UGMEngine
 {
     /// <summary>
-    /// Groups and their users, from the tenant's entity store: a USER record links each of its groups
-    /// through a USER_GROUP relationship element holding the group's ID.
+    /// Groups and their users, from the tenant's entity store. A user belongs to a group when the USER record links
+    /// it through USER_GROUP, or the GROUP record links the user through GROUP_MEMBERUSER (relationship elements
+    /// holding the related record's ID).
     /// </summary>
     public partial class GroupEngine
     {
@@ -25,26 +26,40 @@ namespace Welbeza.Services.Engines.UGMEngine
         /// </summary>
         public bool checkIfSingleUserExistsforGroup(string GroupID, ref string UserID, ref string UserName)
         {
-            List<XmlElement> members = new List<XmlElement>();
             EntityStore store = new EntityStore(m_TenantName);
+            XmlDocument users = store.Load("USER");
+            XmlElement group = EntityStore.FindRecord(store.Load("GROUP"), "GROUP", GroupID.Trim());
+            List<string> memberIDs = new List<string>();
+            XmlElement member;
 
-            foreach (XmlElement user in store.Load("USER").DocumentElement.SelectNodes("USER"))
+            foreach (XmlElement user in users.DocumentElement.SelectNodes("USER"))
             {
                 foreach (XmlNode link in user.SelectNodes("USER_GROUP"))
                 {
-                    if (link.InnerText.Trim() == GroupID.Trim())
+                    XmlNode key = user.SelectSingleNode("USERID");
+                    if (link.InnerText.Trim() == GroupID.Trim() && key != null && !memberIDs.Contains(key.InnerText.Trim()))
                     {
-                        members.Add(user);
-                        break;
+                        memberIDs.Add(key.InnerText.Trim());
                     }
                 }
             }
-            if (members.Count != 1)
+            if (group != null)
+            {
+                foreach (XmlNode link in group.SelectNodes("GROUP_MEMBERUSER"))
+                {
+                    if (link.InnerText.Trim().Length > 0 && !memberIDs.Contains(link.InnerText.Trim()))
+                    {
+                        memberIDs.Add(link.InnerText.Trim());
+                    }
+                }
+            }
+            if (memberIDs.Count != 1)
             {
                 return false;
             }
-            UserID = members[0].SelectSingleNode("USERID").InnerText.Trim();
-            UserName = ALCommon.FormatUserName(members[0].OuterXml, m_TenantName, m_Language);
+            member = EntityStore.FindRecord(users, "USER", memberIDs[0]);
+            UserID = memberIDs[0];
+            UserName = member == null ? string.Empty : ALCommon.FormatUserName(member.OuterXml, m_TenantName, m_Language);
             return true;
         }
     }
