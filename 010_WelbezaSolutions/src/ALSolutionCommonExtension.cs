@@ -1,8 +1,7 @@
 using System;
 using System.Web;
 using System.Web.UI;
-using Welbeza.ALCommon;
-using EASCommonFunctions = Welbeza.ALCommon.ALCommon;
+using EASCommonFunctions = Welbeza.ALCommon;
 using InfrastructureService = Welbeza.WebServices.SolreVo.InfrastructureService;
 using ALServiceHeader = Welbeza.WebServices.SolreVo.ALServiceHeader;
 using System.Text;
@@ -135,7 +134,7 @@ namespace Welbeza.Solutions
                 // The exception is logged before any redirect, so the error id is always available
                 // to the error page; a null TargetSite or a handler that is not a Page throws here
                 // and is not caught.
-                ulErrorID = ALSolutionCommon.DumpExceptionInfo(CurrPageObjAsPage, CurrPageObjAsPage.Request.FilePath, objExcep.TargetSite.GetMethodBody().ToString(), objExcep, AdditionalData, ErrorMessage);
+                ulErrorID = ALSolutionCommon.DumpExceptionInfo(CurrPageObjAsPage, CurrPageObjAsPage.Request.FilePath, objExcep.TargetSite.Name, objExcep, AdditionalData, ErrorMessage);
                 if (RedirectToError == true)
                 {
                     SBTempVariable = new StringBuilder(25);

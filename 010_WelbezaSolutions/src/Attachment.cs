@@ -899,7 +899,7 @@ namespace Welbeza.Solutions
                 }
             }
 
-            return WebServicesResult;
+            return DigitalAssetIDList;
         }
 
         private static string GetDigitalAssetIDList(XPathNavigator ReferencedAssetsXml)

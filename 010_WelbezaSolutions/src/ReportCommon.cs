@@ -1658,7 +1658,7 @@ namespace Welbeza.Solutions
 
 
 
-            if (!IsCaseSensitive)
+            if (IsCaseSensitive)
 
             {
 
@@ -1726,7 +1726,7 @@ namespace Welbeza.Solutions
 
 
 
-
+            string OperatorName = Operator;
             Operator = GetSearchOperatorValue(Operator);
 
 
@@ -1740,7 +1740,7 @@ namespace Welbeza.Solutions
 
                 case "STRING":
 
-                    FieldValue = SQLGetStringValue(FieldValue, Operator);
+                    FieldValue = SQLGetStringValue(FieldValue, OperatorName);
                     
                     SQLFilterValue = SQLGetCaseDependentClause(AliasName, FieldName, Operator, FieldValue, IsCaseSensitive);
 
@@ -1897,7 +1897,7 @@ namespace Welbeza.Solutions
             StringBuilder TDFilterValue = null;
 
 
-
+            string OperatorName = Operator;
             Operator = GetSearchOperatorValue(Operator);
 
 
@@ -1910,7 +1910,7 @@ namespace Welbeza.Solutions
 
                 case "STRING":
 
-                    FieldValue = TDGetStringValue(FieldValue, Operator);
+                    FieldValue = TDGetStringValue(FieldValue, OperatorName);
 
                     TDFilterValue = TDGetCaseDependentClause(AliasName, FieldName, Operator, FieldValue, IsCaseSensitive);
 
@@ -2881,7 +2881,7 @@ namespace Welbeza.Solutions
 
                         lowerDate = ConvertDate(DateTicks.ToString());
 
-                        DateFilter.AppendFormat(" {0} {1} {2}", FieldName, SearchOperator, "to_timestamp(" + lowerDate + ",'DD-MON-YY HH24.MI.SSXFF')");
+                        DateFilter.AppendFormat(" {0} {1} {2}", FieldName, SearchOperator, lowerDate);
 
                     }
 
@@ -2901,10 +2901,10 @@ namespace Welbeza.Solutions
                         upperDate = ConvertDate(DateTicks.ToString());
                         
                         if (SearchOperator.Equals(" <>"))
-                            DateFilter.AppendFormat(" {0} NOT BETWEEN {1} AND {2} ", FieldName, "to_timestamp(" + lowerDate + ",'DD-MON-YY HH24.MI.SSXFF')", "to_timestamp(" + upperDate + ",'DD-MON-YY HH24.MI.SSXFF')");
+                            DateFilter.AppendFormat(" {0} NOT BETWEEN {1} AND {2} ", FieldName, lowerDate, upperDate);
 
                         else
-                            DateFilter.AppendFormat(" {0} BETWEEN {1} AND {2} ", FieldName, "to_timestamp(" + lowerDate + ",'DD-MON-YY HH24.MI.SSXFF')", "to_timestamp(" + upperDate + ",'DD-MON-YY HH24.MI.SSXFF')");
+                            DateFilter.AppendFormat(" {0} BETWEEN {1} AND {2} ", FieldName, lowerDate, upperDate);
 
                     }
 
@@ -2940,7 +2940,7 @@ namespace Welbeza.Solutions
 
                     lowerDate = ConvertDate(DateTicks.ToString());
 
-                    DateFilter.AppendFormat(" {0} {1} {2}", FieldName, SearchOperator, "to_timestamp(" + lowerDate + ",'DD-MON-YY HH24.MI.SSXFF')");
+                    DateFilter.AppendFormat(" {0} {1} {2}", FieldName, SearchOperator, lowerDate);
 
                     break;
 
@@ -3012,7 +3012,7 @@ namespace Welbeza.Solutions
 
                     upperDate = ConvertDate(DateTicks.ToString());
 
-                    DateFilter.AppendFormat(" {0} {1} {2} AND {3} ", FieldName, SearchOperator, "to_timestamp(" + lowerDate + ",'DD-MON-YY HH24.MI.SSXFF')", "to_timestamp(" + upperDate + ",'DD-MON-YY HH24.MI.SSXFF')");
+                    DateFilter.AppendFormat(" {0} {1} {2} AND {3} ", FieldName, SearchOperator, lowerDate, upperDate);
 
 
                     break;

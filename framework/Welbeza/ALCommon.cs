@@ -128,17 +128,21 @@ namespace Welbeza
             {
                 return null;
             }
-            XmlNode node = settings.SelectSingleNode(XPath);
-            if (node == null)
+            lock (settings)
             {
-                node = settings.DocumentElement.SelectSingleNode(XPath);
+                XmlNode node = settings.SelectSingleNode(XPath);
+                if (node == null)
+                {
+                    node = settings.DocumentElement.SelectSingleNode(XPath);
+                }
+                return node == null ? null : node.CloneNode(true);
             }
-            return node == null ? null : node.CloneNode(true);
         }
 
         /// <summary>
         /// Loads an XML file once and reloads it when it changes; null when the file is missing.
-        /// The returned document is shared: callers clone what they hand out.
+        /// The returned document is shared between threads: callers read it under lock (document) and
+        /// clone what they hand out.
         /// </summary>
         private static XmlDocument LoadCachedXml(string FilePath)
         {
@@ -215,8 +219,11 @@ namespace Welbeza
             {
                 return null;
             }
-            XmlNode node = formats.DocumentElement.SelectSingleNode(ElementName);
-            return node == null ? null : node.InnerText;
+            lock (formats)
+            {
+                XmlNode node = formats.DocumentElement.SelectSingleNode(ElementName);
+                return node == null ? null : node.InnerText;
+            }
         }
 
         private static CultureInfo GetCultureOrCurrent(CultureInfo Culture)

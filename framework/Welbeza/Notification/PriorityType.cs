@@ -12,6 +12,7 @@ namespace Welbeza
         Default,
         FollowPriority,
         NORMAL = Normal,
-        HIGH = High
+        HIGH = High,
+        Default_Priority = Default
     }
 }

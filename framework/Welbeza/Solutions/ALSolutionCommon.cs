@@ -252,12 +252,17 @@ namespace Welbeza.Solutions
                 return keyNode == null ? string.Empty : keyNode.Value;
             };
             IEnumerable<XPathNavigator> ordered = OrderBy(nodes, keyOf, DataType, SortOrder);
-            StringBuilder output = new StringBuilder("<SORTCOLLECTION>");
-            foreach (XPathNavigator node in ordered)
+            StringBuilder output = new StringBuilder();
+            XmlWriterSettings settings = new XmlWriterSettings { OmitXmlDeclaration = true, Indent = false, ConformanceLevel = ConformanceLevel.Fragment };
+            using (XmlWriter writer = XmlWriter.Create(output, settings))
             {
-                output.Append(node.OuterXml);
+                writer.WriteStartElement("SORTCOLLECTION");
+                foreach (XPathNavigator node in ordered)
+                {
+                    node.WriteSubtree(writer);
+                }
+                writer.WriteEndElement();
             }
-            output.Append("</SORTCOLLECTION>");
             OutputXML = output.ToString();
         }
 

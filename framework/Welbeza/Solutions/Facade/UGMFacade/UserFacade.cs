@@ -59,11 +59,12 @@ namespace Welbeza.Solutions.Facade.UGMFacade
                         }
                         else if (ChangeElement.GetAttribute("DISASSOCIATE").ToUpper() == "TRUE")
                         {
-                            foreach (XmlNode Related in UserRecord.SelectNodes(ChangeElement.Name))
+                            foreach (XmlElement Related in UserRecord.SelectNodes(ChangeElement.Name))
                             {
                                 if (Related.InnerText.Trim() == ChangeElement.InnerText.Trim())
                                 {
                                     UserRecord.RemoveChild(Related);
+                                    DeleteOwnedRecord(Store, Related.GetAttribute("OBJECT"), Related.InnerText.Trim());
                                 }
                             }
                         }
@@ -136,19 +137,43 @@ namespace Welbeza.Solutions.Facade.UGMFacade
             Store.Save(TypeName, Records);
         }
 
-        // The key field of a type: PRIMARYKEY of its TYPE record in the store, else <TYPE>ID.
-        private static string GetPrimaryKeyName(EntityStore Store, string TypeName)
+        // A detached facet record (its TYPE record has OBJECTTYPE FACET) belongs to the user alone and goes too.
+        private static void DeleteOwnedRecord(EntityStore Store, string TypeName, string ID)
+        {
+            XmlNode TypeNode = FindType(Store, TypeName);
+            XmlNode ObjectTypeNode = TypeNode == null ? null : TypeNode.SelectSingleNode("OBJECTTYPE");
+            if (ObjectTypeNode == null || ObjectTypeNode.InnerText != "FACET")
+            {
+                return;
+            }
+            XmlDocument Records = Store.Load(TypeName);
+            XmlElement Record = EntityStore.FindRecord(Records, TypeName, ID);
+            if (Record != null)
+            {
+                Records.DocumentElement.RemoveChild(Record);
+                Store.Save(TypeName, Records);
+            }
+        }
+
+        private static XmlNode FindType(EntityStore Store, string TypeName)
         {
             foreach (XmlNode TypeNode in Store.Load("TYPE").DocumentElement.SelectNodes("TYPE"))
             {
                 XmlNode NameNode = TypeNode.SelectSingleNode("TYPENAME");
-                XmlNode KeyNode = TypeNode.SelectSingleNode("PRIMARYKEY");
-                if (NameNode != null && NameNode.InnerText == TypeName && KeyNode != null && KeyNode.InnerText.Length > 0)
+                if (NameNode != null && NameNode.InnerText == TypeName)
                 {
-                    return KeyNode.InnerText;
+                    return TypeNode;
                 }
             }
-            return TypeName + "ID";
+            return null;
+        }
+
+        // The key field of a type: PRIMARYKEY of its TYPE record in the store, else <TYPE>ID.
+        private static string GetPrimaryKeyName(EntityStore Store, string TypeName)
+        {
+            XmlNode TypeNode = FindType(Store, TypeName);
+            XmlNode KeyNode = TypeNode == null ? null : TypeNode.SelectSingleNode("PRIMARYKEY");
+            return KeyNode != null && KeyNode.InnerText.Length > 0 ? KeyNode.InnerText : TypeName + "ID";
         }
 
         private static void SetField(XmlElement Record, string FieldName, string InnerXml)
