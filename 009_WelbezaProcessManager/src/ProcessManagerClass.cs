@@ -5,13 +5,7 @@ using System.Xml.XPath;
 using System.IO;
 using System.Text;
 using System.Xml.Serialization;
-using Welbeza.Services.DAMEngine;
-using Welbeza.Services.ObjectManager;
-using Welbeza.Services.Diagnostic;
 using Welbeza.Services.Engines.UGMEngine;
-using Welbeza.Services.Engines.MessageBoardEngine;
-using Welbeza.Services.Common;
-using Welbeza.Retail.Common;
 using log4net;
 
 namespace Welbeza.ProcessManager
@@ -512,7 +506,7 @@ namespace Welbeza.ProcessManager
                     }
                     else
                     {
-                        xmlnode = subFlowProcessDoc.CreateElement("" + Constants.STARTDATE + "");
+                        xmlnode = xmlnode ?? workflowProcess.AppendChild(subFlowProcessDoc.CreateElement("" + Constants.STARTDATE + ""));
                         xmlnode.InnerXml = ActStartDate;
                     }
                 }
@@ -524,7 +518,7 @@ namespace Welbeza.ProcessManager
                     workflowProcess.Attributes.Append(xmlAttribute);
                     subFlowProcessDoc.AppendChild(workflowProcess);
 
-                    xmlnode = subFlowProcessDoc.CreateElement("" + Constants.STARTDATE + "");
+                    xmlnode = workflowProcess.AppendChild(subFlowProcessDoc.CreateElement("" + Constants.STARTDATE + ""));
                     xmlnode.InnerXml = ActStartDate;
                 }
             }
@@ -537,7 +531,7 @@ namespace Welbeza.ProcessManager
                 subFlowProcessDoc.AppendChild(workflowProcess);
 
 
-                xmlnode = subFlowProcessDoc.CreateElement("" + Constants.STARTDATE + "");
+                xmlnode = workflowProcess.AppendChild(subFlowProcessDoc.CreateElement("" + Constants.STARTDATE + ""));
                 xmlnode.InnerXml = ActStartDate;
             }
             // Selected again because the branches above either loaded or created the root.

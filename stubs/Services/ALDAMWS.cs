@@ -4,6 +4,7 @@
 //   SECTION          SECTIONID, NAME, PATH, PARENTSECTIONID, SORTORDER, OWNERID, SECURITYPOLICYID,
 //                    DOWNLOADSECURITYPOLICYID, ISDELETED, CONFIGURATIONXML, CONFIGURATIONLEVEL;
 //                    SECTION_SUBSECTION links to the child sections, SECTION_DIGITALASSET to the assets
+//   DIGITALASSET     SECTION_DIGITALASSET links back to the sections that hold the asset
 //   CART             CARTID, OWNERID (the user); CART_DIGITALASSET links to the assets in the cart
 //   SECURITYPOLICY   SECURITYPOLICYID, NAME, POLICYDETAILS/SECURITYPOLICY/{OWNER_PERMISSION,
 //                    EVERYONE_PERMISSION, G/GROUPID} with @BussinessAccessRightValue (0 none .. 5 full)
@@ -197,9 +198,17 @@ namespace Welbeza.StandInServices
                     if (EntityStore.FindRecord(sections, "SECTION", id) == null)
                         return Error("DAM_SECTION_NOTFOUND", "Section " + id + " does not exist.");
                 }
+                List<string> removed = new List<string>();
                 foreach (string id in ids)
-                    RemoveSection(sections, id);
+                    RemoveSection(sections, id, removed);
+                XmlDocument assets = store.Load("DIGITALASSET");
+                foreach (XmlElement asset in assets.DocumentElement.SelectNodes("DIGITALASSET"))
+                {
+                    foreach (string id in removed)
+                        RemoveLink(asset, "SECTION_DIGITALASSET", id);
+                }
                 store.Save("SECTION", sections);
+                store.Save("DIGITALASSET", assets);
             }
             return "";
         }
@@ -303,17 +312,22 @@ namespace Welbeza.StandInServices
                 }
                 if (PartialCopyMovePossible && ValidationRequired)
                     return "";
+                XmlDocument assets = store.Load("DIGITALASSET");
                 foreach (string id in chosen)
                 {
                     if (!inCart.Contains(id))
                         continue;
                     if (section.SelectSingleNode("SECTION_DIGITALASSET[normalize-space(.)='" + id + "']") == null)
                         AddLink(section, "SECTION_DIGITALASSET", "DIGITALASSET", id);
+                    XmlElement asset = EntityStore.FindRecord(assets, "DIGITALASSET", id);
+                    if (asset != null && asset.SelectSingleNode("SECTION_DIGITALASSET[normalize-space(.)='" + SectionID + "']") == null)
+                        AddLink(asset, "SECTION_DIGITALASSET", "SECTION", SectionID.ToString());
                     if (Move)
                         RemoveLink(cart, "CART_DIGITALASSET", id);
                 }
                 CartContentCount = cart.SelectNodes("CART_DIGITALASSET").Count;
                 store.Save("SECTION", sections);
+                store.Save("DIGITALASSET", assets);
                 store.Save("CART", carts);
             }
             return "";
@@ -674,13 +688,14 @@ namespace Welbeza.StandInServices
                 SetPath(Sections, child);
         }
 
-        private static void RemoveSection(XmlDocument Sections, string ID)
+        private static void RemoveSection(XmlDocument Sections, string ID, List<string> Removed)
         {
             XmlElement section = EntityStore.FindRecord(Sections, "SECTION", ID);
             if (section == null)
                 return;
+            Removed.Add(ID);
             foreach (XmlElement child in Children(Sections, ID))
-                RemoveSection(Sections, Field(child, "SECTIONID"));
+                RemoveSection(Sections, Field(child, "SECTIONID"), Removed);
             XmlElement parent = EntityStore.FindRecord(Sections, "SECTION", Field(section, "PARENTSECTIONID"));
             if (parent != null)
                 RemoveLink(parent, "SECTION_SUBSECTION", ID);

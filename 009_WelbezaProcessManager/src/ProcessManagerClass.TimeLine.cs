@@ -1,0 +1,524 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Xml;
+using System.Xml.XPath;
+
+namespace Welbeza.ProcessManager
+{
+    /// <summary>
+    /// Scheduling over the working calendar (Monday to Friday, 09:00 to 17:00: a working day is 480 minutes) and
+    /// the roll-up of percent done. Durations are working minutes (ACTIVITY/DURATION).
+    /// </summary>
+    public partial class ProcessManagerClass
+    {
+        private const int WorkingDayStartHour = 9;
+        private const int WorkingDayEndHour = 17;
+        private const long WorkingMinutesPerDay = (WorkingDayEndHour - WorkingDayStartHour) * 60;
+
+        private bool m_SetBaseForCreateDeliverable;
+
+        /// <summary>
+        /// When set, CalculateTimeLine_Ex_ForCreateDeliverable also keeps the dates it gives as the baseline
+        /// (BASELINESTARTDATE, BASELINEDUEDATE) of the activities.
+        /// </summary>
+        public bool SetBaseForCreateDeliverable
+        {
+            set { m_SetBaseForCreateDeliverable = value; }
+        }
+
+        #region Calendar
+
+        public long ConvertDaysToMinutes(long Days)
+        {
+            return Days * WorkingMinutesPerDay;
+        }
+
+        // The first working instant at or after Value.
+        private static DateTime ToWorkingTime(DateTime Value)
+        {
+            DateTime dayStart = Value.Date.AddHours(WorkingDayStartHour);
+            if (Value >= Value.Date.AddHours(WorkingDayEndHour))
+            {
+                Value = Value.Date.AddDays(1).AddHours(WorkingDayStartHour);
+            }
+            else if (Value < dayStart)
+            {
+                Value = dayStart;
+            }
+            while (Value.DayOfWeek == DayOfWeek.Saturday || Value.DayOfWeek == DayOfWeek.Sunday)
+            {
+                Value = Value.Date.AddDays(1).AddHours(WorkingDayStartHour);
+            }
+            return Value;
+        }
+
+        private static DateTime AddWorkingMinutes(DateTime StartDate, long Minutes)
+        {
+            DateTime current = ToWorkingTime(StartDate);
+            while (true)
+            {
+                long available = (long)(current.Date.AddHours(WorkingDayEndHour) - current).TotalMinutes;
+                if (Minutes <= available)
+                {
+                    return current.AddMinutes(Minutes);
+                }
+                Minutes -= available;
+                current = ToWorkingTime(current.Date.AddDays(1));
+            }
+        }
+
+        private static DateTime SubtractWorkingMinutes(DateTime DueDate, long Minutes)
+        {
+            DateTime current = DueDate;
+            // The last working instant at or before DueDate.
+            while (true)
+            {
+                if (current.DayOfWeek == DayOfWeek.Saturday || current.DayOfWeek == DayOfWeek.Sunday || current <= current.Date.AddHours(WorkingDayStartHour))
+                {
+                    current = current.Date.AddDays(-1).AddHours(WorkingDayEndHour);
+                }
+                else if (current > current.Date.AddHours(WorkingDayEndHour))
+                {
+                    current = current.Date.AddHours(WorkingDayEndHour);
+                }
+                else
+                {
+                    break;
+                }
+            }
+            while (true)
+            {
+                long available = (long)(current - current.Date.AddHours(WorkingDayStartHour)).TotalMinutes;
+                if (Minutes <= available)
+                {
+                    return current.AddMinutes(-Minutes);
+                }
+                Minutes -= available;
+                current = current.Date.AddDays(-1).AddHours(WorkingDayEndHour);
+                while (current.DayOfWeek == DayOfWeek.Saturday || current.DayOfWeek == DayOfWeek.Sunday)
+                {
+                    current = current.AddDays(-1);
+                }
+            }
+        }
+
+        private static long WorkingMinutesBetween(DateTime StartDate, DateTime DueDate)
+        {
+            long minutes = 0;
+            DateTime current = ToWorkingTime(StartDate);
+            while (current < DueDate)
+            {
+                DateTime dayEnd = current.Date.AddHours(WorkingDayEndHour);
+                DateTime end = DueDate < dayEnd ? DueDate : dayEnd;
+                minutes += (long)(end - current).TotalMinutes;
+                current = ToWorkingTime(dayEnd);
+            }
+            return minutes;
+        }
+
+        /// <summary>
+        /// The instant DurationInMinutes working minutes after StartDate.
+        /// </summary>
+        public string GetDueDate(DateTime StartDate, string DurationInMinutes, ref DateTime DueDate)
+        {
+            long minutes;
+            if (!long.TryParse((DurationInMinutes ?? "").Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out minutes) || minutes < 0)
+            {
+                return PrepareErrorXML("PROCESSMANAGER_DURATION_INVALID", "The duration " + DurationInMinutes + " is not a number of minutes.");
+            }
+            DueDate = AddWorkingMinutes(StartDate, minutes);
+            return null;
+        }
+
+        private static long GetDuration(XmlElement Activity)
+        {
+            long minutes;
+            long.TryParse(GetText(Activity, "DURATION") ?? "0", NumberStyles.Integer, CultureInfo.InvariantCulture, out minutes);
+            return minutes;
+        }
+
+        #endregion
+
+        #region Forward timeline
+
+        /// <summary>
+        /// Schedules the activities of the process forward: an activity starts when its last predecessor is due (a
+        /// start activity when the process starts) and is due its DURATION later. FromDate (when after year 1) is the
+        /// new start of the process. Activities null or empty: every activity is scheduled; else the activities it
+        /// names and everything after them (set "1" with a date, or set "2": from the date given; set "1" without a
+        /// date keeps its dates). Completed activities keep theirs. TimeLineXML gives the new dates
+        /// (ACTIVITYCOLLECTION/ACTIVITY[ACTIVITYID, STARTDATE, DUEDATE]), TotalDuration the working minutes of the
+        /// process and ProcessDueDate its due date. A process that is the sub-flow of an activity moves that
+        /// activity, and the parent process is scheduled on from it.
+        /// </summary>
+        public string CalculateTimeLine_Ex(string ProcessID, DateTime FromDate, List<ActivityInfo> Activities, ref string TimeLineXML, ref string TotalDuration, ref DateTime ProcessDueDate)
+        {
+            try
+            {
+                m_ReadCache = null;
+                return ScheduleProcess(ProcessID, FromDate, Activities, false, ref TimeLineXML, ref TotalDuration, ref ProcessDueDate);
+            }
+            catch (Exception ex)
+            {
+                return PrepareErrorXML("PROCESSMANAGER_CALCULATETIMELINE_FAILED", ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// CalculateTimeLine_Ex after a deliverable was added to a project: the activities found in
+        /// ConcurrentActivities (descendant ACTIVITY/ACTIVITYID, the project's timeline data read by the caller) are
+        /// scheduled too, and with SetBaseForCreateDeliverable the new dates are kept as the baseline.
+        /// </summary>
+        public string CalculateTimeLine_Ex_ForCreateDeliverable(string ProcessID, DateTime FromDate, List<ActivityInfo> Activities, XPathNavigator ConcurrentActivities,
+            ref string TimeLineXML, ref string TotalDuration, ref DateTime ProcessDueDate)
+        {
+            try
+            {
+                List<ActivityInfo> activities = Activities == null ? new List<ActivityInfo>() : new List<ActivityInfo>(Activities);
+                if (ConcurrentActivities != null)
+                {
+                    foreach (XPathNavigator activityID in ConcurrentActivities.Select("descendant::ACTIVITY/ACTIVITYID"))
+                    {
+                        ActivityInfo info = new ActivityInfo(activityID.Value.Trim(), "2");
+                        if (!activities.Contains(info))
+                        {
+                            activities.Add(info);
+                        }
+                    }
+                }
+                m_ReadCache = null;
+                return ScheduleProcess(ProcessID, FromDate, activities, m_SetBaseForCreateDeliverable, ref TimeLineXML, ref TotalDuration, ref ProcessDueDate);
+            }
+            catch (Exception ex)
+            {
+                return PrepareErrorXML("PROCESSMANAGER_CALCULATETIMELINE_FAILED", ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Schedules every activity of the process from StartDate; gives the process's working minutes and due date.
+        /// </summary>
+        public string NewCalculateTimeLine(string ProcessID, DateTime StartDate, out string TotalProcessDuration, out DateTime ProcessDueDate)
+        {
+            string timeLineXML = null;
+            TotalProcessDuration = null;
+            ProcessDueDate = default(DateTime);
+            return CalculateTimeLine_Ex(ProcessID, StartDate, null, ref timeLineXML, ref TotalProcessDuration, ref ProcessDueDate);
+        }
+
+        /// <summary>
+        /// Schedules the process again after the start of the activities named by the keys of Activities was moved
+        /// (UpdateActivityStartDates): WorkflowProcess holds the WORKFLOWPROCESSID.
+        /// </summary>
+        public string CalculateTimeLineForAutomaticActivity(Hashtable Activities, XPathNavigator WorkflowProcess)
+        {
+            try
+            {
+                XPathNavigator processID = WorkflowProcess == null ? null : WorkflowProcess.SelectSingleNode("descendant-or-self::WORKFLOWPROCESSID");
+                List<ActivityInfo> activities = new List<ActivityInfo>();
+                string timeLineXML = null, totalDuration = null;
+                DateTime dueDate = default(DateTime);
+
+                if (processID == null)
+                {
+                    return PrepareErrorXML("PROCESS_NOT_FOUND", "No WORKFLOWPROCESSID is given.");
+                }
+                m_ReadCache = null;
+                foreach (object activityID in Activities.Keys)
+                {
+                    DateTime startDate;
+                    XmlElement activity = FindStoredRecord(Constants.ACTIVITY, activityID.ToString());
+                    if (activity != null && TryReadDate(activity.SelectSingleNode(Constants.STARTDATE), out startDate))
+                    {
+                        activities.Add(new ActivityInfo(activityID.ToString(), "1", startDate));
+                    }
+                    else
+                    {
+                        activities.Add(new ActivityInfo(activityID.ToString(), "2"));
+                    }
+                }
+                return ScheduleProcess(processID.Value.Trim(), default(DateTime), activities, false, ref timeLineXML, ref totalDuration, ref dueDate);
+            }
+            catch (Exception ex)
+            {
+                return PrepareErrorXML("PROCESSMANAGER_CALCULATETIMELINE_FAILED", ex.Message);
+            }
+        }
+
+        private string ScheduleProcess(string ProcessID, DateTime FromDate, List<ActivityInfo> Activities, bool SetBaseline,
+            ref string TimeLineXML, ref string TotalDuration, ref DateTime ProcessDueDate)
+        {
+            XmlElement process = FindStoredRecord(Constants.WORKFLOWPROCESS, ProcessID);
+            List<string> activityIDs;
+            List<string[]> transitions;
+            Dictionary<string, DateTime> starts = new Dictionary<string, DateTime>();
+            Dictionary<string, DateTime> dues = new Dictionary<string, DateTime>();
+            Dictionary<string, ActivityInfo> listed = new Dictionary<string, ActivityInfo>();
+            HashSet<string> affected = new HashSet<string>();
+            List<string> order = new List<string>();
+            StringBuilder timeLine = new StringBuilder("<ACTIVITYCOLLECTION>");
+            StringBuilder update = new StringBuilder();
+            DateTime processStart;
+            DateTime processDue;
+            string error;
+
+            if (process == null)
+            {
+                return PrepareErrorXML("PROCESS_NOT_FOUND", "Process " + ProcessID + " is not there.");
+            }
+            activityIDs = GetLinks(process, "PROCESS_ACTIVITY");
+            transitions = GetTransitions(ProcessID);
+            if (FromDate.Year > 1)
+            {
+                processStart = ToWorkingTime(FromDate);
+            }
+            else if (!TryReadDate(process.SelectSingleNode(Constants.STARTDATE), out processStart))
+            {
+                processStart = ToWorkingTime(DateTime.Now);
+            }
+
+            // The activities to schedule.
+            if (Activities == null || Activities.Count == 0)
+            {
+                affected.UnionWith(activityIDs);
+            }
+            else
+            {
+                Queue<string> pending = new Queue<string>();
+                foreach (ActivityInfo info in Activities)
+                {
+                    foreach (string id in (info.ActivityID ?? "").Split(',').Select(i => i.Trim()).Where(i => activityIDs.Contains(i)))
+                    {
+                        listed[id] = info;
+                        if (info.SetCode != "1" || info.HasStartDate)
+                        {
+                            affected.Add(id);
+                        }
+                        pending.Enqueue(id);
+                    }
+                }
+                while (pending.Count > 0)
+                {
+                    string id = pending.Dequeue();
+                    foreach (string successor in transitions.Where(t => t[0] == id).Select(t => t[1]))
+                    {
+                        if (affected.Add(successor))
+                        {
+                            pending.Enqueue(successor);
+                        }
+                    }
+                }
+            }
+
+            // Predecessors first.
+            List<string> remaining = new List<string>(activityIDs);
+            while (remaining.Count > 0)
+            {
+                string next = remaining.FirstOrDefault(id => transitions.Where(t => t[1] == id).All(t => !remaining.Contains(t[0]) || t[0] == id));
+                if (next == null)
+                {
+                    return PrepareErrorXML("PROCESS_TRANSITIONS_CYCLIC", "The transitions of process " + ProcessID + " form a cycle.");
+                }
+                order.Add(next);
+                remaining.Remove(next);
+            }
+
+            foreach (string id in order)
+            {
+                XmlElement activity = FindStoredRecord(Constants.ACTIVITY, id);
+                DateTime start, due;
+                ActivityInfo info;
+                bool hasStart = TryReadDate(activity.SelectSingleNode(Constants.STARTDATE), out start);
+                bool hasDue = TryReadDate(activity.SelectSingleNode("DUEDATE"), out due);
+
+                if (!affected.Contains(id) || IsStatus(GetText(activity, "STATUS"), STATUS_COMPLETED))
+                {
+                    if (!hasStart)
+                    {
+                        start = processStart;
+                    }
+                    starts[id] = start;
+                    dues[id] = hasDue ? due : AddWorkingMinutes(start, GetDuration(activity));
+                    continue;
+                }
+                if (listed.TryGetValue(id, out info) && info.HasStartDate)
+                {
+                    start = info.StartDate;
+                }
+                else
+                {
+                    List<string> predecessors = transitions.Where(t => t[1] == id).Select(t => t[0]).ToList();
+                    start = predecessors.Count == 0 ? processStart : predecessors.Select(p => dues[p]).Max();
+                }
+                due = AddWorkingMinutes(start, GetDuration(activity));
+                starts[id] = start;
+                dues[id] = due;
+                timeLine.Append("<ACTIVITY><ACTIVITYID>" + id + "</ACTIVITYID><STARTDATE>" + DateToXml(start) + "</STARTDATE><DUEDATE>" + DateToXml(due) + "</DUEDATE></ACTIVITY>");
+                update.Append("<ACTIVITY><ACTIVITYID>" + id + "</ACTIVITYID><STARTDATE>" + DateToXml(start) + "</STARTDATE><DUEDATE>" + DateToXml(due) + "</DUEDATE>"
+                    + (SetBaseline ? "<BASELINESTARTDATE>" + DateToXml(start) + "</BASELINESTARTDATE><BASELINEDUEDATE>" + DateToXml(due) + "</BASELINEDUEDATE>" : "")
+                    + "</ACTIVITY>");
+            }
+
+            processDue = dues.Count == 0 ? processStart : dues.Values.Max();
+            update.Append("<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + ProcessID + "</WORKFLOWPROCESSID><STARTDATE>" + DateToXml(processStart) + "</STARTDATE><DUEDATE>"
+                + DateToXml(processDue) + "</DUEDATE><DURATION>" + WorkingMinutesBetween(processStart, processDue) + "</DURATION></WORKFLOWPROCESS>");
+            string updateXML = update.ToString();
+            error = ExecuteEntityOperation("UPDATEDATA", ref updateXML);
+            if (error != null)
+            {
+                return error;
+            }
+            TimeLineXML = timeLine.Append("</ACTIVITYCOLLECTION>").ToString();
+            TotalDuration = WorkingMinutesBetween(processStart, processDue).ToString(CultureInfo.InvariantCulture);
+            ProcessDueDate = processDue;
+
+            // The activity whose sub-flow this process is follows it, and its process is scheduled on from there.
+            string parentActivityID = GetParentActivityID(ProcessID);
+            if (parentActivityID != null)
+            {
+                string parentProcessID = GetProcessIDOfActivity(parentActivityID);
+                string xml = "<ACTIVITY><ACTIVITYID>" + parentActivityID + "</ACTIVITYID><STARTDATE>" + DateToXml(processStart) + "</STARTDATE><DUEDATE>"
+                    + DateToXml(processDue) + "</DUEDATE><DURATION>" + TotalDuration + "</DURATION></ACTIVITY>";
+                error = ExecuteEntityOperation("UPDATEDATA", ref xml);
+                if (error == null && parentProcessID != null)
+                {
+                    string parentTimeLine = null, parentDuration = null;
+                    DateTime parentDue = default(DateTime);
+                    error = ScheduleProcess(parentProcessID, default(DateTime), new List<ActivityInfo> { new ActivityInfo(parentActivityID, "1") }, false,
+                        ref parentTimeLine, ref parentDuration, ref parentDue);
+                }
+            }
+            return error;
+        }
+
+        #endregion
+
+        #region Reverse timeline
+
+        /// <summary>
+        /// Schedules the activities of DeliverableXML (WORKFLOWPROCESS with PROCESS_ACTIVITY/ACTIVITY[ACTIVITYID,
+        /// DURATION] and PROCESS_TRANSITION/TRANSITION[FROMACTIVITY, TOACTIVITY]) backwards from ProcessDueDate: an
+        /// activity is due when its first successor starts (an end activity when the process is due). The dates are
+        /// written into DeliverableXML and given in UpdatedDateXML; ProcessStartdate is the earliest start and
+        /// ProcessDuration the working time between start and due, in days when Mode is DAYS, else in minutes.
+        /// </summary>
+        public string CalculateReverseTimeLine(ref string DeliverableXML, string Mode, DateTime ProcessDueDate, ref double ProcessDuration,
+            ref DateTime ProcessStartdate, ref string UpdatedDateXML)
+        {
+            try
+            {
+                XmlElement process = LoadXmlElement(DeliverableXML);
+                List<XmlElement> activities = process.SelectNodes("PROCESS_ACTIVITY/ACTIVITY").OfType<XmlElement>().ToList();
+                List<string[]> transitions = process.SelectNodes("PROCESS_TRANSITION/TRANSITION").OfType<XmlElement>()
+                    .Select(t => new[] { GetText(t, "FROMACTIVITY"), GetText(t, "TOACTIVITY") }).ToList();
+                Dictionary<string, DateTime> starts = new Dictionary<string, DateTime>();
+                StringBuilder updated = new StringBuilder("<ACTIVITYCOLLECTION>");
+                DateTime due = ProcessDueDate;
+                long minutes;
+
+                while (starts.Count < activities.Count)
+                {
+                    XmlElement next = activities.FirstOrDefault(a => !starts.ContainsKey(GetText(a, Constants.ACTIVITYID))
+                        && transitions.Where(t => t[0] == GetText(a, Constants.ACTIVITYID)).All(t => starts.ContainsKey(t[1])));
+                    if (next == null)
+                    {
+                        return PrepareErrorXML("PROCESS_TRANSITIONS_CYCLIC", "The transitions of the process form a cycle.");
+                    }
+                    string id = GetText(next, Constants.ACTIVITYID);
+                    List<DateTime> successorStarts = transitions.Where(t => t[0] == id).Select(t => starts[t[1]]).ToList();
+                    DateTime activityDue = successorStarts.Count == 0 ? ProcessDueDate : successorStarts.Min();
+                    DateTime activityStart = SubtractWorkingMinutes(activityDue, GetDuration(next));
+                    starts[id] = activityStart;
+                    SetText(next, Constants.STARTDATE, "").InnerXml = DateToXml(activityStart);
+                    SetText(next, "DUEDATE", "").InnerXml = DateToXml(activityDue);
+                    updated.Append("<ACTIVITY><ACTIVITYID>" + id + "</ACTIVITYID><STARTDATE>" + DateToXml(activityStart) + "</STARTDATE><DUEDATE>" + DateToXml(activityDue) + "</DUEDATE></ACTIVITY>");
+                }
+                ProcessStartdate = starts.Count == 0 ? ProcessDueDate : starts.Values.Min();
+                SetText(process, Constants.STARTDATE, "").InnerXml = DateToXml(ProcessStartdate);
+                SetText(process, "DUEDATE", "").InnerXml = DateToXml(due);
+                minutes = WorkingMinutesBetween(ProcessStartdate, due);
+                ProcessDuration = string.Equals(Mode, "DAYS", StringComparison.OrdinalIgnoreCase) ? (double)minutes / WorkingMinutesPerDay : minutes;
+                DeliverableXML = process.OuterXml;
+                UpdatedDateXML = updated.Append("</ACTIVITYCOLLECTION>").ToString();
+                return null;
+            }
+            catch (Exception ex)
+            {
+                return PrepareErrorXML("PROCESSMANAGER_CALCULATEREVERSETIMELINE_FAILED", ex.Message);
+            }
+        }
+
+        #endregion
+
+        #region Percent done
+
+        /// <summary>
+        /// Sets the process's PERCENTDONE from its activities (each weighted by its DURATION, a completed one counting
+        /// 100, cancelled ones left out). The activity whose sub-flow the process is takes the same percent; with
+        /// RollUp its process is worked out again, and so on up.
+        /// </summary>
+        public string CalculatePercentDoneForParent(string ProcessID, bool RollUp)
+        {
+            try
+            {
+                m_ReadCache = null;
+                XmlElement process = FindStoredRecord(Constants.WORKFLOWPROCESS, ProcessID);
+                double weighted = 0, total = 0, sum = 0;
+                int count = 0;
+                int percent;
+                string xml;
+                string error;
+
+                if (process == null)
+                {
+                    return PrepareErrorXML("PROCESS_NOT_FOUND", "Process " + ProcessID + " is not there.");
+                }
+                foreach (string activityID in GetLinks(process, "PROCESS_ACTIVITY"))
+                {
+                    XmlElement activity = FindStoredRecord(Constants.ACTIVITY, activityID);
+                    double activityPercent;
+                    if (activity == null || IsStatus(GetText(activity, "STATUS"), STATUS_CANCELLED))
+                    {
+                        continue;
+                    }
+                    if (IsStatus(GetText(activity, "STATUS"), STATUS_COMPLETED))
+                    {
+                        activityPercent = 100;
+                    }
+                    else
+                    {
+                        double.TryParse(GetText(activity, "PERCENTDONE") ?? "0", NumberStyles.Float, CultureInfo.InvariantCulture, out activityPercent);
+                    }
+                    weighted += activityPercent * GetDuration(activity);
+                    total += GetDuration(activity);
+                    sum += activityPercent;
+                    count++;
+                }
+                percent = (int)Math.Round(total > 0 ? weighted / total : (count > 0 ? sum / count : 0));
+                xml = "<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + ProcessID + "</WORKFLOWPROCESSID><PERCENTDONE>" + percent + "</PERCENTDONE></WORKFLOWPROCESS>";
+                string parentActivityID = GetParentActivityID(ProcessID);
+                if (parentActivityID != null)
+                {
+                    xml += "<ACTIVITY><ACTIVITYID>" + parentActivityID + "</ACTIVITYID><PERCENTDONE>" + percent + "</PERCENTDONE></ACTIVITY>";
+                }
+                error = ExecuteEntityOperation("UPDATEDATA", ref xml);
+                if (error != null || !RollUp || parentActivityID == null)
+                {
+                    return error;
+                }
+                string parentProcessID = GetProcessIDOfActivity(parentActivityID);
+                return parentProcessID == null ? null : CalculatePercentDoneForParent(parentProcessID, true);
+            }
+            catch (Exception ex)
+            {
+                return PrepareErrorXML("PROCESSMANAGER_CALCULATEPERCENTDONE_FAILED", ex.Message);
+            }
+        }
+
+        #endregion
+    }
+}
