@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Xml;
 
-using Welbeza.Solutions.Facade.CommonExtFacade;
-using Welbeza.Solutions.Facade.Custom;
 using Welbeza.Solutions.Facade.TMSFacade;
 using Welbeza.Solutions.Facade.UGMFacade;
 
@@ -14,14 +12,10 @@ namespace Welbeza.Solutions.Facade.DAMFacade
     /// Builds the advanced-search filter grid XML and keeps it in AdvSearchStateObject under the
     /// m_ListType key. Each method reads or writes that one entry.
     /// </summary>
-    public class AdvancedSearch : DamFacadeBase
+    public partial class AdvancedSearch : DamFacadeBase
     {
         #region -- Local Variables --
 
-        private AdvancedSearchStateManagement AdvSearchStateObject;
-        private string m_ListType;
-        private string m_ListHeading;
-        private string strDateFormat;
 
         #endregion
 

@@ -47,7 +47,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                 targetTypeSelectText = new StringBuilder();
                 targetTypeSelectText.AppendFormat("---{0}---", Localization.GetString("ALResource", TenantName, "Select_Shared"));
                 //Get StateData of TypeConfiguration
-                AdvSearchStateObject.GetStateData(m_TypeConfigurationName, ref sStateData);
+                AdvSearchStateObject.GetStateData(m_TypeConfigurationName, out sStateData);
 
                 if (sStateData == null || (sStateData.Trim().Length == 0))
                 {
@@ -166,6 +166,8 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                     } //End Forech
                     _sTypeConfigStateData = oTypesRootNode.OuterXml;
                 }
+                else
+                    _sTypeConfigStateData = sStateData;
                 if (!string.IsNullOrEmpty(_sTypeConfigStateData))
                 {
                     AdvSearchStateObject.SetStateData(m_TypeConfigurationName, _sTypeConfigStateData);

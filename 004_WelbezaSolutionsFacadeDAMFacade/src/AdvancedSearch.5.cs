@@ -8,8 +8,6 @@ using System.Collections.Generic;
 
 using Welbeza.Solutions.Facade.CommonFacade;
 using Welbeza.Solutions.Facade.UGMFacade;
-using Welbeza.Solutions.Facade.WebService;
-using Welbeza.AL_WSReferences.WSCommon;
 
 namespace Welbeza.Solutions.Facade.DAMFacade
 {
@@ -499,7 +497,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                     // row.
                     IsPreDefinedQueryUpdated = false;
                     //Get StateNodes from 
-                    AdvSearchStateObject.GetStateData(m_ListType, ref StateNode);
+                    AdvSearchStateObject.GetStateData(m_ListType, out StateNode);
                     if (null != StateNode)
                     {
 

@@ -10,10 +10,8 @@ using System.Xml.XPath;
 
 using Welbeza.WebServices.ALDAMWS;
 using Welbeza.Solutions.Facade.TMSFacade;
-using Welbeza.WebServices.ALFIXWS;
 using System.Data.SqlTypes;
 using Welbeza.WebServices.ALSearchWS;
-using Welbeza.WebServices.ALNAMWS;
 using System.Web.UI.HtmlControls;
 using System.Web.UI;
 using L = Welbeza.Localization;
@@ -25,7 +23,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
     /// search and operator configuration, saved queries and named hierarchy lists.
     /// AdvancedSearchInit must run before the other members, since it creates the objects they use.
     /// </summary>
-    public class AdvancedSearch : DamFacadeBase
+    public partial class AdvancedSearch : DamFacadeBase
     {
         //These variable are used as identifiers in the State DOC
         public enum DisplayModeType
@@ -34,44 +32,6 @@ namespace Welbeza.Solutions.Facade.DAMFacade
             EDIT = 1
         };
 
-        // TMF facade object created during initialization
-        private Welbeza.Solutions.Facade.TMSFacade.TMFacade TMSFacadeObject = null;
-
-        // This Object is used for writing and reading state XML Doc
-        private AdvancedSearchStateManagement AdvSearchStateObject = null;
-
-        // This varible to store the state Doc File path
-        private string m_StateDocFilePath = null;
-
-        // This StringBuilder has been declared to store the path of advanced search config xml
-        private StringBuilder XPath = null;
-
-        // This xml document is used to store the configuration detail of the Advanced Search.
-        private XmlDocument ADSConfigDoc = null;
-
-        // This xml document is used to store the operators detail.
-        private XmlDocument OperatorsXMLDoc = null;
-
-        // This XmlNode is used to store the root Node of the Operators Detail xml
-        private System.Xml.XmlNode OperatorsXMLRootNode = null;
-
-
-        // This XmlNode is used to store the root Node of the Advanced Search Configuration xml
-        private System.Xml.XmlNode SourceConfigRootNode = null;
-
-        // This StringBuilder is used to store the path of Predefined Query List xml file
-        private StringBuilder PredefinedQueryListFilePath = null;
-
-        // This xml document is used to store the Predefined Query List.
-        private XmlDocument PredefinedQueryListDoc = null;
-
-        // Declaring the object of the ALSolutionCommon to use its common functions
-        private ALSolutionCommon ALSolutionCommonObj;
-
-
-        // This array to store the seprator for named hierarcy field
-        string[] NHIDValueSeprator = { "@AL@", "@al@" };
-        string[] OldNHIDValueSeprator = { "$AL$", "$al$" };
         
 
         
@@ -522,7 +482,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
 		                            </SEARCH>", TenantName, CurrentLanguage, UserID, SessionID, PredefinedQueryID);
             ObjSearchService = new Welbeza.WebServices.ALSearchWS.Search();
             ObjSearchService.Url = GetWebServiceURL("ALSearchWS");
-            ErrorXML = ObjSearchService.GetHierarchialData(RequestString.ToString(), out OutputString);
+            ErrorXML = ObjSearchService.GetHierarchialData(RequestString.ToString(), ref OutputString);
             if (string.IsNullOrEmpty(ErrorXML) && !string.IsNullOrEmpty(OutputString))
             {
                 RootXMLDoc = new System.Xml.XPath.XPathDocument(new System.IO.StringReader(OutputString));
@@ -567,7 +527,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
             // An empty name returns null, not an empty array.
             if(!string.IsNullOrEmpty(NamedHierarchyName))
             {
-                ObjNHFacade.GetNamedHierarchyValues(NamedHierarchyName, false, true, out strXML);
+                ObjNHFacade.GetNamedHierarchyValues(NamedHierarchyName, false, true, ref strXML);
                 XDoc = new  System.Xml.XPath.XPathDocument(new System.IO.StringReader(strXML));
                 xpNav = XDoc.CreateNavigator();
                 if (xpNav != null)

@@ -9,11 +9,6 @@ using System.Text;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 
-using FoundationServices = Welbeza.Solutions.FoundationServices;
-using SolutionCommon = Welbeza.Solutions.Common;
-using Welbeza.Automation.LogManagement;
-using Welbeza.Automation.Facade;
-using Welbeza.Automation.Common;
 using Welbeza.Solutions.Facade;
 using Welbeza.Solutions.Facade.UGMFacade;
 #endregion
@@ -279,7 +274,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                 searchNode = SearchInputXMLDoc.CreateElement("SEARCHCOLLECTION");
 
                 //Getting the listnode from list state
-                AdvSearchStateObject.GetStateData(m_ListType, ref ListNode);
+                AdvSearchStateObject.GetStateData(m_ListType, out ListNode);
 
                 // Without list state, the output holds SESSIONINFO but no SEARCHCOLLECTION.
                 if (ListNode != null)
@@ -1016,7 +1011,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
 
             try
             {
-                AdvSearchStateObject.GetStateData(m_ListType, ref listXML);
+                AdvSearchStateObject.GetStateData(m_ListType, out listXML);
                 // State that is only whitespace counts as none, and a list without data is
                 // generated instead.
                 if (listXML == null || listXML.Trim().Length == 0)

@@ -1761,9 +1761,9 @@ namespace Welbeza.Solutions.Facade.DAMFacade
             try
             {
                 objTMFacade = new TMFacade(SessionID, UserID, TenantName, CurrentLanguage);
-                objTMFacade.GetAssociatedAdditionalFacets("ENTITY", "DIGITALASSET", "FACET", ref tmpErrorXML);
+                string FacetsErrorXML = objTMFacade.GetAssociatedAdditionalFacets("ENTITY", "DIGITALASSET", "FACET", ref tmpErrorXML);
 
-                if (string.IsNullOrEmpty(ErrorXML) && !string.IsNullOrEmpty(tmpErrorXML))
+                if (string.IsNullOrEmpty(FacetsErrorXML) && !string.IsNullOrEmpty(tmpErrorXML))
                 {
                     XmlDocument xtmp = new XmlDocument();
                     xtmp.LoadXml(tmpErrorXML);
@@ -2034,8 +2034,8 @@ namespace Welbeza.Solutions.Facade.DAMFacade
         /// <param name="TargetPath">path to check</param>
         private static void EnsurePathWithinFolder(string BaseFolder, string TargetPath)
         {
-            string baseFull = Path.GetFullPath(BaseFolder).TrimEnd('\\', '/') + "\\";
-            string targetFull = Path.GetFullPath(TargetPath).TrimEnd('\\', '/') + "\\";
+            string baseFull = Path.GetFullPath(BaseFolder).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+            string targetFull = Path.GetFullPath(TargetPath).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
 
             if (!targetFull.StartsWith(baseFull, StringComparison.OrdinalIgnoreCase))
             {

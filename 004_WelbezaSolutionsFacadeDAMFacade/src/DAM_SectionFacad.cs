@@ -1208,9 +1208,9 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                     // The offset 20 is the length of "<SECTION_SUBSECTION>", so InputStartIndex is
                     // the first character of that element's content. For example, with the open
                     // tag at 100, the content starts at 120. With the close tag at 150, Length is
-                    // 150 - 120 - 1 = 29, so characters 120 to 148 are removed.
+                    // 150 - 120 = 30, so characters 120 to 149 are removed.
                     int InputStartIndex = SearchOutput.IndexOf("<SECTION_SUBSECTION>") + 20;
-                    int Length = SearchOutput.IndexOf("</SECTION_SUBSECTION>") - InputStartIndex - 1;
+                    int Length = SearchOutput.IndexOf("</SECTION_SUBSECTION>") - InputStartIndex;
                     SearchOutput = SearchOutput.Remove(InputStartIndex, Length);
                     // The sorted subsection list goes back into the search output at the spot the
                     // original content was cut from. The surrounding SECTION and its other

@@ -692,7 +692,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                 {
                     // The date format and culture come from tenant settings, not from the current
                     // thread culture.
-                    sDateFormat = ALCommon.GetFormatDetails(TenantName, out sCulture);
+                    sDateFormat = ALCommon.GetFormatDetails(TenantName, ref sCulture);
                     objDateCultureInfo = new System.Globalization.CultureInfo(sCulture);
                     Value = ALCommon.FormatDateField(sDateFormat, _strDateDay, _strDateMonth, _strDateYear, objDateCultureInfo);
                 }

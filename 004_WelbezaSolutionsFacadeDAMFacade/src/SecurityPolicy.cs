@@ -1,8 +1,5 @@
 using System;
-using ALCC_BusinessObjects;
-using ALCC_DataAccess;
 using Welbeza.WebServices.ALDAMWS;
-using Welbeza.WebServices.ALMETWS;
 using System.Xml.Serialization;
 using System.IO;
 using System.Data.SqlClient;
