@@ -283,6 +283,86 @@ namespace DAMFacade.Tests
             Assert.False(File.Exists(upload));
         }
 
+        // Asset 9 "car.jpg" in section 3 (/Lib/Cars): its current revision with the Original rendition (and a Preview
+        // whose file 78 is not stored), files being fields ACTUALFILE kept in the rendition's FILESYSTEM; the stored
+        // file 77; the asset's PHOTO facet.
+        private void SeedCatalogedAsset(bool withMissingPreview)
+        {
+            fixture.WriteStore("SECTION", "<SECTIONCOLLECTION><SECTION><SECTIONID>3</SECTIONID><NAME>Cars</NAME><PATH>/Lib/Cars</PATH></SECTION></SECTIONCOLLECTION>");
+            fixture.WriteStore("TYPE", "<TYPECOLLECTION><TYPE><TYPEID>1</TYPEID><TYPENAME>DIGITALASSET</TYPENAME><OBJECTTYPE>ENTITY</OBJECTTYPE><PRIMARYKEY>DIGITALASSETID</PRIMARYKEY>"
+                + "<RELATIONSHIPTYPECOLLECTION><RELATIONSHIPTYPE><RELATIONSHIPNAME>DIGITALASSET_PHOTO</RELATIONSHIPNAME><CONTAINSTYPENAME>PHOTO</CONTAINSTYPENAME>"
+                + "<CONTAINSOBJECTTYPE>FACET</CONTAINSOBJECTTYPE></RELATIONSHIPTYPE></RELATIONSHIPTYPECOLLECTION></TYPE>"
+                + "<TYPE><TYPEID>3</TYPEID><TYPENAME>PHOTO</TYPENAME><OBJECTTYPE>FACET</OBJECTTYPE><PRIMARYKEY>PHOTOID</PRIMARYKEY></TYPE></TYPECOLLECTION>");
+            fixture.WriteStore("DIGITALASSET", "<DIGITALASSETCOLLECTION><DIGITALASSET><DIGITALASSETID>9</DIGITALASSETID><NAME>car.jpg</NAME><DESCRIPTION>Red car</DESCRIPTION>"
+                + "<EXPIRYDATE/><DIGITALASSET_PHOTO TYPE=\"RELATION\" OBJECT=\"PHOTO\">4</DIGITALASSET_PHOTO></DIGITALASSET></DIGITALASSETCOLLECTION>");
+            fixture.WriteStore("PHOTO", "<PHOTOCOLLECTION><PHOTO><PHOTOID>4</PHOTOID><WIDTH>10</WIDTH><HEIGHT>5</HEIGHT></PHOTO></PHOTOCOLLECTION>");
+            fixture.WriteStore("CONTENTREVISION", "<CONTENTREVISIONCOLLECTION><CONTENTREVISION><CONTENTREVISIONID>5</CONTENTREVISIONID>"
+                + "<DIGITALASSET_CURRENTREVISION TYPE=\"RELATION\" OBJECT=\"DIGITALASSET\">9</DIGITALASSET_CURRENTREVISION>"
+                + "<CONTENTREVISION_RENDITION TYPE=\"RELATION\" OBJECT=\"ASSETRENDITION\">21</CONTENTREVISION_RENDITION>"
+                + (withMissingPreview ? "<CONTENTREVISION_RENDITION TYPE=\"RELATION\" OBJECT=\"ASSETRENDITION\">22</CONTENTREVISION_RENDITION>" : "")
+                + "</CONTENTREVISION></CONTENTREVISIONCOLLECTION>");
+            fixture.WriteStore("ASSETRENDITION", "<ASSETRENDITIONCOLLECTION>" + Rendition("21", "Original", "77")
+                + (withMissingPreview ? Rendition("22", "Preview", "78") : "") + "</ASSETRENDITIONCOLLECTION>");
+            fixture.WriteStore("FILE", "<FILECOLLECTION><FILE><FILEID>77</FILEID><NAME>car.jpg</NAME><PATH>car.jpg</PATH></FILE></FILECOLLECTION>");
+            fixture.Write(@"T1\FileStore\car.jpg", "jpeg bytes");
+        }
+
+        private static string Rendition(string id, string type, string objectID)
+        {
+            return "<ASSETRENDITION><ASSETRENDITIONID>" + id + "</ASSETRENDITIONID><RENDITIONTYPE>" + type + "</RENDITIONTYPE><FILEFORMAT>JPG</FILEFORMAT>"
+                + "<FILESYSTEM><FILE><FIELDNAME>ACTUALFILE</FIELDNAME><OBJECTID>" + objectID + "</OBJECTID><NAME>car.jpg</NAME></FILE></FILESYSTEM></ASSETRENDITION>";
+        }
+
+        // Runs the catalog job on its worker thread and waits for the job folder at the cataloger's mount point.
+        private string CatalogAndWaitForJob(string additionalInfo)
+        {
+            string userFolder = Path.Combine(fixture.MountPoint, "jdoe");
+            if (Directory.Exists(userFolder))
+                Directory.Delete(userFolder, true);
+            new DAM_CheckIn(S, U, T, L).CatalogDigitalAssets("9", "3", additionalInfo);
+            for (int wait = 0; wait < 300; wait++)
+            {
+                string[] jobs = Directory.Exists(userFolder) ? Directory.GetDirectories(userFolder, "CatalogJob_*") : new string[0];
+                if (jobs.Length == 1 && File.Exists(Path.Combine(jobs[0], "AssetInfo")))
+                    return jobs[0];
+                Thread.Sleep(50);
+            }
+            return null;
+        }
+
+        [Fact]
+        public void Job9_CatalogJobTakesTheAssetsFilesAndMetadataToTheCatalogerMountPoint()
+        {
+            SeedCatalogedAsset(false);
+
+            string job = CatalogAndWaitForJob("<DIGITALASSET_PHOTO><PHOTO><WIDTH>20</WIDTH></PHOTO></DIGITALASSET_PHOTO>");
+
+            Assert.NotNull(job);
+            Assert.Equal("jpeg bytes", File.ReadAllText(Path.Combine(job, "Originals", "car.jpg")));
+            XmlDocument assetInfo = Load(File.ReadAllText(Path.Combine(job, "AssetInfo")));
+            Assert.Equal("/Lib/Cars", assetInfo.SelectSingleNode("ASSETINFO/SECTION/@Path").Value);
+            XmlNode asset = assetInfo.SelectSingleNode("ASSETINFO/SECTION/DIGITALASSET");
+            Assert.Equal("car.jpg", asset.SelectSingleNode("NAME").InnerText);
+            Assert.Equal("Red car", asset.SelectSingleNode("DESCRIPTION").InnerText);
+            Assert.Equal("<PHOTO><WIDTH>20</WIDTH><HEIGHT>5</HEIGHT></PHOTO>", asset.SelectSingleNode("DIGITALASSET_PHOTO[@TYPE='RELATION']").InnerXml);
+            Assert.True(File.Exists(fixture.FullPath(@"T1\FileStore\car.jpg")));
+        }
+
+        [Fact]
+        public void CatalogJobKeepsTheMetadataWhenARenditionsFileIsMissing()
+        {
+            SeedCatalogedAsset(true);
+
+            string job = CatalogAndWaitForJob(null);
+
+            Assert.NotNull(job);
+            Assert.True(File.Exists(Path.Combine(job, "Originals", "car.jpg")));
+            Assert.False(Directory.Exists(Path.Combine(job, "Previews")));
+            XmlNode asset = Load(File.ReadAllText(Path.Combine(job, "AssetInfo"))).SelectSingleNode("ASSETINFO/SECTION/DIGITALASSET");
+            Assert.Equal("Red car", asset.SelectSingleNode("DESCRIPTION").InnerText);
+            Assert.Equal("<PHOTO><WIDTH>10</WIDTH><HEIGHT>5</HEIGHT></PHOTO>", asset.SelectSingleNode("DIGITALASSET_PHOTO[@TYPE='RELATION']").InnerXml);
+        }
+
         [Fact]
         public void CatalogerStateOfARemoteCatalogerComesFromTheInfrastructureService()
         {

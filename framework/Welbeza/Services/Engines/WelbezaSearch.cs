@@ -15,6 +15,7 @@
 // DAY/MONTH/YEAR, as numbers when both are numbers, else as text (case-blind unless ISCASESENSITIVE is True).
 // A RELATIONSHIP's own FILTERLIST picks which related records are shown; the parent stays. HIERARCHY='BOTTOMUP'
 // follows the relationship backwards (to the records that hold it). Fields that are not there are left out.
+// A selected file field comes back in the FILESYSTEM of the result record (WelbezaSearch.004.cs).
 // AUTHORIZATIONREQUIRED and PRIVILEGENAME are not checked: the store holds no access rights.
 using System;
 using System.Collections.Generic;
@@ -357,6 +358,7 @@ namespace Welbeza.Services.Engines
                         output.AppendChild(value);
                     }
                 }
+                AppendFileFields(output, Record, expressions);
             }
             else
             {
