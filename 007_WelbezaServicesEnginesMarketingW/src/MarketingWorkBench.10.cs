@@ -9,16 +9,13 @@ using System.Text;
 using System.Data.SqlClient;
 using System.Data.OleDb;
 using Welbeza;
-using Welbeza.Services.Datamodel;
 using Welbeza.Services.Engines;
 using Welbeza.Diagnostic;
 using System.Xml.Linq;
 using System.Collections.Generic;
-using Welbeza.Services.WelbezaSOAP;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using Welbeza.Services.Engines.NotificationEngine;
-using Welbeza.Services.Engines.ProcessEngine;
 using System.Reflection.Emit;
 
 namespace Welbeza.Services.Engines.MarketingWorkBenchEngine

@@ -5,31 +5,20 @@ using System.Security.Cryptography;
 using System.Xml;
 using System.Xml.XPath;
 using System.Data.OleDb;
-using Welbeza.Services.Engines.DEngine;
 using System.Data;
 
 using Welbeza.Framework;
 using Welbeza.Diagnostic;
-using Welbeza.Services.Engines.ShareFolderEngine;
-using Welbeza.Workflow;
-using Welbeza.Notification;
-using Welbeza.Message;
-using Welbeza.Subscription;
-using Welbeza.Files;
-using Welbeza.Plugin;
-using Welbeza.DAO;
 using Welbeza.Services.Engines.InfrastructureEngine;
 using Welbeza.Services.Engines.AuditsEngine;
-using Welbeza.Services.Engines.PluginManager;
 using Welbeza.Services.Engines.NotificationEngine;
 using Welbeza.Services.Engines.TMSEngine;
 
 
 namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 {
-    public class MarketingWorkBench : ALBaseEngine
+    public partial class MarketingWorkBench : ALBaseEngine
     {
-        ALEngineError ALEngineErrorObj;
        #region "Methods"
 
         /// <summary>
@@ -65,7 +54,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
             string str_Userid="";
 
             objSearch = new StringBuilder();            
-            objWelbezaSearch = new WelbezaSearch(this.UserID, this.TenantName, this.Language);
+            objWelbezaSearch = new WelbezaSearch(this.UserID, this.Language, this.TenantName);
 
             // Any status other than CANCELLED, COMPLETED or ONHOLD leaves the notification type
             // null, and that null is passed on to the facet lookup and NH.Init.

@@ -7,17 +7,9 @@ using System.Xml.XPath;
 using System.Text;
 using System.Diagnostics;
 using Welbeza.Framework;
-using Welbeza.ObjectManager;
 using Welbeza.Diagnostic;
-using Welbeza.ALCommon;
-using Welbeza.ALCommonExtension;
-using Welbeza.Services.Engines.DAMWorkflowEngine;
-using Welbeza.Services.Common;
 using Welbeza.Services.Engines.InfrastructureEngine;
 using Welbeza.Services.Engines.MarketingWorkBenchEngine;
-using Welbeza.Services.Engines.TenantWorkflowEngine;
-using Welbeza.Framework.ProcessFlowManager;
-using Welbeza.Configuration;
 #endregion
 namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 {

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using Welbeza.Diagnostic;
 
 namespace Welbeza.Services.Engines.MarketingWorkBenchEngine {
-	public partial class MarketingWorkBench : Welbeza.Framework.ALBaseEngine {
+	public partial class MarketingWorkBench {
 
 		/// <summary>
 		/// 
@@ -57,7 +57,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine {
 				objProcessManager = new ProcessManagerInterfaceClass(base.SessionID, base.UserID, base.Language, base.TenantName);
 				// TaskID must be numeric. Otherwise Convert.ToUInt64 throws and the catch block
 				// returns GETTASKFAILED.
-				retVal = objProcessManager.GetProcess(Convert.ToUInt64(TaskID), AssociationXML, AttributesXML, out OutputXML);
+				retVal = objProcessManager.GetProcess(Convert.ToUInt64(TaskID), AssociationXML, AttributesXML, ref OutputXML);
 				if (retVal != null) {
 					ALEngineErrorObj.AppendError("MWBENGINE_TASK_GETTASKFAILED", this.GetType().ToString(), "GetTask",
 						null, retVal);

@@ -1,7 +1,6 @@
 #region Using Directives
 using System;
 using System.Data;
-using Welbeza.DAM;
 using Welbeza.Framework;
 using System.Collections;
 using System.Resources;

@@ -8,9 +8,7 @@ using Welbeza.Framework;
 using Welbeza.Diagnostic;
 using System.Xml.XPath;
 using Welbeza.Services.Engines;
-using Welbeza.Services.PluginManager;
 
-using Welbeza.Common;
 #endregion
 
 namespace Welbeza.Services.Engines.MarketingWorkBenchEngine

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml;
 using Welbeza.Framework;
 using System.Xml.XPath;
-using Welbeza.Services.Engines.PluginManager;
 using Welbeza.Diagnostic;
 using System.Xml.Serialization;
 using System.Data;

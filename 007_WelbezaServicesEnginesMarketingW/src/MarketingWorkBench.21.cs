@@ -3,9 +3,6 @@ using System;
 using System.Xml;
 using System.Xml.XPath;
 using System.Text;
-using ALCommon;
-using ALEngine;
-using ALEngine.ProcessEngine;
 using System.Collections.Generic;
 using Welbeza.Diagnostic;
 #endregion

@@ -8,37 +8,13 @@ using System.Text;
 using System.Xml.XPath;
 using System.Security;
 using Welbeza.Framework;
-using Welbeza.Framework.PluginManager;
-using Draratra.AlertHandling.Engine;
 using System.IO;
 
 
-using Welbeza.Framework.CacheManager;
 using Welbeza.Services.Engines.DirectoryEngine;
-using Welbeza.Services.Engines.WorkflowEngine;
-using Welbeza.Services.Engines.DataEngine;
 using Welbeza.Services.Engines.NotificationEngine;
-using Welbeza.Services.Engines.DigitalAssetManagementEngine;
 using Welbeza.Services.Engines.InfrastructureEngine;
-using Welbeza.Services.Engines.MarketingPlanningEngine;
-using Welbeza.Services.Engines.WorkAllocationEngine;
 
-using WelbeZa.Services.Common;
-using Welbeza.Framework.Logger;
-using Welbeza.Contracts.Common;
-using Welbeza.Contracts.MarketingWorkBench;
-using Welbeza.Contracts.WorkFlow;
-using Welbeza.Contracts.Directory;
-using CommonLogManager = Draratra.Commons.Diagnostic.LogManager;
-using Logger = Draratra.Commons.Diagnostic.Logger;
-using LogLevel = Draratra.Commons.Diagnostic.LogLevel;
-using XMLizer = Draratra.Commons.Serialization.XMLizer;
-using ObjectType = Draratra.Commons.StringEnums.ObjectType;
-using Attribute = Draratra.Commons.Serialization.Attribute;
-using MarketingWorkBench.Common;
-using MarketingWorkBench.Engine.Datafetch;
-using DraratraCommon = EngineCommon;
-using AuditLog = AuditsEngine.AuditLog;
 #endregion
 
 namespace Welbeza.Services.Engines.MarketingWorkBenchEngine

@@ -11,16 +11,11 @@ using System.Text;
 using System.IO;
 using System.Security.Cryptography;
 using Welbeza.Services.Engines.DirectoryEngine;
-using Welbeza.Utilities;   
-using Welbeza.Repository.AtlasHelper;
 using Welbeza.Framework;
 using Welbeza.Services.Engines.UGMEngine;
 using Welbeza.Services.Engines.TMSEngine;
 using Welbeza.Services.Engines.AuditsEngine;
 using Welbeza.Services.Engines.DAMEngine;
-using Welbeza.Services.Engines.MarketingWorkBench;
-using Welbeza.Framework.Services.Engines.NotificationEngine;
-using Welbeza.Services.Engines.ProcessEngine;
 
 namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 {
@@ -180,7 +175,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 str_DAPath = @"MWB Vault\" + str_TargetFacetID + @"\Compoents\" + base.UserID;
 
                 sec_Section = new Section(base.UserID, base.Language, base.TenantName);
-                str_sSectionName = sec_Section.CreateSectionsOnPath(str_DAPath, out iFacetTypeInstanceID);
+                str_sSectionName = sec_Section.CreateSectionsOnPath(str_DAPath, ref iFacetTypeInstanceID);
                 // The copy only runs when path creation returned null or empty.
                 // iFacetTypeInstanceID is the instance produced by that call, and the copy is made
                 // under it.
@@ -276,7 +271,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 // rights. The session details are taken from the engine base.
                 sb_GetParentActivitiesXML.Append("<SEARCH>\r\n                                        <TARGETOBJECT>WORKFLOWPROCESS</TARGETOBJECT>\r\n                                        <TARGETOBJECTTYPE>ENTITY</TARGETOBJECTTYPE>\r\n                                        <AUTHORIZATIONREQUIRED>FALSE</AUTHORIZATIONREQUIRED>\r\n                                        <SEARCHALLFACETS>FALSE</SEARCHALLFACETS>\r\n                                        <SESSIONINFO SessionID='" + base.SessionID.ToString() + "' Language='" + base.Language + "' TenantName='" + base.TenantName + "' UserID='" + base.UserID.ToString() + "'/><TARGETENTITY>\r\n                                             <SELECTLIST>\r\n\t\t                                        <EXPRESSION>\r\n\t\t\t                                        <FIELDNAME>WORKFLOWPROCESSID</FIELDNAME>\r\n\t\t\t                                        <ALIAS>WORKFLOWPROCESSID</ALIAS>\r\n\t\t                                        </EXPRESSION>\r\n                                            </SELECTLIST>\r\n                                            <FILTERLIST>\r\n                                                    <FILTER>\r\n                                                        <EXPRESSION>WORKFLOWPROCESSID</EXPRESSION>\r\n                                                        <OPERATOR>IN</OPERATOR>\r\n                                                        <EXPRESSIONVALUE>(" + str_DeliverableProcessIDs + ")</EXPRESSIONVALUE>\r\n                                                        <ISCASESENSITIVE>False</ISCASESENSITIVE>\r\n                                                    </FILTER>\r\n                                            </FILTERLIST>\r\n                                            <RELATIONSHIP NAME='SUBFLOWACTIVITY'>\r\n                                                <SELECTLIST>\r\n\t                                                <EXPRESSION>\r\n\t\t                                                <FIELDNAME>ACTIVITYID</FIELDNAME>\r\n\t\t                                                <ALIAS>ACTIVITYID</ALIAS>\r\n\t                                                </EXPRESSION>\t\t                                            \r\n                                                </SELECTLIST>\r\n                                            </RELATIONSHIP>\r\n                                        </TARGETENTITY>\r\n                                    </SEARCH>");
                 om_ObjectManager = new OMInterface(base.UserID, base.Language, base.TenantName);
-                m_sErrXml = om_ObjectManager.GetHierarchialData(sb_GetParentActivitiesXML.ToString(), out ReturnXML);
+                m_sErrXml = om_ObjectManager.GetHierarchialData(sb_GetParentActivitiesXML.ToString(), ref ReturnXML);
 
                 return m_sErrXml;
             }
@@ -306,7 +301,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 om_ObjectManager = new OMInterface(base.UserID, base.Language, base.TenantName);
                 sb_ActivitiesXML.Append("<SEARCH>\r\n                                        <TARGETOBJECT>WORKFLOWPROCESS</TARGETOBJECT>\r\n                                        <TARGETOBJECTTYPE>ENTITY</TARGETOBJECTTYPE>\r\n                                        <AUTHORIZATIONREQUIRED>FALSE</AUTHORIZATIONREQUIRED>\r\n                                        <SEARCHALLFACETS>FALSE</SEARCHALLFACETS>\r\n                                        <SESSIONINFO SessionID='" + base.SessionID.ToString() + "' Language='" + base.Language + "' TenantName='" + base.TenantName + "' UserID='" + base.UserID.ToString() + "'/><TARGETENTITY>\r\n                                             <SELECTLIST>\r\n\t\t                                        <EXPRESSION>\r\n\t\t\t                                        <FIELDNAME>WORKFLOWPROCESSID</FIELDNAME>\r\n\t\t\t                                        <ALIAS>WORKFLOWPROCESSID</ALIAS>\r\n\t\t                                        </EXPRESSION>\r\n                                            </SELECTLIST>\r\n                                            <FILTERLIST>\r\n                                                    <FILTER>\r\n                                                        <EXPRESSION>WORKFLOWPROCESSID</EXPRESSION>\r\n                                                        <OPERATOR>EQUALTO</OPERATOR>\r\n                                                        <EXPRESSIONVALUE>" + ProjectID + "</EXPRESSIONVALUE>\r\n                                                        <ISCASESENSITIVE>False</ISCASESENSITIVE>\r\n                                                    </FILTER>\r\n                                            </FILTERLIST>\r\n                                            <RELATIONSHIP NAME='PROCESS_ACTIVITY'>\r\n                                                <SELECTLIST>\r\n\t                                                <EXPRESSION>\r\n\t\t                                                <FIELDNAME>ACTIVITYID</FIELDNAME>\r\n\t\t                                                <ALIAS>ACTIVITYID</ALIAS>\r\n\t                                                </EXPRESSION>\t\r\n                                                </SELECTLIST>\r\n                                            </RELATIONSHIP>\r\n                                            <RELATIONSHIP NAME='PROCESS_TRANSITION'>\r\n                                                <SELECTLIST>\r\n\t                                                <EXPRESSION>\r\n\t\t                                                <FIELDNAME>TRANSITIONID</FIELDNAME>\r\n\t\t                                                <ALIAS>TRANSITIONID</ALIAS>\r\n\t                                                </EXPRESSION>\r\n                                                </SELECTLIST>\r\n                                                <RELATIONSHIP NAME='FROMACTIVITY'>\r\n                                                    <SELECTLIST>\r\n\t                                                    <EXPRESSION>\r\n\t\t                                                    <FIELDNAME>ACTIVITYID</FIELDNAME>\r\n\t\t                                                    <ALIAS>ACTIVITYID</ALIAS>\r\n\t                                                    </EXPRESSION>\r\n                                                    </SELECTLIST>\r\n                                                </RELATIONSHIP>\r\n                                                <RELATIONSHIP NAME='TOACTIVITY'>\r\n                                                    <SELECTLIST>\r\n\t                                                    <EXPRESSION>\r\n\t\t                                                    <FIELDNAME>ACTIVITYID</FIELDNAME>\r\n\t\t                                                    <ALIAS>ACTIVITYID</ALIAS>\r\n\t                                                    </EXPRESSION>\r\n                                                    </SELECTLIST>\r\n                                                </RELATIONSHIP>                                                 \r\n                                            </RELATIONSHIP>\r\n                                        </TARGETENTITY>\r\n                                    </SEARCH>");
                 
-                m_sErrXml = om_ObjectManager.GetHierarchialData(sb_ActivitiesXML.ToString(), out str_OutputXml);
+                m_sErrXml = om_ObjectManager.GetHierarchialData(sb_ActivitiesXML.ToString(), ref str_OutputXml);
                 if (string.IsNullOrEmpty(m_sErrXml) && !string.IsNullOrEmpty(str_OutputXml))
                 {
                     xpathDoc_ActivityTransition = new XPathDocument(new StringReader(str_OutputXml));
@@ -621,7 +616,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
             string str_PdfProcesser = "";
 
             // retrieve tenant settings
-            ALCommon.GetTenantSettingNode(base.TenantName, "CONFIGURATION/APPROVALSETTINGS/PDFPROCESSOR", out tenantSettingNode);
+            ALCommon.GetTenantSettingNode(base.TenantName, "CONFIGURATION/APPROVALSETTINGS/PDFPROCESSOR", ref tenantSettingNode);
 
             // check response is not empty nor null
             if (tenantSettingNode != null && !String.IsNullOrEmpty(tenantSettingNode.InnerText))

@@ -9,7 +9,6 @@ using System.Xml ;
 using System.Xml.XPath ;
 using Welbeza.Framework ;
 using Welbeza.Diagnostic ;
-using Welbeza.ALCommon ;
 #endregion USING DIRECTIVES
 
 #region NAMESPACE

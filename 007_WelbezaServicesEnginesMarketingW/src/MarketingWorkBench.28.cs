@@ -8,12 +8,7 @@ using System.Text;
 using Welbeza;
 using Welbeza.Framework;
 using Welbeza.ProcessManager;
-using Welbeza.ObjectManager;
-using Welbeza.Services.ConnectionMgmt;
-using Welbeza.ProcessManager.Workflow;
-using Welbeza.ProcessManager.Template;
 using Welbeza.Services.Engines.UGMEngine;
-using Welbeza.Plugins.ExceptionMgmt;
 
 
 namespace Welbeza.Services.Engines.MarketingWorkBenchEngine 

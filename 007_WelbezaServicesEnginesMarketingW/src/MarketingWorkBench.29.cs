@@ -9,8 +9,6 @@ using Welbeza.Framework;
 using System.Xml.XPath;
 using System.IO;
 using System.Xml.Xsl;
-using ResourceManager = Welbeza.Resources.ResourceManager;
-using Welbeza.Exceptions.v6_5_1;
 using System.Collections.Generic;
 using Dbg = Welbeza.Framework;
 

@@ -7,27 +7,11 @@ using System.Xml.Linq;
 using System.Xml.Xsl;
 
 using Welbeza;
-using Welbeza.AuditsEngine;
-using Welbeza.Common;
-using Welbeza.Common.helpers;
-using Welbeza.Class;
-using Welbeza.Class.DataLibClasses;
 using Welbeza.Diagnostic;
 using Welbeza.Framework;
-using Welbeza.InfrastructureEngine;
-using Welbeza.ObjectManager;
 using Welbeza.ProcessManager;
-using Welbeza.ProcessManager.Struct;
-using Welbeza.Utilities;
-using Welbeza.UGMEngine;
 
-using Welbeza.Common.Messaging.Iface.BusinessObject;
-using Welbeza.Common.Messaging.Iface.Services;
-using Welbeza.Common.Messaging.Iface.Mapper;
-using Welbeza.Common.Messaging.Impl.Client;
 
-using PM = Welbeza.PluginManager;
-using Welbeza.Common.BusinessObjects;
 
 namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 {

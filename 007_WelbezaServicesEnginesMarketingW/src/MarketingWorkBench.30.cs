@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Linq;
-using Welbeza.Utilities;
 namespace Welbeza.Services.Engines.MarketingWorkBenchEngine 
 {
     /// <summary>
@@ -39,8 +38,8 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 // reported as a read-tasks error.
                 str_GetTasks = getSearchXMLForTask(ProcessIDList, str_AdditionalFacetsForSteps);
                 // GetHierarchialData returns null on success and error XML on failure. The data
-                // comes back through the out parameter.
-                strErrorXml = OMInterfaceObj.GetHierarchialData(str_GetTasks, out TaskDetails);
+                // comes back through the ref parameter.
+                strErrorXml = OMInterfaceObj.GetHierarchialData(str_GetTasks, ref TaskDetails);
                 // A non-null result from GetHierarchialData means the read failed. The raw error
                 // is added to the engine's error collection, and the whole collection XML is
                 // returned instead, so callers get every error gathered so far on this instance.
@@ -505,7 +504,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 // The interface is created per call with the engine's user, language and tenant,
                 // matching the SESSIONINFO sent in the search.
                 OMInterfaceObj = new OMInterface(UserID, Language, TenantName);
-                strErrorXml = OMInterfaceObj.GetHierarchialData(StrBld_Search.ToString(), out str_GetSuccessor);
+                strErrorXml = OMInterfaceObj.GetHierarchialData(StrBld_Search.ToString(), ref str_GetSuccessor);
                 // The list is created before the error check, so a search that reports an error
                 // still hands back an empty, non-null list. Only the exception path returns null.
                 ActivityInfoList = new List<ActivityInfo>();

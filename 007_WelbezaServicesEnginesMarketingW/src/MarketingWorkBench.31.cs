@@ -13,7 +13,6 @@ using System.IO;
 using System.Data;
 
 using Welbeza.Framework;
-using Welbeza.Extensions;
 #endregion
 
 namespace Welbeza.Services.Engines.MarketingWorkBenchEngine

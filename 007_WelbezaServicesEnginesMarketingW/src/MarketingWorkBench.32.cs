@@ -11,15 +11,7 @@ using System.Xml.XPath;
 using System.Net.Mail;
 using System.Security;
 using Welbeza.Diagnostic;
-using Welbeza.InfrastructureEngine;
-using Welbeza.DirectoryEngine;
-using Welbeza.TMSEngine;
-using Welbeza.UGMEngine;
 using Welbeza.ProcessManager;
-using Welbeza.ObjectManager;
-using Welbeza.DAMEngine;
-using Welbeza.AuditsEngine;
-using Welbeza.NotificationEngine;
 namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 {
 	/// <summary>                                                               
@@ -64,7 +56,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 			hierarchialSearchXML = this.getSearchXMLForTransitions(WFProcessID);
 			if(!string.IsNullOrEmpty(hierarchialSearchXML))
 			{
-				myWelbezaSearch = new WelbezaSearch(this.SessionID, this.Language, this.TenantName);
+				myWelbezaSearch = new WelbezaSearch(this.UserID, this.Language, this.TenantName);
 				// An empty or null errorXML means success; any other value skips all parsing and
 				// the method returns the empty list.
 				errorXML = myWelbezaSearch.GetHierarchialData (hierarchialSearchXML, ref searchResultsXML);

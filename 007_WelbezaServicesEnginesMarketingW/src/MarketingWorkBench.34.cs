@@ -11,20 +11,10 @@ using Welbeza.Services.Engines.InfrastructureEngine;
 using Welbeza.Services.Engines.TMSEngine;
 using Welbeza.Services.Engines.DirectoryEngine;
 using Welbeza.Services.Engines.UGMEngine;
-using Welbeza.Services.Engines.ProcessManager;
 using Welbeza.Services.Engines.MarketingWorkBenchEngine;
-using Welbeza.Services.Engines.ObjectManager;
-using Welbeza.Workflow;
 using Welbeza.Services.Engines.DAMEngine;
 using Welbeza.Services.Engines.NotificationEngine;
-using Welbeza.Contracts;
-using Welbeza.Constants;
-using Welbeza.socketsrv;
-using Welbeza.Accessor;
 using System.IO.Compression;
-using Welbeza.Services.Engines.PluginManagerEngine;
-using static Welbeza.Workflow.WorkflowConstants;
-using Asset360ObjectManager = Welbeza.Services.Engines.ObjectManager;
 
 namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 {
@@ -144,7 +134,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                         // The calendar id, start date and activity list all come from the
                         // association step. The default work unit and calendar type it outputs are
                         // not used here.
-                        strErr = PMInterface.CalculateTimeLine_Ex(str_Out_CalendarID, PrdStartDate, List_Activities, out str_Out_DefaultWorkUnit, out str_Out_CalendarType, out dteNull);
+                        strErr = PMInterface.CalculateTimeLine_Ex(str_Out_CalendarID, PrdStartDate, List_Activities, ref str_Out_DefaultWorkUnit, ref str_Out_CalendarType, ref dteNull);
                         if (string.IsNullOrEmpty(strErr))
                         {
                             // Percent done for the parent deliverable is recalculated only after
@@ -549,7 +539,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 
                 // For this call, an empty return means success and any text returned is treated as
                 // error content.
-                returnxml = objSearch.GetDataUsingStoredProcedure("CALCULATE_ROLLEDUP_REQUESTSTATUS", str_InputXML.ToString(), out str_AdditionalInfo);
+                returnxml = objSearch.GetDataUsingStoredProcedure("CALCULATE_ROLLEDUP_REQUESTSTATUS", str_InputXML.ToString(), ref str_AdditionalInfo);
                 
                 if (!string.IsNullOrEmpty(returnxml))
                 {                    

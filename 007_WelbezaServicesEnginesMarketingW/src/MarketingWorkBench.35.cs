@@ -7,7 +7,6 @@ using System.Xml.XPath;
 using System.IO;
 
 using Welbeza.Framework;
-using Welbeza.Services.Engines.DataAccessLayer;
 using Welbeza.Services.Engines.InfrastructureEngine;
 
 #endregion using

@@ -4,13 +4,8 @@ using System.Xml.XPath;
 using System.Text;
 using System.Data.SqlClient;
 
-using Welbeza.Encryption;
 using Welbeza.Framework;
-using Welbeza.ALCommon;
-using Welbeza.MessageManager;
-using Welbeza.ALWebServices;
 using Welbeza.Diagnostic;
-using Welbeza.ALCommonExtension;
 using Welbeza.Services.Engines.DirectoryEngine;
 using Welbeza.Services.Engines.DAMEngine;
 using Welbeza.Services.Engines.UGMEngine;

@@ -5,16 +5,12 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using System.Xml.XPath;
-using Welbeza.Framework.EntityAdapter;
-using Welbeza.Services.Engines.AuditEngine;
 using Welbeza.Services.Engines.UGMEngine;
 using Welbeza.Services.Engines.DirectoryEngine;
 using Welbeza.Services.Engines.TMSEngine;
 using Welbeza.Services.Engines.DAMEngine;
 using Welbeza.Services.Engines.NotificationEngine;
-using Welbeza.Framework.ALObjectManager;
 using Welbeza.Framework;
-using WelbeZa.ALAppLogManager;
 
 namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 {

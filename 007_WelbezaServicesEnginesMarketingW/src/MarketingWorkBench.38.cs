@@ -76,7 +76,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
             sbSubject.Append(RootNode.InnerXml);
             sbSubject.AppendFormat("</SUBJECT>");
 
-            strScreenURL = this.GetEmailScreenURL(DeliverableID, "DELIVERABLE");
+            strScreenURL = this.GetEmailScreenURL(DeliverableID, "DELIVERABLE", null);
 
             strOutput = notificationHelper.AddSubject(sbSubject.ToString());
             strOutput = notificationHelper.AddMessage(sbDetailedMessage.ToString());
@@ -313,7 +313,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 objEventMessageEngine = new Welbeza.Services.Engines.InfrastructureEngine.EventMessageEngine(SessionID, UserID, Language, TenantName);
                 // The event is handled later under the action NOTIFICATIONSFORBRIEFSPM. The
                 // payload is the BRIEFCOLLECTION built above.
-                strOutput = objEventMessageEngine.StampEvent("MarketingWorkBench", "STAMPNOTIFICATIONFORBRIEFPM", sbEventNode.ToString(), strJSMessage, out strEventNodeXML);
+                strOutput = objEventMessageEngine.StampEvent("MarketingWorkBench", "STAMPNOTIFICATIONFORBRIEFPM", sbEventNode.ToString(), strJSMessage, ref strEventNodeXML);
             }
 
             if (string.IsNullOrEmpty(strOutput))
@@ -515,7 +515,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                     objEventMessageEngine = new Welbeza.Services.Engines.InfrastructureEngine.EventMessageEngine(SessionID, UserID, Language, TenantName);
                     // The event is handled later under the action NOTIFICATIONSFORTASK. The
                     // payload is the ACTIVITYCOLLECTION.
-                    strOutput = objEventMessageEngine.StampEvent("MarketingWorkBench", "STAMPNOTIFICATIONFORTASK", sbEventNode.ToString(), strJSMessage, out strEventNodeXML);
+                    strOutput = objEventMessageEngine.StampEvent("MarketingWorkBench", "STAMPNOTIFICATIONFORTASK", sbEventNode.ToString(), strJSMessage, ref strEventNodeXML);
                 }
             }
 
@@ -591,7 +591,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
             string strOutput = null;
             StringBuilder sbInputXml;
             WelbezaSearch objWelbezaSearch;
-            string strOutputXML;
+            string strOutputXML = null;
             XPathDocument objXPathDoc;
             XPathNavigator objXNavigator;
             // Starts as true. Only a successful search with output and no matching activity turns
@@ -659,7 +659,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 	                                    </TARGETENTITY>
                                     </SEARCH>", SessionID, Language, TenantName, UserID, WorkflowProcessID, NewUserID);
                                     
-                                    strOutput = objWelbezaSearch.GetHierarchialData(sbInputXml.ToString(), out strOutputXML);
+                                    strOutput = objWelbezaSearch.GetHierarchialData(sbInputXml.ToString(), ref strOutputXML);
 
                                     if (string.IsNullOrEmpty(strOutput) && !string.IsNullOrEmpty(strOutputXML))
                                     {

@@ -176,7 +176,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
             // owner or author.
             strInput = strInput.Replace("$TOPICUSER$", "(" + str_OldUserID + "," + str_Old_PM_APM_UserID + ")");
             objOM = new OMInterface(this.UserID, this.Language, this.TenantName);
-            strMessage = objOM.GetHierarchialData(strInput, out strOutputMessage);
+            strMessage = objOM.GetHierarchialData(strInput, ref strOutputMessage);
             if (String.IsNullOrEmpty(strMessage) && !String.IsNullOrEmpty(strOutputMessage))
             {
                 
@@ -366,7 +366,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                     objNotificationEngine = new InfrastructureEngine.EventMessageEngine(this.SessionID, this.UserID, this.Language, this.TenantName);
                     // strMessage is overwritten here and again below, so only the last StampEvent
                     // result is returned.
-                    strMessage = objNotificationEngine.StampEvent("MarketingWorkBench", "STAMPNOTIFICATIONFORTOPIC", strEventDetails.ToString(), strInput, out strEventMessageID);
+                    strMessage = objNotificationEngine.StampEvent("MarketingWorkBench", "STAMPNOTIFICATIONFORTOPIC", strEventDetails.ToString(), strInput, ref strEventMessageID);
                 }
                 if (!String.IsNullOrEmpty(strAffectedTopicXML))
                 {
@@ -387,7 +387,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                                         <ACTION>NOTIFICATIONSFORTOPIC</ACTION>
                                     </EVENT>");
                     objNotificationEngine = new InfrastructureEngine.EventMessageEngine(this.SessionID, this.UserID, this.Language, this.TenantName);
-                    strMessage = objNotificationEngine.StampEvent("MarketingWorkBench", "STAMPNOTIFICATIONFORTOPIC", strEventDetails.ToString(), strInput, out strEventMessageID);
+                    strMessage = objNotificationEngine.StampEvent("MarketingWorkBench", "STAMPNOTIFICATIONFORTOPIC", strEventDetails.ToString(), strInput, ref strEventMessageID);
                 }
             }
             #endregion Sending Notifications for effected Topic Owner
@@ -519,7 +519,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 												    <ALIAS>WORKFLOWPROCESSUNIQUEID</ALIAS>
 											    </EXPRESSION>
                                             </SELECTLIST></TARGETENTITY></SEARCH>", ProjectID);
-            string combinedRestuls = objOM.GetHierarchialData(sbProjectInput.ToString(), out ProcessXML);
+            string combinedRestuls = objOM.GetHierarchialData(sbProjectInput.ToString(), ref ProcessXML);
             return combinedRestuls;
         }
 
@@ -576,7 +576,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
             objNotificationHelper.AddSubject(subject.ToString());
 
 
-            strXML = objNotificationHelper.GetNotificationXML(out strXSLTFilePath);
+            strXML = objNotificationHelper.GetNotificationXML(ref strXSLTFilePath);
             // A null XML with a template path means the helper left stamping to the notification
             // engine.
             if (strXML == null && strXSLTFilePath != null)
@@ -628,7 +628,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 		                        </TARGETENTITY>
 	                        </SEARCH>";
             objOM = new OMInterface(this.UserID, this.Language, this.TenantName);
-            strInputXML = objOM.GetHierarchialData(strMessage, out strOutput);
+            strInputXML = objOM.GetHierarchialData(strMessage, ref strOutput);
             if (String.IsNullOrEmpty(strInputXML))
             {
                 // Only the first FORUMID and FORUMSTATUS in the output are read, so with several

@@ -8,30 +8,13 @@ using System.Transactions;
 using System.IO;
 using Welbeza;
 using System.Xml.Serialization;
-using Welbeza.Application.TMSEngine;
 using Welbeza.Services.Engines.TMSEngine;
-using Welbeza.Services.Engines.ProcessManagerEngine;
-using Welbeza.Services.Engines.ProcessEngine;
-using Welbeza.Services.Engines.ContentManagementEngine;
-using Welbeza.Services.Engines.MetadataEngine;
-using Welbeza.Services.Engines.ObjectManagerEngine;
 using Welbeza.Services.Engines.UGMEngine;
-using Welbeza.Services.Engines.DocumentEngine;
 using Welbeza.Services.Engines.DirectoryEngine;
 using Welbeza.Services.Engines.InfrastructureEngine;
-using Welbeza.Services.Engines.DataTransportEngine;
-using Welbeza.Services.Engines.AdministrationEngine;
-using Welbeza.Services.Engines.Transport;
 using Welbeza.Services.Engines.NotificationEngine;
 using Welbeza.Services.Engines.AuditsEngine;
-using Welbeza.Services.Engines.BillingEngine;
-using Welbeza.Services.Engines.ResourceBudgetEngine;
-using Welbeza.Services.Engines.SchedulerEngine;
-using Welbeza.Services.Engines.VocabularyEngine;
-using Welbeza.Services.Engines.DataVisualizationEngine;
 using Welbeza.Services.Engines.DAMEngine;
-using Welbeza.Services.Engines.Monitoring;
-using Welbeza.Services.Engines.FileManagementEngine;
 namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 {
     public partial class MarketingWorkBench : ALBaseEngine

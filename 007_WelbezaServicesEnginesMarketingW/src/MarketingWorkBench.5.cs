@@ -1,5 +1,4 @@
 #region Using Directives
-using Welbeza.Framework.UGMInterface;
 using Welbeza.Services.Engines.UGMEngine;
 using System;
 using System.IO;
@@ -9,7 +8,6 @@ using System.Xml;
 using System.Xml.XPath;
 using System.Security.Cryptography;
 using Welbeza.Framework;
-using Welbeza.Framework.Directory.Encryption;
 
 #endregion
 
@@ -156,7 +154,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 objSearch = new WelbezaSearch(UserID, Language, TenantName);
                 // A null return means success. Any other value is handed back to the caller and
                 // the out date stays at the sentinel.
-                ReturnValue = objSearch.GetHierarchialData(InputXml.ToString(), out outXML);
+                ReturnValue = objSearch.GetHierarchialData(InputXml.ToString(), ref outXML);
                 if (ReturnValue == null)
                 {
                     sr = new StringReader(outXML);
@@ -233,9 +231,9 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                         // count as a string.
                         dueDatetime = objProcessManager.ConvertDaysToMinutes(2);
                     }
-                    // The same variable is both input and out result, so the computed start date
+                    // The same variable is both input and ref result, so the computed start date
                     // replaces the maximum found above.
-                    objProcessManager.GetDueDate(StartDateForProc, dueDatetime.ToString(), out StartDateForProc);
+                    objProcessManager.GetDueDate(StartDateForProc, dueDatetime.ToString(), ref StartDateForProc);
 
                 }
                 return ReturnValue;
@@ -321,7 +319,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                                                 </TARGETENTITY>
                                            </SEARCH>", TenantName, Language, UserID.ToString(), SessionID.ToString(), XPath.ToString());
 
-                str = assetSearch.GetHierarchialData(InputXML.ToString(), out OutXml);
+                str = assetSearch.GetHierarchialData(InputXML.ToString(), ref OutXml);
                 // Success here is a null or empty return. Any other value leaves Result false and
                 // SectionID at "0".
                 if (string.IsNullOrEmpty(str))

@@ -5,20 +5,11 @@ using System.Xml;
 using System.Xml.XPath;
 
 using Welbeza;
-using DAMClient = Welbeza.Contracts.NotificationEngine.DAMClient;
-using WorkflowReminderContract = Welbeza.Contracts.NotificationEngine.WorkflowReminderClient;
 
-using WorkflowClient = Welbeza.Contracts.WorkflowProcessorContract.WorkflowClient;
 
-using ALTMSEngine;
 
-using RoleClient = Welbeza.Contracts.TenantModelContract.RoleClient;
-using FacetClient = Welbeza.Contracts.TenantModelContract.FacetClient;
 
-using DesignEngine = Welbeza.Contracts.WorkflowModelContract.WorkDefinitionClient;
-using UserClient = Welbeza.Contracts.TenantModelContract.UserClient;
 
-using Notificationengine_Contract = Welbeza.Contracts.NotificationEngine;
 
 
 namespace Welbeza.Services.Engines.MarketingWorkBenchEngine

@@ -6,12 +6,7 @@ using System;
 
 #region Welbeza
 
-using Welbeza.ALCommon.ObjectManagement;
-using Welbeza.ALCommon.Localisation;
-using Welbeza.ALCommon.DataManagement;
-using Welbeza.ALCommon.Diagnostic;
 using Welbeza.Services.Engines.DirectoryEngine;
-using Welbeza.ALCommon.DataCache;
 
 #endregion
 

@@ -1,5 +1,4 @@
 using System;
-using Welbeza.Foundation;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.XPath;
@@ -22,7 +21,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
     /// return the error collection XML of ALEngineErrorObj, which gathers every error appended
     /// during the call.
     /// </summary>
-    public class MarketingWorkBench : ALBaseEngine
+    public partial class MarketingWorkBench : ALBaseEngine
     {
 
         #region Variable Declaration
@@ -116,7 +115,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
         /// </summary>
         public string ModifyTimeLineForTheDeliverable(string ProjectID, string DeliverableID, string DeliverableTempXML, string ActivityCollectionXML, string ListXML)
         {
-            DateTime _StartDate;
+            DateTime _StartDate = DateTime.MinValue;
             string _Error = null;
             string _ReturnXML = null;
             string _ParentWorkXML = null;
@@ -506,7 +505,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                                                     </TARGETENTITY>
                                                 </SEARCH>", this.UserID, this.TenantName, this.Language, DeliverableID);
                     _WelbezaSearchObj = new WelbezaSearch(this.UserID, this.Language, this.TenantName);
-                    _Error = _WelbezaSearchObj.GetHierarchialData(_Output_Xml.ToString(), out _SearchOutputXML);
+                    _Error = _WelbezaSearchObj.GetHierarchialData(_Output_Xml.ToString(), ref _SearchOutputXML);
                     if (string.IsNullOrEmpty(_Error) && !string.IsNullOrEmpty(_SearchOutputXML))
                     {
                         _StringReader1 = new StringReader(_SearchOutputXML);
@@ -526,9 +525,9 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                             _ActivityInfoList.Add(_ActInfoObj);
                         }
 
-                        // tStartDate is DateTime(1,1,1) here. The out values reuse local variables
+                        // tStartDate is DateTime(1,1,1) here. The ref values reuse local variables
                         // and are not read afterwards.
-                        _Error = _ProcessManager.CalculateTimeLine_Ex(ProjectID, tStartDate, _ActivityInfoList, out _TaskProcessInfoID, out _TaskParentID, out _StartDate);
+                        _Error = _ProcessManager.CalculateTimeLine_Ex(ProjectID, tStartDate, _ActivityInfoList, ref _TaskProcessInfoID, ref _TaskParentID, ref _StartDate);
                         if (string.IsNullOrEmpty(_Error))
                         {
                             _DictionaryEnum = null;

@@ -10,14 +10,7 @@ using System.Xml.Linq;
 using System.Xml.XPath;
 using System.Xml.Xsl;
 using Welbeza;
-using Welbeza.Data;
 using Welbeza.Framework;
-using Welbeza.Data.OM.Collection;
-using Welbeza.Data.OM.Facets;
-using Welbeza.Data.OM.Properties;
-using Welbeza.Data.OM.Common;
-using Welbeza.ALWorkflowEngine;
-using Welbeza.Services.Engines.Common;
 
 namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 {	

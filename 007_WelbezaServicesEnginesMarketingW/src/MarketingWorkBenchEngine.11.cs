@@ -11,17 +11,9 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
     using System.Xml.Xsl;
 
     using Welbeza;
-    using Welbeza.Data.Engines.DAMEngine;
-    using Welbeza.Data.Engines.DirectoryEngine;
-    using Welbeza.Data.Engines.InfrastructureEngine;
-    using Welbeza.Data.Engines.NotificationEngine;
-    using Welbeza.Data.Engines.UGMEngine;
     using Welbeza.Diagnostic;
     using Welbeza.Framework;
-    using Welbeza.Services.Engines.AssetbankEngine;
     using Welbeza.Services.Engines.AuditsEngine;
-    using Welbeza.Services.Engines.ReportingEngine;
-    using Welbeza.Services.Engines.TemplateEngine;
     using Welbeza.Services.Engines.TMSEngine;
 
     #endregion

@@ -7,12 +7,6 @@ using System.Xml.Xsl;
 using System.Xml.Linq;
 
 using Welbeza.Diagnostic;
-using Welbeza.PluginManager;
-using ALCommon = Welbeza.Data.Common;
-using EngineCommon = Welbeza.Engines.Common;
-using Welbeza.Services.Engines.ALCommon;
-using Welbeza.Services.Engines.ObjectManagerInterface;
-using Welbeza.Services.Engines.ALConstants;
 
 namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 {

@@ -8,14 +8,9 @@ using System.Xml;
 using System.Xml.XPath;
 using System.Xml.Linq;
 using Welbeza.Framework;
-using EngineCommon;
-using EngineCommon.Diagnostic;
 using System.IO;
-using ALDirectoryObjectInterface;
 using System.Data;
 using System.Linq;
-using MWB_WrapShared;
-using ALEntities;
 
 #endregion
 namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
@@ -511,7 +506,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 
                 if (!string.IsNullOrEmpty(strSearchXML))
                 {
-                    _welbezaSearch = new WelbezaSearch(SessionID, Language, TenantName);
+                    _welbezaSearch = new WelbezaSearch(UserID, Language, TenantName);
                     projectParentXML = _welbezaSearch.GetHierarchialData(strSearchXML, ref strResponse);
                     if (string.IsNullOrEmpty(projectParentXML))
                     {

@@ -4,7 +4,6 @@ using System.Xml;
 using Welbeza;
 using Welbeza.Framework;
 using System.Xml.XPath;
-using ALConfigHandler;
 
 namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 {

@@ -7,7 +7,6 @@ using System.Xml;
 using System.Xml.XPath;
 using Welbeza;
 using Welbeza.Framework;
-using Welbeza.Services.Engines.InfraStructureEngine;
 using Welbeza.Services.Engines.NotificationEngine;
 using Welbeza.Services.Engines.TMSEngine;
 using Welbeza.Services.Engines.AuditsEngine;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Common;
-using Welbeza.Services.Engines.EngineCommon;
 using ObjectManagerInterfaceClass = Welbeza.Framework.OMInterface;
 using Welbeza.Services.Engines.InfrastructureEngine;
 using Welbeza.Framework;
@@ -11,7 +9,6 @@ using System.Xml;
 using System.Xml.XPath;
 using System.Text;
 using System.Linq;
-using Welbeza.Common;
 
 namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 {

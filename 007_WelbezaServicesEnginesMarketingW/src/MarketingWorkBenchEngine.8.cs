@@ -13,14 +13,8 @@ using System.Xml.Xsl;
 using System.Xml.Linq;
 
 using Welbeza.Framework;
-using Welbeza.DataObjectsLink;    
-using Welbeza.EventSubscription;
-using PluginManager;
 using Welbeza.Services.Engines.UGMEngine;
-using Welbeza.Services.Engines.NotificationEngine; using Welbeza.Services.Engines.CNMEngine;
-using Welbeza.Services.Engines.APIEngine;
-using Welbeza.Services.Engines.DataObjectDataStoresDAL;
-using Welbeza.Services.Framework;
+using Welbeza.Services.Engines.NotificationEngine;
 
 namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 {
@@ -117,10 +111,10 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 			                                </SEARCH>", brief_IdXml,SessionID.ToString(), UserID.ToString(), TenantName, Language);
 
             objOMInterface = new OMInterface(UserID, Language, TenantName);
-            outputXML_LookUp = objOMInterface.GetHierarchialData(strBuildSourceFilter.ToString(), out cultureList);
+            outputXML_LookUp = objOMInterface.GetHierarchialData(strBuildSourceFilter.ToString(), ref cultureList);
 
             // GetHierarchialData reports failure through its return value, so an empty return
-            // means success, and the result XML arrives in the out parameter. Despite its name,
+            // means success, and the result XML arrives in the ref parameter. Despite its name,
             // cultureList holds the BRIEFCOLLECTION result here.
             if (string.IsNullOrEmpty(outputXML_LookUp))
             {
@@ -324,7 +318,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 
 
             objOMInt = new OMInterface(UserID, Language, TenantName);
-            str_OutputXML = objOMInt.GetHierarchialData(PrepareGetProjectCompleteAccessUGSearchXml(str_ProjectID, str_PackageDefID, str_ProcessDefID), out str_UserCollXML);
+            str_OutputXML = objOMInt.GetHierarchialData(PrepareGetProjectCompleteAccessUGSearchXml(str_ProjectID, str_PackageDefID, str_ProcessDefID), ref str_UserCollXML);
             if (string.IsNullOrEmpty(str_OutputXML) && !string.IsNullOrEmpty(str_UserCollXML))
             {
                 StringBuilder stbr_UGs = new StringBuilder(15);
@@ -371,8 +365,8 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                     }
                     stbr_UGs.Append("</" + "GROUPLIST" + ">");
                     // Passing true asks for users through the group hierarchy. The user XML comes
-                    // back in the out parameter, and the return value is not checked here.
-                    str_OutputXML = objUserEngine.GetAllUsersFromGroupHierarchyByGroupID(stbr_UGs.ToString(), true, out str_GroupUsersXML);
+                    // back in the ref parameter, and the return value is not checked here.
+                    str_OutputXML = objUserEngine.GetAllUsersFromGroupHierarchyByGroupID(stbr_UGs.ToString(), true, ref str_GroupUsersXML);
                 }
 
                 // Only the first PROCESSCOMPLETEACCESS_USER block is taken, and its raw inner XML,
@@ -501,14 +495,14 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 // project id is needed for the PROJECT type.
                 objNotificationHelper.AddLink("RO_ProjectScreenURL", GetEmailScreenURL(str_ProjectID, "PROJECT", null));
 
-                // The out parameter reuses str_UserName as the buffer for the notification XML.
+                // The ref parameter reuses str_UserName as the buffer for the notification XML.
                 // The display name passed in is not read after this point.
-                str_OutputXml = objNotificationHelper.GetNotificationXML(out str_UserName);
+                str_OutputXml = objNotificationHelper.GetNotificationXML(ref str_UserName);
                 // Stamping happens only when building the notification XML reported no error. In
                 // that case the stamping result becomes the return value.
                 if (string.IsNullOrEmpty(str_OutputXml))
                 {
-                    objNotificationEngine = new NotificationEngine.NotificationEngine(UserID, SessionID, Language, TenantName);
+                    objNotificationEngine = new NotificationEngine.NotificationEngine(SessionID, UserID, Language, TenantName);
                     str_OutputXml = objNotificationEngine.StampNotification(str_UserName);
 
                 }

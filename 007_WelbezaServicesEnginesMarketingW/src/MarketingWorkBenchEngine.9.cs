@@ -1,5 +1,4 @@
 using Welbeza;
-using Welbeza.AuditLog;
 using System;
 using System.Collections.Generic;
 using System.Collections;
@@ -7,17 +6,13 @@ using System.Text;
 using System.Xml;
 using System.Xml.XPath;
 using System.Xml.Linq;
-using PMInterfaces = Welbeza.Interfaces;
-using DBInterfaces = Welbeza.Data.Interface;
 using System.IO;
-using Welbeza.Resource;
 using Welbeza.Services.Engines.NotificationEngine;
 using System.Data;
 
 
 using Welbeza.Services.Engines.TMSEngine;
 
-using Welbeza.Automation.Interfaces.Systems;
 
 namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 {

@@ -10,7 +10,6 @@ using System.Linq;
 
 using Welbeza;
 using Welbeza.Framework;
-using Welbeza.ALCommonExtension;
 using Welbeza.Diagnostic;
 using Welbeza.Services.Engines.InfrastructureEngine;
 using Welbeza.Services.Engines.DirectoryEngine;
@@ -722,7 +721,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                             {
                                 // Timeline and parent percent done are calculated only after the
                                 // copy is saved, since both depend on the new task existing.
-                                strReturn = objATPMI.CalculateTimeLine_Ex(objectPrefix, dtTimeLineDate, activInfoList, out sActivityXML, out sTimeLineXML, out dtCalculatedDate);
+                                strReturn = objATPMI.CalculateTimeLine_Ex(objectPrefix, dtTimeLineDate, activInfoList, ref sActivityXML, ref sTimeLineXML, ref dtCalculatedDate);
                                 
                                 if (string.IsNullOrEmpty(strReturn))
                                 {
