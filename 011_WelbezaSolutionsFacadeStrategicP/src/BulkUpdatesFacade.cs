@@ -821,10 +821,11 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
             XPathNavigator xpNav_Document = null;
             XPathNavigator xpNav_PlanDocument = null;
             SPErrorObject objError2;
-            SP_ProceassingStatusClass objStatus = null;
+            SP_ProceassingStatusClass objStatus = default(SP_ProceassingStatusClass);
             string FullName = null;
             bool bOnlyFlagChanged = true;
             bool bCritical = false;
+            arrStr_Params = (string[])obj_Params;
 
             try
             {
@@ -832,7 +833,6 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                 objStatus = new SP_ProceassingStatusClass(false, "PENDING", null, false, null, null);
                 FullName = ALSolutionCommon.GetFormattedUserName(UserID, TenantName, CurrentLanguage);
 
-                arrStr_Params = (string[])obj_Params;
                 UpdateStatus(arrStr_Params[0], objStatus);
 
                 objSandbox = new BudgetForecastSandbox(SessionID, UserID, TenantName,
@@ -1084,7 +1084,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
             XmlSerializer serial = null;
             FileStream stream = null;
             string statusXMLFilePath = null;
-            SP_ProceassingStatusClass objStatus = null;
+            SP_ProceassingStatusClass objStatus = default(SP_ProceassingStatusClass);
            
 
             statusXMLFilePath = GetStatusFilePath(SandboxID);

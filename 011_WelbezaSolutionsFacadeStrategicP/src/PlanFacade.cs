@@ -9,12 +9,6 @@ using Welbeza.Solutions.Facade.CommonFacade;
 using Welbeza.WebServices.ALStrategicPlannerWS;
 
 using FluorineFx;
-using FluorineFx.IO;
-using FluorineFx.Configuration;
-using FluorineFx.AMF3;
-using FluorineFx.Messaging.Services;
-using FluorineFx.Messaging.Api.Service;
-using FluorineFx.Messaging;
 
 namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
 {
@@ -181,12 +175,13 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
         public string GetRegionHierarchy(string SolutionName, string WidgetName, out string RegionHierarchyXML)
         {
             string err                                      = null;
+            RegionHierarchyXML                              = null;
 
             try
             {
                 // Region data comes from the tree service via the fixed tree name
                 // "GetRegionsTree", not from the planner service.
-                err                                         = TreeFacadeObj.GetTree(SolutionName, WidgetName, "GetRegionsTree", out RegionHierarchyXML);
+                err                                         = TreeFacadeObj.GetTree(SolutionName, WidgetName, "GetRegionsTree", ref RegionHierarchyXML);
                 return err;
             }
             catch (Exception exp)

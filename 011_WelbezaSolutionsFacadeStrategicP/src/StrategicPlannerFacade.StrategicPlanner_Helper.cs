@@ -12,11 +12,7 @@ using FluorineFx;
 using System.Collections.Generic;
 
 using Welbeza.Solutions.Facade.CommonFacade;
-using Welbeza.CommonBusinessObjects;
 using Welbeza.CustomControls.HelperClasses;
-using Welbeza.Enterprise.EntityManagement;
-using Welbeza.Resources.ResourceScheduling;
-using Welbeza.Enterprise.PredefinedSearch;
 
 namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
 {

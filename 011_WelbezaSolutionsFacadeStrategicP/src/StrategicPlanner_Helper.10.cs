@@ -663,7 +663,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade {
                                                             </RELATIONSHIP>
                                                       </TARGETENTITY>
                                             </SEARCH>", this.CurrentLanguage,this.TenantName,this.UserID,this.SessionID, System.Security.SecurityElement.Escape(str_PlanID));
-                    returnStatus = p_objSearchConfigFacade.GetHierarchialData(sbQuery.ToString(), out str_PlanWithAssociation);
+                    returnStatus = p_objSearchConfigFacade.GetHierarchialData(sbQuery.ToString(), ref str_PlanWithAssociation);
                     // An empty status means the search succeeded. Only then is the cache replaced.
                     if (string.IsNullOrEmpty(returnStatus)) {
                         if (File.Exists(str_PlanUniversePath)) {
@@ -778,7 +778,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade {
                                                             </RELATIONSHIP>
                                                         </TARGETENTITY>
                                             </SEARCH>", this.CurrentLanguage, this.TenantName, this.UserID, this.SessionID, System.Security.SecurityElement.Escape(str_BuID));
-                    returnStatus = p_objSearchConfigFacade.GetHierarchialData(sbQuery.ToString(), out str_PlanWithAssociation);
+                    returnStatus = p_objSearchConfigFacade.GetHierarchialData(sbQuery.ToString(), ref str_PlanWithAssociation);
                     if (string.IsNullOrEmpty(returnStatus)) {
                         // The file is written only after a successful search. A failed search
                         // writes nothing and returns null.

@@ -6,12 +6,9 @@ using System.Xml.XPath;
 using System.IO;
 using Welbeza.Solutions.Facade.CommonFacade;
 using Welbeza.Solutions.Facade.TMSFacade;
-using Welbeza.WebServices.ALSPWS;
 using System.Xml.Linq;
 using System.Linq;
 using Welbeza.Solutions.Facade.UGMFacade;
-using ALCC_HelperClasses;
-using Welbeza.WebServices.ALCC_WSWrapper;
 
 namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
 {

@@ -1,5 +1,4 @@
 using Welbeza.Solutions.Facade.CommonFacade;
-using Welbeza.Solutions.Services.NotificationFacade.SendEmailFacade;
 using System;
 using System.Data;
 using System.Web;
@@ -16,10 +15,8 @@ using System.Linq;
 using System.IO;
 using System.Xml.XPath;
 using System.Xml.Xsl;
-using Welbeza.Security;
 using Welbeza.Solutions.Facade.StrategicPlannerFacade;
 using Welbeza.WebServices.ALStrategicPlannerWS;
-using Welbeza.WebServices.ALCurrencyConversionWS;
 
 namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
 {

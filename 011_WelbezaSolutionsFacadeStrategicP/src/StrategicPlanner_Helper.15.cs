@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using Welbeza.Solutions.Facade.CommonFacade;
 using Welbeza.WebServices.ALStrategicPlannerWS;
-using Welbeza.WebServices.ALUtilityWS;
 using System.IO;
 using System.Data;
 using System.Xml.XPath;

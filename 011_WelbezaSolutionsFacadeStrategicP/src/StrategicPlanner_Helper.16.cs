@@ -9,7 +9,6 @@ using System.Xml.XPath;
 
 using Welbeza.Solutions.Facade.CommonFacade;
 using Welbeza.WebServices.ALStrategicPlannerWS;
-using Welbeza.WebServices.ALBusinessMonitorServices;
 
 
 namespace Welbeza.Solutions.Facade.StrategicPlannerFacade

@@ -8,11 +8,9 @@ using System.IO;
 
 using Welbeza.Solutions.Facade.CommonFacade;
 using Welbeza.Solutions.Facade.NotificationFacade;
-using Welbeza.Solutions.Facade.ResourceManagementFacade;
 using Welbeza.Solutions.Facade.TMSFacade;
 using Welbeza.Solutions.Facade.UGMFacade;
 using Welbeza.Solutions.Facade.MessageBoardFacade;
-using Welbeza.Solutions.Facade.InfrastructureFacade;
 using Welbeza.Solutions.Facade.CurrencyConversionFacade;
 using FluorineFx;
 

@@ -4,8 +4,6 @@ using System.Xml.XPath;
 using System.IO;
 using System.Data;
 using System.Collections.Generic;
-using Welbeza.Parallax.AL_WSReferences.AL_BAL;
-using Welbeza.Parallax.AL_WSReferences.AL_UI;
 using Welbeza.Solutions.Facade.CommonFacade;
 namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
 {

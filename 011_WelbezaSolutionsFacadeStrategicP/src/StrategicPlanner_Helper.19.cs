@@ -5,9 +5,7 @@ using System.Xml.XPath;
 using System.IO;
 using System.Text;
 
-using Welbeza.Solutions.BusinessLogic.ResourceMgmt.LaborSchedule;
 using Welbeza.Solutions.Facade.CommonFacade;
-using Welbeza.Solutions.Facade.ResourceManagementFacade;
 
 namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
 {
@@ -478,7 +476,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                                     blnResult = AddToList(items, it.Current.SelectSingleNode("COSTCENTERSID").InnerXml);
                                     if (blnResult)
                                     {
-                                        sbFilterValueList.AppendFormat("<FilterValue><Value>{1}</Value><DisplayValue>{1}</DisplayValue></FilterValue>",
+                                        sbFilterValueList.AppendFormat("<FilterValue><Value>{0}</Value><DisplayValue>{1}</DisplayValue></FilterValue>",
                                                                             it.Current.SelectSingleNode("COSTCENTERSID").InnerXml,
                                                                             Welbeza.ALSpecialCharHandling.TrimAndReplaceSpecialChars(it.Current.SelectSingleNode("NAME").Value));
                                     }
@@ -497,7 +495,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                                     blnResult = AddToList(items, it.Current.SelectSingleNode("COSTCATEGORYID").InnerXml);
                                     if (blnResult)
                                     {
-                                        sbFilterValueList.AppendFormat("<FilterValue><Value>{1}</Value><DisplayValue>{1}</DisplayValue></FilterValue>",
+                                        sbFilterValueList.AppendFormat("<FilterValue><Value>{0}</Value><DisplayValue>{1}</DisplayValue></FilterValue>",
                                                                             it.Current.SelectSingleNode("COSTCATEGORYID").InnerXml,
                                                                             Welbeza.ALSpecialCharHandling.TrimAndReplaceSpecialChars(it.Current.SelectSingleNode("NAME").Value));
                                     }
@@ -583,7 +581,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                         it = navigator.Select("//COSTCENTERSCOLLECTION/COSTCENTERS");
                         while (it.MoveNext())
                         {
-                            sbFilterValueList.AppendFormat("<FilterValue><Value>{1}</Value><DisplayValue>{1}</DisplayValue></FilterValue>",
+                            sbFilterValueList.AppendFormat("<FilterValue><Value>{0}</Value><DisplayValue>{1}</DisplayValue></FilterValue>",
                                                                 it.Current.SelectSingleNode("COSTCENTERSID").InnerXml,
                                                                       Welbeza.ALSpecialCharHandling.TrimAndReplaceSpecialChars(it.Current.SelectSingleNode("NAME").Value));
                         }
@@ -596,7 +594,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                         it = navigator.Select("//COSTCATEGORYCOLLECTION/COSTCATEGORY");
                         while (it.MoveNext())
                         {
-                            sbFilterValueList.AppendFormat("<FilterValue><Value>{1}</Value><DisplayValue>{1}</DisplayValue></FilterValue>",
+                            sbFilterValueList.AppendFormat("<FilterValue><Value>{0}</Value><DisplayValue>{1}</DisplayValue></FilterValue>",
                                                                 it.Current.SelectSingleNode("COSTCATEGORYID").InnerXml,
                                                                 Welbeza.ALSpecialCharHandling.TrimAndReplaceSpecialChars(it.Current.SelectSingleNode("NAME").Value));
                         }

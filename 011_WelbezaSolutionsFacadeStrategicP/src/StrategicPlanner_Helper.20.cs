@@ -10,9 +10,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
 
     using Welbeza.Solutions.Facade.CommonFacade;
     using Welbeza.Solutions.Facade.CurrencyConversionFacade;
-    using Welbeza.Solutions.Facade.InfrastructureFacade;
     using Welbeza.Solutions.Facade.NotificationFacade;
-    using Welbeza.Solutions.Facade.ResourceManagementFacade;
     using Welbeza.Solutions.Facade.TMSFacade;
     using Welbeza.Solutions.Facade.UGMFacade;
 

@@ -8,7 +8,6 @@ using System.Xml.XPath;
 using System.Text;
 using System.Text.RegularExpressions;
 using Welbeza.Solutions.Facade.CommonFacade;
-using Welbeza.WebServices.ALActivityDashboardWS;
 
 namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
 {

@@ -7,10 +7,8 @@ using Welbeza.Solutions.Facade.CommonFacade;
 using System.Data;
 using System.IO;
 using Welbeza.WebServices.ALStrategicPlannerWS;
-using Welbeza.Solutions.Facade.ResourceManagementFacade;
 using Welbeza.Solutions.Facade.TMSFacade;
 using Welbeza.Solutions.Facade.UGMFacade;
-using Welbeza.Solutions.Facade.InfrastructureFacade;
 #endregion
 namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
 {

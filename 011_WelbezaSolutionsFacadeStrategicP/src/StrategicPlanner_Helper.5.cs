@@ -9,7 +9,6 @@ using Welbeza.Solutions.Facade.CommonFacade;
 
 using ALCommonFramework = Welbeza.Solutions.Facade.CommonFacade;
 using ALUGMFramework = Welbeza.Solutions.Facade.UGMFacade;
-using SBContract = Welbeza.Solutions.Facade.StrategicPlannerFacade.SBContract;
 using System.Xml.XPath;
 
 #endregion

@@ -12,10 +12,7 @@ using Welbeza.Solutions.Facade.CommonFacade;
 using Welbeza.Solutions.Facade.NotificationFacade;
 using Welbeza.Solutions.Facade.UGMFacade;
 using Welbeza.Solutions.Facade.TMSFacade;
-using Welbeza.Solutions.Facade.InfrastructureFacade;
 
-using Welbeza.Solutions.Common;
-using Welbeza.Solutions.Common.UPCHighState;
 
 
 namespace Welbeza.Solutions.Facade.StrategicPlannerFacade

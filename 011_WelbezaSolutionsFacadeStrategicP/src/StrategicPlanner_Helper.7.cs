@@ -6,28 +6,14 @@ using System.Xml.XPath;
 using System.Xml.Xsl;
 using System.IO;
 using Welbeza;
-using Welbeza.Collections;
-using Welbeza.Collections.Xml;
-using Welbeza.Collections.Generic;
-using Welbeza.Comparers;
-using Welbeza.Exceptions;
-using Welbeza.Comparers.Generic;
 using Welbeza.Solutions.Facade.CommonFacade;
 using Welbeza.Solutions.Facade.NotificationFacade;
 using Welbeza.Solutions.Facade.UGMFacade;
 using Welbeza.Solutions.Facade.CurrencyConversionFacade;
-using Welbeza.Constants;
-using Welbeza.SortingAlgorithm;
-using Welbeza.WSWorkflow;
-using Welbeza.Solutions.Business.StrategicPlanner;
 using Welbeza.Solutions.Facade.StrategicPlannerFacade;
 using Welbeza.Solutions.Facade.TMSFacade;
 using System.Data;
 using System.Diagnostics;
-using Welbeza.Solutions.Facade.FluorineConversion;
-using Welbeza.CalCriteria;
-using Welbeza.Solutions.Facade.ResourceManagementFacade;
-using Welbeza.Solutions.Facade.SandBoxFacade;
 
 
 namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
@@ -283,7 +269,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                     UserFacade UserFacadeManager = new UserFacade(this.SessionID, this.UserID, this.TenantName, this.CurrentLanguage);
                     // Looks up the current user so the sender's full name can appear in the
                     // message.
-                    UserFacadeManager.GetUser(Convert.ToUInt64(base.UserID), "", "", out sUserXml);
+                    UserFacadeManager.GetUser(Convert.ToUInt64(base.UserID), "", "", ref sUserXml);
 
                     strSenderFullName = GetUserDetails(sUserXml);
                     objActivityCustomXmlDocument = new XmlDocument();

@@ -391,7 +391,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade.ResourceManagement
                              "</SEARCH>", System.Security.SecurityElement.Escape(str_MarketingActivityID));
 
                     objSearchConfig = new Solutions.Facade.CommonFacade.SearchConfiguration(m_SessionID, m_UserID, m_TenantName, m_Language);
-                    searchResult = objSearchConfig.GetHierarchialData(strSearch.ToString(), out strError);
+                    searchResult = objSearchConfig.GetHierarchialData(strSearch.ToString(), ref strError);
 
                     // GetHierarchialData signals success by returning null. In that case the
                     // result XML comes back through the out parameter strError, so that string is
@@ -402,7 +402,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade.ResourceManagement
                         result = new XPathDocument(new System.IO.StringReader(strError));
                         xPathNav = result.CreateNavigator();
                         //Building Activity Event List
-                        ALCommon.GetFormatDetails(TenantName, out cultureName);
+                        ALCommon.GetFormatDetails(TenantName, ref cultureName);
                         CultureInfo objCultureInfo = new CultureInfo(cultureName);
                         if (xPathNav.SelectSingleNode("MARKETINGACTIVITYCOLLECTION/MARKETINGACTIVITY/PLANNEDSTARTDATE/YEAR") != null)
                             strActivityStartDate = xPathNav.SelectSingleNode("MARKETINGACTIVITYCOLLECTION/MARKETINGACTIVITY/PLANNEDSTARTDATE/YEAR").Value + '/' + xPathNav.SelectSingleNode("MARKETINGACTIVITYCOLLECTION/MARKETINGACTIVITY/PLANNEDSTARTDATE/MONTH").Value + '/' + xPathNav.SelectSingleNode("MARKETINGACTIVITYCOLLECTION/MARKETINGACTIVITY/PLANNEDSTARTDATE/DAY").Value;
@@ -722,7 +722,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade.ResourceManagement
                         // Number and date formatting for the chart
                         Localization.SetCultureForPage(Language, TenantName);
                         string numberCultureName = null;
-                        ALCommon.GetFormatDetails(TenantName, out numberCultureName);
+                        ALCommon.GetFormatDetails(TenantName, ref numberCultureName);
                         CultureInfo numberCultureInfo = new CultureInfo(numberCultureName);
                         // Separators follow the tenant's format culture, while the decimal digit
                         // count is always sent as 2.
@@ -958,7 +958,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade.ResourceManagement
                                     "</SEARCH>", RangeStartdate[2], RangeStartdate[1], RangeStartdate[0], RangeEnddate[2], RangeEnddate[1], RangeEnddate[0]);
 
             objSearchConfig = new Solutions.Facade.CommonFacade.SearchConfiguration(m_SessionID, m_UserID, m_TenantName, m_Language);
-            searchResult = objSearchConfig.GetHierarchialData(strSearch.ToString(), out strError);
+            searchResult = objSearchConfig.GetHierarchialData(strSearch.ToString(), ref strError);
 
             // Here both null and empty count as success, and the data again arrives through
             // strError.

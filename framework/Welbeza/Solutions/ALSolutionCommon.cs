@@ -301,7 +301,7 @@ namespace Welbeza.Solutions
         public static string GetFormattedUserName(string UserID, string TenantName, string Language)
         {
             string searchXml = "<SEARCH><TARGETOBJECT>USER</TARGETOBJECT><MAXRESULTSIZE>1</MAXRESULTSIZE><TARGETENTITY><FILTERLIST><FILTER>"
-                               + "<FILTERID>1</FILTERID><EXPRESSION>USERID</EXPRESSION><OPERATOR>=</OPERATOR><EXPRESSIONVALUE>"
+                               + "<FILTERID>1</FILTERID><EXPRESSION>USERID</EXPRESSION><OPERATOR>EQUALTO</OPERATOR><EXPRESSIONVALUE>"
                                + ALSpecialCharHandling.TrimAndReplaceSpecialChars(UserID) + "</EXPRESSIONVALUE></FILTER></FILTERLIST></TARGETENTITY></SEARCH>";
             string userXml = null;
             string errorMessage = new WelbezaSearch(0, Language, TenantName).GetHierarchialData(searchXml, ref userXml);
