@@ -12,8 +12,9 @@ namespace Welbeza.ProcessManager
     /// Process instances: created from their definition, read, changed and moved through their states
     /// (New, Active, Completed, Cancelled). Each public operation returns null on success, else error XML
     /// &lt;ERROR&gt;&lt;ERRORCODE/&gt;&lt;MESSAGE/&gt;&lt;/ERROR&gt;.
-    /// An instance is kept in the entity store as records: WORKFLOWPROCESS (PROCESSDEFINITIONID, PACKAGEDEFINITIONID,
-    /// STATUS, PERCENTDONE, STARTDATE, DUEDATE, DURATION) linking its ACTIVITY records through PROCESS_ACTIVITY and
+    /// An instance is kept in the entity store as records: WORKFLOWPROCESS (STATUS, PERCENTDONE, STARTDATE, DUEDATE,
+    /// DURATION) linking its WORKFLOWPROCESSINFO (PROCESSDEFINITIONID, PACKAGEDEFINITIONID, DURATION and the definition's
+    /// settings) through PROCESS_INFORMATION, its ACTIVITY records through PROCESS_ACTIVITY and
     /// its TRANSITION records (FROMACTIVITY, TOACTIVITY) through PROCESS_TRANSITION; an ACTIVITY (ACTIVITYDEFINITIONID,
     /// DURATION in working minutes, STATUS, PERCENTDONE, STARTACTIVITY, ENDACTIVITY, SEQUENCENUMBER) links its
     /// performers (ACTIVITY_PERFORMERTYPE), contributors and its sub-flow process (SUBFLOWACTIVITY).
@@ -78,8 +79,6 @@ namespace Welbeza.ProcessManager
                 {
                     SetText(process, Constants.PROCESSNAME, GetText(definition, Constants.PROCESSNAME));
                 }
-                SetText(process, "PROCESSDEFINITIONID", ProcessDefinitionID);
-                SetText(process, "PACKAGEDEFINITIONID", PackageDefinitionID);
                 SetText(process, "STATUS", STATUS_NEW);
                 SetText(process, "PERCENTDONE", "0");
                 if (!TryReadDate(process.SelectSingleNode(Constants.STARTDATE), out startDate))
@@ -88,12 +87,17 @@ namespace Welbeza.ProcessManager
                     startDate = startDate.AddTicks(-(startDate.Ticks % TimeSpan.TicksPerMinute));
                     SetText(process, Constants.STARTDATE, "").InnerXml = DateToXml(startDate);
                 }
-                information = definition.SelectSingleNode("PROCESS_INFORMATION") as XmlElement;
-                if (information != null && process.SelectSingleNode("PROCESS_INFORMATION") == null)
+                // The process information: the request's, else the definition's, with the definition IDs.
+                information = process.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO") as XmlElement;
+                if (information == null)
                 {
-                    information = (XmlElement)process.AppendChild(request.ImportNode(information, true));
+                    information = (XmlElement)process.AppendChild(request.CreateElement("PROCESS_INFORMATION"));
                     information.SetAttribute("TYPE", "RELATION");
+                    information = (XmlElement)information.AppendChild(definition.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO") == null
+                        ? request.CreateElement("WORKFLOWPROCESSINFO") : request.ImportNode(definition.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO"), true));
                 }
+                SetText(information, "PROCESSDEFINITIONID", ProcessDefinitionID);
+                SetText(information, "PACKAGEDEFINITIONID", PackageDefinitionID);
 
                 processXML = process.OuterXml;
                 error = ExecuteEntityOperation("CREATEDATA", ref processXML);
@@ -107,6 +111,17 @@ namespace Welbeza.ProcessManager
                 if (error != null)
                 {
                     return error;
+                }
+                // Without a DURATION of its own the process lasts as long as its longest chain of activities.
+                if (string.IsNullOrEmpty(GetText(information, "DURATION")))
+                {
+                    string informationXML = "<WORKFLOWPROCESSINFO><WORKFLOWPROCESSINFOID>" + GetText(LoadXmlElement(processXML), "PROCESS_INFORMATION/WORKFLOWPROCESSINFO/WORKFLOWPROCESSINFOID")
+                        + "</WORKFLOWPROCESSINFOID><DURATION>" + GetLongestPathDuration(processID) + "</DURATION></WORKFLOWPROCESSINFO>";
+                    error = ExecuteEntityOperation("UPDATEDATA", ref informationXML);
+                    if (error != null)
+                    {
+                        return error;
+                    }
                 }
                 if (StartProcess)
                 {
@@ -205,6 +220,27 @@ namespace Welbeza.ProcessManager
             }
             string xml = transitionXML.Append("</PROCESS_TRANSITION></WORKFLOWPROCESS>").ToString();
             return ExecuteEntityOperation("UPDATEDATA", ref xml);
+        }
+
+        // The working minutes of the longest chain of activities of the stored process.
+        private long GetLongestPathDuration(string ProcessID)
+        {
+            List<string[]> transitions = GetTransitions(ProcessID);
+            List<string> remaining = GetLinks(FindStoredRecord(Constants.WORKFLOWPROCESS, ProcessID), "PROCESS_ACTIVITY");
+            Dictionary<string, long> finishes = new Dictionary<string, long>();
+
+            while (remaining.Count > 0)
+            {
+                string next = remaining.FirstOrDefault(id => transitions.Where(t => t[1] == id && t[0] != id).All(t => finishes.ContainsKey(t[0])));
+                if (next == null)
+                {
+                    break;
+                }
+                finishes[next] = transitions.Where(t => t[1] == next && t[0] != next).Select(t => finishes[t[0]]).DefaultIfEmpty(0).Max()
+                    + GetDuration(FindStoredRecord(Constants.ACTIVITY, next));
+                remaining.Remove(next);
+            }
+            return finishes.Values.DefaultIfEmpty(0).Max();
         }
 
         // A relation element that links the record EntityType/ID (written as the record, so that the link knows its type).
@@ -402,7 +438,8 @@ namespace Welbeza.ProcessManager
 
         /// <summary>
         /// The process with the fields that AttributesXML names (e.g. &lt;WORKFLOWPROCESS&gt;&lt;STARTDATE/&gt;&lt;/WORKFLOWPROCESS&gt;,
-        /// empty: all) and the relations that AssociationXML names (&lt;ASSOCIATION&gt;&lt;PROCESS_ACTIVITY Type='RELATION'&gt;&lt;ACTIVITYID/&gt;...).
+        /// empty: all), the relations that AssociationXML names (&lt;ASSOCIATION&gt;&lt;PROCESS_ACTIVITY Type='RELATION'&gt;&lt;ACTIVITYID/&gt;...)
+        /// and always its PROCESS_INFORMATION/WORKFLOWPROCESSINFO.
         /// An unknown process gives the error PROCESS_NOT_FOUND.
         /// </summary>
         public string GetProcess(ulong ProcessID, string AssociationXML, string AttributesXML, ref string OutputXML)
@@ -424,7 +461,13 @@ namespace Welbeza.ProcessManager
             try
             {
                 m_ReadCache = null;
-                XmlElement entity = ReadEntity(new XmlDocument(), EntityType, ID.ToString(), BuildTemplate(AttributesXML, AssociationXML));
+                XmlElement template = BuildTemplate(AttributesXML, AssociationXML);
+                // A process always comes with its information (definition IDs, duration, settings): the workbench reads it unasked.
+                if (template != null && EntityType == Constants.WORKFLOWPROCESS && template.SelectSingleNode("PROCESS_INFORMATION") == null)
+                {
+                    ((XmlElement)template.AppendChild(template.OwnerDocument.CreateElement("PROCESS_INFORMATION"))).SetAttribute("TYPE", "RELATION");
+                }
+                XmlElement entity = ReadEntity(new XmlDocument(), EntityType, ID.ToString(), template);
                 if (entity == null)
                 {
                     return PrepareErrorXML(NotFoundCode, EntityType + " " + ID + " is not there.");

@@ -21,7 +21,7 @@ namespace Welbeza.ProcessManager
     public partial class ProcessManagerClass
     {
         private static readonly string[] OwnedRelations = { "PROCESS_ACTIVITY", "PROCESS_TRANSITION", "PROCESS_INFORMATION",
-            "ACTIVITY_INFORMATION", "ACTIVITY_PERFORMERTYPE", "TRANSITIONRESTRICTIONSFORACTIVITY", "ACTIVITY_RESOURCEREQUEST" };
+            "WORKFLOWPROCESS_WORKFLOWINFORMATION", "ACTIVITY_INFORMATION", "ACTIVITY_PERFORMERTYPE", "TRANSITIONRESTRICTIONSFORACTIVITY", "ACTIVITY_RESOURCEREQUEST" };
 
         private Dictionary<string, XmlDocument> m_ReadCache;
 

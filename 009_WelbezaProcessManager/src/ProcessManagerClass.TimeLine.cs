@@ -11,7 +11,7 @@ namespace Welbeza.ProcessManager
 {
     /// <summary>
     /// Scheduling over the working calendar (Monday to Friday, 09:00 to 17:00: a working day is 480 minutes) and
-    /// the roll-up of percent done. Durations are working minutes (ACTIVITY/DURATION).
+    /// the roll-up of percent done. Durations are working minutes (GetDuration).
     /// </summary>
     public partial class ProcessManagerClass
     {
@@ -134,10 +134,21 @@ namespace Welbeza.ProcessManager
             return null;
         }
 
-        private static long GetDuration(XmlElement Activity)
+        // The working minutes of an activity: ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION (given within the
+        // activity, or its linked record), where the workbench keeps them, else the activity's own DURATION.
+        private long GetDuration(XmlElement Activity)
         {
+            string duration = GetText(Activity, "ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION");
             long minutes;
-            long.TryParse(GetText(Activity, "DURATION") ?? "0", NumberStyles.Integer, CultureInfo.InvariantCulture, out minutes);
+            if (string.IsNullOrEmpty(duration))
+            {
+                duration = GetText(FindStoredRecord("ACTIVITYINFORMATION", GetLinks(Activity, "ACTIVITY_INFORMATION").FirstOrDefault()), "DURATION");
+            }
+            if (string.IsNullOrEmpty(duration))
+            {
+                duration = GetText(Activity, "DURATION");
+            }
+            long.TryParse(duration ?? "0", NumberStyles.Integer, CultureInfo.InvariantCulture, out minutes);
             return minutes;
         }
 
@@ -149,9 +160,9 @@ namespace Welbeza.ProcessManager
         /// Schedules the activities of the process forward: an activity starts when its last predecessor is due (a
         /// start activity when the process starts) and is due its DURATION later. FromDate (when after year 1) is the
         /// new start of the process. Activities null or empty: every activity is scheduled; else the activities it
-        /// names and everything after them (set "1" with a date, or set "2": from the date given; set "1" without a
-        /// date keeps its dates). Completed activities keep theirs. TimeLineXML gives the new dates
-        /// (ACTIVITYCOLLECTION/ACTIVITY[ACTIVITYID, STARTDATE, DUEDATE]), TotalDuration the working minutes of the
+        /// names and everything after them (set "1" with a date, or set "2": from the date given, or later when a
+        /// predecessor is due later; set "1" without a date keeps its dates). Completed activities keep theirs.
+        /// TimeLineXML gives the new dates (ACTIVITYCOLLECTION/ACTIVITY[ACTIVITYID, STARTDATE, DUEDATE]), TotalDuration the working minutes of the
         /// process and ProcessDueDate its due date. A process that is the sub-flow of an activity moves that
         /// activity, and the parent process is scheduled on from it.
         /// </summary>
@@ -345,14 +356,12 @@ namespace Welbeza.ProcessManager
                     dues[id] = hasDue ? due : AddWorkingMinutes(start, GetDuration(activity));
                     continue;
                 }
-                if (listed.TryGetValue(id, out info) && info.HasStartDate)
+                List<string> predecessors = transitions.Where(t => t[1] == id).Select(t => t[0]).ToList();
+                start = predecessors.Count == 0 ? processStart : predecessors.Select(p => dues[p]).Max();
+                // A given start date holds unless a predecessor is due later.
+                if (listed.TryGetValue(id, out info) && info.HasStartDate && (predecessors.Count == 0 || ToWorkingTime(info.StartDate) > start))
                 {
-                    start = info.StartDate;
-                }
-                else
-                {
-                    List<string> predecessors = transitions.Where(t => t[1] == id).Select(t => t[0]).ToList();
-                    start = predecessors.Count == 0 ? processStart : predecessors.Select(p => dues[p]).Max();
+                    start = ToWorkingTime(info.StartDate);
                 }
                 due = AddWorkingMinutes(start, GetDuration(activity));
                 starts[id] = start;
@@ -381,8 +390,11 @@ namespace Welbeza.ProcessManager
             if (parentActivityID != null)
             {
                 string parentProcessID = GetProcessIDOfActivity(parentActivityID);
+                string informationID = GetLinks(FindStoredRecord(Constants.ACTIVITY, parentActivityID), "ACTIVITY_INFORMATION").FirstOrDefault();
                 string xml = "<ACTIVITY><ACTIVITYID>" + parentActivityID + "</ACTIVITYID><STARTDATE>" + DateToXml(processStart) + "</STARTDATE><DUEDATE>"
-                    + DateToXml(processDue) + "</DUEDATE><DURATION>" + TotalDuration + "</DURATION></ACTIVITY>";
+                    + DateToXml(processDue) + "</DUEDATE><DURATION>" + TotalDuration + "</DURATION></ACTIVITY>"
+                    + (FindStoredRecord("ACTIVITYINFORMATION", informationID) == null ? "" : "<ACTIVITYINFORMATION><ACTIVITYINFORMATIONID>" + informationID
+                        + "</ACTIVITYINFORMATIONID><DURATION>" + TotalDuration + "</DURATION></ACTIVITYINFORMATION>");
                 error = ExecuteEntityOperation("UPDATEDATA", ref xml);
                 if (error == null && parentProcessID != null)
                 {

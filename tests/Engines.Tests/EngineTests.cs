@@ -119,6 +119,8 @@ namespace Engines.Tests
 
             Assert.Equal("7,8", Ids(result, "GROUPCOLLECTION/GROUP/GROUPID"));
             Assert.Equal("O'Neil,Ann", Ids(result, "GROUPCOLLECTION/GROUP[GROUPID='7']/GROUP_MEMBERUSER/USER/NAME"));
+            // A related record brings its key although its SELECTLIST does not name it.
+            Assert.Equal("3,1", Ids(result, "GROUPCOLLECTION/GROUP[GROUPID='7']/GROUP_MEMBERUSER/USER/USERID"));
             Assert.Null(result.SelectSingleNode("GROUPCOLLECTION/GROUP[GROUPID='8']/GROUP_MEMBERUSER"));
         }
 

@@ -117,6 +117,9 @@ namespace ProcessManager.Tests
 
             Assert.False(string.IsNullOrEmpty(Text(process, "WORKFLOWPROCESS/WORKFLOWPROCESSID")));
             Assert.Equal("Spring launch", Text(process, "WORKFLOWPROCESS/PROCESSNAME"));
+            // The process information names its definition and lasts as long as the chain A then B.
+            Assert.Equal("10", Text(process, "WORKFLOWPROCESS/PROCESS_INFORMATION/WORKFLOWPROCESSINFO/PACKAGEDEFINITIONID"));
+            Assert.Equal("1440", Text(process, "WORKFLOWPROCESS/PROCESS_INFORMATION/WORKFLOWPROCESSINFO/DURATION"));
             Assert.NotNull(a);
             Assert.NotNull(b);
             Assert.NotEqual(a, b);
@@ -135,6 +138,8 @@ namespace ProcessManager.Tests
                 "<ASSOCIATION><PROCESS_TRANSITION Type='RELATION'><FROMACTIVITY Type='RELATION'><ACTIVITYID/></FROMACTIVITY><TOACTIVITY Type='RELATION'><ACTIVITYID/></TOACTIVITY></PROCESS_TRANSITION></ASSOCIATION>");
             Assert.Equal(a, Text(read, "WORKFLOWPROCESS/PROCESS_TRANSITION/TRANSITION/FROMACTIVITY/ACTIVITY/ACTIVITYID"));
             Assert.Equal(b, Text(read, "WORKFLOWPROCESS/PROCESS_TRANSITION/TRANSITION/TOACTIVITY/ACTIVITY/ACTIVITYID"));
+            // Read with a template that does not ask for it, the process still brings its information.
+            Assert.Equal("P", Text(read, "WORKFLOWPROCESS/PROCESS_INFORMATION/WORKFLOWPROCESSINFO/PROCESSDEFINITIONID"));
         }
 
         [Fact]

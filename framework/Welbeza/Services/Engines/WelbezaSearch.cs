@@ -14,7 +14,8 @@
 // filters must hold. A missing field compares as empty text. Values compare as dates when both sides carry
 // DAY/MONTH/YEAR, as numbers when both are numbers, else as text (case-blind unless ISCASESENSITIVE is True).
 // A RELATIONSHIP's own FILTERLIST picks which related records are shown; the parent stays. HIERARCHY='BOTTOMUP'
-// follows the relationship backwards (to the records that hold it). Fields that are not there are left out.
+// follows the relationship backwards (to the records that hold it). Fields that are not there are left out; a
+// related record always brings its key <TYPE>ID.
 // A selected file field comes back in the FILESYSTEM of the result record (WelbezaSearch.004.cs).
 // AUTHORIZATIONREQUIRED and PRIVILEGENAME are not checked: the store holds no access rights.
 using System;
@@ -339,6 +340,12 @@ namespace Welbeza.Services.Engines
 
             if (expressions.Count > 0)
             {
+                // A related record always comes with its key, named in its SELECTLIST or not.
+                if (Specification.Name == "RELATIONSHIP" && Record.SelectSingleNode(EntityType + "ID") != null
+                    && !expressions.Cast<XmlElement>().Any(e => GetText(e, "FIELDNAME") == EntityType + "ID"))
+                {
+                    output.AppendChild(doc.CreateElement(EntityType + "ID")).InnerText = GetText(Record, EntityType + "ID");
+                }
                 foreach (XmlElement expression in expressions)
                 {
                     string fieldName = GetText(expression, "FIELDNAME");
