@@ -8,7 +8,7 @@ namespace MarketingWorkBench.Tests
 {
     // The engine as the program's web services use it: new MarketingWorkBench(SessionID, UserID, Language, TenantName).
     [Collection("WorkBench")]
-    public class MarketingWorkBenchTests : IClassFixture<WorkBenchFixture>
+    public class MarketingWorkBenchTests
     {
         private readonly WorkBenchFixture fixture;
 
@@ -61,11 +61,13 @@ namespace MarketingWorkBench.Tests
                                                       "<PREDECESSORLIST><ACTIVITY>" + firstActivity + "</ACTIVITY></PREDECESSORLIST>",
                                                       new[] { new[] { "CALCULATEANDSHOWBASELINE", "NO" } }, ref deliverable);
 
-            Assert.Null(error);
+            Assert.True(error == null, error);
             string deliverableID = Load(deliverable).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
             XmlDocument activities = Load(fixture.Read("ACTIVITY"));
             string subFlowActivity = activities.SelectSingleNode("ACTIVITYCOLLECTION/ACTIVITY[SUBFLOWACTIVITY='" + deliverableID + "']/ACTIVITYID").InnerText;
             Assert.NotNull(Load(fixture.Read("TRANSITION")).SelectSingleNode("TRANSITIONCOLLECTION/TRANSITION[FROMACTIVITY='" + firstActivity + "' and TOACTIVITY='" + subFlowActivity + "']"));
+            Assert.Equal(activities.SelectSingleNode("ACTIVITYCOLLECTION/ACTIVITY[ACTIVITYID='" + firstActivity + "']/DUEDATE").InnerXml,
+                         activities.SelectSingleNode("ACTIVITYCOLLECTION/ACTIVITY[ACTIVITYID='" + subFlowActivity + "']/STARTDATE").InnerXml);
             Assert.Null(Engine().GetProject(projectID, null, null, out graph));
             XmlNode due = Load(graph).SelectSingleNode("WORKFLOWPROCESS/DUEDATE");
             DateTime dueAfter = new DateTime(int.Parse(due.SelectSingleNode("YEAR").InnerText), int.Parse(due.SelectSingleNode("MONTH").InnerText), int.Parse(due.SelectSingleNode("DAY").InnerText),

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Microsoft.Win32;
+using Xunit;
 
 namespace MarketingWorkBench.Tests
 {
@@ -75,5 +76,11 @@ namespace MarketingWorkBench.Tests
         {
             Directory.Delete(root, true);
         }
+    }
+
+    // The test classes share one installation: Mono's registry keeps the folder of its first use for the whole run.
+    [CollectionDefinition("WorkBench")]
+    public class WorkBenchCollection : ICollectionFixture<WorkBenchFixture>
+    {
     }
 }

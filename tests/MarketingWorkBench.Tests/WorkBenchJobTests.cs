@@ -1,0 +1,276 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using Xunit;
+using WorkBench = Welbeza.Services.Engines.MarketingWorkBenchEngine.MarketingWorkBench;
+
+namespace MarketingWorkBench.Tests
+{
+    // The workbench's deliverable, task, brief, callback, resource and component jobs, each run as a web service runs
+    // it. Records that other parts of the program write (relationship declarations, resource categories, allocations,
+    // components and their assets) are seeded through the entity store's files (EntityStore.cs).
+    [Collection("WorkBench")]
+    public class WorkBenchJobTests
+    {
+        private readonly WorkBenchFixture fixture;
+
+        public WorkBenchJobTests(WorkBenchFixture fixture)
+        {
+            this.fixture = fixture;
+            // The workbench's notification settings from the repository's install tree.
+            string settings = Path.Combine(fixture.InstallationDir, "T1", "MarketingWorkBench", "Configuration", "XML", "NotificationConfiguration.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(settings));
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "install", "T1", "MarketingWorkBench", "Configuration", "XML", "NotificationConfiguration.xml"), settings, true);
+        }
+
+        private static WorkBench Engine()
+        {
+            return new WorkBench(5, 9, "en-US", "T1");
+        }
+
+        private static XmlDocument Load(string xml)
+        {
+            XmlDocument document = new XmlDocument();
+            document.LoadXml(xml);
+            return document;
+        }
+
+        private XmlNode Stored(string EntityType, string ID)
+        {
+            return Load(fixture.Read(EntityType)).SelectSingleNode("*/" + EntityType + "[" + EntityType + "ID='" + ID + "']");
+        }
+
+        // Adds records to the store file of an entity type.
+        private void Seed(string EntityType, string Records)
+        {
+            XmlDocument store = Load(fixture.Read(EntityType) ?? "<" + EntityType + "COLLECTION/>");
+            XmlDocumentFragment fragment = store.CreateDocumentFragment();
+            fragment.InnerXml = Records;
+            store.DocumentElement.AppendChild(fragment);
+            Directory.CreateDirectory(Path.GetDirectoryName(fixture.DataFile(EntityType)));
+            store.Save(fixture.DataFile(EntityType));
+        }
+
+        private XmlNodeList Notifications(string TemplateID, string Recipient)
+        {
+            return Load(fixture.Read("NOTIFICATION") ?? "<NOTIFICATIONCOLLECTION/>").SelectNodes("//NOTIFICATION[@TEMPLATEID='" + TemplateID + "' and CHANNELS/EMAIL/RECIPIENT='" + Recipient + "']");
+        }
+
+        [Fact]
+        public void WorkflowCallbacks_OfATask_NotifyItsReadersAndItsInitiator()
+        {
+            Seed("RELATIONSHIPS", "<RELATIONSHIP NAME='TASKINITIATOR' FROM='WORKFLOWPROCESS' OBJECT='USER'/><RELATIONSHIP NAME='READERS' FROM='WORKFLOWPROCESS' OBJECT='USER'/>");
+            string task = "<WORKFLOWPROCESS><PROCESSNAME>Proof</PROCESSNAME><WORKFLOWPROCESS_WORKFLOWINFORMATION TYPE='RELATION'><WORKFLOWINFORMATION><WORKFLOWCATEGORY>Task</WORKFLOWCATEGORY>"
+                + "<WORKFLOWSUBCATEGORY>Assignment</WORKFLOWSUBCATEGORY></WORKFLOWINFORMATION></WORKFLOWPROCESS_WORKFLOWINFORMATION><TASKINITIATOR TYPE='RELATION'>9</TASKINITIATOR><READERS TYPE='RELATION'>8</READERS></WORKFLOWPROCESS>";
+            Assert.Null(new Welbeza.Framework.ProcessManagerInterfaceClass(5, 9, "en-US", "T1").CreateProcess("3", "T1", false, false, "Marketing Workbench", ref task));
+            string taskID = Load(task).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+
+            Engine().StatusModified(taskID, "WORKFLOWPROCESS", "New", "Active", "3", "T1", null, null);
+            Engine().HandleError(taskID, "WORKFLOWPROCESS", "Active", "Error", "3", "T1", null);
+            Assert.Null(Engine().SendNotificationForProcess(taskID, "3", "T1", null, "TASK_COMPLETED", null));
+
+            XmlNode submitted = Notifications("5101", "8")[0];
+            Assert.Equal("9", submitted.Attributes["SENDER"].Value);
+            Assert.Equal("Proof", submitted.SelectSingleNode("MESSAGE//WORKFLOWPROCESS/PROCESSNAME").InnerText);
+            Assert.Equal(1, Notifications("5056", "9").Count);
+            Assert.Equal(1, Notifications("5102", "8").Count);
+        }
+
+        // A project with a deliverable that user 9 manages, after the project's first activity.
+        private static XmlDocument CreateDeliverable(out string ProjectID, out string FirstActivityID)
+        {
+            string project = "<WORKFLOWPROCESS><PROCESSNAME>Launch</PROCESSNAME></WORKFLOWPROCESS>", deliverable = null;
+            Assert.Null(Engine().CreateProject("1", "P1", false, ref project));
+            ProjectID = Load(project).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+            FirstActivityID = Load(project).SelectSingleNode("//ACTIVITY[STARTACTIVITY='True']/ACTIVITYID").InnerText;
+            Assert.Null(Engine().CreateDeliverable("<WORKFLOWPROCESS><PROCESSNAME>Leaflet</PROCESSNAME><DELIVERABLEMANAGER TYPE='RELATION'>9</DELIVERABLEMANAGER></WORKFLOWPROCESS>", "2", "D1", ProjectID,
+                "<PREDECESSORLIST><ACTIVITY>" + FirstActivityID + "</ACTIVITY></PREDECESSORLIST>", new[] { new[] { "CALCULATEANDSHOWBASELINE", "NO" } }, ref deliverable));
+            return Load(deliverable);
+        }
+
+        [Fact]
+        public void Deliverable_IsReadUpdatedGivenItsAllowedStartAndDeleted()
+        {
+            string projectID, first, read;
+            bool briefUpdateRequired;
+            string deliverableID = CreateDeliverable(out projectID, out first).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+            DateTime allowedStart;
+
+            Assert.Null(Engine().GetDeliverable(deliverableID, null, null, out read));
+            Assert.Equal("9", Load(read).SelectSingleNode("WORKFLOWPROCESS/DELIVERABLEMANAGER").InnerText);
+            string changed = "<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + deliverableID + "</WORKFLOWPROCESSID><PROCESSNAME>Flyer</PROCESSNAME></WORKFLOWPROCESS>";
+            Assert.Null(Engine().UpdateDeliverable(false, Welbeza.MWB_TimeLineEvents.Modified, ref changed));
+            Assert.Equal("Flyer", Stored("WORKFLOWPROCESS", deliverableID).SelectSingleNode("PROCESSNAME").InnerText);
+            Assert.Null(Engine().GetAllowedStartDateForDeliverable(deliverableID, projectID, out allowedStart));
+            XmlNode firstDue = Stored("ACTIVITY", first).SelectSingleNode("DUEDATE");
+            Assert.Equal(new DateTime(int.Parse(firstDue.SelectSingleNode("YEAR").InnerText), int.Parse(firstDue.SelectSingleNode("MONTH").InnerText), int.Parse(firstDue.SelectSingleNode("DAY").InnerText)), allowedStart.Date);
+
+            // The deliverable is named by its node in the project's graph: the activity that holds it as its sub-flow.
+            string subFlowActivity = Load(fixture.Read("ACTIVITY")).SelectSingleNode("//ACTIVITY[SUBFLOWACTIVITY='" + deliverableID + "']/ACTIVITYID").InnerText;
+            Assert.Null(Engine().DeleteDeliverable(projectID, subFlowActivity, out briefUpdateRequired));
+
+            Assert.Null(Stored("WORKFLOWPROCESS", deliverableID));
+            Assert.Null(Load(fixture.Read("ACTIVITY")).SelectSingleNode("//ACTIVITY[SUBFLOWACTIVITY='" + deliverableID + "']"));
+        }
+
+        [Fact]
+        public void Task_IsCreatedAfterItsPredecessorReadUpdatedRestartedAndItsStepsFinished()
+        {
+            string projectID, first, task = null, read;
+            XmlDocument deliverable = CreateDeliverable(out projectID, out first);
+            string deliverableID = deliverable.SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+            string predecessor = deliverable.SelectSingleNode("//ACTIVITY[STARTACTIVITY='True']/ACTIVITYID").InnerText;
+
+            Assert.Null(Engine().CreateTask("<WORKFLOWPROCESS><PROCESSNAME>Copy</PROCESSNAME><WORKFLOWPROCESS_WORKFLOWINFORMATION TYPE='RELATION'><WORKFLOWINFORMATION><WORKFLOWCATEGORY>Task</WORKFLOWCATEGORY>"
+                + "<WORKFLOWSUBCATEGORY>GatherInformation</WORKFLOWSUBCATEGORY></WORKFLOWINFORMATION></WORKFLOWPROCESS_WORKFLOWINFORMATION><TASKINITIATOR TYPE='RELATION'>9</TASKINITIATOR></WORKFLOWPROCESS>",
+                "3", "T1", deliverableID, "<PREDECESSORLIST><ACTIVITY>" + predecessor + "</ACTIVITY></PREDECESSORLIST>", ref task));
+            string taskID = Load(task).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+            string subFlowActivity = Load(fixture.Read("ACTIVITY")).SelectSingleNode("//ACTIVITY[SUBFLOWACTIVITY='" + taskID + "']/ACTIVITYID").InnerText;
+            Assert.NotNull(Load(fixture.Read("TRANSITION")).SelectSingleNode("//TRANSITION[FROMACTIVITY='" + predecessor + "' and TOACTIVITY='" + subFlowActivity + "']"));
+            string changed = "<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + taskID + "</WORKFLOWPROCESSID><PROCESSNAME>Final copy</PROCESSNAME></WORKFLOWPROCESS>";
+            Assert.Null(Engine().UpdateTask(taskID, false, Welbeza.MWB_TimeLineEvents.Modified, false, ref changed));
+            Assert.Null(Engine().GetTask(taskID, null, null, out read));
+            Assert.Equal("Final copy", Load(read).SelectSingleNode("WORKFLOWPROCESS/PROCESSNAME").InnerText);
+            Assert.False(Engine().IsSubmitValid(taskID));
+
+            string work = Load(task).SelectSingleNode("//PROCESS_ACTIVITY/ACTIVITY[ACTIVITYNAME='Work']/ACTIVITYID").InnerText;
+            string approve = Load(task).SelectSingleNode("//PROCESS_ACTIVITY/ACTIVITY[ACTIVITYNAME='Approve']/ACTIVITYID").InnerText;
+            Assert.Null(Engine().ReInitiateTask(taskID, "GatherInformation"));
+            Assert.Equal("Active", Stored("ACTIVITY", work).SelectSingleNode("STATUS").InnerText);
+            string gathered = "<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + taskID + "</WORKFLOWPROCESSID></WORKFLOWPROCESS>";
+            Assert.Null(Engine().SubmitGatherInfoTask(taskID, false, Welbeza.MWB_TimeLineEvents.Modified, work + "_977_480", ref gathered));
+            string tracked = "<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + taskID + "</WORKFLOWPROCESSID><PROCESS_ACTIVITY><ACTIVITY><ACTIVITYID>" + approve + "</ACTIVITYID><STATUS>Active</STATUS></ACTIVITY></PROCESS_ACTIVITY></WORKFLOWPROCESS>";
+            Assert.Null(Engine().CompleteTrackingTask(taskID, false, ref tracked));
+
+            Assert.Equal("Cancelled", Stored("ACTIVITY", work).SelectSingleNode("STATUS").InnerText);
+            Assert.Equal("100", Stored("ACTIVITYINFORMATION", "977").SelectSingleNode("PERCENTDONE").InnerText);
+            Assert.Equal("Completed", Stored("ACTIVITY", approve).SelectSingleNode("STATUS").InnerText);
+        }
+
+        [Fact]
+        public void Brief_IsCreatedReadUpdatedListedCopiedAndDeleted()
+        {
+            string briefType = "<BRIEFTYPE><NAME>Poster</NAME></BRIEFTYPE>", brief, list, copyID, copyTypeID;
+            Assert.Null(Engine().CreateBriefType(ref briefType));
+            string briefTypeID = Load(briefType).SelectSingleNode("BRIEFTYPE/BRIEFTYPEID").InnerText;
+            string created = "<BRIEF><NAME>Autumn</NAME><BRIEFTYPEID>" + briefTypeID + "</BRIEFTYPEID><BRIEFINITIATOR TYPE='RELATION'>9</BRIEFINITIATOR><SUBMITTEDDATE><DAY>1</DAY><MONTH>9</MONTH><YEAR>2024</YEAR></SUBMITTEDDATE></BRIEF>";
+
+            Assert.Null(Engine().CreateBrief(ref created));
+            string briefID = Load(created).SelectSingleNode("BRIEF/BRIEFID").InnerText;
+            Assert.Null(Engine().GetBrief(briefID, null, out brief));
+            Assert.Equal("Max", Load(brief).SelectSingleNode("BRIEFCOLLECTION/BRIEF/BRIEFINITIATOR/USER/FIRSTNAME").InnerText);
+            string changed = "<BRIEF><BRIEFID>" + briefID + "</BRIEFID><NAME>Fall</NAME></BRIEF>";
+            Assert.Null(Engine().UpdateBrief(ref changed));
+            Assert.Null(Engine().GetAllBriefs(out list));
+            Assert.Equal("Fall", Load(list).SelectSingleNode("BRIEFCOLLECTION/BRIEF[BRIEFID='" + briefID + "']/NAME").InnerText);
+
+            Assert.Null(Engine().CopyBrief(briefID, null, out copyID, out copyTypeID));
+            Assert.Equal(briefTypeID, copyTypeID);
+            XmlNode copy = Stored("BRIEF", copyID);
+            Assert.Equal("Fall", copy.SelectSingleNode("NAME").InnerText);
+            Assert.Equal("9", copy.SelectSingleNode("BRIEFINITIATOR").InnerText);
+            Assert.NotEmpty(copy.SelectSingleNode("BRIEFUNIQUEID").InnerText);
+            Assert.Null(copy.SelectSingleNode("SUBMITTEDDATE"));
+
+            Assert.Null(Engine().DeleteBrief(briefID));
+            Assert.Null(Stored("BRIEF", briefID));
+            Assert.NotNull(Stored("BRIEF", copyID));
+        }
+
+        [Fact]
+        public void ResourceRequests_AreSubmittedAndAllocationsOfAnAllocatedRequestWithdrawn()
+        {
+            Seed("RELATIONSHIPS", "<RELATIONSHIP NAME='RESCAT_RESREQUEST' FROM='RESOURCECAT' OBJECT='RESOURCEREQUEST'/><RELATIONSHIP NAME='RESOURCECATHEAD' FROM='USER' OBJECT='RESOURCECAT'/>"
+                + "<RELATIONSHIP NAME='RESOURCEDEFALLOCATION' FROM='RESOURCEDEF' OBJECT='ALLOCATION'/>");
+            File.WriteAllText(fixture.DataFile("USER"), fixture.Read("USER").Replace("<USERID>8</USERID>", "<USERID>8</USERID><RESOURCECATHEAD TYPE='RELATION'>990</RESOURCECATHEAD>"));
+            Seed("RESOURCECAT", "<RESOURCECAT><RESOURCECATID>990</RESOURCECATID><RESOURCECATNAME>Design</RESOURCECATNAME><ISOBSOLETE>0</ISOBSOLETE>"
+                + "<RESCAT_RESREQUEST TYPE='RELATION'>960</RESCAT_RESREQUEST><RESCAT_RESREQUEST TYPE='RELATION'>961</RESCAT_RESREQUEST></RESOURCECAT>");
+            Seed("RESOURCEREQUEST", "<RESOURCEREQUEST><RESOURCEREQUESTID>960</RESOURCEREQUESTID><STATUS>DRAFT</STATUS></RESOURCEREQUEST>"
+                + "<RESOURCEREQUEST><RESOURCEREQUESTID>961</RESOURCEREQUESTID><STATUS>ALLOCATED</STATUS></RESOURCEREQUEST>");
+            Seed("RESOURCEDEF", "<RESOURCEDEF><RESOURCEDEFID>991</RESOURCEDEFID><RESDEFNAME>Eve</RESDEFNAME><RESOURCEDEFALLOCATION TYPE='RELATION'>971</RESOURCEDEFALLOCATION></RESOURCEDEF>");
+            Seed("ALLOCATION", "<ALLOCATION><ALLOCATIONID>971</ALLOCATIONID><ALLOCATION>8</ALLOCATION><HOURSPERDAY>8</HOURSPERDAY></ALLOCATION>");
+            Seed("PERFORMERTYPE", "<PERFORMERTYPE><PERFORMERTYPEID>980</PERFORMERTYPEID><TYPE>ResourceCategory</TYPE><ISSELECTED>1</ISSELECTED></PERFORMERTYPE>"
+                + "<PERFORMERTYPE><PERFORMERTYPEID>981</PERFORMERTYPEID><TYPE>ResourceCategory</TYPE><ISSELECTED>1</ISSELECTED></PERFORMERTYPE>");
+            Seed("ACTIVITY", "<ACTIVITY><ACTIVITYID>950</ACTIVITYID><ACTIVITYNAME>Layout</ACTIVITYNAME><ACTIVITY_PERFORMERTYPE TYPE='RELATION' OBJECT='PERFORMERTYPE'>980</ACTIVITY_PERFORMERTYPE>"
+                + "<ACTIVITY_RESOURCEREQUEST TYPE='RELATION' OBJECT='RESOURCEREQUEST'>960</ACTIVITY_RESOURCEREQUEST></ACTIVITY>"
+                + "<ACTIVITY><ACTIVITYID>951</ACTIVITYID><ACTIVITYNAME>Print</ACTIVITYNAME><ACTIVITY_PERFORMERTYPE TYPE='RELATION' OBJECT='PERFORMERTYPE'>981</ACTIVITY_PERFORMERTYPE>"
+                + "<ACTIVITY_RESOURCEREQUEST TYPE='RELATION' OBJECT='RESOURCEREQUEST'>961</ACTIVITY_RESOURCEREQUEST><ACTIVITY_ALLOCATION TYPE='RELATION' OBJECT='ALLOCATION'>971</ACTIVITY_ALLOCATION>"
+                + "<ACTIVITY_CONTRIBUTOR TYPE='RELATION' OBJECT='USER'>8</ACTIVITY_CONTRIBUTOR><ACTIVITY_PRIMARYCONTRIBUTOR TYPE='RELATION' OBJECT='USER'>8</ACTIVITY_PRIMARYCONTRIBUTOR></ACTIVITY>");
+            string updated, obsolete;
+
+            Assert.Null(Engine().SubmitRequestsForActivities(null, null, "950", null, out updated, out obsolete));
+            Engine().DeleteAllocations("951");
+
+            Assert.Equal("950", updated);
+            Assert.Null(obsolete);
+            Assert.Equal("REQUESTED", Stored("RESOURCEREQUEST", "960").SelectSingleNode("STATUS").InnerText);
+            Assert.Equal("DRAFT", Stored("RESOURCEREQUEST", "961").SelectSingleNode("STATUS").InnerText);
+            XmlNode print = Stored("ACTIVITY", "951");
+            Assert.Null(print.SelectSingleNode("ACTIVITY_ALLOCATION | ACTIVITY_CONTRIBUTOR | ACTIVITY_PRIMARYCONTRIBUTOR"));
+            Assert.Null(Stored("RESOURCEDEF", "991").SelectSingleNode("RESOURCEDEFALLOCATION"));
+        }
+
+        [Fact]
+        public void ComponentPreviews_AreMergedIntoTheTasksFileSelectedForReviewAndLocked()
+        {
+            File.WriteAllText(Path.Combine(fixture.InstallationDir, "T1", "ProcessDefinitions", "ComponentPackage.xml"), "<PACKAGE><PACKAGEDEFINITIONID>5</PACKAGEDEFINITIONID><NAME>COMPONENT PACKAGE</NAME><PACKAGE_PROCESS>"
+                + "<WORKFLOWPROCESS><WORKFLOWPROCESSID>D2</WORKFLOWPROCESSID><PROCESSNAME>Catalogue</PROCESSNAME><CURRENTVERSION>Yes</CURRENTVERSION>"
+                + "<PROCESS_COMPONENTFACET><FACET><RELATIONSHIPNAME>DELIVERABLE_COMPONENT</RELATIONSHIPNAME><PRIMARYKEY>COMPONENTID</PRIMARYKEY></FACET></PROCESS_COMPONENTFACET>"
+                + "<PROCESS_ACTIVITY><ACTIVITY><ACTIVITYID>D2A1</ACTIVITYID><ACTIVITYNAME>Lay out</ACTIVITYNAME><DURATION>480</DURATION></ACTIVITY></PROCESS_ACTIVITY></WORKFLOWPROCESS></PACKAGE_PROCESS></PACKAGE>");
+            Directory.CreateDirectory(Path.Combine(fixture.InstallationDir, "T1", "Files"));
+            foreach (string page in new[] { "cover", "back" })
+            {
+                using (PdfSharp.Pdf.PdfDocument preview = new PdfSharp.Pdf.PdfDocument())
+                {
+                    preview.AddPage();
+                    preview.Save(Path.Combine(fixture.InstallationDir, "T1", "Files", page + ".pdf"));
+                }
+            }
+            Seed("ASSETRENDITION", "<ASSETRENDITION><ASSETRENDITIONID>921</ASSETRENDITIONID><FILEFORMAT>PDF</FILEFORMAT><FILESIZE>900</FILESIZE><FILESYSTEM><FILE><FIELDNAME>ACTUALFILE</FIELDNAME><OBJECTID>1</OBJECTID><NAME>cover.pdf</NAME><PATH>cover.pdf</PATH></FILE></FILESYSTEM></ASSETRENDITION>"
+                + "<ASSETRENDITION><ASSETRENDITIONID>922</ASSETRENDITIONID><FILEFORMAT>PDF</FILEFORMAT><FILESIZE>800</FILESIZE><FILESYSTEM><FILE><FIELDNAME>ACTUALFILE</FIELDNAME><OBJECTID>2</OBJECTID><NAME>back.pdf</NAME><PATH>back.pdf</PATH></FILE></FILESYSTEM></ASSETRENDITION>");
+            Seed("DIGITALASSET", "<DIGITALASSET><DIGITALASSETID>911</DIGITALASSETID><NAME>cover.indd</NAME><DESCRIPTION>Cover</DESCRIPTION><ASSETEXPIRED>0</ASSETEXPIRED><DIGITALASSET_CURRENTPREVIEWRENDITION TYPE='RELATION' OBJECT='ASSETRENDITION'>921</DIGITALASSET_CURRENTPREVIEWRENDITION></DIGITALASSET>"
+                + "<DIGITALASSET><DIGITALASSETID>912</DIGITALASSETID><NAME>back.indd</NAME><DESCRIPTION>Back</DESCRIPTION><ASSETEXPIRED>0</ASSETEXPIRED><DIGITALASSET_CURRENTPREVIEWRENDITION TYPE='RELATION' OBJECT='ASSETRENDITION'>922</DIGITALASSET_CURRENTPREVIEWRENDITION></DIGITALASSET>");
+            Seed("COMPONENT", "<COMPONENT><COMPONENTID>901</COMPONENTID><COMPONENT_ASSET TYPE='RELATION' OBJECT='DIGITALASSET'>911</COMPONENT_ASSET></COMPONENT>"
+                + "<COMPONENT><COMPONENTID>902</COMPONENTID><COMPONENT_ASSET TYPE='RELATION' OBJECT='DIGITALASSET'>912</COMPONENT_ASSET></COMPONENT>");
+            string project = "<WORKFLOWPROCESS><PROCESSNAME>Fair</PROCESSNAME></WORKFLOWPROCESS>", deliverable = null, task = null;
+            Assert.Null(Engine().CreateProject("1", "P1", false, ref project));
+            Assert.Null(Engine().CreateDeliverable("<WORKFLOWPROCESS><PROCESSNAME>Catalogue</PROCESSNAME><DELIVERABLEMANAGER TYPE='RELATION'>9</DELIVERABLEMANAGER>"
+                + "<DELIVERABLE_COMPONENT TYPE='RELATION'>901</DELIVERABLE_COMPONENT><DELIVERABLE_COMPONENT TYPE='RELATION'>902</DELIVERABLE_COMPONENT></WORKFLOWPROCESS>", "5", "D2",
+                Load(project).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText,
+                "<PREDECESSORLIST><ACTIVITY>" + Load(project).SelectSingleNode("//ACTIVITY[STARTACTIVITY='True']/ACTIVITYID").InnerText + "</ACTIVITY></PREDECESSORLIST>",
+                new[] { new[] { "CALCULATEANDSHOWBASELINE", "NO" } }, ref deliverable));
+            Assert.Null(Engine().CreateTask("<WORKFLOWPROCESS><PROCESSNAME>Proof all</PROCESSNAME><WORKFLOWPROCESS_WORKFLOWINFORMATION TYPE='RELATION'><WORKFLOWINFORMATION><WORKFLOWCATEGORY>Task</WORKFLOWCATEGORY>"
+                + "<WORKFLOWSUBCATEGORY>Route</WORKFLOWSUBCATEGORY></WORKFLOWINFORMATION></WORKFLOWPROCESS_WORKFLOWINFORMATION><TASKINITIATOR TYPE='RELATION'>9</TASKINITIATOR></WORKFLOWPROCESS>",
+                "3", "T1", Load(deliverable).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText,
+                "<PREDECESSORLIST><ACTIVITY>" + Load(deliverable).SelectSingleNode("//ACTIVITY[STARTACTIVITY='True']/ACTIVITYID").InnerText + "</ACTIVITY></PREDECESSORLIST>", ref task));
+            string taskID = Load(task).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+            string informationID = Load(task).SelectSingleNode("//WORKFLOWINFORMATION/WORKFLOWINFORMATIONID").InnerText;
+            bool expired;
+            // The plug-in's working folder (the web service's DefaultPath setting), here in the test's installation.
+            Configuration settings = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            settings.AppSettings.Settings.Remove("DefaultPath");
+            settings.AppSettings.Settings.Add("DefaultPath", Path.Combine(fixture.InstallationDir, "PluginWork"));
+            settings.Save(ConfigurationSaveMode.Modified);
+            ConfigurationManager.RefreshSection("appSettings");
+
+            string error = Engine().MergeComponentsPreviewFiles(taskID, "901,902", "COMPONENT_ASSET", null, false, out expired);
+
+            Assert.True(error == null, error);
+            Assert.False(expired);
+            Assert.Equal("Merged Components File.pdf", Stored("WORKFLOWPROCESS", taskID).SelectSingleNode("FILESYSTEM/FILE[FIELDNAME='PROCESSFILE']/NAME").InnerText);
+            Assert.Null(Engine().SelectComponentsFiles_MF(taskID, "901,902", "COMPONENT_ASSET", null, out expired));
+            Assert.Null(Engine().UpdateComponentSystemStatus(informationID, "ReadOnly", taskID));
+
+            XmlDocument reviews = Load(fixture.Read("PROCESSREVIEWDETAILS"));
+            foreach (XmlNode review in Stored("WORKFLOWPROCESS", taskID).SelectNodes("WORKFLOWPROCESS_PROCESSREVIEWDETAILS"))
+            {
+                Assert.Equal("New", reviews.SelectSingleNode("//PROCESSREVIEWDETAILS[PROCESSREVIEWDETAILSID='" + review.InnerText + "']/STATUS").InnerText);
+            }
+            Assert.Equal(new[] { "cover.indd_Preview.pdf", "back.indd_Preview.pdf" }, reviews.SelectNodes("//FILE[FIELDNAME='FILEFORAPPROVAL']/DISPLAYNAME").Cast<XmlNode>().Select(n => n.InnerText));
+            Assert.Equal("ReadOnly", Stored("WORKFLOWINFORMATION", informationID).SelectSingleNode("COMPONENTSYSTEMSTATUS").InnerText);
+            Assert.Equal(taskID, Stored("USER", "9").SelectSingleNode("COMPONENTSYSTEM_LOCKEDBY").InnerText);
+        }
+    }
+}
