@@ -1088,7 +1088,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
            
 
             statusXMLFilePath = GetStatusFilePath(SandboxID);
-            stream = new FileStream(statusXMLFilePath, FileMode.Open);
+            stream = new FileStream(statusXMLFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             serial = new XmlSerializer(typeof(SP_ProceassingStatusClass));
             objStatus = (SP_ProceassingStatusClass)serial.Deserialize(stream);
             stream.Close();

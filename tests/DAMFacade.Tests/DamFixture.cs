@@ -1,8 +1,5 @@
-using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Xml;
-using Microsoft.Win32;
 using Welbeza.Tests.Shared;
 
 namespace DAMFacade.Tests
@@ -12,33 +9,20 @@ namespace DAMFacade.Tests
     /// of its own (MONO_REGISTRY_PATH, set before the first registry access of this process) pointing at it and
     /// at the stand-in services, which the IIS stand-in serves on a free 127.0.0.1 port under /ALServices.
     /// </summary>
-    public sealed class DamFixture : IDisposable
+    public sealed class DamFixture : TestInstallation
     {
-        public const string WelbezaKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\Welbeza";
         public const string SessionID = "100";
         public const string UserID = "1";
         public const string Tenant = "T1";
         public const string Language = "en-US";
 
-        public string Root { get; } = Path.Combine(Path.GetTempPath(), "damfacade-" + Guid.NewGuid().ToString("N"));
-        public string InstallDir { get; }
         public string MountPoint { get; }
-        public HostProcess Host { get; }
 
-        public DamFixture()
+        public DamFixture() : base("damfacade")
         {
-            InstallDir = Path.Combine(Root, "install") + Path.DirectorySeparatorChar;
             MountPoint = Path.Combine(Root, "mount");
-            string registryPath = Path.Combine(Root, "registry");
-            Directory.CreateDirectory(registryPath);
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registryPath);
-            Registry.SetValue(WelbezaKey, "Installed Path", InstallDir);
-            Registry.SetValue(WelbezaKey, "Server Address", "127.0.0.1");
-
-            Host = new HostProcess(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "site"), "/ALServices",
-                new Dictionary<string, string> { { "MONO_REGISTRY_PATH", registryPath } },
-                "Welbeza.StandInServices.dll", "Microsoft.Web.Services3.dll", "Welbeza.dll");
-            Registry.SetValue(WelbezaKey, "Port Number", Host.Port.ToString());
+            SetRegistryValue(WelbezaKey, "Server Address", "127.0.0.1");
+            StartServices("site");
         }
 
         /// <summary>
@@ -47,9 +31,8 @@ namespace DAMFacade.Tests
         /// </summary>
         public void Reset()
         {
-            if (Directory.Exists(InstallDir))
-                Directory.Delete(InstallDir, true);
-            CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "install", "T1"), Path.Combine(InstallDir, "T1"));
+            ClearInstallation();
+            CopyInstall("T1");
 
             XmlDocument settings = new XmlDocument();
             settings.Load(FullPath(@"T1\Configuration\XML\TenantSettings.xml"));
@@ -77,48 +60,6 @@ namespace DAMFacade.Tests
             return "<FIELD><FIELDNAME>" + name + "</FIELDNAME><DISPLAYNAME>" + display + "</DISPLAYNAME><FIELDTYPE>" + type
                 + "</FIELDTYPE><OBJECTTYPE>ENTITY</OBJECTTYPE><ISPRIMARYKEY>" + primaryKey + "</ISPRIMARYKEY><ISNAMEDHIERARCHY>FALSE</ISNAMEDHIERARCHY>"
                 + "<TABLENAME>DIGITALASSET</TABLENAME><FIELDUITYPE>" + uiType + "</FIELDUITYPE></FIELD>";
-        }
-
-        public void WriteStore(string type, string xml)
-        {
-            Write(@"T1\Data\" + type + ".xml", xml);
-        }
-
-        public XmlDocument ReadStore(string type)
-        {
-            XmlDocument document = new XmlDocument();
-            string path = FullPath(@"T1\Data\" + type + ".xml");
-            if (File.Exists(path))
-                document.Load(path);
-            else
-                document.LoadXml("<" + type + "COLLECTION/>");
-            return document;
-        }
-
-        public string FullPath(string relativePath)
-        {
-            return InstallDir + relativePath.Replace('\\', Path.DirectorySeparatorChar);
-        }
-
-        public void Write(string relativePath, string text)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(FullPath(relativePath)));
-            File.WriteAllText(FullPath(relativePath), text);
-        }
-
-        private static void CopyFolder(string source, string target)
-        {
-            Directory.CreateDirectory(target);
-            foreach (string file in Directory.GetFiles(source))
-                File.Copy(file, Path.Combine(target, Path.GetFileName(file)), true);
-            foreach (string folder in Directory.GetDirectories(source))
-                CopyFolder(folder, Path.Combine(target, Path.GetFileName(folder)));
-        }
-
-        public void Dispose()
-        {
-            Host.Dispose();
-            try { Directory.Delete(Root, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
         }
     }
 }

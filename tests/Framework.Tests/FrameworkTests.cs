@@ -3,41 +3,20 @@ using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
 using System.Xml;
-using Microsoft.Win32;
 using Welbeza;
 using Welbeza.Solutions;
+using Welbeza.Tests.Shared;
 using Xunit;
 
 namespace Framework.Tests
 {
     // An installation folder of its own holding a copy of the shipped tenant T1 (install/T1, copied beside the tests); the
     // emulated registry points at it.
-    public class InstallationFixture : IDisposable
+    public class InstallationFixture : TestInstallation
     {
-        public string InstallationDir;
-        private string root;
-
-        public InstallationFixture()
+        public InstallationFixture() : base("framework-tests")
         {
-            root = Path.Combine(Path.GetTempPath(), "framework-tests-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(root, "registry"));
-            InstallationDir = Path.Combine(root, "install") + Path.DirectorySeparatorChar;
-            CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "install", "T1"), Path.Combine(InstallationDir, "T1"));
-            Registry.SetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Welbeza", "Installed Path", InstallationDir);
-        }
-
-        private static void CopyFolder(string source, string target)
-        {
-            Directory.CreateDirectory(target);
-            foreach (string file in Directory.GetFiles(source))
-                File.Copy(file, Path.Combine(target, Path.GetFileName(file)));
-            foreach (string folder in Directory.GetDirectories(source))
-                CopyFolder(folder, Path.Combine(target, Path.GetFileName(folder)));
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(root, true);
+            CopyInstall("T1");
         }
     }
 

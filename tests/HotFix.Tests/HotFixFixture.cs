@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using Microsoft.Win32;
 using Welbeza.Tests.Shared;
 using Xunit;
 
@@ -13,43 +11,27 @@ namespace HotFix.Tests
     /// access of this process), and the stand-in infrastructure service served on a free 127.0.0.1 port by the IIS
     /// stand-in with the same registry. Installed: solutions and web services; hotfix 6.5_R1 U0 HF0 -> HF1.
     /// </summary>
-    public sealed class HotFixFixture : IDisposable
+    public sealed class HotFixFixture : TestInstallation
     {
-        public const string WelbezaKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\Welbeza";
         public const string EncryptionKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\WELBEZA\BRALAVELEncryptionKey";
 
-        public string Root { get; } = Path.Combine(Path.GetTempPath(), "hotfix-" + Guid.NewGuid().ToString("N"));
-        public string InstallDir { get; }
-        public HostProcess Host { get; }
-
-        public HotFixFixture()
+        public HotFixFixture() : base("hotfix")
         {
-            InstallDir = Path.Combine(Root, "install") + Path.DirectorySeparatorChar;
-            string registryPath = Path.Combine(Root, "registry");
-            Directory.CreateDirectory(registryPath);
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registryPath);
-
-            Registry.SetValue(WelbezaKey, "Installed Path", InstallDir);
             foreach (string component in "BusinessEventsServer Installed;CatalogerInstalled;FLVGenerator MediaProcessor Installed;Illustrator MediaProcessor Installed;ImageProcessor MediaProcessor Installed;InDesign MediaProcessor Installed;MediaServer Installed;MediaStreamingInstalled;MSOfficeProcessor MediaProcessor Installed".Split(';'))
-                Registry.SetValue(WelbezaKey, component, "0");
-            Registry.SetValue(WelbezaKey, "SolutionsInstalled", "1");
-            Registry.SetValue(WelbezaKey, "WebServicesInstalled", "1");
-            Registry.SetValue(EncryptionKey, "m_HashKey", "0123456789abcdef0123456789abcdef");
-            Registry.SetValue(EncryptionKey, "m_Previous_HashKey", "fedcba9876543210fedcba9876543210");
-            Registry.SetValue(EncryptionKey, "SystemUserName", "system");
-            Registry.SetValue(EncryptionKey, "SystemUserPwd", "system-password");
-
-            Host = new HostProcess(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "site"), "/ALServices",
-                new Dictionary<string, string> { { "MONO_REGISTRY_PATH", registryPath } },
-                "Welbeza.StandInServices.dll", "Microsoft.Web.Services3.dll", "Welbeza.dll");
-            Registry.SetValue(WelbezaKey, "Port Number", Host.Port.ToString());
+                SetRegistryValue(WelbezaKey, component, "0");
+            SetRegistryValue(WelbezaKey, "SolutionsInstalled", "1");
+            SetRegistryValue(WelbezaKey, "WebServicesInstalled", "1");
+            SetRegistryValue(EncryptionKey, "m_HashKey", "0123456789abcdef0123456789abcdef");
+            SetRegistryValue(EncryptionKey, "m_Previous_HashKey", "fedcba9876543210fedcba9876543210");
+            SetRegistryValue(EncryptionKey, "SystemUserName", "system");
+            SetRegistryValue(EncryptionKey, "SystemUserPwd", "system-password");
+            StartServices("site");
         }
 
         /// <summary>Empties the installation folder and writes the files every job reads.</summary>
         public void ResetInstallation()
         {
-            if (Directory.Exists(InstallDir))
-                Directory.Delete(InstallDir, true);
+            ClearInstallation();
             Write(@"BRALAVEL HotFixes\BRALAVELHotFixesList.xml",
                 "<WelbezaHotFixList><WelbezaHotFixes><WelbezaHotFix Order=\"1\" OldVersionMajorNumber=\"6\" OldVersionMinorNumber=\"5_R1\" OldVersionUpdateNumber=\"0\" OldVersionHotFixNumber=\"0\" " +
                 "NewVersionMajorNumber=\"6\" NewVersionMinorNumber=\"5_R1\" NewVersionUpdateNumber=\"0\" NewVersionHotFixNumber=\"1\"/></WelbezaHotFixes></WelbezaHotFixList>");
@@ -59,17 +41,6 @@ namespace HotFix.Tests
             Write(@"ALServices\Tenants.xml", "<TenantList><Tenant Name=\"T1\"><CONFIGURATION><LANGUAGE>en-US</LANGUAGE></CONFIGURATION></Tenant><Tenant Name=\"T2\"/></TenantList>");
             Write(@"MigrationBinaries\MigrationSolutionListConfiguration_From_65_R1_U0_HF0_To_65_R1_U0_HF1.xml",
                 "<MigrationConfiguration><Solution Name=\"DAM\" DisplayText=\"DAM\"><Feature DisplayText=\"F1\"/><Feature DisplayText=\"F2\" IsProcessed=\"YES\"/></Solution></MigrationConfiguration>");
-        }
-
-        public string FullPath(string relativePath)
-        {
-            return InstallDir + relativePath.Replace('\\', Path.DirectorySeparatorChar);
-        }
-
-        public void Write(string relativePath, string text)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(FullPath(relativePath)));
-            File.WriteAllText(FullPath(relativePath), text);
         }
 
         public string Read(string relativePath)
@@ -87,12 +58,6 @@ namespace HotFix.Tests
         public static void RunProgram(string assemblyName)
         {
             Assembly.Load(assemblyName).EntryPoint.Invoke(null, new object[] { new string[0] });
-        }
-
-        public void Dispose()
-        {
-            Host.Dispose();
-            try { Directory.Delete(Root, true); } catch (IOException) { }
         }
     }
 

@@ -85,7 +85,7 @@ namespace Welbeza.Tests.Shared
             }
         }
 
-        private static void CopyFolder(string source, string target)
+        public static void CopyFolder(string source, string target)
         {
             Directory.CreateDirectory(target);
             foreach (string file in Directory.GetFiles(source))

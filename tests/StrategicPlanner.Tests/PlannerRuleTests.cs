@@ -99,7 +99,7 @@ namespace StrategicPlanner.Tests
             for (int wait = 0; wait < 300 && !status.bValidationComplete; wait++)
             {
                 System.Threading.Thread.Sleep(100);
-                try { status = bulkUpdates.GetStatus(sandboxID); } catch (System.IO.IOException) { }
+                try { status = bulkUpdates.GetStatus(sandboxID); } catch (System.IO.IOException) { } catch (InvalidOperationException) { }
             }
             Assert.True(status.strValidationStatus == "COMPLETEDWITHEWARNING", status.strErrorXML);
             Assert.True(status.ReturnValue[0].obj_BFRValidateError.ForecastedMoreThanBudgetedWarning);

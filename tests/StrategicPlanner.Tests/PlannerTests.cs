@@ -255,7 +255,7 @@ namespace StrategicPlanner.Tests
             for (int wait = 0; wait < 300 && !status.bUpdationComplete; wait++)
             {
                 System.Threading.Thread.Sleep(100);
-                try { status = bulkUpdates.GetStatus(sandboxID); } catch (System.IO.IOException) { }
+                try { status = bulkUpdates.GetStatus(sandboxID); } catch (System.IO.IOException) { } catch (InvalidOperationException) { }
             }
             Assert.True(status.strValidationStatus == "SUCCESSFUL", status.strErrorXML);
             Assert.True(status.bUpdationComplete);
