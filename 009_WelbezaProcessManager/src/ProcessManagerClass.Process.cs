@@ -15,9 +15,10 @@ namespace Welbeza.ProcessManager
     /// An instance is kept in the entity store as records: WORKFLOWPROCESS (STATUS, PERCENTDONE, STARTDATE, DUEDATE,
     /// DURATION) linking its WORKFLOWPROCESSINFO (PROCESSDEFINITIONID, PACKAGEDEFINITIONID, DURATION and the definition's
     /// settings) through PROCESS_INFORMATION, its ACTIVITY records through PROCESS_ACTIVITY and
-    /// its TRANSITION records (FROMACTIVITY, TOACTIVITY) through PROCESS_TRANSITION; an ACTIVITY (ACTIVITYDEFINITIONID,
-    /// DURATION in working minutes, STATUS, PERCENTDONE, STARTACTIVITY, ENDACTIVITY, SEQUENCENUMBER) links its
-    /// performers (ACTIVITY_PERFORMERTYPE), contributors and its sub-flow process (SUBFLOWACTIVITY).
+    /// its TRANSITION records (FROMACTIVITY, TOACTIVITY) through PROCESS_TRANSITION; an ACTIVITY (DURATION in working
+    /// minutes, STATUS, PERCENTDONE, STARTACTIVITY, ENDACTIVITY, SEQUENCENUMBER) links its ACTIVITYINFORMATION
+    /// (ACTIVITYDEFINITIONID) through ACTIVITY_INFORMATION, its performers (ACTIVITY_PERFORMERTYPE), contributors and
+    /// its sub-flow process (SUBFLOWACTIVITY).
     /// </summary>
     public partial class ProcessManagerClass
     {
@@ -286,7 +287,6 @@ namespace Welbeza.ProcessManager
                     }
                 }
             }
-            SetText(activity, "ACTIVITYDEFINITIONID", GetText(ActivityDefinition, Constants.ACTIVITYID));
             SetText(activity, "STATUS", STATUS_NEW);
             SetText(activity, "PERCENTDONE", "0");
             SetText(activity, "SEQUENCENUMBER", SequenceNumber.ToString());
@@ -296,11 +296,12 @@ namespace Welbeza.ProcessManager
             {
                 SetText(activity, "DURATION", "0");
             }
-            if (ActivityDefinition.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION") != null)
-            {
-                XmlElement information = (XmlElement)activity.AppendChild(document.ImportNode(ActivityDefinition.SelectSingleNode("ACTIVITY_INFORMATION"), true));
-                information.SetAttribute("TYPE", "RELATION");
-            }
+            // The activity's information record names its definition: ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYDEFINITIONID.
+            XmlElement information = (XmlElement)activity.AppendChild(ActivityDefinition.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION") != null
+                ? document.ImportNode(ActivityDefinition.SelectSingleNode("ACTIVITY_INFORMATION"), true) : document.CreateElement("ACTIVITY_INFORMATION"));
+            information.SetAttribute("TYPE", "RELATION");
+            SetText((XmlElement)information.SelectSingleNode("ACTIVITYINFORMATION") ?? (XmlElement)information.AppendChild(document.CreateElement("ACTIVITYINFORMATION")),
+                "ACTIVITYDEFINITIONID", GetText(ActivityDefinition, Constants.ACTIVITYID));
 
             xml = "<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + ProcessID + "</WORKFLOWPROCESSID><PROCESS_ACTIVITY TYPE='RELATION'>" + activity.OuterXml + "</PROCESS_ACTIVITY></WORKFLOWPROCESS>";
             error = ExecuteEntityOperation("UPDATEDATA", ref xml);

@@ -15,7 +15,8 @@ namespace Welbeza.ProcessManager
     /// fields, its children with Type='RELATION' the relations, read the same way. The related record's type
     /// is the link's OBJECT, else the store's RELATIONSHIPS.xml, else the template's &lt;TYPE&gt;ID child, else
     /// the part of the relation name after its last '_'. A relation that the record does not hold is looked
-    /// up backwards (the records of the related type that hold it to this record). Without a template every
+    /// up backwards (the records that hold it to this record: of the relationship's declared FROM type, else of the
+    /// related type; a record of the declared FROM type holds its own). Without a template every
     /// field is read, the relations in OwnedRelations in full and the others as their IDs.
     /// </summary>
     public partial class ProcessManagerClass
@@ -228,7 +229,13 @@ namespace Welbeza.ProcessManager
                     }
                     else
                     {
-                        string relatedType = GuessRelatedType(null, relation.Name, relation);
+                        // The holders are of the relationship's declared FROM type; a record of that type holds its own links.
+                        string relatedType = new EntityStore(this.TenantName).GetRelatedType(relation.Name, true);
+                        if (relatedType == EntityType)
+                        {
+                            continue;
+                        }
+                        relatedType = relatedType ?? GuessRelatedType(null, relation.Name, relation);
                         foreach (XmlElement holder in LoadRecords(relatedType).DocumentElement.SelectNodes(relatedType).OfType<XmlElement>().ToList())
                         {
                             if (GetLinks(holder, relation.Name).Contains(ID.Trim()))

@@ -164,7 +164,8 @@ namespace Welbeza.ProcessManager
         /// predecessor is due later; set "1" without a date keeps its dates). Completed activities keep theirs.
         /// TimeLineXML gives the new dates (ACTIVITYCOLLECTION/ACTIVITY[ACTIVITYID, STARTDATE, DUEDATE]), TotalDuration the working minutes of the
         /// process and ProcessDueDate its due date. A process that is the sub-flow of an activity moves that
-        /// activity, and the parent process is scheduled on from it.
+        /// activity, and the parent process is scheduled on from it; a scheduled activity's own sub-flow process is
+        /// scheduled from the activity's start, and the activity is due when that process is.
         /// </summary>
         public string CalculateTimeLine_Ex(string ProcessID, DateTime FromDate, List<ActivityInfo> Activities, ref string TimeLineXML, ref string TotalDuration, ref DateTime ProcessDueDate)
         {
@@ -261,7 +262,7 @@ namespace Welbeza.ProcessManager
         }
 
         private string ScheduleProcess(string ProcessID, DateTime FromDate, List<ActivityInfo> Activities, bool SetBaseline,
-            ref string TimeLineXML, ref string TotalDuration, ref DateTime ProcessDueDate)
+            ref string TimeLineXML, ref string TotalDuration, ref DateTime ProcessDueDate, bool ScheduleParent = true)
         {
             XmlElement process = FindStoredRecord(Constants.WORKFLOWPROCESS, ProcessID);
             List<string> activityIDs;
@@ -364,6 +365,16 @@ namespace Welbeza.ProcessManager
                     start = ToWorkingTime(info.StartDate);
                 }
                 due = AddWorkingMinutes(start, GetDuration(activity));
+                // The sub-flow process of the activity runs from the activity's start; the activity is due when it is.
+                foreach (string subFlowID in GetLinks(activity, "SUBFLOWACTIVITY").Where(p => FindStoredRecord(Constants.WORKFLOWPROCESS, p) != null))
+                {
+                    string subFlowTimeLine = null, subFlowDuration = null;
+                    error = ScheduleProcess(subFlowID, start, null, SetBaseline, ref subFlowTimeLine, ref subFlowDuration, ref due, false);
+                    if (error != null)
+                    {
+                        return error;
+                    }
+                }
                 starts[id] = start;
                 dues[id] = due;
                 timeLine.Append("<ACTIVITY><ACTIVITYID>" + id + "</ACTIVITYID><STARTDATE>" + DateToXml(start) + "</STARTDATE><DUEDATE>" + DateToXml(due) + "</DUEDATE></ACTIVITY>");
@@ -387,7 +398,7 @@ namespace Welbeza.ProcessManager
 
             // The activity whose sub-flow this process is follows it, and its process is scheduled on from there.
             string parentActivityID = GetParentActivityID(ProcessID);
-            if (parentActivityID != null)
+            if (parentActivityID != null && ScheduleParent)
             {
                 string parentProcessID = GetProcessIDOfActivity(parentActivityID);
                 string informationID = GetLinks(FindStoredRecord(Constants.ACTIVITY, parentActivityID), "ACTIVITY_INFORMATION").FirstOrDefault();

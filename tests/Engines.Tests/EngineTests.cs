@@ -1,40 +1,31 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Xml;
-using Microsoft.Win32;
 using Welbeza.Framework;
 using Welbeza.Services.Engines;
 using Welbeza.Solutions.Facade.CommonFacade;
+using Welbeza.Tests.Shared;
 using Xunit;
 
 namespace Engines.Tests
 {
     // An installation folder of its own with tenant T1's entity store, seeded through the store files as
     // EntityStore.cs describes them; the emulated registry points at it.
-    public class StoreFixture : IDisposable
+    public class StoreFixture : TestInstallation
     {
-        public string InstallationDir;
-        private string root;
-
-        public StoreFixture()
+        public StoreFixture() : base("engines-tests")
         {
-            root = Path.Combine(Path.GetTempPath(), "engines-tests-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(root, "registry"));
-            InstallationDir = Path.Combine(root, "install") + Path.DirectorySeparatorChar;
-            Directory.CreateDirectory(Path.Combine(InstallationDir, "T1", "Data"));
-            Registry.SetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Welbeza", "Installed Path", InstallationDir);
-            Seed("USER", "<USERCOLLECTION NEXTID='4'>"
+            WriteStore("USER", "<USERCOLLECTION NEXTID='4'>"
                 + "<USER><USERID>1</USERID><FIRSTNAME>Ann</FIRSTNAME><COUNTRY>India</COUNTRY></USER>"
                 + "<USER><USERID>2</USERID><FIRSTNAME>Bob</FIRSTNAME><COUNTRY>USA</COUNTRY></USER>"
                 + "<USER><USERID>3</USERID><FIRSTNAME>O'Neil</FIRSTNAME><COUNTRY>india</COUNTRY></USER></USERCOLLECTION>");
-            Seed("GROUP", "<GROUPCOLLECTION>"
+            WriteStore("GROUP", "<GROUPCOLLECTION>"
                 + "<GROUP><GROUPID>7</GROUPID><NAME>Planners</NAME><GROUP_MEMBERUSER TYPE='RELATION' OBJECT='USER'>1</GROUP_MEMBERUSER>"
                 + "<GROUP_MEMBERUSER TYPE='RELATION' OBJECT='USER'>3</GROUP_MEMBERUSER></GROUP>"
                 + "<GROUP><GROUPID>8</GROUPID><NAME>Buyers</NAME><GROUP_MEMBERUSER TYPE='RELATION'>2</GROUP_MEMBERUSER></GROUP></GROUPCOLLECTION>");
-            Seed("RELATIONSHIPS", "<RELATIONSHIPCOLLECTION><RELATIONSHIP NAME='GROUP_MEMBERUSER' FROM='GROUP' OBJECT='USER'/>"
+            WriteStore("RELATIONSHIPS", "<RELATIONSHIPCOLLECTION><RELATIONSHIP NAME='GROUP_MEMBERUSER' FROM='GROUP' OBJECT='USER'/>"
                 + "<RELATIONSHIP NAME='BRIEFINITIATOR' FROM='BRIEF' OBJECT='USER'/></RELATIONSHIPCOLLECTION>");
-            Seed("MARKETINGEVENT", "<MARKETINGEVENTCOLLECTION>"
+            WriteStore("MARKETINGEVENT", "<MARKETINGEVENTCOLLECTION>"
                 + Event(1, "Launch", "5", "3", "2024", "12.5") + Event(2, "Fair", "25", "3", "2024", "100")
                 + Event(3, "Expo", "2", "4", "2024", "7") + "</MARKETINGEVENTCOLLECTION>");
         }
@@ -44,16 +35,6 @@ namespace Engines.Tests
             return "<MARKETINGEVENT><MARKETINGEVENTID>" + id + "</MARKETINGEVENTID><EVENTNAME>" + name + "</EVENTNAME>"
                 + "<EVENTSTARTDATE><DAY>" + day + "</DAY><MONTH>" + month + "</MONTH><YEAR>" + year + "</YEAR></EVENTSTARTDATE>"
                 + "<COST>" + cost + "</COST></MARKETINGEVENT>";
-        }
-
-        private void Seed(string entityType, string xml)
-        {
-            File.WriteAllText(Path.Combine(InstallationDir, "T1", "Data", entityType + ".xml"), xml);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(root, true);
         }
     }
 
@@ -122,6 +103,14 @@ namespace Engines.Tests
             // A related record brings its key although its SELECTLIST does not name it.
             Assert.Equal("3,1", Ids(result, "GROUPCOLLECTION/GROUP[GROUPID='7']/GROUP_MEMBERUSER/USER/USERID"));
             Assert.Null(result.SelectSingleNode("GROUPCOLLECTION/GROUP[GROUPID='8']/GROUP_MEMBERUSER"));
+
+            // From its OBJECT side a declared relationship leads back to the records that hold it; every record brings its key.
+            XmlDocument members = Search("<SEARCH><TARGETOBJECT>USER</TARGETOBJECT>" + Session + "<TARGETENTITY>"
+                + "<SELECTLIST><EXPRESSION><FIELDNAME>FIRSTNAME</FIELDNAME></EXPRESSION></SELECTLIST>"
+                + "<RELATIONSHIP NAME='GROUP_MEMBERUSER'><SELECTLIST><EXPRESSION><FIELDNAME>NAME</FIELDNAME></EXPRESSION></SELECTLIST></RELATIONSHIP>"
+                + "</TARGETENTITY></SEARCH>");
+            Assert.Equal("1,2,3", Ids(members, "USERCOLLECTION/USER/USERID"));
+            Assert.Equal("Buyers", Ids(members, "USERCOLLECTION/USER[USERID='2']/GROUP_MEMBERUSER/GROUP/NAME"));
         }
 
         [Fact]

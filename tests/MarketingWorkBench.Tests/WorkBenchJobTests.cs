@@ -23,6 +23,10 @@ namespace MarketingWorkBench.Tests
             string settings = Path.Combine(fixture.InstallationDir, "T1", "MarketingWorkBench", "Configuration", "XML", "NotificationConfiguration.xml");
             Directory.CreateDirectory(Path.GetDirectoryName(settings));
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "install", "T1", "MarketingWorkBench", "Configuration", "XML", "NotificationConfiguration.xml"), settings, true);
+            // The baseline stylesheet of the installation (not of a tenant).
+            string baseline = Path.Combine(fixture.InstallationDir, "XSLT", "MarketingWorkbench", "ConvertXMLToSetBaselineInputXML.xslt");
+            Directory.CreateDirectory(Path.GetDirectoryName(baseline));
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "install", "XSLT", "MarketingWorkbench", "ConvertXMLToSetBaselineInputXML.xslt"), baseline, true);
         }
 
         private static WorkBench Engine()
@@ -91,11 +95,14 @@ namespace MarketingWorkBench.Tests
         }
 
         [Fact]
-        public void Deliverable_IsReadUpdatedGivenItsAllowedStartAndDeleted()
+        public void Deliverable_IsReadUpdatedGivenItsAllowedStartCopiedBaselinedAndDeleted()
         {
-            string projectID, first, read;
+            string projectID, first, read, copyID, packageID, processID;
             bool briefUpdateRequired;
-            string deliverableID = CreateDeliverable(out projectID, out first).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+            Seed("RELATIONSHIPS", "<RELATIONSHIP NAME='SUBFLOWACTIVITY' FROM='ACTIVITY' OBJECT='WORKFLOWPROCESS'/><RELATIONSHIP NAME='PROCESS_ACTIVITY' FROM='WORKFLOWPROCESS' OBJECT='ACTIVITY'/>");
+            XmlDocument created = CreateDeliverable(out projectID, out first);
+            string deliverableID = created.SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+            string create = created.SelectSingleNode("//ACTIVITY[STARTACTIVITY='True']/ACTIVITYID").InnerText;
             DateTime allowedStart;
 
             Assert.Null(Engine().GetDeliverable(deliverableID, null, null, out read));
@@ -107,17 +114,30 @@ namespace MarketingWorkBench.Tests
             XmlNode firstDue = Stored("ACTIVITY", first).SelectSingleNode("DUEDATE");
             Assert.Equal(new DateTime(int.Parse(firstDue.SelectSingleNode("YEAR").InnerText), int.Parse(firstDue.SelectSingleNode("MONTH").InnerText), int.Parse(firstDue.SelectSingleNode("DAY").InnerText)), allowedStart.Date);
 
-            // The deliverable is named by its node in the project's graph: the activity that holds it as its sub-flow.
+            // The copy takes the deliverable's activities with their definitions.
+            Assert.Null(Engine().CopyDeliverable(deliverableID, projectID, false, out copyID, out packageID, out processID));
+            Assert.Equal("2 D1 2", packageID + " " + processID + " " + Stored("WORKFLOWPROCESS", copyID).SelectNodes("PROCESS_ACTIVITY").Count);
+            // The baseline keeps the dates of the deliverable's own activities.
+            Assert.Null(Engine().SetBaseline(deliverableID));
+            Assert.Equal(Stored("ACTIVITY", create).SelectSingleNode("STARTDATE").InnerXml, Stored("ACTIVITY", create).SelectSingleNode("BASELINESTARTDATE").InnerXml);
+
+            // The deliverable is named by its node in the project's graph: the activity that holds it as its sub-flow. The
+            // head of the category that its first activity requests hears of the deletion.
+            Seed("RESOURCECAT", "<RESOURCECAT><RESOURCECATID>1</RESOURCECATID><RESOURCECATNAME>Print</RESOURCECATNAME></RESOURCECAT>");
+            File.WriteAllText(fixture.DataFile("USER"), fixture.Read("USER").Replace("<USERID>8</USERID>", "<USERID>8</USERID><RESOURCECATHEAD TYPE='RELATION'>1</RESOURCECATHEAD>"));
             string subFlowActivity = Load(fixture.Read("ACTIVITY")).SelectSingleNode("//ACTIVITY[SUBFLOWACTIVITY='" + deliverableID + "']/ACTIVITYID").InnerText;
             Assert.Null(Engine().DeleteDeliverable(projectID, subFlowActivity, out briefUpdateRequired));
 
             Assert.Null(Stored("WORKFLOWPROCESS", deliverableID));
             Assert.Null(Load(fixture.Read("ACTIVITY")).SelectSingleNode("//ACTIVITY[SUBFLOWACTIVITY='" + deliverableID + "']"));
+            Assert.Equal(1, Notifications("5060", "8").Count);
         }
 
         [Fact]
         public void Task_IsCreatedAfterItsPredecessorReadUpdatedRestartedAndItsStepsFinished()
         {
+            Seed("RELATIONSHIPS", "<RELATIONSHIP NAME='SUBFLOWACTIVITY' FROM='ACTIVITY' OBJECT='WORKFLOWPROCESS'/><RELATIONSHIP NAME='PROCESS_ACTIVITY' FROM='WORKFLOWPROCESS' OBJECT='ACTIVITY'/>"
+                + "<RELATIONSHIP NAME='DELIVERABLEMANAGER' FROM='WORKFLOWPROCESS' OBJECT='USER'/>");
             string projectID, first, task = null, read;
             XmlDocument deliverable = CreateDeliverable(out projectID, out first);
             string deliverableID = deliverable.SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
@@ -129,6 +149,10 @@ namespace MarketingWorkBench.Tests
             string taskID = Load(task).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
             string subFlowActivity = Load(fixture.Read("ACTIVITY")).SelectSingleNode("//ACTIVITY[SUBFLOWACTIVITY='" + taskID + "']/ACTIVITYID").InnerText;
             Assert.NotNull(Load(fixture.Read("TRANSITION")).SelectSingleNode("//TRANSITION[FROMACTIVITY='" + predecessor + "' and TOACTIVITY='" + subFlowActivity + "']"));
+            // The task's node may not start it while no contributor is chosen: the deliverable's manager is told so.
+            Assert.Null(Engine().IsActivityInitiationValid(subFlowActivity));
+            Assert.Equal("FALSE", Notifications("5048", "9").Cast<XmlNode>().Last().SelectSingleNode("MESSAGE//WORKFLOWPROCESS[WORKFLOWPROCESSID='" + taskID + "']/CONTRIBUTORSPRESENT").InnerText);
+            Assert.Equal("New", Stored("WORKFLOWPROCESS", taskID).SelectSingleNode("STATUS").InnerText);
             string changed = "<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + taskID + "</WORKFLOWPROCESSID><PROCESSNAME>Final copy</PROCESSNAME></WORKFLOWPROCESS>";
             Assert.Null(Engine().UpdateTask(taskID, false, Welbeza.MWB_TimeLineEvents.Modified, false, ref changed));
             Assert.Null(Engine().GetTask(taskID, null, null, out read));
@@ -186,9 +210,10 @@ namespace MarketingWorkBench.Tests
                 + "<RELATIONSHIP NAME='RESOURCEDEFALLOCATION' FROM='RESOURCEDEF' OBJECT='ALLOCATION'/>");
             File.WriteAllText(fixture.DataFile("USER"), fixture.Read("USER").Replace("<USERID>8</USERID>", "<USERID>8</USERID><RESOURCECATHEAD TYPE='RELATION'>990</RESOURCECATHEAD>"));
             Seed("RESOURCECAT", "<RESOURCECAT><RESOURCECATID>990</RESOURCECATID><RESOURCECATNAME>Design</RESOURCECATNAME><ISOBSOLETE>0</ISOBSOLETE>"
-                + "<RESCAT_RESREQUEST TYPE='RELATION'>960</RESCAT_RESREQUEST><RESCAT_RESREQUEST TYPE='RELATION'>961</RESCAT_RESREQUEST></RESOURCECAT>");
+                + "<RESCAT_RESREQUEST TYPE='RELATION'>960</RESCAT_RESREQUEST></RESOURCECAT>");
+            // Request 961 holds its category link itself, as the process manager writes a draft request's category.
             Seed("RESOURCEREQUEST", "<RESOURCEREQUEST><RESOURCEREQUESTID>960</RESOURCEREQUESTID><STATUS>DRAFT</STATUS></RESOURCEREQUEST>"
-                + "<RESOURCEREQUEST><RESOURCEREQUESTID>961</RESOURCEREQUESTID><STATUS>ALLOCATED</STATUS></RESOURCEREQUEST>");
+                + "<RESOURCEREQUEST><RESOURCEREQUESTID>961</RESOURCEREQUESTID><STATUS>ALLOCATED</STATUS><RESCAT_RESREQUEST TYPE='RELATION' PARENTID='TRUE'>990</RESCAT_RESREQUEST></RESOURCEREQUEST>");
             Seed("RESOURCEDEF", "<RESOURCEDEF><RESOURCEDEFID>991</RESOURCEDEFID><RESDEFNAME>Eve</RESDEFNAME><RESOURCEDEFALLOCATION TYPE='RELATION'>971</RESOURCEDEFALLOCATION></RESOURCEDEF>");
             Seed("ALLOCATION", "<ALLOCATION><ALLOCATIONID>971</ALLOCATIONID><ALLOCATION>8</ALLOCATION><HOURSPERDAY>8</HOURSPERDAY></ALLOCATION>");
             Seed("PERFORMERTYPE", "<PERFORMERTYPE><PERFORMERTYPEID>980</PERFORMERTYPEID><TYPE>ResourceCategory</TYPE><ISSELECTED>1</ISSELECTED></PERFORMERTYPE>"
@@ -219,13 +244,13 @@ namespace MarketingWorkBench.Tests
                 + "<WORKFLOWPROCESS><WORKFLOWPROCESSID>D2</WORKFLOWPROCESSID><PROCESSNAME>Catalogue</PROCESSNAME><CURRENTVERSION>Yes</CURRENTVERSION>"
                 + "<PROCESS_COMPONENTFACET><FACET><RELATIONSHIPNAME>DELIVERABLE_COMPONENT</RELATIONSHIPNAME><PRIMARYKEY>COMPONENTID</PRIMARYKEY></FACET></PROCESS_COMPONENTFACET>"
                 + "<PROCESS_ACTIVITY><ACTIVITY><ACTIVITYID>D2A1</ACTIVITYID><ACTIVITYNAME>Lay out</ACTIVITYNAME><DURATION>480</DURATION></ACTIVITY></PROCESS_ACTIVITY></WORKFLOWPROCESS></PACKAGE_PROCESS></PACKAGE>");
-            Directory.CreateDirectory(Path.Combine(fixture.InstallationDir, "T1", "Files"));
+            Directory.CreateDirectory(Path.Combine(fixture.InstallationDir, "T1", "FileStore"));
             foreach (string page in new[] { "cover", "back" })
             {
                 using (PdfSharp.Pdf.PdfDocument preview = new PdfSharp.Pdf.PdfDocument())
                 {
                     preview.AddPage();
-                    preview.Save(Path.Combine(fixture.InstallationDir, "T1", "Files", page + ".pdf"));
+                    preview.Save(Path.Combine(fixture.InstallationDir, "T1", "FileStore", page + ".pdf"));
                 }
             }
             Seed("ASSETRENDITION", "<ASSETRENDITION><ASSETRENDITIONID>921</ASSETRENDITIONID><FILEFORMAT>PDF</FILEFORMAT><FILESIZE>900</FILESIZE><FILESYSTEM><FILE><FIELDNAME>ACTUALFILE</FIELDNAME><OBJECTID>1</OBJECTID><NAME>cover.pdf</NAME><PATH>cover.pdf</PATH></FILE></FILESYSTEM></ASSETRENDITION>"
@@ -271,6 +296,15 @@ namespace MarketingWorkBench.Tests
             Assert.Equal(new[] { "cover.indd_Preview.pdf", "back.indd_Preview.pdf" }, reviews.SelectNodes("//FILE[FIELDNAME='FILEFORAPPROVAL']/DISPLAYNAME").Cast<XmlNode>().Select(n => n.InnerText));
             Assert.Equal("ReadOnly", Stored("WORKFLOWINFORMATION", informationID).SelectSingleNode("COMPONENTSYSTEMSTATUS").InnerText);
             Assert.Equal(taskID, Stored("USER", "9").SelectSingleNode("COMPONENTSYSTEM_LOCKEDBY").InnerText);
+
+            // The components that this session locked (the component editor marks the session) are released in one batch.
+            Seed("RELATIONSHIPS", "<RELATIONSHIP NAME='COMPONENTSYSTEM_LOCKEDBY' FROM='USER' OBJECT='WORKFLOWPROCESS'/>");
+            XmlDocument information = Load(fixture.Read("WORKFLOWINFORMATION"));
+            information.SelectSingleNode("*/WORKFLOWINFORMATION[WORKFLOWINFORMATIONID='" + informationID + "']").AppendChild(information.CreateElement("COMPLOCKEDSESSION")).InnerText = "5";
+            information.Save(fixture.DataFile("WORKFLOWINFORMATION"));
+            Engine().BatchUpdateComponentSystemStatus();
+            Assert.Equal("Editable", Stored("WORKFLOWINFORMATION", informationID).SelectSingleNode("COMPONENTSYSTEMSTATUS").InnerText);
+            Assert.Equal("", Stored("WORKFLOWINFORMATION", informationID).SelectSingleNode("COMPLOCKEDSESSION").InnerText);
         }
     }
 }

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
-using Microsoft.Win32;
 using Welbeza;
 using Welbeza.Framework;
+using Welbeza.Tests.Shared;
 using Xunit;
 
 namespace ProcessManager.Tests
@@ -12,16 +12,12 @@ namespace ProcessManager.Tests
     // An installation folder of its own: tenant T1 with the test's package definitions, a tenant setting that makes
     // MP4 files media files, and an entity store seeded (as EntityStore.cs describes) with user 5, the only member
     // of group 7, and users 6 and 8 in group 9. The emulated registry points at it.
-    public class InstallationFixture : IDisposable
+    public class InstallationFixture : TestInstallation
     {
-        public string InstallationDir;
-        private string root;
+        public string InstallationDir => InstallDir;
 
-        public InstallationFixture()
+        public InstallationFixture() : base("processmanager-tests")
         {
-            root = Path.Combine(Path.GetTempPath(), "processmanager-tests-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(root, "registry"));
-            InstallationDir = Path.Combine(root, "install") + Path.DirectorySeparatorChar;
             Write("T1/Data/USER.xml", "<USERCOLLECTION><USER><USERID>5</USERID><FIRSTNAME>Ann</FIRSTNAME><LASTNAME>Lee</LASTNAME>"
                 + "<USER_GROUP TYPE='RELATION' OBJECT='GROUP'>7</USER_GROUP></USER>"
                 + "<USER><USERID>6</USERID><FIRSTNAME>Bob</FIRSTNAME><USER_GROUP TYPE='RELATION' OBJECT='GROUP'>9</USER_GROUP></USER>"
@@ -43,19 +39,6 @@ namespace ProcessManager.Tests
                 + "<ACTIVITYNAME>X</ACTIVITYNAME><DURATION>60</DURATION><ACTIVITY_PERFORMER><PERFORMER><PERFORMERTYPE>GROUP</PERFORMERTYPE><PERFORMERID>9</PERFORMERID>"
                 + "<HOURS>1</HOURS><COMMENTS/></PERFORMER></ACTIVITY_PERFORMER></ACTIVITY></PROCESS_ACTIVITY></WORKFLOWPROCESS>"
                 + "</PACKAGE_PROCESS></PACKAGE>");
-            Registry.SetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Welbeza", "Installed Path", InstallationDir);
-        }
-
-        private void Write(string path, string xml)
-        {
-            string file = Path.Combine(InstallationDir, path.Replace('/', Path.DirectorySeparatorChar));
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllText(file, xml);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(root, true);
         }
     }
 

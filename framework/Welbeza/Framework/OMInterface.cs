@@ -155,7 +155,7 @@ namespace Welbeza.Framework
 
         /// <summary>
         /// Makes the files of FILESYSTEMCOLLECTION/FILESYSTEM/FILE available: a relative PATH is taken from the
-        /// tenant's file store <InstallationDir><Tenant>\Files\ and comes back as the full path. A FILE with
+        /// tenant's file store <InstallationDir><Tenant>\FileStore\ and comes back as the full path. A FILE with
         /// FileRequired='Yes' that is not there is an error.
         /// </summary>
         public string GetFiles(ref string FileSystemXML)
@@ -165,7 +165,7 @@ namespace Welbeza.Framework
                 XmlDocument files = new XmlDocument();
                 files.LoadXml(FileSystemXML);
                 m_Store = new EntityStore(m_TenantName);
-                string fileStore = m_Store.DataFolder.Substring(0, m_Store.DataFolder.Length - "Data\\".Length) + "Files\\";
+                string fileStore = m_Store.DataFolder.Substring(0, m_Store.DataFolder.Length - "Data\\".Length) + "FileStore\\";
                 foreach (XmlElement file in files.SelectNodes("FILESYSTEMCOLLECTION/FILESYSTEM/FILE"))
                 {
                     XmlElement path = (XmlElement)file.SelectSingleNode("PATH");

@@ -1,6 +1,8 @@
 // The stored procedures of the workbench, computed from the entity store (EntityStore.cs describes the files).
 // GetDataUsingStoredProcedure(name, <PARAMETERCOLLECTION><PARAMETER><NAME/><TYPE/><VALUE/></PARAMETER>...</PARAMETERCOLLECTION>, ref output):
-//   GET_ACTIVITY_ALLOCATIONLIST (ProjectList = comma-separated process IDs, FETCHFOR): the activities of the processes
+//   The IDs name processes for a PROJECT; for a DELIVERABLE or TASK they name its node in the parent's graph (the activity
+//   whose SUBFLOWACTIVITY it is), as the workbench's delete jobs pass them.
+//   GET_ACTIVITY_ALLOCATIONLIST (ProjectList = comma-separated IDs, FETCHFOR): the activities of the processes
 //     and of their sub-flow processes (ACTIVITY SUBFLOWACTIVITY) that hold allocations (ACTIVITY_ALLOCATION), each as
 //     the UPDATEDATA input that frees them:
 //     <ACTIVITYCOLLECTION><ACTIVITY MODIFIED='TRUE'><ACTIVITYID/><ACTIVITY_ALLOCATION TYPE='RELATION' DISASSOCIATE='TRUE'>id</ACTIVITY_ALLOCATION>...</ACTIVITY>...</ACTIVITYCOLLECTION>
@@ -43,10 +45,10 @@ namespace Welbeza.Services.Engines
                 switch ((ProcedureName ?? "").ToUpperInvariant())
                 {
                     case "GET_ACTIVITY_ALLOCATIONLIST":
-                        OutputXML = GetActivityAllocationList(SplitIDs(Parameter(parameters, "ProjectList")));
+                        OutputXML = GetActivityAllocationList(ProcessIDs(SplitIDs(Parameter(parameters, "ProjectList")), Parameter(parameters, "FETCHFOR")));
                         return null;
                     case "GET_RESOURCEREQUESTS_FROM_PROCESSID":
-                        OutputXML = GetResourceRequests(SplitIDs(Parameter(parameters, "WORKFLOWPROCESS_IDs")), Parameter(parameters, "TYPE").ToUpperInvariant());
+                        OutputXML = GetResourceRequests(ProcessIDs(SplitIDs(Parameter(parameters, "WORKFLOWPROCESS_IDs")), Parameter(parameters, "TYPE")), Parameter(parameters, "TYPE").ToUpperInvariant());
                         return null;
                     case "CALCULATE_ROLLEDUP_REQUESTSTATUS":
                         return CalculateRolledUpRequestStatus(Parameter(parameters, "WORKFLOWPROCESS_ID"));
@@ -76,6 +78,14 @@ namespace Welbeza.Services.Engines
             return IDs.Split(',').Select(id => id.Trim()).Where(id => id.Length > 0).Distinct().ToList();
         }
 
+        // A project is named by its process ID; deliverables and tasks by their node in the parent's graph, the
+        // activity that holds the process as its sub-flow.
+        private List<string> ProcessIDs(List<string> IDs, string Type)
+        {
+            return Type.ToUpperInvariant() == "PROJECT" ? IDs
+                : IDs.SelectMany(id => Links(Record("ACTIVITY", id), "ACTIVITY", "SUBFLOWACTIVITY", "WORKFLOWPROCESS")).Distinct().ToList();
+        }
+
         private XmlDocument LoadProcedureType(string EntityType)
         {
             XmlDocument records;
@@ -92,8 +102,9 @@ namespace Welbeza.Services.Engines
             return EntityStore.FindRecord(LoadProcedureType(EntityType), EntityType, ID);
         }
 
-        // The IDs that the record links through the relationship: its own link elements, and the records of
-        // RelatedType that point back at it with PARENTID='TRUE'.
+        // The IDs of the RelatedType records that the relationship joins to the record, whichever of the two holds the
+        // link (the parent, or the child with PARENTID='TRUE'): the record's own link elements, and the records of
+        // RelatedType that point at it. The relationships asked for here join two different types.
         private List<string> Links(XmlElement Record, string EntityType, string Relationship, string RelatedType)
         {
             List<string> ids = new List<string>();
@@ -103,7 +114,7 @@ namespace Welbeza.Services.Engines
             }
             foreach (XmlElement link in Record.SelectNodes(Relationship))
             {
-                if (link.GetAttribute("PARENTID") != "TRUE" && link.SelectSingleNode("*") == null && link.InnerText.Trim().Length > 0)
+                if (link.SelectSingleNode("*") == null && link.InnerText.Trim().Length > 0)
                 {
                     ids.Add(link.InnerText.Trim());
                 }
@@ -111,7 +122,7 @@ namespace Welbeza.Services.Engines
             string ownID = Record.SelectSingleNode(EntityType + "ID").InnerText.Trim();
             foreach (XmlElement related in LoadProcedureType(RelatedType).DocumentElement.SelectNodes(RelatedType))
             {
-                foreach (XmlElement link in related.SelectNodes(Relationship + "[@PARENTID='TRUE']"))
+                foreach (XmlElement link in related.SelectNodes(Relationship))
                 {
                     if (link.InnerText.Trim() == ownID)
                     {

@@ -14,8 +14,9 @@
 // filters must hold. A missing field compares as empty text. Values compare as dates when both sides carry
 // DAY/MONTH/YEAR, as numbers when both are numbers, else as text (case-blind unless ISCASESENSITIVE is True).
 // A RELATIONSHIP's own FILTERLIST picks which related records are shown; the parent stays. HIERARCHY='BOTTOMUP'
-// follows the relationship backwards (to the records that hold it). Fields that are not there are left out; a
-// related record always brings its key <TYPE>ID.
+// follows the relationship backwards (to the records that hold it, and to those that the record's own PARENTID='TRUE'
+// links name), and so does a relationship that RELATIONSHIPS.xml declares with the record's type as OBJECT.
+// Fields that are not there are left out; a record always brings its key <TYPE>ID.
 // A selected file field comes back in the FILESYSTEM of the result record (WelbezaSearch.004.cs).
 // AUTHORIZATIONREQUIRED and PRIVILEGENAME are not checked: the store holds no access rights.
 using System;
@@ -340,8 +341,8 @@ namespace Welbeza.Services.Engines
 
             if (expressions.Count > 0)
             {
-                // A related record always comes with its key, named in its SELECTLIST or not.
-                if (Specification.Name == "RELATIONSHIP" && Record.SelectSingleNode(EntityType + "ID") != null
+                // A record always comes with its key, named in its SELECTLIST or not.
+                if (Record.SelectSingleNode(EntityType + "ID") != null
                     && !expressions.Cast<XmlElement>().Any(e => GetText(e, "FIELDNAME") == EntityType + "ID"))
                 {
                     output.AppendChild(doc.CreateElement(EntityType + "ID")).InnerText = GetText(Record, EntityType + "ID");
@@ -409,19 +410,31 @@ namespace Welbeza.Services.Engines
             {
                 return related;
             }
-            if (BottomUp)
+            string declaredFrom = m_Store.GetRelatedType(RelationshipName, true);
+            // A declared relationship met from its OBJECT side is followed backwards, as BOTTOMUP.
+            if (BottomUp || (declaredFrom != EntityType && m_Store.GetRelatedType(RelationshipName, false) == EntityType))
             {
-                string holderType = m_Store.GetRelatedType(RelationshipName, true) ?? EntityType;
+                string holderType = declaredFrom ?? EntityType;
                 string ownID = GetText(Record, EntityType + "ID");
                 foreach (XmlElement holder in LoadType(holderType).DocumentElement.SelectNodes(holderType))
                 {
-                    foreach (XmlElement link in holder.SelectNodes(RelationshipName))
+                    foreach (XmlElement link in holder.SelectNodes(RelationshipName + "[not(@PARENTID='TRUE')]"))
                     {
                         if (link.InnerText.Trim() == ownID)
                         {
                             related.Add(new KeyValuePair<string, XmlElement>(holderType, holder));
                             break;
                         }
+                    }
+                }
+                // A link that the record holds itself with PARENTID='TRUE' names its holder.
+                string parentType = declaredFrom ?? GuessRelatedType(Specification);
+                foreach (XmlElement link in Record.SelectNodes(RelationshipName + "[@PARENTID='TRUE']"))
+                {
+                    XmlElement parent = string.IsNullOrEmpty(parentType) ? null : EntityStore.FindRecord(LoadType(parentType), parentType, link.InnerText.Trim());
+                    if (parent != null && !related.Any(r => r.Value == parent))
+                    {
+                        related.Add(new KeyValuePair<string, XmlElement>(parentType, parent));
                     }
                 }
                 return related;
