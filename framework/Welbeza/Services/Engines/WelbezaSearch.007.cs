@@ -86,20 +86,9 @@ namespace Welbeza.Services.Engines
                 : IDs.SelectMany(id => Links(Record("ACTIVITY", id), "ACTIVITY", "SUBFLOWACTIVITY", "WORKFLOWPROCESS")).Distinct().ToList();
         }
 
-        private XmlDocument LoadProcedureType(string EntityType)
-        {
-            XmlDocument records;
-            if (!m_LoadedTypes.TryGetValue(EntityType, out records))
-            {
-                records = m_Store.Load(EntityType);
-                m_LoadedTypes[EntityType] = records;
-            }
-            return records;
-        }
-
         private XmlElement Record(string EntityType, string ID)
         {
-            return EntityStore.FindRecord(LoadProcedureType(EntityType), EntityType, ID);
+            return EntityStore.FindRecord(LoadType(EntityType), EntityType, ID);
         }
 
         // The IDs of the RelatedType records that the relationship joins to the record, whichever of the two holds the
@@ -120,7 +109,7 @@ namespace Welbeza.Services.Engines
                 }
             }
             string ownID = Record.SelectSingleNode(EntityType + "ID").InnerText.Trim();
-            foreach (XmlElement related in LoadProcedureType(RelatedType).DocumentElement.SelectNodes(RelatedType))
+            foreach (XmlElement related in LoadType(RelatedType).DocumentElement.SelectNodes(RelatedType))
             {
                 foreach (XmlElement link in related.SelectNodes(Relationship))
                 {
@@ -166,12 +155,12 @@ namespace Welbeza.Services.Engines
         // The process whose activity has ProcessID as its sub-flow, or null.
         private XmlElement ParentProcess(string ProcessID)
         {
-            foreach (XmlElement activity in LoadProcedureType("ACTIVITY").DocumentElement.SelectNodes("ACTIVITY"))
+            foreach (XmlElement activity in LoadType("ACTIVITY").DocumentElement.SelectNodes("ACTIVITY"))
             {
                 if (Links(activity, "ACTIVITY", "SUBFLOWACTIVITY", "WORKFLOWPROCESS").Contains(ProcessID))
                 {
                     string activityID = Text(activity, "ACTIVITYID");
-                    foreach (XmlElement process in LoadProcedureType("WORKFLOWPROCESS").DocumentElement.SelectNodes("WORKFLOWPROCESS"))
+                    foreach (XmlElement process in LoadType("WORKFLOWPROCESS").DocumentElement.SelectNodes("WORKFLOWPROCESS"))
                     {
                         if (Links(process, "WORKFLOWPROCESS", "PROCESS_ACTIVITY", "ACTIVITY").Contains(activityID))
                         {

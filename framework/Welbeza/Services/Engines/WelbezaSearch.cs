@@ -73,24 +73,7 @@ namespace Welbeza.Services.Engines
         // Runs every SEARCH of a SEARCHCOLLECTION; OutputXML gets <SEARCHOUTPUTXML> holding each result collection.
         public string GetHierarchialDataEx(string InputXML, ref string OutputXML)
         {
-            XmlDocument inputDoc;
-            StringBuilder output = new StringBuilder("<SEARCHOUTPUTXML>");
-            try
-            {
-                inputDoc = new XmlDocument();
-                inputDoc.LoadXml(InputXML);
-                string tenantName = GetTenantName(inputDoc);
-                foreach (XmlElement search in inputDoc.SelectNodes("descendant-or-self::SEARCH"))
-                {
-                    output.Append(Search(search, tenantName).OuterXml);
-                }
-                OutputXML = output.Append("</SEARCHOUTPUTXML>").ToString();
-                return null;
-            }
-            catch (Exception ex)
-            {
-                return PrepareErrorXML("SEARCH_FAILED", ex.Message);
-            }
+            return SearchEach(InputXML, false, ref OutputXML);
         }
 
         // The navigation-path search form: <INPUTXML><SESSIONINFO/><SEARCHCOLLECTION><SEARCH><TARGETOBJECT/>
@@ -102,6 +85,11 @@ namespace Welbeza.Services.Engines
         // OutputXML gets <SEARCHOUTPUTXML> holding each result collection.
         public string DoSearch(string InputXML, ref string OutputXML)
         {
+            return SearchEach(InputXML, true, ref OutputXML);
+        }
+
+        private string SearchEach(string InputXML, bool NavigationForm, ref string OutputXML)
+        {
             XmlDocument inputDoc;
             StringBuilder output = new StringBuilder("<SEARCHOUTPUTXML>");
             try
@@ -111,7 +99,7 @@ namespace Welbeza.Services.Engines
                 string tenantName = GetTenantName(inputDoc);
                 foreach (XmlElement search in inputDoc.SelectNodes("descendant-or-self::SEARCH"))
                 {
-                    output.Append(Search(TranslateNavigationSearch(search), tenantName).OuterXml);
+                    output.Append(Search(NavigationForm ? TranslateNavigationSearch(search) : search, tenantName).OuterXml);
                 }
                 OutputXML = output.Append("</SEARCHOUTPUTXML>").ToString();
                 return null;
