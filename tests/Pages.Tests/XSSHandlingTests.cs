@@ -39,30 +39,11 @@ namespace Pages.Tests
         private Answer Send(string path, string body = null, string contentType = FormType, string referer = null)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(host.BaseUrl + path);
-            request.Timeout = 120000;
-            request.AllowAutoRedirect = false;
             if (referer != null)
                 request.Referer = referer;
-            if (body != null)
-            {
-                request.Method = "POST";
-                request.ContentType = contentType;
-                byte[] data = Encoding.UTF8.GetBytes(body);
-                using (Stream stream = request.GetRequestStream())
-                    stream.Write(data, 0, data.Length);
-            }
-            HttpWebResponse response;
-            try
-            {
-                response = (HttpWebResponse)request.GetResponse();
-            }
-            catch (WebException exception) when (exception.Response != null)
-            {
-                response = (HttpWebResponse)exception.Response;
-            }
-            using (response)
-            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
-                return new Answer { Status = (int)response.StatusCode, Headers = response.Headers, Body = reader.ReadToEnd() };
+            Answer answer = new Answer();
+            answer.Status = HostProcess.Send(request, body, contentType, out answer.Headers, out answer.Body);
+            return answer;
         }
 
         private static string Form(string name, string value)

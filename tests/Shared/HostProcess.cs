@@ -70,6 +70,39 @@ namespace Welbeza.Tests.Shared
         {
         }
 
+        /// <summary>
+        /// Sends the request, as a POST of the body when one is given, and reads the answer, error statuses included.
+        /// </summary>
+        public static int Send(HttpWebRequest Request, string Body, string ContentType, out WebHeaderCollection Headers, out string Text)
+        {
+            Request.Timeout = 120000;
+            Request.AllowAutoRedirect = false;
+            if (Body != null)
+            {
+                Request.Method = "POST";
+                Request.ContentType = ContentType;
+                byte[] data = System.Text.Encoding.UTF8.GetBytes(Body);
+                using (Stream stream = Request.GetRequestStream())
+                    stream.Write(data, 0, data.Length);
+            }
+            HttpWebResponse response;
+            try
+            {
+                response = (HttpWebResponse)Request.GetResponse();
+            }
+            catch (WebException exception) when (exception.Response != null)
+            {
+                response = (HttpWebResponse)exception.Response;
+            }
+            using (response)
+            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+            {
+                Headers = response.Headers;
+                Text = reader.ReadToEnd();
+                return (int)response.StatusCode;
+            }
+        }
+
         public void Dispose()
         {
             try

@@ -32,31 +32,14 @@ namespace Solutions.Tests
         private Answer Send(CookieContainer session, string path, string form = null, bool asyncPostBack = false)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(fixture.Site.BaseUrl + path);
-            request.Timeout = 120000;
-            request.AllowAutoRedirect = false;
             request.CookieContainer = session;
             if (asyncPostBack)
                 request.Headers["X-MicrosoftAjax"] = "Delta=true";
-            if (form != null)
-            {
-                request.Method = "POST";
-                request.ContentType = "application/x-www-form-urlencoded";
-                byte[] data = Encoding.UTF8.GetBytes(form);
-                using (Stream stream = request.GetRequestStream())
-                    stream.Write(data, 0, data.Length);
-            }
-            HttpWebResponse response;
-            try
-            {
-                response = (HttpWebResponse)request.GetResponse();
-            }
-            catch (WebException exception) when (exception.Response != null)
-            {
-                response = (HttpWebResponse)exception.Response;
-            }
-            using (response)
-            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
-                return new Answer { Status = (int)response.StatusCode, Location = response.Headers["Location"], Body = reader.ReadToEnd() };
+            WebHeaderCollection headers;
+            Answer answer = new Answer();
+            answer.Status = HostProcess.Send(request, form, "application/x-www-form-urlencoded", out headers, out answer.Body);
+            answer.Location = headers["Location"];
+            return answer;
         }
 
         private void SetAuditing(string tenantName, string value)
