@@ -573,9 +573,7 @@ namespace Welbeza.ProcessManager
                 }
                 if (CalculateTimeLine)
                 {
-                    string timeLineXML = null, totalDuration = null;
-                    DateTime dueDate = default(DateTime);
-                    return CalculateTimeLine_Ex(processID, default(DateTime), null, ref timeLineXML, ref totalDuration, ref dueDate);
+                    return NewCalculateTimeLine(processID, default(DateTime), out _, out _);
                 }
                 return null;
             }

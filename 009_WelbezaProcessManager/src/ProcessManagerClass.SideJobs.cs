@@ -121,16 +121,15 @@ namespace Welbeza.ProcessManager
                 {
                     return null;
                 }
-                parentFields = GetRelevantDataFields(parentProcessID);
+                parentFields = GetProcessInformation(parentProcessID, out _)?.SelectSingleNode("RELEVANTDATAFIELDS") as XmlElement;
                 if (parentFields == null)
                 {
                     return null;
                 }
                 foreach (string subFlowID in GetLinks(activity, "SUBFLOWACTIVITY"))
                 {
-                    XmlElement process = FindStoredRecord(Constants.WORKFLOWPROCESS, subFlowID);
-                    string informationID = process == null ? null : GetLinks(process, "PROCESS_INFORMATION").FirstOrDefault();
-                    XmlElement information = informationID == null ? null : FindStoredRecord("WORKFLOWPROCESSINFO", informationID);
+                    string informationID;
+                    XmlElement information = GetProcessInformation(subFlowID, out informationID);
                     XmlDocument fields = new XmlDocument();
                     string xml;
                     string error;
@@ -171,12 +170,12 @@ namespace Welbeza.ProcessManager
             }
         }
 
-        private XmlElement GetRelevantDataFields(string ProcessID)
+        // The process's WORKFLOWPROCESSINFO record (through PROCESS_INFORMATION), or null.
+        private XmlElement GetProcessInformation(string ProcessID, out string InformationID)
         {
             XmlElement process = FindStoredRecord(Constants.WORKFLOWPROCESS, ProcessID);
-            string informationID = process == null ? null : GetLinks(process, "PROCESS_INFORMATION").FirstOrDefault();
-            XmlElement information = informationID == null ? null : FindStoredRecord("WORKFLOWPROCESSINFO", informationID);
-            return information == null ? null : information.SelectSingleNode("RELEVANTDATAFIELDS") as XmlElement;
+            InformationID = process == null ? null : GetLinks(process, "PROCESS_INFORMATION").FirstOrDefault();
+            return InformationID == null ? null : FindStoredRecord("WORKFLOWPROCESSINFO", InformationID);
         }
 
         /// <summary>
