@@ -16,7 +16,6 @@ using System.Security;
 using System.Web.Services;
 using System.Web.Services.Protocols;
 using System.Xml;
-using System.Xml.Serialization;
 using Welbeza.Services.Engines;
 
 namespace Welbeza.StandInServices
@@ -25,16 +24,6 @@ namespace Welbeza.StandInServices
     [WebServiceBinding(Name = "ALDAMWSSoap", Namespace = "http://tempuri.org/")]
     public class ALDAMWS : WebService
     {
-        [XmlType(Namespace = "http://tempuri.org/")]
-        [XmlRoot("ALServiceHeader", Namespace = "http://tempuri.org/")]
-        public class ALServiceHeader : SoapHeader
-        {
-            public ulong SessionID;
-            public ulong UserID;
-            public string Language;
-            public string TenantName;
-        }
-
         public enum DAM_AssetDescriptorLevel { NOT_AT_ASSET_LEVEL, AT_ASSET_LEVEL }
 
         public enum DAM_SecurityPolicyLevel { SECTION, DOWNLOAD_URL_VALIDATION, ASSET }
@@ -75,11 +64,7 @@ namespace Welbeza.StandInServices
                 string id = store.NewID("SECTION", sections);
                 XmlElement section = sections.CreateElement("SECTION");
                 SetField(section, "SECTIONID", id);
-                foreach (XmlNode field in request.ChildNodes)
-                {
-                    if (field is XmlElement && field.Name != "SECTIONID")
-                        SetField(section, field.Name, field.InnerXml);
-                }
+                CopyFields(request, section, "SECTIONID");
                 if (Field(section, "SORTORDER").Length == 0)
                     SetField(section, "SORTORDER", (Children(sections, parentID).Count + 1).ToString());
                 if (Field(section, "OWNERID").Length == 0)
@@ -117,11 +102,7 @@ namespace Welbeza.StandInServices
                     XmlElement section = EntityStore.FindRecord(sections, "SECTION", Field(request, "SECTIONID"));
                     if (section == null)
                         return Error("DAM_SECTION_NOTFOUND", "Section " + Field(request, "SECTIONID") + " does not exist.");
-                    foreach (XmlNode field in request.ChildNodes)
-                    {
-                        if (field is XmlElement && field.Name != "SECTIONID" && field.Name != "PATH" && field.Name != "PARENTSECTIONID")
-                            SetField(section, field.Name, field.InnerXml);
-                    }
+                    CopyFields(request, section, "SECTIONID", "PATH", "PARENTSECTIONID");
                     if (request.SelectSingleNode("NAME") != null)
                         SetPath(sections, section);
                 }
@@ -369,11 +350,7 @@ namespace Welbeza.StandInServices
         [SoapHeader("ALServiceHeaderValue")]
         public string GetMaxAccessRight(ulong SectionID, ref string AccessRights)
         {
-            int right;
-            string error = ComputeAccessRight(SectionID.ToString(), false, out right);
-            if (error.Length == 0)
-                AccessRights = right.ToString();
-            return error;
+            return GetAccessRight(SectionID, false, ref AccessRights);
         }
 
         [WebMethod]
@@ -534,11 +511,7 @@ namespace Welbeza.StandInServices
                 string id = store.NewID("SECURITYPOLICY", policies);
                 XmlElement policy = policies.CreateElement("SECURITYPOLICY");
                 SetField(policy, "SECURITYPOLICYID", id);
-                foreach (XmlNode field in request.ChildNodes)
-                {
-                    if (field is XmlElement && field.Name != "SECURITYPOLICYID")
-                        SetField(policy, field.Name, field.InnerXml);
-                }
+                CopyFields(request, policy, "SECURITYPOLICYID");
                 policies.DocumentElement.AppendChild(policy);
                 store.Save("SECURITYPOLICY", policies);
                 XmlNode oldID = request.SelectSingleNode("SECURITYPOLICYID");
@@ -566,11 +539,7 @@ namespace Welbeza.StandInServices
                 XmlElement policy = EntityStore.FindRecord(policies, "SECURITYPOLICY", Field(request, "SECURITYPOLICYID"));
                 if (policy == null)
                     return Error("DAM_SECURITYPOLICY_NOTFOUND", "Security policy " + Field(request, "SECURITYPOLICYID") + " does not exist.");
-                foreach (XmlNode field in request.ChildNodes)
-                {
-                    if (field is XmlElement && field.Name != "SECURITYPOLICYID")
-                        SetField(policy, field.Name, field.InnerXml);
-                }
+                CopyFields(request, policy, "SECURITYPOLICYID");
                 store.Save("SECURITYPOLICY", policies);
             }
             return "";
@@ -634,6 +603,16 @@ namespace Welbeza.StandInServices
             if (field == null)
                 field = Record.AppendChild(Record.OwnerDocument.CreateElement(Name));
             field.InnerXml = InnerXml;
+        }
+
+        // Sets each field element of Request on Record, but those named in Skipped.
+        private static void CopyFields(XmlElement Request, XmlElement Record, params string[] Skipped)
+        {
+            foreach (XmlNode field in Request.ChildNodes)
+            {
+                if (field is XmlElement && Array.IndexOf(Skipped, field.Name) < 0)
+                    SetField(Record, field.Name, field.InnerXml);
+            }
         }
 
         private static void AddLink(XmlElement Record, string Relationship, string RelatedType, string ID)

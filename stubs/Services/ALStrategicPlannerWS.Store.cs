@@ -415,11 +415,11 @@ namespace Welbeza.StandInServices
         /// </summary>
         private sealed class Store
         {
-            private readonly PlannerServiceHeader m_Header;
+            private readonly ALServiceHeader m_Header;
             private readonly EntityStore m_Store;
             private readonly Dictionary<string, XmlDocument> m_Loaded = new Dictionary<string, XmlDocument>();
 
-            public Store(PlannerServiceHeader Header)
+            public Store(ALServiceHeader Header)
             {
                 m_Header = Header;
                 m_Store = new EntityStore(Header.TenantName);

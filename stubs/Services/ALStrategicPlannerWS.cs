@@ -20,26 +20,15 @@ using System.Text;
 using System.Web.Services;
 using System.Web.Services.Protocols;
 using System.Xml;
-using System.Xml.Serialization;
 using Welbeza.Services.Engines;
 
 namespace Welbeza.StandInServices
 {
-    [XmlRoot("ALServiceHeader", Namespace = "http://tempuri.org/")]
-    [XmlType("ALServiceHeader", Namespace = "http://tempuri.org/")]
-    public class PlannerServiceHeader : SoapHeader
-    {
-        public ulong SessionID;
-        public ulong UserID;
-        public string TenantName;
-        public string Language;
-    }
-
     [WebService(Namespace = "http://tempuri.org/")]
     [WebServiceBinding(Name = "ALStrategicPlannerWSSoap", Namespace = "http://tempuri.org/")]
     public partial class ALStrategicPlannerWS : WebService
     {
-        public PlannerServiceHeader ALServiceHeaderValue;
+        public ALServiceHeader ALServiceHeaderValue;
 
         // ---------- plans ----------
         [WebMethod, SoapHeader("ALServiceHeaderValue")]

@@ -5,14 +5,13 @@
 using System.Web.Services;
 using System.Web.Services.Protocols;
 using System.Xml;
-using System.Xml.Serialization;
 using Welbeza.Services.Engines;
 
 namespace Welbeza.StandInServices
 {
     public partial class InfrastructureService
     {
-        public SeriesServiceHeader SeriesHeader;
+        public ALServiceHeader SeriesHeader;
 
         [WebMethod]
         [SoapHeader("SeriesHeader")]
@@ -51,16 +50,5 @@ namespace Welbeza.StandInServices
             }
             return "";
         }
-    }
-
-    // The ALServiceHeader SOAP header that the infrastructure proxy sends (session, user, tenant, language).
-    [XmlRoot("ALServiceHeader", Namespace = "http://tempuri.org/")]
-    [XmlType("ALServiceHeader", Namespace = "http://tempuri.org/")]
-    public class SeriesServiceHeader : SoapHeader
-    {
-        public ulong SessionID;
-        public ulong UserID;
-        public string TenantName;
-        public string Language;
     }
 }
