@@ -43,6 +43,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
         public BulkUpdatesFacade(string SessionID, string UserID, string TenantName, string CurrentLanguage)
             : base(SessionID, UserID, TenantName, CurrentLanguage)
         {
+            SolutionName = "StrategicPlanner";
             RequestHeader = new ALServiceHeader();
             RequestHeader.SessionID = Convert.ToUInt64(SessionID);
             RequestHeader.UserID = Convert.ToUInt64(UserID);

@@ -21,6 +21,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
         public CommitmentFacade(string SessionID, string UserID, string TenantName, string CurrentLanguage)
             : base(SessionID, UserID, TenantName, CurrentLanguage)
         {
+            SolutionName = "StrategicPlanner";
             #region Construct and populate the Request Header
             RequestHeader = new ALServiceHeader();
             RequestHeader.SessionID = Convert.ToUInt64(SessionID);

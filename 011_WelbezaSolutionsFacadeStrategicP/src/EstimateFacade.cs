@@ -21,6 +21,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
 		public EstimateFacade(string SessionID, string UserID, string TenantName, string CurrentLanguage) : 
             base(SessionID, UserID, TenantName, CurrentLanguage)
 		{
+			SolutionName = "StrategicPlanner";
 			RequestHeader = new Welbeza.WebServices.ALStrategicPlannerWS.ALServiceHeader();
 			RequestHeader.SessionID  = Convert.ToUInt64(SessionID);	
 			RequestHeader.UserID				= Convert.ToUInt64(UserID);

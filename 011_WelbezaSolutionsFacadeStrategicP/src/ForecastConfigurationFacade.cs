@@ -21,6 +21,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
 
         public ForecastConfigurationFacade(string SessionID, string UserID, string TenantName, string CurrentLanguage) : base(SessionID, UserID, TenantName, CurrentLanguage)
         {
+            SolutionName = "StrategicPlanner";
             
             RequestHeader = new ALServiceHeader();
             RequestHeader.SessionID = Convert.ToUInt64(SessionID);

@@ -16,6 +16,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
         public StrategicPlanner_Helper(string SessionID, string UserID, string TenantName, string CurrentLanguage)
             : base(SessionID, UserID, TenantName, CurrentLanguage)
         {
+            SolutionName = "StrategicPlanner";
             // Create web service header to setup session information
             RequestHeader = new Welbeza.WebServices.ALStrategicPlannerWS.ALServiceHeader();
             // Convert.ToUInt64 throws on non-numeric IDs, so the session and user IDs must be

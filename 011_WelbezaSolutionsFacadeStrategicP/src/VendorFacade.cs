@@ -40,6 +40,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
         public VendorFacade(string SessionID, string UserID, string TenantName, string CurrentLanguage)
             : base(SessionID, UserID, TenantName, CurrentLanguage)
         {            
+            SolutionName = "StrategicPlanner";
             //Create Header Collection
             RequestHeader                           = new ALServiceHeader();
             RequestHeader.SessionID                 = Convert.ToUInt64(SessionID);

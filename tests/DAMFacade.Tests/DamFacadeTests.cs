@@ -30,6 +30,14 @@ namespace DAMFacade.Tests
             return document;
         }
 
+        // The DAM's section tree configuration, as the page reads it.
+        private XmlNode SectionTreeConfiguration()
+        {
+            XmlDocument config = new XmlDocument();
+            config.Load(fixture.FullPath(@"T1\DAM\Configuration\XML\DAM_SectionTree.xml"));
+            return config.DocumentElement;
+        }
+
         // What a page does when the user picks an entry of a grid drop-down.
         private static string Pick(string listXml, int row, string column, string text, string value)
         {
@@ -155,16 +163,14 @@ namespace DAMFacade.Tests
         public void Job5_SectionTreeShowsChildUnderRootInSortOrder()
         {
             DAM_SectionFacad sections = new DAM_SectionFacad(S, U, T, L);
-            sections.SolutionName = "DAM";
             string root = CreateSection(sections, "Root", null);
             CreateSection(sections, "Second", root);
             string child = CreateSection(sections, "Child", root);
             Assert.Equal("", sections.UpdateSortOrder("<SECTIONCOLLECTION><SECTION><SECTIONID>" + child + "</SECTIONID><SORTORDER>0</SORTORDER></SECTION></SECTIONCOLLECTION>"));
-            XmlDocument config = new XmlDocument();
             string tree = null;
 
-            Assert.True(string.IsNullOrEmpty(sections.GenerateTreeInputXml("DAM_SectionTree", ref config)));
-            string error = sections.GenerateSectionTree(config.DocumentElement, null, ref tree);
+            Assert.Contains("<ERRORCOLLECTION>", sections.GenerateSectionTree(Load("<TREE/>").DocumentElement, null, ref tree));
+            string error = sections.GenerateSectionTree(SectionTreeConfiguration(), null, ref tree);
 
             Assert.True(string.IsNullOrEmpty(error), error);
             XmlNode top = Load(tree).SelectSingleNode("TreeNodes/TreeNode[@NodeData='Home']/TreeNode");
@@ -204,8 +210,9 @@ namespace DAMFacade.Tests
             Assert.Equal("/First/Second", StoredSection(second).SelectSingleNode("PATH").InnerText);
             Assert.Equal(second, StoredSection(first).SelectSingleNode("SECTION_SUBSECTION").InnerText);
 
-            // Expanding First in the tree: its subsections, and its assets as the section content.
-            sections.SolutionName = "DAM";
+            // The page shows the tree, then the user expands First: its subsections, and its assets as the section content.
+            string tree = null;
+            Assert.True(string.IsNullOrEmpty(sections.GenerateSectionTree(SectionTreeConfiguration(), null, ref tree)));
             sections.SortArguments.SortOrder = "ASC";
             sections.SortArguments.SortColumn = "NAME";
             sections.NSearchInputXML = "<INPUTXML><SESSIONINFO TenantName='T1' Language='en-US' UserID='1' SessionID='100'/><SEARCHCOLLECTION><SEARCH>"
@@ -433,7 +440,6 @@ namespace DAMFacade.Tests
         public void SubSectionTreeIsSortedWithoutLeftoversOfTheOldList()
         {
             DAM_SectionFacad sections = new DAM_SectionFacad(S, U, T, L);
-            sections.SolutionName = "DAM";
             XmlNode config = Load("<TREE><DisplayLayout><Tree><DisplayNodes><TreeNode><TextDataColumn>NAME</TextDataColumn></TreeNode></DisplayNodes></Tree></DisplayLayout></TREE>").DocumentElement;
             string output = "<SECTIONCOLLECTION><SECTION><SECTIONID>1</SECTIONID><NAME>Lib</NAME><SECTION_SUBSECTION>"
                 + "<SECTION><SECTIONID>2</SECTIONID><NAME>Cars</NAME><SORTORDER>2</SORTORDER></SECTION>"

@@ -15,6 +15,7 @@ namespace Welbeza.Solutions.Facade.NotificationFacade
         public NotificationFacadeClass(string SessionID, string UserID, string TenantName, string CurrentLanguage)
             : base(SessionID, UserID, TenantName, CurrentLanguage)
         {
+        SolutionName = "StrategicPlanner";
         }
 
         public NotificationFacadeClass(string SessionID, string UserID, string TenantName, string CurrentLanguage, string SolutionName)

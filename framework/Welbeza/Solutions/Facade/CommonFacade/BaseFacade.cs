@@ -23,8 +23,6 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             this.UserID = UserID;
             this.TenantName = TenantName;
             this.CurrentLanguage = CurrentLanguage;
-            // The planner's facades are built without a solution name and read the planner's configuration.
-            this.SolutionName = "StrategicPlanner";
         }
 
         public BaseFacade(string SessionID, string UserID, string TenantName, string CurrentLanguage, string SolutionName)
