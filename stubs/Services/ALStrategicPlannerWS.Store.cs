@@ -208,6 +208,18 @@ namespace Welbeza.StandInServices
             });
         }
 
+        // Runs a change of commitments, then moves the AVAILABLE amount of each activity by what its commitments
+        // held before the change less what they hold after it.
+        private string KeepAvailable(Func<string> Change)
+        {
+            lock (EntityStore.Lock)
+            {
+                Dictionary<string, double> before = null;
+                Run(delegate (Store store) { before = store.Committed(); return null; });
+                return Change() ?? Run(delegate (Store store) { return store.MoveAvailable(before); });
+            }
+        }
+
         private string Release(ref string MarketingActivityXML)
         {
             string input = MarketingActivityXML;
@@ -266,9 +278,15 @@ namespace Welbeza.StandInServices
                     return NotFound("PLAN", planID);
                 if (store.Load("SANDBOX").DocumentElement.SelectSingleNode("SANDBOX[SANDBOX_PLAN='" + planID + "' and SANDBOXSTATUS='OPEN']") != null)
                     return Error("ERR_SP_PLANLOCKEDFORBULKUPDATES", "PLAN " + planID + " is already in a bulk update.");
+                DateTime now = DateTime.Now;
+                XmlDocument logInfo = Parse("<SANDBOXLOGINFO><USERNAME>" + SecurityElement.Escape(Welbeza.Solutions.ALSolutionCommon.GetFormattedUserName(ALServiceHeaderValue.UserID.ToString(),
+                    ALServiceHeaderValue.TenantName, ALServiceHeaderValue.Language)) + "</USERNAME><OPERATION>Lock</OPERATION><OPERATIONDATE><DAY>" + now.Day + "</DAY><MONTH>" + now.Month
+                    + "</MONTH><YEAR>" + now.Year + "</YEAR><HOUR>" + now.Hour + "</HOUR><MINUTE>" + now.Minute + "</MINUTE><SECOND>" + now.Second + "</SECOND></OPERATIONDATE></SANDBOXLOGINFO>");
+                store.CreateRecord("SANDBOXLOGINFO", logInfo.DocumentElement);
                 XmlDocument sandbox = Parse("<SANDBOX><SANDBOXTYPE>" + SandboxType + "</SANDBOXTYPE><SANDBOXSTATUS>OPEN</SANDBOXSTATUS><ISSANDBOXLOCKED>1</ISSANDBOXLOCKED>"
                     + "<SANDBOX_PLAN TYPE='RELATION' OBJECT='PLAN'>" + planID + "</SANDBOX_PLAN><SANDBOX_LOCKEDBY TYPE='RELATION' OBJECT='USER'>" + ALServiceHeaderValue.UserID
-                    + "</SANDBOX_LOCKEDBY><SANDBOX_XML>" + store.PlanTree(planID) + "</SANDBOX_XML></SANDBOX>");
+                    + "</SANDBOX_LOCKEDBY><SANDBOX_SANDBOXLOGINFO TYPE='RELATION' OBJECT='SANDBOXLOGINFO'>" + Text(logInfo.DocumentElement, "SANDBOXLOGINFOID")
+                    + "</SANDBOX_SANDBOXLOGINFO><SANDBOX_XML>" + store.PlanTree(planID) + "</SANDBOX_XML></SANDBOX>");
                 string error = store.CreateRecord("SANDBOX", sandbox.DocumentElement);
                 if (error != null)
                     return error;
@@ -627,6 +645,44 @@ namespace Welbeza.StandInServices
                     }
                 }
                 Save("SANDBOX", sandboxes);
+                return null;
+            }
+
+            // Activity ID -> the OUTSTANDINGCOMMITTEDAMOUNT of its commitments that are not void.
+            public Dictionary<string, double> Committed()
+            {
+                Dictionary<string, double> committed = new Dictionary<string, double>();
+                foreach (XmlElement commitment in Load("COMMITMENT").DocumentElement.SelectNodes("COMMITMENT[not(COMMITMENTSTATUS='VOID')]"))
+                {
+                    foreach (XmlNode activity in commitment.SelectNodes("COMMITMENT_LIST"))
+                    {
+                        double amount;
+                        committed.TryGetValue(activity.InnerText.Trim(), out amount);
+                        committed[activity.InnerText.Trim()] = amount + Amount(commitment, "OUTSTANDINGCOMMITTEDAMOUNT/AMOUNT");
+                    }
+                }
+                return committed;
+            }
+
+            // Gives each activity's FINANCIALSUMMARY/AVAILABLE back what its commitments held in Before and takes what they hold now.
+            public string MoveAvailable(Dictionary<string, double> Before)
+            {
+                Dictionary<string, double> now = Committed();
+                XmlDocument summaries = Load("FINANCIALSUMMARY");
+                foreach (string activityID in Before.Keys.Union(now.Keys))
+                {
+                    double before, after;
+                    Before.TryGetValue(activityID, out before);
+                    now.TryGetValue(activityID, out after);
+                    XmlElement activity = EntityStore.FindRecord(Load("MARKETINGACTIVITY"), "MARKETINGACTIVITY", activityID);
+                    XmlElement summary = EntityStore.FindRecord(summaries, "FINANCIALSUMMARY", Text(activity, "MARKETINGACTIVITY_FINANCIALSUMMARY"));
+                    XmlNode available = summary == null ? null : summary.SelectSingleNode("AVAILABLE/AMOUNT");
+                    if (available != null && before != after)
+                    {
+                        available.InnerText = Format(Amount(summary, "AVAILABLE/AMOUNT") + before - after);
+                        Save("FINANCIALSUMMARY", summaries);
+                    }
+                }
                 return null;
             }
 

@@ -8,7 +8,9 @@
 // child elements, relations as <NAME TYPE='RELATION'>id</NAME> (NEW/DISASSOCIATE='TRUE' on updates); a relation
 // sent with HIERARCHY='BOTTOMUP' names the record that holds it (e.g. a new activity's parent). The hierarchy:
 // PLAN_MARKETINGACTIVITIES (plan -> first-level activities), MARKETINGACTIVITY_HIERARCHY (activity -> children).
-// Amounts: ALLOCATEDAMOUNT (budget), UNUTILISEDAMOUNT (not yet handed down), FORECASTEDAMOUNT.
+// Amounts: ALLOCATEDAMOUNT (budget), UNUTILISEDAMOUNT (not yet handed down), FORECASTEDAMOUNT. A commitment that
+// is not void takes its OUTSTANDINGCOMMITTEDAMOUNT/AMOUNT from FINANCIALSUMMARY/AVAILABLE/AMOUNT of its activity
+// (COMMITMENT_LIST, then MARKETINGACTIVITY_FINANCIALSUMMARY).
 // Searches sent to the service (SEARCH XML) are answered by the framework search engine WelbezaSearch.
 using System;
 using System.Collections.Generic;
@@ -273,7 +275,7 @@ namespace Welbeza.StandInServices
 
         // ---------- commitments ----------
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
-        public string CreateCommitment(ref string CommitmentXML) { return Create("COMMITMENT", ref CommitmentXML); }
+        public string CreateCommitment(ref string CommitmentXML) { string xml = CommitmentXML; string result = KeepAvailable(() => Create("COMMITMENT", ref xml)); CommitmentXML = xml; return result; }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
         public string GetCommitment(ulong SourceEntityID, string CommitmentAttributesXML, string AssociationListXML, out string ReturnCommitmentDetailsXML) { return Get("COMMITMENT", SourceEntityID.ToString(), out ReturnCommitmentDetailsXML); }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
@@ -281,21 +283,21 @@ namespace Welbeza.StandInServices
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
         public string GetCommitmentEx(string FilterXML, out string CommitmentXML) { return List("COMMITMENT", FilterXML, out CommitmentXML); }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
-        public string UpdateCommitment(ref string CommitmentXML) { return Update("COMMITMENT", ref CommitmentXML); }
+        public string UpdateCommitment(ref string CommitmentXML) { string xml = CommitmentXML; string result = KeepAvailable(() => Update("COMMITMENT", ref xml)); CommitmentXML = xml; return result; }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
-        public string UpdateCommitmentFields(ref string CommitmentXML) { return Update("COMMITMENT", ref CommitmentXML); }
+        public string UpdateCommitmentFields(ref string CommitmentXML) { string xml = CommitmentXML; string result = KeepAvailable(() => Update("COMMITMENT", ref xml)); CommitmentXML = xml; return result; }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
-        public string DeleteCommitment(ulong CommitmentID) { return Delete("COMMITMENT", CommitmentID.ToString()); }
+        public string DeleteCommitment(ulong CommitmentID) { return KeepAvailable(() => Delete("COMMITMENT", CommitmentID.ToString())); }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
         public string GetCommitmentProcess(string PackageName, ref string CommitmentProcessList) { return ListByField("PROCESS", "PACKAGENAME", PackageName, ref CommitmentProcessList); }
 
         /// <summary>
-        /// Marks the commitments in CommitmentXML as void (COMMITMENTSTATUS VOID).
+        /// Marks the commitments in CommitmentXML as void (COMMITMENTSTATUS VOID); their money is available again.
         /// </summary>
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
         public string MarkCommitmentAsVoid(string CommitmentXML)
         {
-            return SetStatus("COMMITMENT", CommitmentXML, "COMMITMENTSTATUS", "VOID");
+            return KeepAvailable(() => SetStatus("COMMITMENT", CommitmentXML, "COMMITMENTSTATUS", "VOID"));
         }
 
         // ---------- invoices ----------
