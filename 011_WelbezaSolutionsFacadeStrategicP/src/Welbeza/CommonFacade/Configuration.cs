@@ -14,7 +14,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 
         /// <summary>
         /// All values of the named hierarchy NamedHierarchyName, obsolete ones included, as
-        /// ROOT/NAMEDHIERARCHYVALUECOLLECTION/NAMEDHIERARCHYVALUE/{NAMEDHIERARCHYID,NAME,PARENTID}.
+        /// ROOT/NAMEDHIERARCHYVALUECOLLECTION/NAMEDHIERARCHYVALUE/{NAMEDHIERARCHYID,NAME,DISPLAYTEXTID,PARENTID}.
         /// </summary>
         public string GetNamedHierarchyByName(string NamedHierarchyName, ref string NamedHierarchyXML)
         {

@@ -7,8 +7,8 @@ namespace Welbeza.Solutions.Facade.TMSFacade
 {
     /// <summary>
     /// Named hierarchies: their values are NAMEDHIERARCHY records of the tenant's entity store,
-    /// each with NAMEDHIERARCHYID, NAME, HIERARCHYNAME (the hierarchy it belongs to), PARENTID
-    /// (empty on the first level) and ISOBSOLETE.
+    /// each with NAMEDHIERARCHYID, NAME, DISPLAYTEXTID (its resource key, may be empty), HIERARCHYNAME (the
+    /// hierarchy it belongs to), PARENTID (empty on the first level) and ISOBSOLETE.
     /// </summary>
     public partial class NHFacade : BaseFacade
     {
@@ -19,7 +19,7 @@ namespace Welbeza.Solutions.Facade.TMSFacade
 
         /// <summary>
         /// Values of the hierarchy NamedHierarchyName as
-        /// ROOT/NAMEDHIERARCHYVALUECOLLECTION/NAMEDHIERARCHYVALUE/{NAMEDHIERARCHYID,NAME,PARENTID}.
+        /// ROOT/NAMEDHIERARCHYVALUECOLLECTION/NAMEDHIERARCHYVALUE/{NAMEDHIERARCHYID,NAME,DISPLAYTEXTID,PARENTID}.
         /// Obsolete values only when IsObsoleteRequired; first-level values only when IsOnlyFirstLevel.
         /// </summary>
         public string GetNamedHierarchyValues(string NamedHierarchyName, bool IsObsoleteRequired, bool IsOnlyFirstLevel, ref string NamedHierarchyValuesXML)
@@ -44,6 +44,7 @@ namespace Welbeza.Solutions.Facade.TMSFacade
                 XmlElement Item = Output.CreateElement("NAMEDHIERARCHYVALUE");
                 AppendField(Item, "NAMEDHIERARCHYID", FieldText(Value, "NAMEDHIERARCHYID"));
                 AppendField(Item, "NAME", FieldText(Value, "NAME"));
+                AppendField(Item, "DISPLAYTEXTID", FieldText(Value, "DISPLAYTEXTID"));
                 AppendField(Item, "PARENTID", ParentID);
                 Collection.AppendChild(Item);
             }

@@ -1,0 +1,138 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Xml.XPath;
+using Welbeza.Solutions.Facade.CommonFacade;
+using Welbeza.Solutions.Facade.StrategicPlannerFacade;
+using Xunit;
+using static StrategicPlanner.Tests.PlannerFixture;
+
+namespace StrategicPlanner.Tests
+{
+    /// <summary>
+    /// Planner jobs that rest on the sample installation: the invoice budget setting, the activity access search
+    /// templates, named-hierarchy display texts, the region tree, resource labels and the periodwise grid template.
+    /// </summary>
+    [Collection("Planner")]
+    public class PlannerInstallationTests
+    {
+        private readonly PlannerFixture fixture;
+
+        public PlannerInstallationTests(PlannerFixture fixture)
+        {
+            this.fixture = fixture;
+            fixture.Reset();
+        }
+
+        private static StrategicPlanner_Helper Helper()
+        {
+            return new StrategicPlanner_Helper(SessionID, UserID, Tenant, Language, Solution);
+        }
+
+        private static IEnumerable<string> Values(string xml, string xpath)
+        {
+            return new XPathDocument(new System.IO.StringReader(xml)).CreateNavigator().Select(xpath).Cast<XPathNavigator>().Select(x => x.Value);
+        }
+
+        [Fact]
+        public void Invoice_UpdateIsCheckedAgainstTheActivityAvailable()
+        {
+            fixture.WriteStore("FINANCIALSUMMARY", "<FINANCIALSUMMARYCOLLECTION><FINANCIALSUMMARY><FINANCIALSUMMARYID>3</FINANCIALSUMMARYID><AVAILABLE><AMOUNT>500</AMOUNT>"
+                + "</AVAILABLE></FINANCIALSUMMARY></FINANCIALSUMMARYCOLLECTION>");
+            fixture.WriteStore("MARKETINGACTIVITY", "<MARKETINGACTIVITYCOLLECTION><MARKETINGACTIVITY><MARKETINGACTIVITYID>9</MARKETINGACTIVITYID>"
+                + "<MARKETINGACTIVITY_FINANCIALSUMMARY TYPE='RELATION' OBJECT='FINANCIALSUMMARY'>3</MARKETINGACTIVITY_FINANCIALSUMMARY></MARKETINGACTIVITY></MARKETINGACTIVITYCOLLECTION>");
+            InvoiceFacade invoices = new InvoiceFacade(SessionID, UserID, Tenant, Language, Solution);
+            string invoice = "<INVOICE><INVOICE_LIST TYPE='RELATION' OBJECT='MARKETINGACTIVITY'>9</INVOICE_LIST><PAIDAMOUNT><AMOUNT>100</AMOUNT></PAIDAMOUNT></INVOICE>";
+            Assert.Null(invoices.CreateInvoice(ref invoice));
+            string id = "<INVOICE><INVOICEID>" + Values(invoice, "//INVOICEID").Single() + "</INVOICEID><PAIDAMOUNT><AMOUNT>";
+            string raised = id + "400</AMOUNT></PAIDAMOUNT></INVOICE>";
+            string tooMuch = id + "950</AMOUNT></PAIDAMOUNT></INVOICE>";
+
+            Assert.Null(invoices.UpdateInvoice(ref raised));
+            Assert.Equal("UNSPENT_NEGATIVE_AMOUNT", Values(invoices.UpdateInvoice(ref tooMuch), "//CODE").Single());
+            Assert.Equal("400", fixture.ReadStore("INVOICE").SelectSingleNode("//PAIDAMOUNT/AMOUNT").InnerText);
+        }
+
+        [Fact]
+        public void ActivityAccess_OwnerHasItsRolesAndAReaderOfAnotherActivityNone()
+        {
+            MarketingActivityFacade activities = new MarketingActivityFacade(SessionID, UserID, Tenant, Language);
+            string owned = "<MARKETINGACTIVITY><NAME>Events</NAME><MARKETING_ACTIVITY_OWNER TYPE='RELATION' OBJECT='USER'>42</MARKETING_ACTIVITY_OWNER></MARKETINGACTIVITY>";
+            string read = "<MARKETINGACTIVITY><NAME>Print</NAME><MARKETING_ACTIVITY_OWNER TYPE='RELATION' OBJECT='USER'>42</MARKETING_ACTIVITY_OWNER>"
+                + "<MARKETING_ACTIVITY_READERS TYPE='RELATION' OBJECT='USER'>43</MARKETING_ACTIVITY_READERS></MARKETINGACTIVITY>";
+            Assert.Null(activities.CreateMarketingActivity(ref owned));
+            Assert.Null(activities.CreateMarketingActivity(ref read));
+            string ownedID = Values(owned, "//MARKETINGACTIVITYID").Single(), readID = Values(read, "//MARKETINGACTIVITYID").Single();
+            string[] relations = { "MARKETING_ACTIVITY_OWNER", "MARKETING_ACTIVITY_READERS" };
+            List<string> readerRoles = new List<string>(), ownerRoles = new List<string>();
+
+            Assert.Null(Helper().CheckAcessForActivity(ownedID, "43", relations, ref readerRoles));
+            Assert.Null(Helper().CheckAcessForActivity(ownedID, "42", relations, ref ownerRoles));
+
+            Assert.Empty(readerRoles);
+            Assert.Equal(new[] { "MARKETING_ACTIVITY_OWNER" }, ownerRoles);
+            Assert.Equal(StrategicPlanner_Helper.USERACCESS.WRITE_ACCESS, Helper().ValidateAcessForMarketingActivity_RestfulAPI(readID, "42"));
+            Assert.Equal(StrategicPlanner_Helper.USERACCESS.READ_ACCESS, Helper().ValidateAcessForMarketingActivity_RestfulAPI(readID, "43"));
+            Assert.Equal(StrategicPlanner_Helper.USERACCESS.NO_ACCESS, Helper().ValidateAcessForMarketingActivity_RestfulAPI(ownedID, "43"));
+        }
+
+        [Fact]
+        public void NamedHierarchyValues_CarryTheirDisplayTexts()
+        {
+            fixture.WriteStore("NAMEDHIERARCHY", "<NAMEDHIERARCHYCOLLECTION><NAMEDHIERARCHY><NAMEDHIERARCHYID>21</NAMEDHIERARCHYID><NAME>Open</NAME><DISPLAYTEXTID>SP_Open</DISPLAYTEXTID>"
+                + "<HIERARCHYNAME>PLANSTATUS</HIERARCHYNAME></NAMEDHIERARCHY><NAMEDHIERARCHY><NAMEDHIERARCHYID>22</NAMEDHIERARCHYID><NAME>Closed</NAME>"
+                + "<DISPLAYTEXTID>SP_Closed</DISPLAYTEXTID><HIERARCHYNAME>PLANSTATUS</HIERARCHYNAME></NAMEDHIERARCHY></NAMEDHIERARCHYCOLLECTION>");
+
+            string values = "<L>" + Helper().GetNamedHierarchyValue("PLANSTATUS", "PREDEFINEDSEARCH") + "</L>";
+
+            Assert.Equal(new[] { "Open", "Closed" }, Values(values, "L/FilterValue/Value"));
+            Assert.Equal(new[] { "SP_Open", "SP_Closed" }, Values(values, "L/FilterValue/@DisplayTextID"));
+        }
+
+        [Fact]
+        public void RegionHierarchy_TreeConfigurationGivesRegionsWithTheirSubregions()
+        {
+            fixture.WriteStore("REGION", "<REGIONCOLLECTION><REGION><REGIONID>1</REGIONID><NAME>Europe</NAME><REGION_SUBREGION TYPE='RELATION' OBJECT='REGION'>2</REGION_SUBREGION>"
+                + "</REGION><REGION><REGIONID>2</REGIONID><NAME>France</NAME><PARENTREGIONID>1</PARENTREGIONID></REGION></REGIONCOLLECTION>");
+            string tree, regions = null, nodes = null;
+
+            Assert.Null(new PlanFacade(SessionID, UserID, Tenant, Language).GetRegionHierarchy(Solution, "Regions", out tree));
+            Assert.Null(new SearchConfiguration(SessionID, UserID, Tenant, Language).GetHierarchialData(tree, ref regions));
+            new TreeFacade(SessionID, UserID, Tenant, Language).PrepareTreeXml(tree, regions, ref nodes);
+
+            Assert.Equal(new[] { "France" }, Values(nodes, "TREE/TreeNodes/TreeNode[@Text='Europe']/TreeNode/@Text"));
+        }
+
+        [Fact]
+        public void Labels_QuarterCaptionsAndTotalRowsShowTheirResourceText()
+        {
+            ForecastConfigurationFacade forecasts = new ForecastConfigurationFacade(SessionID, UserID, Tenant, Language, Solution);
+            string costCentres = null;
+
+            Helper().GetTotalCostCenter(ref costCentres);
+
+            Assert.Equal(new[] { "Q1", "Q2", "Q3", "Q4" }, new[] { "Q1", "Q2", "Q3", "Q4" }.Select(quarter => forecasts.GetForecastPeriodNameOrMonthName(0, "QUARTERLY", "", "", quarter, "")));
+            Assert.Equal("Total", Values(costCentres, "COSTCENTERS/NAME").Single());
+        }
+
+        [Fact]
+        public void ForecastConfiguration_PeriodwiseWritesAGridColumnPerPeriod()
+        {
+            StringBuilder periods = new StringBuilder();
+            for (int number = 1; number <= 6; number++)
+            {
+                periods.AppendFormat("<FORECASTPERIODS><PERIODNUMBER>{0}</PERIODNUMBER><PERIODABBREVIATION>P{0}</PERIODABBREVIATION><PERIODNAME>Period {0}</PERIODNAME></FORECASTPERIODS>", number);
+            }
+            ForecastConfigurationFacade forecasts = new ForecastConfigurationFacade(SessionID, UserID, Tenant, Language, Solution);
+
+            Assert.Null(forecasts.CreateUpdateConfigurationXMLs("<FORECASTCONFIGURATION><FISCALYEAR>2025</FISCALYEAR><PLANFORECASTDURATION>QUARTERLY</PLANFORECASTDURATION>"
+                + "<MALEVEL1FORECASTDURATION>MONTHLY</MALEVEL1FORECASTDURATION><MALEVEL2FORECASTDURATION>PERIODWISE</MALEVEL2FORECASTDURATION>"
+                + "<FORECASTCONFIGURATION_FORECASTPERIODS>" + periods + "</FORECASTCONFIGURATION_FORECASTPERIODS></FORECASTCONFIGURATION>"));
+
+            string grid = System.IO.File.ReadAllText(fixture.FullPath(@"T1\StrategicPlanner\Configuration\XML\RCForecastPeriodwiseGridConfig_Activity_Edit_2025.xml"));
+            Assert.Equal(Enumerable.Range(1, 6).Select(number => "Period " + number), Values(grid, "gridconfiguration/header/headercolumn[starts-with(@name,'HOURSP')]/@displaytextid"));
+            Assert.Equal(new[] { "$HOURSP6C", "$HOURSP6R" }, Values(grid, "gridconfiguration/levels/level/datafield[@name='HOURSP6']/data/leveldatacolumn/@value"));
+            Assert.Equal(new[] { "9" }, Values(grid, "gridconfiguration/header/headercolumn[@name='TOTAL']/@order"));
+        }
+    }
+}
