@@ -250,6 +250,8 @@ namespace MarketingWorkBench.Tests
                 using (PdfSharp.Pdf.PdfDocument preview = new PdfSharp.Pdf.PdfDocument())
                 {
                     preview.AddPage();
+                    if (page == "cover")
+                        preview.AddPage();
                     preview.Save(Path.Combine(fixture.InstallationDir, "T1", "FileStore", page + ".pdf"));
                 }
             }
@@ -285,6 +287,15 @@ namespace MarketingWorkBench.Tests
             Assert.True(error == null, error);
             Assert.False(expired);
             Assert.Equal("Merged Components File.pdf", Stored("WORKFLOWPROCESS", taskID).SelectSingleNode("FILESYSTEM/FILE[FIELDNAME='PROCESSFILE']/NAME").InnerText);
+            // The merged file is kept in the file store: the two pages of the cover and the back page.
+            string files = "<FILESYSTEMCOLLECTION>" + Stored("WORKFLOWPROCESS", taskID).SelectSingleNode("FILESYSTEM").OuterXml + "</FILESYSTEMCOLLECTION>";
+            Assert.Null(new Welbeza.Framework.OMInterface(9, "en-US", "T1").GetFiles(ref files));
+            string mergedFile = Load(files).SelectSingleNode("//FILE[FIELDNAME='PROCESSFILE']/PATH").InnerText;
+            Assert.Equal(3, PdfSharp.Pdf.IO.PdfReader.Open(mergedFile, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import).PageCount);
+            // Merging again replaces it: the task keeps one merged file, and the first one leaves the store.
+            Assert.Null(Engine().MergeComponentsPreviewFiles(taskID, "901,902", "COMPONENT_ASSET", null, false, out expired));
+            Assert.Equal(1, Stored("WORKFLOWPROCESS", taskID).SelectNodes("FILESYSTEM/FILE[FIELDNAME='PROCESSFILE']").Count);
+            Assert.False(File.Exists(mergedFile));
             Assert.Null(Engine().SelectComponentsFiles_MF(taskID, "901,902", "COMPONENT_ASSET", null, out expired));
             Assert.Null(Engine().UpdateComponentSystemStatus(informationID, "ReadOnly", taskID));
 

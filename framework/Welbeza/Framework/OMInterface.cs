@@ -12,6 +12,11 @@
 // names). ENTITY DELETE takes ENTITYTYPENAME and ENTITYID. FACET BATCHUPDATE sets the given fields on every
 // record of the type that its FILTERLIST selects. With TRANSACTION TRUE nothing is written when one operation
 // fails. Execute returns null, or <ERROR><ERRORCODE/><MESSAGE/></ERROR>.
+// A record's FILESYSTEM whose FILEs carry Operation='CREATE' or 'DELETE' changes the stored FILESYSTEM: a CREATE FILE
+// takes a copy of the file at its PATH (a relative PATH is in the file store) into the tenant's file store
+// <InstallationDir><Tenant>\FileStore\ and is kept with the stored file's PATH (relative to the store); a DELETE FILE
+// removes the stored FILE of that PATH, and its file in the store once the records are written. Other FILESYSTEMs are
+// fields.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,6 +35,7 @@ namespace Welbeza.Framework
         private EntityStore m_Store;
         private Dictionary<string, XmlDocument> m_LoadedTypes;
         private HashSet<string> m_ChangedTypes;
+        private List<string> m_DeletedFiles;
 
         public OMInterface(ulong UserID, string Language, string TenantName)
         {
@@ -73,6 +79,7 @@ namespace Welbeza.Framework
             m_Store = new EntityStore(m_TenantName);
             m_LoadedTypes = new Dictionary<string, XmlDocument>();
             m_ChangedTypes = new HashSet<string>();
+            m_DeletedFiles = new List<string>();
             lock (EntityStore.Lock)
             {
                 try
@@ -165,7 +172,7 @@ namespace Welbeza.Framework
                 XmlDocument files = new XmlDocument();
                 files.LoadXml(FileSystemXML);
                 m_Store = new EntityStore(m_TenantName);
-                string fileStore = m_Store.DataFolder.Substring(0, m_Store.DataFolder.Length - "Data\\".Length) + "FileStore\\";
+                string fileStore = FileStoreFolder;
                 foreach (XmlElement file in files.SelectNodes("FILESYSTEMCOLLECTION/FILESYSTEM/FILE"))
                 {
                     XmlElement path = (XmlElement)file.SelectSingleNode("PATH");
@@ -194,6 +201,11 @@ namespace Welbeza.Framework
             {
                 return PrepareErrorXML("OM_GETFILES_FAILED", ex.Message);
             }
+        }
+
+        private string FileStoreFolder
+        {
+            get { return m_Store.DataFolder.Substring(0, m_Store.DataFolder.Length - "Data\\".Length) + "FileStore\\"; }
         }
 
         private static string GetParameterOrChild(XmlElement Operation, string Name)
@@ -271,6 +283,11 @@ namespace Welbeza.Framework
                 m_Store.Save(entityType, m_LoadedTypes[entityType]);
             }
             m_ChangedTypes.Clear();
+            foreach (string file in m_DeletedFiles)
+            {
+                File.Delete(file);
+            }
+            m_DeletedFiles.Clear();
         }
 
         private void ApplyOperation(XmlElement Operation)
@@ -389,12 +406,55 @@ namespace Welbeza.Framework
                 {
                     ApplyRelationship(stored, entityType, id, child);
                 }
+                else if (child.Name == "FILESYSTEM" && child.SelectSingleNode("FILE[@Operation]") != null)
+                {
+                    SaveFiles(stored, child);
+                }
                 else
                 {
                     SetField(stored, child);
                 }
             }
             return id;
+        }
+
+        // Applies the CREATE and DELETE FILEs of a request's FILESYSTEM to the stored one (see the head of this file).
+        private void SaveFiles(XmlElement Stored, XmlElement FileSystem)
+        {
+            XmlElement storedFiles = (XmlElement)Stored.SelectSingleNode("FILESYSTEM") ?? (XmlElement)Stored.AppendChild(Stored.OwnerDocument.CreateElement("FILESYSTEM"));
+            foreach (XmlElement file in FileSystem.ChildNodes.OfType<XmlElement>())
+            {
+                string operation = file.GetAttribute("Operation").Trim().ToUpperInvariant();
+                XmlNode pathNode = file.SelectSingleNode("PATH");
+                string path = pathNode == null ? "" : pathNode.InnerText.Trim();
+                bool inStore = path.Length > 0 && !Path.IsPathRooted(path.Replace('\\', Path.DirectorySeparatorChar));
+                string fullPath = inStore ? FileStoreFolder + path : path;
+                if (operation == "DELETE")
+                {
+                    foreach (XmlElement old in storedFiles.SelectNodes("FILE").Cast<XmlElement>().Where(f => f.SelectSingleNode("PATH") != null && f.SelectSingleNode("PATH").InnerText.Trim() == path).ToList())
+                    {
+                        storedFiles.RemoveChild(old);
+                        if (inStore)
+                        {
+                            m_DeletedFiles.Add(fullPath);
+                        }
+                    }
+                    continue;
+                }
+                XmlElement kept = (XmlElement)storedFiles.AppendChild(Stored.OwnerDocument.ImportNode(file, true));
+                if (operation == "CREATE")
+                {
+                    string storedName = Guid.NewGuid().ToString("N") + "_" + Path.GetFileName(path.Replace('\\', '/'));
+                    Directory.CreateDirectory(FileStoreFolder);
+                    File.Copy(fullPath, FileStoreFolder + storedName);
+                    kept.RemoveAttribute("Operation");
+                    kept.SelectSingleNode("PATH").InnerText = storedName;
+                    foreach (XmlNode uploadPath in kept.SelectNodes("NEWPATH"))
+                    {
+                        kept.RemoveChild(uploadPath);
+                    }
+                }
+            }
         }
 
         private static void SetField(XmlElement Stored, XmlElement Field)
