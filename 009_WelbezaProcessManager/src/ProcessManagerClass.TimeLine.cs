@@ -161,7 +161,8 @@ namespace Welbeza.ProcessManager
         /// start activity when the process starts) and is due its DURATION later. FromDate (when after year 1) is the
         /// new start of the process. Activities null or empty: every activity is scheduled; else the activities it
         /// names and everything after them (set "1" with a date, or set "2": from the date given, or later when a
-        /// predecessor is due later; set "1" without a date keeps its dates). Completed activities keep theirs.
+        /// predecessor is due later; set "1" without a date keeps its dates); a named activity of a sub-process (at any
+        /// depth) is scheduled there, with the sub-flow activity of this process above it. Completed activities keep theirs.
         /// TimeLineXML gives the new dates (ACTIVITYCOLLECTION/ACTIVITY[ACTIVITYID, STARTDATE, DUEDATE]), TotalDuration the working minutes of the
         /// process and ProcessDueDate its due date. A process that is the sub-flow of an activity moves that
         /// activity, and the parent process is scheduled on from it; a scheduled activity's own sub-flow process is
@@ -284,6 +285,9 @@ namespace Welbeza.ProcessManager
             }
             activityIDs = GetLinks(process, "PROCESS_ACTIVITY");
             transitions = GetTransitions(ProcessID);
+            // A start activity starts when the process does: a transition into it is no predecessor (a sub-flow activity spliced
+            // after the only activity of a process, its start and its end, leads back into it).
+            transitions.RemoveAll(t => GetText(FindStoredRecord(Constants.ACTIVITY, t[1]), "STARTACTIVITY") == "True");
             if (FromDate.Year > 1)
             {
                 processStart = ToWorkingTime(FromDate);
@@ -303,8 +307,18 @@ namespace Welbeza.ProcessManager
                 Queue<string> pending = new Queue<string>();
                 foreach (ActivityInfo info in Activities)
                 {
-                    foreach (string id in (info.ActivityID ?? "").Split(',').Select(i => i.Trim()).Where(i => activityIDs.Contains(i)))
+                    foreach (string id in (info.ActivityID ?? "").Split(',').Select(i => i.Trim()))
                     {
+                        if (!activityIDs.Contains(id))
+                        {
+                            // An activity of a sub-process: the sub-flow activity of this process above it is scheduled, and with it the sub-process.
+                            string subFlowActivityID = GetSubFlowActivityAbove(id, ProcessID);
+                            if (subFlowActivityID != null && affected.Add(subFlowActivityID))
+                            {
+                                pending.Enqueue(subFlowActivityID);
+                            }
+                            continue;
+                        }
                         listed[id] = info;
                         if (info.SetCode != "1" || info.HasStartDate)
                         {
@@ -416,6 +430,18 @@ namespace Welbeza.ProcessManager
                 }
             }
             return error;
+        }
+
+        // The activity of process ProcessID whose sub-flow holds the activity ActivityID (through sub-flows at any depth), or null.
+        private string GetSubFlowActivityAbove(string ActivityID, string ProcessID)
+        {
+            string processID = GetProcessIDOfActivity(ActivityID);
+            while (processID != null && processID != ProcessID)
+            {
+                ActivityID = GetParentActivityID(processID);
+                processID = ActivityID == null ? null : GetProcessIDOfActivity(ActivityID);
+            }
+            return processID == null ? null : ActivityID;
         }
 
         #endregion

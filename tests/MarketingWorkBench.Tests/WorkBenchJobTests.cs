@@ -173,6 +173,42 @@ namespace MarketingWorkBench.Tests
             Assert.Equal("Completed", Stored("ACTIVITY", approve).SelectSingleNode("STATUS").InnerText);
         }
 
+        private DateTime Date(string EntityType, string ID, string Field)
+        {
+            return Welbeza.ALCommon.XmlToDateTime(Stored(EntityType, ID).SelectSingleNode(Field));
+        }
+
+        [Fact]
+        public void CreateTask_InADeliverableStartingFridayAfternoon_IsScheduledInWorkingHoursAndMovesTheDeliverablesDueDate()
+        {
+            string projectID, first, task = null, timeLine, duration;
+            DateTime projectDue;
+            XmlDocument deliverable = CreateDeliverable(out projectID, out first);
+            string deliverableID = deliverable.SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+            string predecessor = deliverable.SelectSingleNode("//ACTIVITY[STARTACTIVITY='True']/ACTIVITYID").InnerText;
+            // Thursday 13:00: the project's first activity (a day) is due, and the deliverable starts, on Friday at 13:00.
+            Assert.Null(Engine().CalculateTimeLine(projectID, new DateTime(2024, 3, 7, 13, 0, 0), out timeLine, out duration, out projectDue));
+            Assert.Equal(new DateTime(2024, 3, 8, 13, 0, 0), Date("WORKFLOWPROCESS", deliverableID, "STARTDATE"));
+            DateTime deliverableDue = Date("WORKFLOWPROCESS", deliverableID, "DUEDATE");
+
+            Assert.Null(Engine().CreateTask("<WORKFLOWPROCESS><PROCESSNAME>Proof</PROCESSNAME><WORKFLOWPROCESS_WORKFLOWINFORMATION TYPE='RELATION'><WORKFLOWINFORMATION><WORKFLOWCATEGORY>Task</WORKFLOWCATEGORY>"
+                + "<WORKFLOWSUBCATEGORY>Assignment</WORKFLOWSUBCATEGORY></WORKFLOWINFORMATION></WORKFLOWPROCESS_WORKFLOWINFORMATION><TASKINITIATOR TYPE='RELATION'>9</TASKINITIATOR></WORKFLOWPROCESS>",
+                "3", "T1", deliverableID, "<PREDECESSORLIST><ACTIVITY>" + predecessor + "</ACTIVITY></PREDECESSORLIST>", ref task));
+
+            DateTime after = Date("ACTIVITY", predecessor, "DUEDATE");
+            foreach (XmlNode activity in Load(task).SelectNodes("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY/ACTIVITYID"))
+            {
+                DateTime start = Date("ACTIVITY", activity.InnerText, "STARTDATE"), due = Date("ACTIVITY", activity.InnerText, "DUEDATE");
+                Assert.True(start >= after && due > start, after + " " + start + " " + due);
+                foreach (DateTime instant in new[] { start, due })
+                {
+                    Assert.True(instant.DayOfWeek != DayOfWeek.Saturday && instant.DayOfWeek != DayOfWeek.Sunday && instant >= instant.Date.AddHours(9) && instant <= instant.Date.AddHours(17), instant.ToString("s"));
+                }
+                after = due;
+            }
+            Assert.True(Date("WORKFLOWPROCESS", deliverableID, "DUEDATE") >= after && after > deliverableDue, deliverableDue + " " + after);
+        }
+
         [Fact]
         public void Brief_IsCreatedReadUpdatedListedCopiedAndDeleted()
         {
