@@ -495,9 +495,8 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 {
                     STATUSDATELOCKNode.InnerText = "0";
                 }
-                // This assumes the process has
-                // PROCESS_INFORMATION/WORKFLOWPROCESSINFO/STARTDATELOCKED. Otherwise a null
-                // reference is rethrown.
+                // The process manager gives every process
+                // PROCESS_INFORMATION/WORKFLOWPROCESSINFO/STARTDATELOCKED.
                 ProcessNode.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO/STARTDATELOCKED").InnerText = "1";
 
                 // Progress fields are reset so the copy starts unstarted. For example, PERCENTDONE

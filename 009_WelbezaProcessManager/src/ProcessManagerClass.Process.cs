@@ -13,8 +13,9 @@ namespace Welbeza.ProcessManager
     /// (New, Active, Completed, Cancelled). Each public operation returns null on success, else error XML
     /// &lt;ERROR&gt;&lt;ERRORCODE/&gt;&lt;MESSAGE/&gt;&lt;/ERROR&gt;.
     /// An instance is kept in the entity store as records: WORKFLOWPROCESS (STATUS, PERCENTDONE, STARTDATE, DUEDATE,
-    /// DURATION) linking its WORKFLOWPROCESSINFO (PROCESSDEFINITIONID, PACKAGEDEFINITIONID, DURATION and the definition's
-    /// settings) through PROCESS_INFORMATION, its ACTIVITY records through PROCESS_ACTIVITY and
+    /// DURATION) linking its WORKFLOWPROCESSINFO (PROCESSDEFINITIONID, PACKAGEDEFINITIONID, DURATION, STARTDATELOCKED: 0
+    /// unless the definition or the request sets it, and the definition's settings) through PROCESS_INFORMATION, its
+    /// ACTIVITY records through PROCESS_ACTIVITY and
     /// its TRANSITION records (FROMACTIVITY, TOACTIVITY) through PROCESS_TRANSITION; an ACTIVITY (DURATION in working
     /// minutes, STATUS, PERCENTDONE, STARTACTIVITY, ENDACTIVITY, SEQUENCENUMBER) links its ACTIVITYINFORMATION
     /// (ACTIVITYDEFINITIONID) through ACTIVITY_INFORMATION, its performers (ACTIVITY_PERFORMERTYPE), contributors and
@@ -99,6 +100,10 @@ namespace Welbeza.ProcessManager
                 }
                 SetText(information, "PROCESSDEFINITIONID", ProcessDefinitionID);
                 SetText(information, "PACKAGEDEFINITIONID", PackageDefinitionID);
+                if (information.SelectSingleNode("STARTDATELOCKED") == null)
+                {
+                    SetText(information, "STARTDATELOCKED", "0");
+                }
 
                 processXML = process.OuterXml;
                 error = ExecuteEntityOperation("CREATEDATA", ref processXML);
@@ -296,12 +301,17 @@ namespace Welbeza.ProcessManager
             {
                 SetText(activity, "DURATION", "0");
             }
-            // The activity's information record names its definition: ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYDEFINITIONID.
+            // The activity's information record names its definition: ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYDEFINITIONID;
+            // it keeps the activity's DURATION too, where the workbench reads and changes it.
             XmlElement information = (XmlElement)activity.AppendChild(ActivityDefinition.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION") != null
                 ? document.ImportNode(ActivityDefinition.SelectSingleNode("ACTIVITY_INFORMATION"), true) : document.CreateElement("ACTIVITY_INFORMATION"));
             information.SetAttribute("TYPE", "RELATION");
             SetText((XmlElement)information.SelectSingleNode("ACTIVITYINFORMATION") ?? (XmlElement)information.AppendChild(document.CreateElement("ACTIVITYINFORMATION")),
                 "ACTIVITYDEFINITIONID", GetText(ActivityDefinition, Constants.ACTIVITYID));
+            if (string.IsNullOrEmpty(GetText(information, "ACTIVITYINFORMATION/DURATION")))
+            {
+                SetText((XmlElement)information.SelectSingleNode("ACTIVITYINFORMATION"), "DURATION", GetText(activity, "DURATION"));
+            }
 
             xml = "<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + ProcessID + "</WORKFLOWPROCESSID><PROCESS_ACTIVITY TYPE='RELATION'>" + activity.OuterXml + "</PROCESS_ACTIVITY></WORKFLOWPROCESS>";
             error = ExecuteEntityOperation("UPDATEDATA", ref xml);

@@ -210,6 +210,30 @@ namespace MarketingWorkBench.Tests
         }
 
         [Fact]
+        public void CopyDeliverable_OfAPackageWithoutStartDateLocked_SplicesTheCopyWithTheOriginalsDuration_AndOfAnUnknownOneReportsAnError()
+        {
+            fixture.Write(@"T1\ProcessDefinitions\FlyerPackage.xml", "<PACKAGE><PACKAGEDEFINITIONID>6</PACKAGEDEFINITIONID><NAME>FLYER PACKAGE</NAME><PACKAGE_PROCESS><WORKFLOWPROCESS><WORKFLOWPROCESSID>F1</WORKFLOWPROCESSID>"
+                + "<PROCESSNAME>Flyer</PROCESSNAME><CURRENTVERSION>Yes</CURRENTVERSION><PROCESS_ACTIVITY><ACTIVITY><ACTIVITYID>F1A1</ACTIVITYID><ACTIVITYNAME>Draw</ACTIVITYNAME><DURATION>600</DURATION></ACTIVITY>"
+                + "</PROCESS_ACTIVITY></WORKFLOWPROCESS></PACKAGE_PROCESS></PACKAGE>");
+            string project = "<WORKFLOWPROCESS><PROCESSNAME>Show</PROCESSNAME></WORKFLOWPROCESS>", deliverable = null, copyID, packageID, processID;
+            Assert.Null(Engine().CreateProject("1", "P1", false, ref project));
+            string projectID = Load(project).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+            Assert.Null(Engine().CreateDeliverable("<WORKFLOWPROCESS><PROCESSNAME>Flyer</PROCESSNAME><DELIVERABLEMANAGER TYPE='RELATION'>9</DELIVERABLEMANAGER></WORKFLOWPROCESS>", "6", "F1", projectID,
+                "<PREDECESSORLIST><ACTIVITY>" + Load(project).SelectSingleNode("//ACTIVITY[STARTACTIVITY='True']/ACTIVITYID").InnerText + "</ACTIVITY></PREDECESSORLIST>",
+                new[] { new[] { "CALCULATEANDSHOWBASELINE", "NO" } }, ref deliverable));
+            string deliverableID = Load(deliverable).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+
+            string error = Engine().CopyDeliverable(deliverableID, projectID, false, out copyID, out packageID, out processID);
+
+            Assert.True(error == null, error);
+            XmlDocument activities = Load(fixture.Read("ACTIVITY"));
+            XmlNode original = activities.SelectSingleNode("//ACTIVITY[SUBFLOWACTIVITY='" + deliverableID + "']"), copy = activities.SelectSingleNode("//ACTIVITY[SUBFLOWACTIVITY='" + copyID + "']");
+            Assert.Equal("600 600", Stored("WORKFLOWPROCESS", deliverableID).SelectSingleNode("DURATION").InnerText + " " + Stored("WORKFLOWPROCESS", copyID).SelectSingleNode("DURATION").InnerText);
+            Assert.Equal(original.SelectSingleNode("STARTDATE").OuterXml + original.SelectSingleNode("DUEDATE").OuterXml, copy.SelectSingleNode("STARTDATE").OuterXml + copy.SelectSingleNode("DUEDATE").OuterXml);
+            Assert.Equal("MWBENGINE_DELIVERABLE_COPYDELIVERABLE_FAILED", Load(Engine().CopyDeliverable("404", projectID, false, out copyID, out packageID, out processID)).SelectSingleNode("ERRORCOLLECTION/ERROR/ERRORCODE").InnerText);
+        }
+
+        [Fact]
         public void Brief_IsCreatedReadUpdatedListedCopiedAndDeleted()
         {
             string briefType = "<BRIEFTYPE><NAME>Poster</NAME></BRIEFTYPE>", brief, list, copyID, copyTypeID;
