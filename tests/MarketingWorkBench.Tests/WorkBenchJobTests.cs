@@ -173,6 +173,66 @@ namespace MarketingWorkBench.Tests
             Assert.Equal("Completed", Stored("ACTIVITY", approve).SelectSingleNode("STATUS").InnerText);
         }
 
+        private DateTime Date(string EntityType, string ID, string Field)
+        {
+            return Welbeza.ALCommon.XmlToDateTime(Stored(EntityType, ID).SelectSingleNode(Field));
+        }
+
+        [Fact]
+        public void CreateTask_InADeliverableStartingFridayAfternoon_IsScheduledInWorkingHoursAndMovesTheDeliverablesDueDate()
+        {
+            string projectID, first, task = null, timeLine, duration;
+            DateTime projectDue;
+            XmlDocument deliverable = CreateDeliverable(out projectID, out first);
+            string deliverableID = deliverable.SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+            string predecessor = deliverable.SelectSingleNode("//ACTIVITY[STARTACTIVITY='True']/ACTIVITYID").InnerText;
+            // Thursday 13:00: the project's first activity (a day) is due, and the deliverable starts, on Friday at 13:00.
+            Assert.Null(Engine().CalculateTimeLine(projectID, new DateTime(2024, 3, 7, 13, 0, 0), out timeLine, out duration, out projectDue));
+            Assert.Equal(new DateTime(2024, 3, 8, 13, 0, 0), Date("WORKFLOWPROCESS", deliverableID, "STARTDATE"));
+            DateTime deliverableDue = Date("WORKFLOWPROCESS", deliverableID, "DUEDATE");
+
+            Assert.Null(Engine().CreateTask("<WORKFLOWPROCESS><PROCESSNAME>Proof</PROCESSNAME><WORKFLOWPROCESS_WORKFLOWINFORMATION TYPE='RELATION'><WORKFLOWINFORMATION><WORKFLOWCATEGORY>Task</WORKFLOWCATEGORY>"
+                + "<WORKFLOWSUBCATEGORY>Assignment</WORKFLOWSUBCATEGORY></WORKFLOWINFORMATION></WORKFLOWPROCESS_WORKFLOWINFORMATION><TASKINITIATOR TYPE='RELATION'>9</TASKINITIATOR></WORKFLOWPROCESS>",
+                "3", "T1", deliverableID, "<PREDECESSORLIST><ACTIVITY>" + predecessor + "</ACTIVITY></PREDECESSORLIST>", ref task));
+
+            DateTime after = Date("ACTIVITY", predecessor, "DUEDATE");
+            foreach (XmlNode activity in Load(task).SelectNodes("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY/ACTIVITYID"))
+            {
+                DateTime start = Date("ACTIVITY", activity.InnerText, "STARTDATE"), due = Date("ACTIVITY", activity.InnerText, "DUEDATE");
+                Assert.True(start >= after && due > start, after + " " + start + " " + due);
+                foreach (DateTime instant in new[] { start, due })
+                {
+                    Assert.True(instant.DayOfWeek != DayOfWeek.Saturday && instant.DayOfWeek != DayOfWeek.Sunday && instant >= instant.Date.AddHours(9) && instant <= instant.Date.AddHours(17), instant.ToString("s"));
+                }
+                after = due;
+            }
+            Assert.True(Date("WORKFLOWPROCESS", deliverableID, "DUEDATE") >= after && after > deliverableDue, deliverableDue + " " + after);
+        }
+
+        [Fact]
+        public void CopyDeliverable_OfAPackageWithoutStartDateLocked_SplicesTheCopyWithTheOriginalsDuration_AndOfAnUnknownOneReportsAnError()
+        {
+            fixture.Write(@"T1\ProcessDefinitions\FlyerPackage.xml", "<PACKAGE><PACKAGEDEFINITIONID>6</PACKAGEDEFINITIONID><NAME>FLYER PACKAGE</NAME><PACKAGE_PROCESS><WORKFLOWPROCESS><WORKFLOWPROCESSID>F1</WORKFLOWPROCESSID>"
+                + "<PROCESSNAME>Flyer</PROCESSNAME><CURRENTVERSION>Yes</CURRENTVERSION><PROCESS_ACTIVITY><ACTIVITY><ACTIVITYID>F1A1</ACTIVITYID><ACTIVITYNAME>Draw</ACTIVITYNAME><DURATION>600</DURATION></ACTIVITY>"
+                + "</PROCESS_ACTIVITY></WORKFLOWPROCESS></PACKAGE_PROCESS></PACKAGE>");
+            string project = "<WORKFLOWPROCESS><PROCESSNAME>Show</PROCESSNAME></WORKFLOWPROCESS>", deliverable = null, copyID, packageID, processID;
+            Assert.Null(Engine().CreateProject("1", "P1", false, ref project));
+            string projectID = Load(project).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+            Assert.Null(Engine().CreateDeliverable("<WORKFLOWPROCESS><PROCESSNAME>Flyer</PROCESSNAME><DELIVERABLEMANAGER TYPE='RELATION'>9</DELIVERABLEMANAGER></WORKFLOWPROCESS>", "6", "F1", projectID,
+                "<PREDECESSORLIST><ACTIVITY>" + Load(project).SelectSingleNode("//ACTIVITY[STARTACTIVITY='True']/ACTIVITYID").InnerText + "</ACTIVITY></PREDECESSORLIST>",
+                new[] { new[] { "CALCULATEANDSHOWBASELINE", "NO" } }, ref deliverable));
+            string deliverableID = Load(deliverable).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+
+            string error = Engine().CopyDeliverable(deliverableID, projectID, false, out copyID, out packageID, out processID);
+
+            Assert.True(error == null, error);
+            XmlDocument activities = Load(fixture.Read("ACTIVITY"));
+            XmlNode original = activities.SelectSingleNode("//ACTIVITY[SUBFLOWACTIVITY='" + deliverableID + "']"), copy = activities.SelectSingleNode("//ACTIVITY[SUBFLOWACTIVITY='" + copyID + "']");
+            Assert.Equal("600 600", Stored("WORKFLOWPROCESS", deliverableID).SelectSingleNode("DURATION").InnerText + " " + Stored("WORKFLOWPROCESS", copyID).SelectSingleNode("DURATION").InnerText);
+            Assert.Equal(original.SelectSingleNode("STARTDATE").OuterXml + original.SelectSingleNode("DUEDATE").OuterXml, copy.SelectSingleNode("STARTDATE").OuterXml + copy.SelectSingleNode("DUEDATE").OuterXml);
+            Assert.Equal("MWBENGINE_DELIVERABLE_COPYDELIVERABLE_FAILED", Load(Engine().CopyDeliverable("404", projectID, false, out copyID, out packageID, out processID)).SelectSingleNode("ERRORCOLLECTION/ERROR/ERRORCODE").InnerText);
+        }
+
         [Fact]
         public void Brief_IsCreatedReadUpdatedListedCopiedAndDeleted()
         {
@@ -250,6 +310,8 @@ namespace MarketingWorkBench.Tests
                 using (PdfSharp.Pdf.PdfDocument preview = new PdfSharp.Pdf.PdfDocument())
                 {
                     preview.AddPage();
+                    if (page == "cover")
+                        preview.AddPage();
                     preview.Save(Path.Combine(fixture.InstallationDir, "T1", "FileStore", page + ".pdf"));
                 }
             }
@@ -285,6 +347,15 @@ namespace MarketingWorkBench.Tests
             Assert.True(error == null, error);
             Assert.False(expired);
             Assert.Equal("Merged Components File.pdf", Stored("WORKFLOWPROCESS", taskID).SelectSingleNode("FILESYSTEM/FILE[FIELDNAME='PROCESSFILE']/NAME").InnerText);
+            // The merged file is kept in the file store: the two pages of the cover and the back page.
+            string files = "<FILESYSTEMCOLLECTION>" + Stored("WORKFLOWPROCESS", taskID).SelectSingleNode("FILESYSTEM").OuterXml + "</FILESYSTEMCOLLECTION>";
+            Assert.Null(new Welbeza.Framework.OMInterface(9, "en-US", "T1").GetFiles(ref files));
+            string mergedFile = Load(files).SelectSingleNode("//FILE[FIELDNAME='PROCESSFILE']/PATH").InnerText;
+            Assert.Equal(3, PdfSharp.Pdf.IO.PdfReader.Open(mergedFile, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import).PageCount);
+            // Merging again replaces it: the task keeps one merged file, and the first one leaves the store.
+            Assert.Null(Engine().MergeComponentsPreviewFiles(taskID, "901,902", "COMPONENT_ASSET", null, false, out expired));
+            Assert.Equal(1, Stored("WORKFLOWPROCESS", taskID).SelectNodes("FILESYSTEM/FILE[FIELDNAME='PROCESSFILE']").Count);
+            Assert.False(File.Exists(mergedFile));
             Assert.Null(Engine().SelectComponentsFiles_MF(taskID, "901,902", "COMPONENT_ASSET", null, out expired));
             Assert.Null(Engine().UpdateComponentSystemStatus(informationID, "ReadOnly", taskID));
 
