@@ -46,6 +46,7 @@ namespace Welbeza.StandInServices
                     return Error("ERR_SP_NOENTITY", "The input holds no " + EntityType + ".");
                 foreach (XmlElement entity in entities)
                 {
+                    store.KeepServerFields(EntityType, entity, null);
                     string error = store.CreateRecord(EntityType, entity);
                     if (error != null)
                         return error;
@@ -58,7 +59,9 @@ namespace Welbeza.StandInServices
             return result;
         }
 
-        private string Get(string EntityType, string ID, out string EntityXML)
+        // AssociationXML (<ASSOCIATION><RELATION><FIELD/>...</RELATION>...</ASSOCIATION>) names relations whose records
+        // come nested under the relation, with the fields asked.
+        private string Get(string EntityType, string ID, out string EntityXML, string AssociationXML = null)
         {
             string output = null;
             string result = Run(delegate (Store store)
@@ -66,6 +69,22 @@ namespace Welbeza.StandInServices
                 XmlElement record = EntityStore.FindRecord(store.Load(EntityType), EntityType, ID);
                 if (record == null)
                     return NotFound(EntityType, ID);
+                List<XmlElement> associations = string.IsNullOrEmpty(AssociationXML) ? new List<XmlElement>() : Parse(AssociationXML).DocumentElement.ChildNodes.OfType<XmlElement>().ToList();
+                string found = null;
+                string error = associations.Count == 0 ? null : store.Search("<SEARCH><TARGETOBJECT>" + EntityType + "</TARGETOBJECT><TARGETENTITY><SELECTLIST><EXPRESSION><FIELDNAME>" + EntityType
+                    + "ID</FIELDNAME></EXPRESSION></SELECTLIST><FILTERLIST><FILTER><FILTERID>1</FILTERID><EXPRESSION>" + EntityType + "ID</EXPRESSION><OPERATOR>EQUALTO</OPERATOR><EXPRESSIONVALUE>"
+                    + ID + "</EXPRESSIONVALUE></FILTER></FILTERLIST>" + string.Concat(associations.Select(x => "<RELATIONSHIP NAME='" + x.LocalName + "'><SELECTLIST>"
+                    + string.Concat(x.ChildNodes.OfType<XmlElement>().Select(f => "<EXPRESSION><FIELDNAME>" + f.LocalName + "</FIELDNAME></EXPRESSION>"))
+                    + "</SELECTLIST></RELATIONSHIP>")) + "</TARGETENTITY></SEARCH>", ref found);
+                if (!string.IsNullOrEmpty(error))
+                    return error;
+                record = (XmlElement)record.CloneNode(true);
+                foreach (XmlElement related in associations.Select(x => Parse(found).SelectSingleNode("/*/*/" + x.LocalName)).OfType<XmlElement>())
+                {
+                    foreach (XmlNode plain in record.SelectNodes(related.LocalName).OfType<XmlNode>().ToList())
+                        record.RemoveChild(plain);
+                    record.AppendChild(record.OwnerDocument.ImportNode(related, true));
+                }
                 output = "<" + EntityType + "COLLECTION>" + record.OuterXml + "</" + EntityType + "COLLECTION>";
                 return null;
             });
@@ -133,6 +152,7 @@ namespace Welbeza.StandInServices
                     XmlElement record = EntityStore.FindRecord(records, EntityType, id);
                     if (record == null)
                         return NotFound(EntityType, id);
+                    store.KeepServerFields(EntityType, entity, record);
                     foreach (XmlElement field in entity.ChildNodes.OfType<XmlElement>().Where(x => x.LocalName != EntityType + "ID").ToList())
                     {
                         if (!IsRelation(field))
@@ -276,14 +296,14 @@ namespace Welbeza.StandInServices
                 XmlElement plan = EntityStore.FindRecord(plans, "PLAN", planID);
                 if (plan == null)
                     return NotFound("PLAN", planID);
-                if (store.Load("SANDBOX").DocumentElement.SelectSingleNode("SANDBOX[SANDBOX_PLAN='" + planID + "' and SANDBOXSTATUS='OPEN']") != null)
+                if (store.Load("SANDBOX").DocumentElement.SelectSingleNode("SANDBOX[SANDBOX_PLAN='" + planID + "' and STATUS='Draft']") != null)
                     return Error("ERR_SP_PLANLOCKEDFORBULKUPDATES", "PLAN " + planID + " is already in a bulk update.");
                 DateTime now = DateTime.Now;
+                string date = "<DAY>" + now.Day + "</DAY><MONTH>" + now.Month + "</MONTH><YEAR>" + now.Year + "</YEAR><HOUR>" + now.Hour + "</HOUR><MINUTE>" + now.Minute + "</MINUTE><SECOND>" + now.Second + "</SECOND>";
                 XmlDocument logInfo = Parse("<SANDBOXLOGINFO><USERNAME>" + SecurityElement.Escape(Welbeza.Solutions.ALSolutionCommon.GetFormattedUserName(ALServiceHeaderValue.UserID.ToString(),
-                    ALServiceHeaderValue.TenantName, ALServiceHeaderValue.Language)) + "</USERNAME><OPERATION>Lock</OPERATION><OPERATIONDATE><DAY>" + now.Day + "</DAY><MONTH>" + now.Month
-                    + "</MONTH><YEAR>" + now.Year + "</YEAR><HOUR>" + now.Hour + "</HOUR><MINUTE>" + now.Minute + "</MINUTE><SECOND>" + now.Second + "</SECOND></OPERATIONDATE></SANDBOXLOGINFO>");
+                    ALServiceHeaderValue.TenantName, ALServiceHeaderValue.Language)) + "</USERNAME><OPERATION>Lock</OPERATION><OPERATIONDATE>" + date + "</OPERATIONDATE></SANDBOXLOGINFO>");
                 store.CreateRecord("SANDBOXLOGINFO", logInfo.DocumentElement);
-                XmlDocument sandbox = Parse("<SANDBOX><SANDBOXTYPE>" + SandboxType + "</SANDBOXTYPE><SANDBOXSTATUS>OPEN</SANDBOXSTATUS><ISSANDBOXLOCKED>1</ISSANDBOXLOCKED>"
+                XmlDocument sandbox = Parse("<SANDBOX><SANDBOXTYPE>" + SandboxType + "</SANDBOXTYPE><STATUS>Draft</STATUS><CREATIONTIME>" + date + "</CREATIONTIME><ISSANDBOXLOCKED>1</ISSANDBOXLOCKED>"
                     + "<SANDBOX_PLAN TYPE='RELATION' OBJECT='PLAN'>" + planID + "</SANDBOX_PLAN><SANDBOX_LOCKEDBY TYPE='RELATION' OBJECT='USER'>" + ALServiceHeaderValue.UserID
                     + "</SANDBOX_LOCKEDBY><SANDBOX_SANDBOXLOGINFO TYPE='RELATION' OBJECT='SANDBOXLOGINFO'>" + Text(logInfo.DocumentElement, "SANDBOXLOGINFOID")
                     + "</SANDBOX_SANDBOXLOGINFO><SANDBOX_XML>" + store.PlanTree(planID) + "</SANDBOX_XML></SANDBOX>");
@@ -456,7 +476,58 @@ namespace Welbeza.StandInServices
 
             public void Save(string EntityType, XmlDocument Records)
             {
+                if (EntityType == "MARKETINGACTIVITY")
+                    KeepSummaries(Records);
                 m_Store.Save(EntityType, Records);
+            }
+
+            // Each activity has a FINANCIALSUMMARY (MARKETINGACTIVITY_FINANCIALSUMMARY), made with it: BUDGETED is its
+            // ALLOCATEDAMOUNT, UNALLOCATED its UNUTILISEDAMOUNT (else ALLOCATEDAMOUNT), and AVAILABLE moves as ALLOCATEDAMOUNT moves.
+            private void KeepSummaries(XmlDocument Activities)
+            {
+                XmlDocument summaries = Load("FINANCIALSUMMARY");
+                foreach (XmlElement activity in Activities.DocumentElement.SelectNodes("MARKETINGACTIVITY"))
+                {
+                    XmlElement summary = EntityStore.FindRecord(summaries, "FINANCIALSUMMARY", Text(activity, "MARKETINGACTIVITY_FINANCIALSUMMARY"));
+                    bool made = summary == null;
+                    if (made)
+                    {
+                        summary = (XmlElement)summaries.DocumentElement.AppendChild(summaries.CreateElement("FINANCIALSUMMARY"));
+                        XmlElement link = SetField(activity, "MARKETINGACTIVITY_FINANCIALSUMMARY", SetField(summary, "FINANCIALSUMMARYID", m_Store.NewID("FINANCIALSUMMARY", summaries)).InnerText);
+                        link.SetAttribute("TYPE", "RELATION");
+                        link.SetAttribute("OBJECT", "FINANCIALSUMMARY");
+                    }
+                    double allocated = Amount(activity, "ALLOCATEDAMOUNT");
+                    if (made || summary.SelectSingleNode("BUDGETED") != null)
+                        SetAmount(summary, "AVAILABLE", Amount(summary, "AVAILABLE/AMOUNT") + allocated - Amount(summary, "BUDGETED/AMOUNT"));
+                    SetAmount(summary, "BUDGETED", allocated);
+                    SetAmount(summary, "UNALLOCATED", activity.SelectSingleNode("UNUTILISEDAMOUNT") == null ? allocated : Amount(activity, "UNUTILISEDAMOUNT"));
+                }
+                m_Store.Save("FINANCIALSUMMARY", summaries);
+            }
+
+            private static void SetAmount(XmlElement Record, string Name, double Amount)
+            {
+                SetField((XmlElement)Record.SelectSingleNode(Name) ?? SetField(Record, Name, ""), "AMOUNT", Format(Amount));
+            }
+
+            // The fields the server gives a record: a new plan is not locked for RC-forecast editing; the caller becomes
+            // the creator of a new plan or activity and the modifier of a new or changed one, unless the request names them.
+            public void KeepServerFields(string EntityType, XmlElement Entity, XmlElement Record)
+            {
+                if (EntityType == "PLAN" && Record == null && Entity.SelectSingleNode("ISRCFORECASTLOCKED") == null)
+                    SetField(Entity, "ISRCFORECASTLOCKED", "0");
+                string prefix = EntityType == "PLAN" ? "PLAN_" : EntityType == "MARKETINGACTIVITY" ? "MARKETING_ACTIVITY_" : null;
+                foreach (string role in prefix == null ? new string[0] : Record == null ? new[] { "CREATOR", "MODIFIER" } : new[] { "MODIFIER" })
+                {
+                    if (Entity.SelectSingleNode(prefix + role) != null)
+                        continue;
+                    foreach (XmlNode old in Record == null ? new List<XmlNode>() : Record.SelectNodes(prefix + role).OfType<XmlNode>().ToList())
+                        Record.RemoveChild(old);
+                    XmlElement user = SetField(Entity, prefix + role, m_Header.UserID.ToString());
+                    user.SetAttribute("TYPE", "RELATION");
+                    user.SetAttribute("OBJECT", "USER");
+                }
             }
 
             public static XmlElement PlainRelation(XmlDocument Records, XmlElement Relation)
@@ -485,19 +556,13 @@ namespace Welbeza.StandInServices
                     else
                         record.AppendChild(records.ImportNode(field, true));
                 }
+                foreach (XmlElement relation in bottomUp)
+                    if (EntityStore.FindRecord(Load(OwnerType(relation)), OwnerType(relation), relation.InnerText.Trim()) == null)
+                        return NotFound(OwnerType(relation), relation.InnerText.Trim());
                 records.DocumentElement.AppendChild(record);
                 Save(EntityType, records);
                 foreach (XmlElement relation in bottomUp)
-                {
-                    string owner = OwnerType(relation);
-                    if (EntityStore.FindRecord(Load(owner), owner, relation.InnerText.Trim()) == null)
-                    {
-                        records.DocumentElement.RemoveChild(record);
-                        Save(EntityType, records);
-                        return NotFound(owner, relation.InnerText.Trim());
-                    }
-                    Relate(owner, relation.InnerText.Trim(), relation.LocalName, EntityType, id);
-                }
+                    Relate(OwnerType(relation), relation.InnerText.Trim(), relation.LocalName, EntityType, id);
                 XmlNode key = Entity.SelectSingleNode(EntityType + "ID");
                 if (key == null)
                     key = Entity.PrependChild(Entity.OwnerDocument.CreateElement(EntityType + "ID"));
@@ -516,6 +581,8 @@ namespace Welbeza.StandInServices
                 relation.SetAttribute("OBJECT", RelatedType);
                 relation.InnerText = RelatedID;
                 Save(OwnerType, records);
+                if (RelationName == "PLAN_MARKETINGACTIVITIES")
+                    Relate(RelatedType, RelatedID, "MARKETING_ACTIVITIES_FOR_PLAN", OwnerType, OwnerID);
             }
 
             public void Unrelate(string OwnerType, string OwnerID, string RelationName, string RelatedID)
@@ -527,6 +594,8 @@ namespace Welbeza.StandInServices
                 foreach (XmlNode relation in owner.SelectNodes(RelationName).OfType<XmlNode>().Where(x => x.InnerText.Trim() == RelatedID).ToList())
                     owner.RemoveChild(relation);
                 Save(OwnerType, records);
+                if (RelationName == "PLAN_MARKETINGACTIVITIES")
+                    Unrelate("MARKETINGACTIVITY", RelatedID, "MARKETING_ACTIVITIES_FOR_PLAN", OwnerID);
             }
 
             // The activity or plan that holds ActivityID in its hierarchy relation.
@@ -612,8 +681,8 @@ namespace Welbeza.StandInServices
                     XmlElement sandbox = EntityStore.FindRecord(sandboxes, "SANDBOX", id);
                     if (sandbox == null)
                         return NotFound("SANDBOX", id);
-                    if (Text(sandbox, "SANDBOXSTATUS") != "OPEN")
-                        return Error("ERR_SP_SANDBOXCLOSED", "SANDBOX " + id + " is " + Text(sandbox, "SANDBOXSTATUS") + ".");
+                    if (Text(sandbox, "STATUS") != "Draft")
+                        return Error("ERR_SP_SANDBOXCLOSED", "SANDBOX " + id + " is " + Text(sandbox, "STATUS") + ".");
                     if (Apply)
                     {
                         XmlNode tree = input.SelectSingleNode("//SANDBOX[SANDBOXID='" + id + "']/SANDBOX_XML") ?? sandbox.SelectSingleNode("SANDBOX_XML");
@@ -632,7 +701,7 @@ namespace Welbeza.StandInServices
                             Save(type, records);
                         }
                     }
-                    SetField(sandbox, "SANDBOXSTATUS", Status);
+                    SetField(sandbox, "STATUS", Status);
                     SetField(sandbox, "ISSANDBOXLOCKED", "0");
                     foreach (XmlNode lockedBy in sandbox.SelectNodes("SANDBOX_LOCKEDBY"))
                         sandbox.RemoveChild(lockedBy);

@@ -7,10 +7,13 @@
 // (<ERRORCOLLECTION><ERROR><CODE/><DESCRIPTION/></ERROR></ERRORCOLLECTION>); entity XML is the record's fields as
 // child elements, relations as <NAME TYPE='RELATION'>id</NAME> (NEW/DISASSOCIATE='TRUE' on updates); a relation
 // sent with HIERARCHY='BOTTOMUP' names the record that holds it (e.g. a new activity's parent). The hierarchy:
-// PLAN_MARKETINGACTIVITIES (plan -> first-level activities), MARKETINGACTIVITY_HIERARCHY (activity -> children).
-// Amounts: ALLOCATEDAMOUNT (budget), UNUTILISEDAMOUNT (not yet handed down), FORECASTEDAMOUNT. A commitment that
-// is not void takes its OUTSTANDINGCOMMITTEDAMOUNT/AMOUNT from FINANCIALSUMMARY/AVAILABLE/AMOUNT of its activity
-// (COMMITMENT_LIST, then MARKETINGACTIVITY_FINANCIALSUMMARY).
+// PLAN_MARKETINGACTIVITIES (plan -> first-level activities, kept on the activity too as MARKETING_ACTIVITIES_FOR_PLAN),
+// MARKETINGACTIVITY_HIERARCHY (activity -> children). A new plan or activity gets the caller as creator and
+// modifier (PLAN_/MARKETING_ACTIVITY_CREATOR, _MODIFIER); a change makes the caller its modifier.
+// Amounts: ALLOCATEDAMOUNT (budget), UNUTILISEDAMOUNT (not yet handed down), FORECASTEDAMOUNT. Each activity has a
+// FINANCIALSUMMARY (BUDGETED, AVAILABLE, UNALLOCATED) that follows them. A commitment that is not void takes its
+// OUTSTANDINGCOMMITTEDAMOUNT/AMOUNT from FINANCIALSUMMARY/AVAILABLE/AMOUNT of its activity (COMMITMENT_LIST, then
+// MARKETINGACTIVITY_FINANCIALSUMMARY).
 // Searches sent to the service (SEARCH XML) are answered by the framework search engine WelbezaSearch.
 using System;
 using System.Collections.Generic;
@@ -36,7 +39,7 @@ namespace Welbeza.StandInServices
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
         public string CreatePlan(ref string PlanXML) { return Create("PLAN", ref PlanXML); }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
-        public string GetPlan(ulong PlanID, string PlanAttributesXML, string AssociationXML, out string RetPlanXML) { return Get("PLAN", PlanID.ToString(), out RetPlanXML); }
+        public string GetPlan(ulong PlanID, string PlanAttributesXML, string AssociationXML, out string RetPlanXML) { return Get("PLAN", PlanID.ToString(), out RetPlanXML, AssociationXML); }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
         public string GetPlanList(string InputFilterXML, string PlanAttributesXML, string AssociationXML, out string RetPlanXML) { return List("PLAN", InputFilterXML, out RetPlanXML); }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
@@ -85,7 +88,7 @@ namespace Welbeza.StandInServices
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
         public string CreateMarketingActivity(ref string MarketingActivityXML) { return Create("MARKETINGACTIVITY", ref MarketingActivityXML); }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
-        public string GetMarketingActivity(ulong MarketingActivityID, string ActivityAttributesXML, string AssociationXML, out string ReturnActivityDetailsXML) { return Get("MARKETINGACTIVITY", MarketingActivityID.ToString(), out ReturnActivityDetailsXML); }
+        public string GetMarketingActivity(ulong MarketingActivityID, string ActivityAttributesXML, string AssociationXML, out string ReturnActivityDetailsXML) { return Get("MARKETINGACTIVITY", MarketingActivityID.ToString(), out ReturnActivityDetailsXML, AssociationXML); }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
         public string GetMarketingActivityList(string InputFilterXML, string ActivityAttributesXML, string AssociationXML, out string RetMarketingActivityXML) { return List("MARKETINGACTIVITY", InputFilterXML, out RetMarketingActivityXML); }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
@@ -277,7 +280,7 @@ namespace Welbeza.StandInServices
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
         public string CreateCommitment(ref string CommitmentXML) { string xml = CommitmentXML; string result = KeepAvailable(() => Create("COMMITMENT", ref xml)); CommitmentXML = xml; return result; }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
-        public string GetCommitment(ulong SourceEntityID, string CommitmentAttributesXML, string AssociationListXML, out string ReturnCommitmentDetailsXML) { return Get("COMMITMENT", SourceEntityID.ToString(), out ReturnCommitmentDetailsXML); }
+        public string GetCommitment(ulong SourceEntityID, string CommitmentAttributesXML, string AssociationListXML, out string ReturnCommitmentDetailsXML) { return Get("COMMITMENT", SourceEntityID.ToString(), out ReturnCommitmentDetailsXML, AssociationListXML); }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
         public string GetCommitmentList(string InputFilterXML, string CommitmentAttributesXML, string AssociationListXML, out string ReturnCommitmentDetailsXML) { return List("COMMITMENT", InputFilterXML, out ReturnCommitmentDetailsXML); }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
@@ -304,7 +307,7 @@ namespace Welbeza.StandInServices
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
         public string CreateInvoice(ref string InvoiceXML, string strConfiguration) { return Create("INVOICE", ref InvoiceXML); }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
-        public string GetInvoice(ulong SourceEntityID, string InvoiceAttributesXML, string AssociationListXML, out string ReturnInvoiceDetailsXML) { return Get("INVOICE", SourceEntityID.ToString(), out ReturnInvoiceDetailsXML); }
+        public string GetInvoice(ulong SourceEntityID, string InvoiceAttributesXML, string AssociationListXML, out string ReturnInvoiceDetailsXML) { return Get("INVOICE", SourceEntityID.ToString(), out ReturnInvoiceDetailsXML, AssociationListXML); }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
         public string GetInvoiceList(string InputFilterXML, string InvoiceAttributesXML, string AssociationListXML, out string ReturnInvoiceListXML) { return List("INVOICE", InputFilterXML, out ReturnInvoiceListXML); }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
@@ -461,7 +464,7 @@ namespace Welbeza.StandInServices
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
         public string CreateVendor(ref string VendorXML) { return Create("VENDOR", ref VendorXML); }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
-        public string GetVendor(ulong VendorID, string VendorAttributesXML, string AssociationXML, out string RetVendorXML) { return Get("VENDOR", VendorID.ToString(), out RetVendorXML); }
+        public string GetVendor(ulong VendorID, string VendorAttributesXML, string AssociationXML, out string RetVendorXML) { return Get("VENDOR", VendorID.ToString(), out RetVendorXML, AssociationXML); }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
         public string GetVendorList(string InputFilterXML, string VendorAttributesXML, string AssociationXML, out string ReturnVendorList) { return List("VENDOR", InputFilterXML, out ReturnVendorList); }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
@@ -605,16 +608,17 @@ namespace Welbeza.StandInServices
         // ---------- bulk updates and sandboxes ----------
         /// <summary>
         /// Opens a bottom-up edit of the plan named in ParamXML (PLANID): a SANDBOX record holding the plan and
-        /// its activities (SANDBOX_XML), locked by the caller; the sandbox goes back in SandboxXML.
+        /// its activities (SANDBOX_XML), locked by the caller, in STATUS Draft with its SANDBOXTYPE and CREATIONTIME;
+        /// the sandbox goes back in SandboxXML.
         /// </summary>
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
-        public string EditBottomUpForPlan(string ConfigurationXML, string ParamXML, ref string SandboxXML) { return OpenSandbox("BOTTOMUP", ParamXML, ref SandboxXML); }
+        public string EditBottomUpForPlan(string ConfigurationXML, string ParamXML, ref string SandboxXML) { return OpenSandbox("BUDGET_FORECAST_REALLOCATION", ParamXML, ref SandboxXML); }
 
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
-        public string CreatePlanSandboxForMultiYearActivities(string ConfigurationXML, string ParamXML, ref string SandboxXML) { return OpenSandbox("MULTIYEAR", ParamXML, ref SandboxXML); }
+        public string CreatePlanSandboxForMultiYearActivities(string ConfigurationXML, string ParamXML, ref string SandboxXML) { return OpenSandbox("MULTIYEAR_MARKETINGACTIVITY", ParamXML, ref SandboxXML); }
 
         /// <summary>
-        /// Ends the bulk update of the sandboxes in SandboxXML without applying it (SANDBOXSTATUS ABORTED, unlocked).
+        /// Ends the bulk update of the sandboxes in SandboxXML without applying it (STATUS ABORTED, unlocked).
         /// </summary>
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
         public string AbortBulkUpdates(string SandboxXML)
@@ -624,7 +628,7 @@ namespace Welbeza.StandInServices
 
         /// <summary>
         /// Writes the amounts of the sandbox's plan tree (SANDBOX_XML: PLAN and MARKETINGACTIVITY rows with their
-        /// IDs) into the plan and activity records, and closes the sandbox (SANDBOXSTATUS APPLIED).
+        /// IDs) into the plan and activity records, and closes the sandbox (STATUS APPLIED).
         /// </summary>
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
         public string ApplyBulkChanges(string SandboxXML, string ConfigurationXML)

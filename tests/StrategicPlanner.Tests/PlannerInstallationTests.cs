@@ -37,12 +37,9 @@ namespace StrategicPlanner.Tests
         [Fact]
         public void Invoice_UpdateIsCheckedAgainstTheActivityAvailable()
         {
-            fixture.WriteStore("FINANCIALSUMMARY", "<FINANCIALSUMMARYCOLLECTION><FINANCIALSUMMARY><FINANCIALSUMMARYID>3</FINANCIALSUMMARYID><AVAILABLE><AMOUNT>500</AMOUNT>"
-                + "</AVAILABLE></FINANCIALSUMMARY></FINANCIALSUMMARYCOLLECTION>");
-            fixture.WriteStore("MARKETINGACTIVITY", "<MARKETINGACTIVITYCOLLECTION><MARKETINGACTIVITY><MARKETINGACTIVITYID>9</MARKETINGACTIVITYID>"
-                + "<MARKETINGACTIVITY_FINANCIALSUMMARY TYPE='RELATION' OBJECT='FINANCIALSUMMARY'>3</MARKETINGACTIVITY_FINANCIALSUMMARY></MARKETINGACTIVITY></MARKETINGACTIVITYCOLLECTION>");
+            string activityID = PlannerTests.CreateActivity("Events", "PLAN_MARKETINGACTIVITIES", PlannerTests.CreatePlan("Launch", "1000"), "500", "500");
             InvoiceFacade invoices = new InvoiceFacade(SessionID, UserID, Tenant, Language, Solution);
-            string invoice = "<INVOICE><INVOICE_LIST TYPE='RELATION' OBJECT='MARKETINGACTIVITY'>9</INVOICE_LIST><PAIDAMOUNT><AMOUNT>100</AMOUNT></PAIDAMOUNT></INVOICE>";
+            string invoice = "<INVOICE><INVOICE_LIST TYPE='RELATION' OBJECT='MARKETINGACTIVITY'>" + activityID + "</INVOICE_LIST><PAIDAMOUNT><AMOUNT>100</AMOUNT></PAIDAMOUNT></INVOICE>";
             Assert.Null(invoices.CreateInvoice(ref invoice));
             string id = "<INVOICE><INVOICEID>" + Values(invoice, "//INVOICEID").Single() + "</INVOICEID><PAIDAMOUNT><AMOUNT>";
             string raised = id + "400</AMOUNT></PAIDAMOUNT></INVOICE>";
