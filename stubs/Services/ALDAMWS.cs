@@ -4,6 +4,8 @@
 //   SECTION          SECTIONID, NAME, PATH, PARENTSECTIONID, SORTORDER, OWNERID, SECURITYPOLICYID,
 //                    DOWNLOADSECURITYPOLICYID, ISDELETED, CONFIGURATIONXML, CONFIGURATIONLEVEL;
 //                    SECTION_SUBSECTION links to the child sections, SECTION_DIGITALASSET to the assets
+//                    (a new section, and an asset's links to its section, are written by Section.AddSection and
+//                    Section.AddAsset of stubs/Engines/DAMEngine.cs, which the DAM engine stand-in uses too)
 //   DIGITALASSET     SECTION_DIGITALASSET links back to the sections that hold the asset
 //   CART             CARTID, OWNERID (the user); CART_DIGITALASSET links to the assets in the cart
 //   SECURITYPOLICY   SECURITYPOLICYID, NAME, POLICYDETAILS/SECURITYPOLICY/{OWNER_PERMISSION,
@@ -17,6 +19,7 @@ using System.Web.Services;
 using System.Web.Services.Protocols;
 using System.Xml;
 using Welbeza.Services.Engines;
+using Welbeza.Services.Engines.DAMEngine;
 
 namespace Welbeza.StandInServices
 {
@@ -61,19 +64,7 @@ namespace Welbeza.StandInServices
                     if (string.Equals(Field(sibling, "NAME"), name, StringComparison.OrdinalIgnoreCase))
                         return Error("DAM_SECTION_NAMEEXISTS", "A section named " + name + " exists already.");
                 }
-                string id = store.NewID("SECTION", sections);
-                XmlElement section = sections.CreateElement("SECTION");
-                SetField(section, "SECTIONID", id);
-                CopyFields(request, section, "SECTIONID");
-                if (Field(section, "SORTORDER").Length == 0)
-                    SetField(section, "SORTORDER", (Children(sections, parentID).Count + 1).ToString());
-                if (Field(section, "OWNERID").Length == 0)
-                    SetField(section, "OWNERID", UserID());
-                SetField(section, "PATH", SecurityElement.Escape((parent == null ? "" : Field(parent, "PATH")) + "/" + name));
-                SetField(section, "ISDELETED", "0");
-                sections.DocumentElement.AppendChild(section);
-                if (parent != null)
-                    AddLink(parent, "SECTION_SUBSECTION", "SECTION", id);
+                string id = Field(Section.AddSection(store, sections, request, parent, UserID()), "SECTIONID");
                 store.Save("SECTION", sections);
 
                 XmlElement idNode = input.CreateElement("SECTIONID");
@@ -298,11 +289,7 @@ namespace Welbeza.StandInServices
                 {
                     if (!inCart.Contains(id))
                         continue;
-                    if (section.SelectSingleNode("SECTION_DIGITALASSET[normalize-space(.)='" + id + "']") == null)
-                        AddLink(section, "SECTION_DIGITALASSET", "DIGITALASSET", id);
-                    XmlElement asset = EntityStore.FindRecord(assets, "DIGITALASSET", id);
-                    if (asset != null && asset.SelectSingleNode("SECTION_DIGITALASSET[normalize-space(.)='" + SectionID + "']") == null)
-                        AddLink(asset, "SECTION_DIGITALASSET", "SECTION", SectionID.ToString());
+                    Section.AddAsset(section, id, EntityStore.FindRecord(assets, "DIGITALASSET", id));
                     if (Move)
                         RemoveLink(cart, "CART_DIGITALASSET", id);
                 }

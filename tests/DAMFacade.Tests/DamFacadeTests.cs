@@ -72,6 +72,21 @@ namespace DAMFacade.Tests
             return Load(input).SelectSingleNode("SECTION/SECTIONID").InnerText;
         }
 
+        // What the page does when the user expands a section: its subsections, and its assets as the section content.
+        private static string ExpandSection(DAM_SectionFacad sections, string id)
+        {
+            sections.SortArguments.SortOrder = "ASC";
+            sections.SortArguments.SortColumn = "NAME";
+            sections.NSearchInputXML = "<INPUTXML><SESSIONINFO TenantName='T1' Language='en-US' UserID='1' SessionID='100'/><SEARCHCOLLECTION><SEARCH>"
+                + "<TARGETOBJECT>SECTION</TARGETOBJECT><TARGETENTITY><FILTERLIST><FILTER><FILTERID>1</FILTERID><EXPRESSION>SECTIONID</EXPRESSION>"
+                + "<OPERATOR>EQUALTO</OPERATOR><EXPRESSIONVALUE>" + id + "</EXPRESSIONVALUE></FILTER></FILTERLIST><RELATIONSHIP NAME='SECTION_SUBSECTION'/>"
+                + "</TARGETENTITY></SEARCH></SEARCHCOLLECTION></INPUTXML>";
+            XmlNode config = Load("<TREE><DisplayLayout><Tree><DisplayNodes><TreeNode><TextDataColumn>NAME</TextDataColumn></TreeNode></DisplayNodes></Tree></DisplayLayout></TREE>").DocumentElement;
+            string subTree = null, parent = null;
+            Assert.True(string.IsNullOrEmpty(sections.GenerateSubSectionTree(config, id, ref subTree, ref parent)));
+            return subTree;
+        }
+
         private XmlElement StoredSection(string id)
         {
             return (XmlElement)fixture.ReadStore("SECTION").SelectSingleNode("SECTIONCOLLECTION/SECTION[SECTIONID='" + id + "']");
@@ -160,6 +175,21 @@ namespace DAMFacade.Tests
         }
 
         [Fact]
+        public void QueryIsSavedOnTheShippedTenantButNotWithoutItsFacet()
+        {
+            string listXml, queryID = null, names = null;
+            AdvancedSearch search = BuildNameContainsGrid(out listXml);
+
+            Assert.Null(search.SaveAdvancedSearchQuery(ref queryID, "Night ferries", "", "", "USER_DAM_ADVANCEDSEARCHQUERY"));
+            Assert.Null(fixture.ReadStore("DAM_ADVANCEDSEARCHQUERY").SelectSingleNode("//DAM_ADVANCEDSEARCHQUERY"));
+            Assert.Null(search.SaveAdvancedSearchQuery(ref queryID, "Night ferries", "", "DAM_ADVANCEDSEARCHQUERY", "USER_DAM_ADVANCEDSEARCHQUERY"));
+            search.GetPredefinedSearchQueries(ref names);
+
+            Assert.False(string.IsNullOrEmpty(queryID));
+            Assert.Equal("Night ferries", names);
+        }
+
+        [Fact]
         public void Job5_SectionTreeShowsChildUnderRootInSortOrder()
         {
             DAM_SectionFacad sections = new DAM_SectionFacad(S, U, T, L);
@@ -213,18 +243,31 @@ namespace DAMFacade.Tests
             // The page shows the tree, then the user expands First: its subsections, and its assets as the section content.
             string tree = null;
             Assert.True(string.IsNullOrEmpty(sections.GenerateSectionTree(SectionTreeConfiguration(), null, ref tree)));
-            sections.SortArguments.SortOrder = "ASC";
-            sections.SortArguments.SortColumn = "NAME";
-            sections.NSearchInputXML = "<INPUTXML><SESSIONINFO TenantName='T1' Language='en-US' UserID='1' SessionID='100'/><SEARCHCOLLECTION><SEARCH>"
-                + "<TARGETOBJECT>SECTION</TARGETOBJECT><TARGETENTITY><FILTERLIST><FILTER><FILTERID>1</FILTERID><EXPRESSION>SECTIONID</EXPRESSION>"
-                + "<OPERATOR>EQUALTO</OPERATOR><EXPRESSIONVALUE>" + first + "</EXPRESSIONVALUE></FILTER></FILTERLIST><RELATIONSHIP NAME='SECTION_SUBSECTION'/>"
-                + "</TARGETENTITY></SEARCH></SEARCHCOLLECTION></INPUTXML>";
-            XmlNode config = Load("<TREE><DisplayLayout><Tree><DisplayNodes><TreeNode><TextDataColumn>NAME</TextDataColumn></TreeNode></DisplayNodes></Tree></DisplayLayout></TREE>").DocumentElement;
-            string subTree = null, parent = null;
-            Assert.True(string.IsNullOrEmpty(sections.GenerateSubSectionTree(config, first, ref subTree, ref parent)));
+            string subTree = ExpandSection(sections, first);
             Assert.Equal("Second", Load(subTree).SelectSingleNode("TreeNodes/TreeNode").Attributes["Text"].Value);
             Assert.Equal("First", Load(subTree).SelectSingleNode("TreeNodes/ParentDetailsTreeNode").Attributes["Text"].Value);
             Assert.Equal(2, Load(File.ReadAllText(fixture.FullPath(@"Temp\100\SectionContentXML.xml"))).SelectNodes("SEARCHOUTPUTXML/DIGITALASSETCOLLECTION/DIGITALASSET").Count);
+        }
+
+        [Fact]
+        public void VaultThatTheWorkbenchMakesIsADamSectionWithItsAsset()
+        {
+            // The two calls with which the workbench makes a deliverable's vault and copies into it (MarketingWorkBench.24.cs).
+            Welbeza.Services.Engines.DAMEngine.Section engine = new Welbeza.Services.Engines.DAMEngine.Section(1, L, T);
+            ulong vault = 0;
+            Assert.Null(engine.CreateSectionsOnPath(@"MWB Vault\4711\Compoents\1", ref vault));
+            Assert.Null(engine.Copy(vault, null, "<DIGITALASSETCOLLECTION><DIGITALASSET><NAME>brief.pdf</NAME></DIGITALASSET></DIGITALASSETCOLLECTION>"));
+            DAM_SectionFacad sections = new DAM_SectionFacad(S, U, T, L);
+            string tree = null, right;
+            bool deleted;
+
+            Assert.True(string.IsNullOrEmpty(sections.GenerateSectionTree(SectionTreeConfiguration(), null, ref tree)));
+            XmlElement root = (XmlElement)Load(tree).SelectSingleNode("TreeNodes/TreeNode/TreeNode[@Text='MWB Vault']");
+            Assert.Equal("4711", Load(ExpandSection(sections, root.GetAttribute("NodeData"))).SelectSingleNode("TreeNodes/TreeNode/@Text").Value);
+            ExpandSection(sections, vault.ToString());
+            Assert.Equal("brief.pdf", Load(File.ReadAllText(fixture.FullPath(@"Temp\100\SectionContentXML.xml"))).SelectSingleNode("//DIGITALASSET/NAME").InnerText);
+            Assert.Equal("", sections.GetMaxAccessRightBySectionPath("/MWB Vault/4711/Compoents/1", out right, out deleted));
+            Assert.Equal("5", right);
         }
 
         [Fact]

@@ -26,8 +26,8 @@ namespace DAMFacade.Tests
         }
 
         /// <summary>
-        /// Lays the install tree anew: the repository's T1 tree, the DAM tenant settings, and an entity store with
-        /// user 1 (in group 7), the DIGITALASSET type with its NAME field, and the assets logo.png and banner.png.
+        /// Lays the install tree anew: the repository's T1 tree (with the DAM's types and settings), the cataloger's
+        /// mount point, and what users make: user 1 (in group 7) and the assets logo.png and banner.png.
         /// </summary>
         public void Reset()
         {
@@ -37,29 +37,15 @@ namespace DAMFacade.Tests
             XmlDocument settings = new XmlDocument();
             settings.Load(FullPath(@"T1\Configuration\XML\TenantSettings.xml"));
             XmlDocumentFragment dam = settings.CreateDocumentFragment();
-            dam.InnerXml = "<DAMSETTINGS><ENABLEUSERRATING>NO</ENABLEUSERRATING></DAMSETTINGS><CATALOGER><MOUNTPOINT>"
-                + MountPoint + "</MOUNTPOINT></CATALOGER>";
+            dam.InnerXml = "<CATALOGER><MOUNTPOINT>" + MountPoint + "</MOUNTPOINT></CATALOGER>";
             settings.DocumentElement.AppendChild(dam);
             settings.Save(FullPath(@"T1\Configuration\XML\TenantSettings.xml"));
 
             WriteStore("USER", "<USERCOLLECTION><USER><USERID>1</USERID><LOGINNAME>jdoe</LOGINNAME>"
                 + "<USER_GROUP TYPE=\"RELATION\" OBJECT=\"GROUP\">7</USER_GROUP></USER></USERCOLLECTION>");
             WriteStore("GROUP", "<GROUPCOLLECTION><GROUP><GROUPID>7</GROUPID><NAME>Editors</NAME></GROUP></GROUPCOLLECTION>");
-            WriteStore("TYPE", "<TYPECOLLECTION><TYPE><TYPEID>1</TYPEID><TYPENAME>DIGITALASSET</TYPENAME><OBJECTTYPE>ENTITY</OBJECTTYPE>"
-                + "<PRIMARYKEY>DIGITALASSETID</PRIMARYKEY><FIELDCOLLECTION>"
-                + Field("DIGITALASSETID", "ID", "NUMBER", "TRUE", "HIDDEN") + Field("NAME", "Name", "TEXT", "FALSE", "TEXTBOX")
-                + "</FIELDCOLLECTION></TYPE>"
-                + "<TYPE><TYPEID>2</TYPEID><TYPENAME>DAM_ADVANCEDSEARCHQUERY</TYPENAME><OBJECTTYPE>FACET</OBJECTTYPE><PRIMARYKEY>QUERYID</PRIMARYKEY></TYPE>"
-                + "</TYPECOLLECTION>");
             WriteStore("DIGITALASSET", "<DIGITALASSETCOLLECTION><DIGITALASSET><DIGITALASSETID>1</DIGITALASSETID><NAME>logo.png</NAME></DIGITALASSET>"
                 + "<DIGITALASSET><DIGITALASSETID>2</DIGITALASSETID><NAME>banner.png</NAME></DIGITALASSET></DIGITALASSETCOLLECTION>");
-        }
-
-        private static string Field(string name, string display, string type, string primaryKey, string uiType)
-        {
-            return "<FIELD><FIELDNAME>" + name + "</FIELDNAME><DISPLAYNAME>" + display + "</DISPLAYNAME><FIELDTYPE>" + type
-                + "</FIELDTYPE><OBJECTTYPE>ENTITY</OBJECTTYPE><ISPRIMARYKEY>" + primaryKey + "</ISPRIMARYKEY><ISNAMEDHIERARCHY>FALSE</ISNAMEDHIERARCHY>"
-                + "<TABLENAME>DIGITALASSET</TABLENAME><FIELDUITYPE>" + uiType + "</FIELDUITYPE></FIELD>";
         }
     }
 }

@@ -57,7 +57,7 @@ namespace Welbeza.Tests.Shared
         /// <summary>Serves the stand-in web services under /ALServices and points "Port Number" at them.</summary>
         protected HostProcess StartServices(string siteFolder)
         {
-            HostProcess host = StartHost(siteFolder, "/ALServices", "Welbeza.StandInServices.dll", "Microsoft.Web.Services3.dll", "Welbeza.dll");
+            HostProcess host = StartHost(siteFolder, "/ALServices", "Welbeza.StandInServices.dll", "Welbeza.StandInEngines.dll", "Microsoft.Web.Services3.dll", "Welbeza.dll");
             SetRegistryValue(WelbezaKey, "Port Number", host.Port.ToString());
             return host;
         }
