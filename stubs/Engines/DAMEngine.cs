@@ -139,7 +139,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             }
         }
 
-        private static void Link(XmlElement Record, string Relationship, string RelatedType, string ID)
+        public static void Link(XmlElement Record, string Relationship, string RelatedType, string ID)
         {
             XmlElement link = (XmlElement)Record.AppendChild(Record.OwnerDocument.CreateElement(Relationship));
             link.SetAttribute("TYPE", "RELATION");

@@ -210,7 +210,7 @@ namespace Welbeza.StandInServices
                     XmlElement oldParent = EntityStore.FindRecord(sections, "SECTION", Field(section, "PARENTSECTIONID"));
                     if (oldParent != null)
                         RemoveLink(oldParent, "SECTION_SUBSECTION", id);
-                    AddLink(target, "SECTION_SUBSECTION", "SECTION", id);
+                    Section.Link(target, "SECTION_SUBSECTION", "SECTION", id);
                     SetField(section, "PARENTSECTIONID", targetID);
                     SetPath(sections, section);
                 }
@@ -600,15 +600,6 @@ namespace Welbeza.StandInServices
                 if (field is XmlElement && Array.IndexOf(Skipped, field.Name) < 0)
                     SetField(Record, field.Name, field.InnerXml);
             }
-        }
-
-        private static void AddLink(XmlElement Record, string Relationship, string RelatedType, string ID)
-        {
-            XmlElement link = Record.OwnerDocument.CreateElement(Relationship);
-            link.SetAttribute("TYPE", "RELATION");
-            link.SetAttribute("OBJECT", RelatedType);
-            link.InnerText = ID;
-            Record.AppendChild(link);
         }
 
         private static void RemoveLink(XmlElement Record, string Relationship, string ID)

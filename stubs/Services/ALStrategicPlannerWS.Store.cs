@@ -79,7 +79,8 @@ namespace Welbeza.StandInServices
                 if (!string.IsNullOrEmpty(error))
                     return error;
                 record = (XmlElement)record.CloneNode(true);
-                foreach (XmlElement related in associations.Select(x => Parse(found).SelectSingleNode("/*/*/" + x.LocalName)).OfType<XmlElement>())
+                XmlDocument answer = associations.Count == 0 ? null : Parse(found);
+                foreach (XmlElement related in associations.Select(x => answer.SelectSingleNode("/*/*/" + x.LocalName)).OfType<XmlElement>())
                 {
                     foreach (XmlNode plain in record.SelectNodes(related.LocalName).OfType<XmlNode>().ToList())
                         record.RemoveChild(plain);
@@ -522,8 +523,9 @@ namespace Welbeza.StandInServices
                 {
                     if (Entity.SelectSingleNode(prefix + role) != null)
                         continue;
-                    foreach (XmlNode old in Record == null ? new List<XmlNode>() : Record.SelectNodes(prefix + role).OfType<XmlNode>().ToList())
-                        Record.RemoveChild(old);
+                    if (Record != null)
+                        foreach (XmlNode old in Record.SelectNodes(prefix + role).OfType<XmlNode>().ToList())
+                            Record.RemoveChild(old);
                     XmlElement user = SetField(Entity, prefix + role, m_Header.UserID.ToString());
                     user.SetAttribute("TYPE", "RELATION");
                     user.SetAttribute("OBJECT", "USER");
