@@ -1014,7 +1014,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
             string statusXMLFilePath = null;
 
             statusXMLFilePath = GetStatusFilePath(SandboxID);
-            stream = new FileStream(statusXMLFilePath, FileMode.Create);
+            stream = new FileStream(statusXMLFilePath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
             serial = new XmlSerializer(typeof(SP_ProceassingStatusClass));
             serial.Serialize(stream, Status);
             stream.Close();
