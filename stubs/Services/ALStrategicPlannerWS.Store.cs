@@ -513,11 +513,18 @@ namespace Welbeza.StandInServices
             }
 
             // The fields the server gives a record: a new plan is not locked for RC-forecast editing; the caller becomes
-            // the creator of a new plan or activity and the modifier of a new or changed one, unless the request names them.
+            // the creator of a new plan or activity and the modifier of a new or changed one, unless the request names them;
+            // a new activity's ACTIVITYLEVEL is 1 under a plan, one more than its parent activity's under an activity.
             public void KeepServerFields(string EntityType, XmlElement Entity, XmlElement Record)
             {
                 if (EntityType == "PLAN" && Record == null && Entity.SelectSingleNode("ISRCFORECASTLOCKED") == null)
                     SetField(Entity, "ISRCFORECASTLOCKED", "0");
+                XmlNode parent = Entity.SelectSingleNode("MARKETINGACTIVITY_HIERARCHY[@HIERARCHY='BOTTOMUP']");
+                int level = Entity.SelectSingleNode("PLAN_MARKETINGACTIVITIES[@HIERARCHY='BOTTOMUP']") != null ? 0 : -1;
+                if (parent != null && !int.TryParse(Text(EntityStore.FindRecord(Load("MARKETINGACTIVITY"), "MARKETINGACTIVITY", parent.InnerText.Trim()), "ACTIVITYLEVEL"), out level))
+                    level = -1;
+                if (EntityType == "MARKETINGACTIVITY" && Record == null && level >= 0 && Entity.SelectSingleNode("ACTIVITYLEVEL") == null)
+                    SetField(Entity, "ACTIVITYLEVEL", (level + 1).ToString());
                 string prefix = EntityType == "PLAN" ? "PLAN_" : EntityType == "MARKETINGACTIVITY" ? "MARKETING_ACTIVITY_" : null;
                 foreach (string role in prefix == null ? new string[0] : Record == null ? new[] { "CREATOR", "MODIFIER" } : new[] { "MODIFIER" })
                 {

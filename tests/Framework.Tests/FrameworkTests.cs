@@ -101,7 +101,7 @@ namespace Framework.Tests
         {
             string startOfWeek = null;
             Assert.Null(new ALCommon().GetTenantSetting("T1", "STARTDAYOFWEEK", ref startOfWeek));
-            Assert.Equal("1", startOfWeek);
+            Assert.Equal("Monday", startOfWeek);
             XmlNode separator = null;
             ALCommon.GetTenantSettingNode("T1", "CONFIGURATION/SEPARATOR/MULTISELECTSEPARATOR", ref separator);
             Assert.Equal("$AL$", separator.SelectSingleNode("SEPARATORVALUE").InnerText);

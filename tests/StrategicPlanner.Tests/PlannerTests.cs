@@ -623,5 +623,32 @@ namespace StrategicPlanner.Tests
             Assert.Equal(ActivityDeleteConditions.ACCESSDENIED, new StrategicPlanner_Helper(PlannerFixture.SessionID, "43", PlannerFixture.Tenant, PlannerFixture.Language, PlannerFixture.Solution)
                 .CheckForActivityDeleteAccess(leafID, activity, ref notices, false, false));
         }
+
+        [Fact]
+        public void LockedPlan_ActivityLockMessageNamesThePlanAndTheActivityLevel()
+        {
+            string planID = CreatePlan("Harbour Days 2032", "1000");
+            string stageID = CreateActivity("Harbour stage", "PLAN_MARKETINGACTIVITIES", planID, "900", "900");
+            string update = "<PLAN><PLANID>" + planID + "</PLANID><STATUS>Locked</STATUS></PLAN>", message = null;
+            bool locked, importing;
+            Assert.Null(Facade<PlanFacade>().UpdatePlan(ref update));
+
+            Helper().ValidatePlanForLocked(null, null, stageID, true, out locked, out importing, ref message);
+
+            Assert.True(locked);
+            Assert.Equal("The Plan of this Program is locked, so the Program cannot be changed.", message);
+        }
+
+        [Fact]
+        public void ResourceForecastGrid_MonthlyHeadersRunFromTheFiscalMonthInTheTenantFormat()
+        {
+            XmlDocument grid = new XmlDocument();
+            grid.LoadXml("<gridconfiguration><header>" + string.Concat(Enumerable.Range(1, 12).Select(month => "<headercolumn name='HOURSM" + month + "'/>")) + "</header></gridconfiguration>");
+
+            Helper().ProcessGridConfigXMLForResCatForecast("MONTHLY", "2025", "April", ref grid);
+
+            Assert.Equal("Apr 2025", Value(grid.OuterXml, "//headercolumn[@name='HOURSM1']/@displaytextid"));
+            Assert.Equal("Mar 2026", Value(grid.OuterXml, "//headercolumn[@name='HOURSM12']/@displaytextid"));
+        }
     }
 }

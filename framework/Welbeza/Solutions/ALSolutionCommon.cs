@@ -355,8 +355,8 @@ namespace Welbeza.Solutions
         }
 
         /// <summary>
-        /// The tenant's year-month display format (YEARMONTHFORMAT of the format XML, else the tenant
-        /// culture's year-month pattern).
+        /// The tenant's year-month display text with its $MONTH$ and $YEAR$ tokens (YEARMONTHFORMAT of the
+        /// format XML, else "$MONTH$ $YEAR$").
         /// </summary>
         public static string GetYearMonthFormat(string TenantName)
         {
@@ -372,7 +372,7 @@ namespace Welbeza.Solutions
                     return yearMonthNode.InnerText;
                 }
             }
-            return new CultureInfo(cultureName).DateTimeFormat.YearMonthPattern;
+            return "$MONTH$ $YEAR$";
         }
 
         #endregion
