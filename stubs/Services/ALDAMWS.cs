@@ -640,7 +640,7 @@ namespace Welbeza.StandInServices
         private static void SetPath(XmlDocument Sections, XmlElement Section)
         {
             XmlElement parent = EntityStore.FindRecord(Sections, "SECTION", Field(Section, "PARENTSECTIONID"));
-            SetField(Section, "PATH", SecurityElement.Escape((parent == null ? "" : Field(parent, "PATH")) + "/" + Field(Section, "NAME")));
+            SetField(Section, "PATH", SecurityElement.Escape(Welbeza.Services.Engines.DAMEngine.Section.PathOf(parent, Field(Section, "NAME"))));
             foreach (XmlElement child in Children(Sections, Field(Section, "SECTIONID")))
                 SetPath(Sections, child);
         }

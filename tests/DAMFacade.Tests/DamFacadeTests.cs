@@ -215,7 +215,7 @@ namespace DAMFacade.Tests
                 + "<Filter Name=\"SECTIONID\"><FilterValueList><FilterValue>" + child + "</FilterValue></FilterValueList></Filter></TargetObject></SearchFilters>"
                 + "</SearchTarget><SearchFields><TargetObject ObjectName=\"SECTION\"><Column Name=\"PATH\"/></TargetObject></SearchFields></Configuration>").DocumentElement;
             Assert.True(string.IsNullOrEmpty(sections.GetSectionInformation(informationConfig, ref information)));
-            Assert.Equal("/Root/Child", information.SelectSingleNode("SEARCHOUTPUTXML/SECTIONCOLLECTION/SECTION/PATH").InnerText);
+            Assert.Equal(@"Root\Child", information.SelectSingleNode("SEARCHOUTPUTXML/SECTIONCOLLECTION/SECTION/PATH").InnerText);
         }
 
         [Fact]
@@ -237,7 +237,7 @@ namespace DAMFacade.Tests
             Assert.Equal(2, StoredSection(second).SelectNodes("SECTION_DIGITALASSET").Count);
             Assert.Equal(0, left);
             Assert.Equal(0, fixture.ReadStore("CART").SelectNodes("//CART_DIGITALASSET").Count);
-            Assert.Equal("/First/Second", StoredSection(second).SelectSingleNode("PATH").InnerText);
+            Assert.Equal(@"First\Second", StoredSection(second).SelectSingleNode("PATH").InnerText);
             Assert.Equal(second, StoredSection(first).SelectSingleNode("SECTION_SUBSECTION").InnerText);
 
             // The page shows the tree, then the user expands First: its subsections, and its assets as the section content.
@@ -252,11 +252,12 @@ namespace DAMFacade.Tests
         [Fact]
         public void VaultThatTheWorkbenchMakesIsADamSectionWithItsAsset()
         {
-            // The two calls with which the workbench makes a deliverable's vault and copies into it (MarketingWorkBench.24.cs).
+            // The two calls with which the workbench makes a deliverable's vault and copies a component's asset into it (MarketingWorkBench.24.cs).
             Welbeza.Services.Engines.DAMEngine.Section engine = new Welbeza.Services.Engines.DAMEngine.Section(1, L, T);
             ulong vault = 0;
             Assert.Null(engine.CreateSectionsOnPath(@"MWB Vault\4711\Compoents\1", ref vault));
-            Assert.Null(engine.Copy(vault, null, "<DIGITALASSETCOLLECTION><DIGITALASSET><NAME>brief.pdf</NAME></DIGITALASSET></DIGITALASSETCOLLECTION>"));
+            Assert.Null(engine.Copy(vault, null, "<INPUTXML><DIGITALASSETCOLLECTION><EXCLUDERELATION>DIGITALASSET_COMPONENT</EXCLUDERELATION><ISCOPYCOMMENT>TRUE</ISCOPYCOMMENT>"
+                + "<DIGITALASSET><DIGITALASSETID>1</DIGITALASSETID></DIGITALASSET></DIGITALASSETCOLLECTION></INPUTXML>"));
             DAM_SectionFacad sections = new DAM_SectionFacad(S, U, T, L);
             string tree = null, right;
             bool deleted;
@@ -265,8 +266,8 @@ namespace DAMFacade.Tests
             XmlElement root = (XmlElement)Load(tree).SelectSingleNode("TreeNodes/TreeNode/TreeNode[@Text='MWB Vault']");
             Assert.Equal("4711", Load(ExpandSection(sections, root.GetAttribute("NodeData"))).SelectSingleNode("TreeNodes/TreeNode/@Text").Value);
             ExpandSection(sections, vault.ToString());
-            Assert.Equal("brief.pdf", Load(File.ReadAllText(fixture.FullPath(@"Temp\100\SectionContentXML.xml"))).SelectSingleNode("//DIGITALASSET/NAME").InnerText);
-            Assert.Equal("", sections.GetMaxAccessRightBySectionPath("/MWB Vault/4711/Compoents/1", out right, out deleted));
+            Assert.Equal("logo.png", Load(File.ReadAllText(fixture.FullPath(@"Temp\100\SectionContentXML.xml"))).SelectSingleNode("//DIGITALASSET/NAME").InnerText);
+            Assert.Equal("", sections.GetMaxAccessRightBySectionPath(@"MWB Vault\4711\Compoents\1", out right, out deleted));
             Assert.Equal("5", right);
         }
 
@@ -319,13 +320,13 @@ namespace DAMFacade.Tests
             DAM_CheckIn checkIn = new DAM_CheckIn(S, U, T, L);
             string jobPath = null, folders = null;
 
-            string result = checkIn.PrepareJob("<FACETINFORMATION/>", files, ref jobPath, ref folders, null, null, true, "/Lib/Cars");
+            string result = checkIn.PrepareJob("<FACETINFORMATION/>", files, ref jobPath, ref folders, null, null, true, @"Lib\Cars");
             string assetInfo = File.ReadAllText(jobPath + "/AssetInfo");
             string error = checkIn.MoveJob(jobPath, ref folders);
 
             Assert.True(string.IsNullOrEmpty(result), result);
             Assert.True(string.IsNullOrEmpty(error), error);
-            Assert.Equal("/Lib/Cars", Load(assetInfo).SelectSingleNode("ASSETINFO/SECTION/@Path").Value);
+            Assert.Equal(@"Lib\Cars", Load(assetInfo).SelectSingleNode("ASSETINFO/SECTION/@Path").Value);
             Assert.Equal("car.jpg", Load(assetInfo).SelectSingleNode("ASSETINFO/SECTION/DIGITALASSET/NAME").InnerText);
             string job = Path.Combine(fixture.MountPoint, "jdoe", Path.GetFileName(jobPath.Replace('\\', '/')));
             Assert.Equal("jpeg bytes", File.ReadAllText(Path.Combine(job, "Original", "car.jpg")));
@@ -333,12 +334,12 @@ namespace DAMFacade.Tests
             Assert.False(File.Exists(upload));
         }
 
-        // Asset 9 "car.jpg" in section 3 (/Lib/Cars): its current revision with the Original rendition (and a Preview
+        // Asset 9 "car.jpg" in section 3 (Lib\Cars): its current revision with the Original rendition (and a Preview
         // whose file 78 is not stored), files being fields ACTUALFILE kept in the rendition's FILESYSTEM; the stored
         // file 77; the asset's PHOTO facet.
         private void SeedCatalogedAsset(bool withMissingPreview)
         {
-            fixture.WriteStore("SECTION", "<SECTIONCOLLECTION><SECTION><SECTIONID>3</SECTIONID><NAME>Cars</NAME><PATH>/Lib/Cars</PATH></SECTION></SECTIONCOLLECTION>");
+            fixture.WriteStore("SECTION", "<SECTIONCOLLECTION><SECTION><SECTIONID>3</SECTIONID><NAME>Cars</NAME><PATH>Lib\\Cars</PATH></SECTION></SECTIONCOLLECTION>");
             fixture.WriteStore("TYPE", "<TYPECOLLECTION><TYPE><TYPEID>1</TYPEID><TYPENAME>DIGITALASSET</TYPENAME><OBJECTTYPE>ENTITY</OBJECTTYPE><PRIMARYKEY>DIGITALASSETID</PRIMARYKEY>"
                 + "<RELATIONSHIPTYPECOLLECTION><RELATIONSHIPTYPE><RELATIONSHIPNAME>DIGITALASSET_PHOTO</RELATIONSHIPNAME><CONTAINSTYPENAME>PHOTO</CONTAINSTYPENAME>"
                 + "<CONTAINSOBJECTTYPE>FACET</CONTAINSOBJECTTYPE></RELATIONSHIPTYPE></RELATIONSHIPTYPECOLLECTION></TYPE>"
@@ -390,7 +391,7 @@ namespace DAMFacade.Tests
             Assert.NotNull(job);
             Assert.Equal("jpeg bytes", File.ReadAllText(Path.Combine(job, "Originals", "car.jpg")));
             XmlDocument assetInfo = Load(File.ReadAllText(Path.Combine(job, "AssetInfo")));
-            Assert.Equal("/Lib/Cars", assetInfo.SelectSingleNode("ASSETINFO/SECTION/@Path").Value);
+            Assert.Equal(@"Lib\Cars", assetInfo.SelectSingleNode("ASSETINFO/SECTION/@Path").Value);
             XmlNode asset = assetInfo.SelectSingleNode("ASSETINFO/SECTION/DIGITALASSET");
             Assert.Equal("car.jpg", asset.SelectSingleNode("NAME").InnerText);
             Assert.Equal("Red car", asset.SelectSingleNode("DESCRIPTION").InnerText);
