@@ -13,8 +13,11 @@ namespace Welbeza.ProcessManager
     /// package:
     ///   &lt;PACKAGE&gt;&lt;PACKAGEDEFINITIONID/&gt;&lt;NAME/&gt;
     ///     &lt;PACKAGE_PROCESS&gt;&lt;WORKFLOWPROCESS&gt;&lt;WORKFLOWPROCESSID/&gt;&lt;PROCESSNAME/&gt;&lt;CURRENTVERSION&gt;Yes&lt;/CURRENTVERSION&gt;
-    ///       [&lt;PROCESS_INFORMATION&gt;&lt;WORKFLOWPROCESSINFO&gt;[&lt;STARTDATELOCKED&gt;0|1&lt;/STARTDATELOCKED&gt;]...&lt;/WORKFLOWPROCESSINFO&gt;&lt;/PROCESS_INFORMATION&gt;]
+    ///       [&lt;PROCESS_INFORMATION&gt;&lt;WORKFLOWPROCESSINFO&gt;[&lt;FINISHMODE&gt;Automatic&lt;/FINISHMODE&gt;][&lt;STARTDATELOCKED&gt;0|1&lt;/STARTDATELOCKED&gt;]...&lt;/WORKFLOWPROCESSINFO&gt;&lt;/PROCESS_INFORMATION&gt;]
+    ///       [PROCESS_EXTENDEDATTRIBUTE/EXTENDEDATTRIBUTE(EXTENDEDATTRIBUTENAME, VALUE), e.g. a task's ProcessType]
     ///       &lt;PROCESS_ACTIVITY&gt;&lt;ACTIVITY&gt;&lt;ACTIVITYID/&gt;&lt;ACTIVITYNAME/&gt;&lt;DURATION&gt;minutes&lt;/DURATION&gt;
+    ///         &lt;STARTACTIVITY&gt;True|False&lt;/STARTACTIVITY&gt;&lt;ENDACTIVITY&gt;True|False&lt;/ENDACTIVITY&gt; (a start or end node of the workbench takes no time)
+    ///         [ACTIVITY_SIMULATIONINFORMATION/SIMULATIONINFORMATION/DURATION (minutes; a task's activity, as the workbench schedules it)]
     ///         [ACTIVITY_PERFORMER/PERFORMER(PERFORMERTYPE, PERFORMERID, HOURS, COMMENTS)]
     ///         [ACTIVITY_SUBFLOWINFORMATION/SUBFLOWINFORMATION(PACKAGEREFID, PROCESSREFID)]
     ///         [ACTIVITY_TRANSITIONRESTRICTIONS/TRANSITIONRESTRICTION/(JOIN|SPLIT)/TYPE]
@@ -60,8 +63,8 @@ namespace Welbeza.ProcessManager
         }
 
         /// <summary>
-        /// The package of that name with its processes (without their activities and transitions):
-        /// PACKAGEDEFINITION/PACKAGE[PACKAGEDEFINITIONID, NAME, PACKAGE_PROCESS/WORKFLOWPROCESS[WORKFLOWPROCESSID, PROCESSNAME, CURRENTVERSION]].
+        /// The package of that name with its processes, whole (the workbench reads their activities and transitions):
+        /// PACKAGEDEFINITION/PACKAGE[PACKAGEDEFINITIONID, NAME, PACKAGE_PROCESS/WORKFLOWPROCESS[WORKFLOWPROCESSID, PROCESSNAME, CURRENTVERSION, ...]].
         /// </summary>
         public string GetPackageDefinitionByName(string PackageDefinitionName, ref string PackageDefinitionXML)
         {
@@ -71,12 +74,7 @@ namespace Welbeza.ProcessManager
                 {
                     if (string.Equals(GetText(package, "NAME"), (PackageDefinitionName ?? "").Trim(), StringComparison.OrdinalIgnoreCase))
                     {
-                        XmlElement copy = (XmlElement)package.CloneNode(true);
-                        foreach (XmlNode detail in copy.SelectNodes("PACKAGE_PROCESS/WORKFLOWPROCESS/PROCESS_ACTIVITY | PACKAGE_PROCESS/WORKFLOWPROCESS/PROCESS_TRANSITION"))
-                        {
-                            detail.ParentNode.RemoveChild(detail);
-                        }
-                        PackageDefinitionXML = "<PACKAGEDEFINITION>" + copy.OuterXml + "</PACKAGEDEFINITION>";
+                        PackageDefinitionXML = "<PACKAGEDEFINITION>" + package.OuterXml + "</PACKAGEDEFINITION>";
                         return null;
                     }
                 }

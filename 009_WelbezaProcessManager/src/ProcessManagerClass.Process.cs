@@ -48,9 +48,10 @@ namespace Welbeza.ProcessManager
         /// <summary>
         /// Creates an instance of the process ProcessDefinitionID of package PackageDefinitionID. InputXML (a
         /// WORKFLOWPROCESS, may be empty) gives the values of the instance; its PROCESS_ACTIVITY/ACTIVITY entries are
-        /// the requests for the definition's activities (matched by ACTIVITYDEFINITIONID, else ACTIVITYNAME). With
-        /// ChildInstantiation the sub-flows of the activities are created too; with StartProcess the new process is
-        /// made Active. On success InputXML is the stored instance with its new IDs.
+        /// the requests for the definition's activities (matched by ACTIVITYDEFINITIONID, else ACTIVITYNAME). Source is
+        /// kept as its SOLUTIONNAME unless InputXML names one. With ChildInstantiation the sub-flows of the activities are
+        /// created too; with StartProcess the new process is made Active. On success InputXML is the stored instance with
+        /// its new IDs, its activities' sub-flow processes nested in them (SUBFLOWACTIVITY/WORKFLOWPROCESS).
         /// </summary>
         public string CreateProcess(string PackageDefinitionID, string ProcessDefinitionID, bool ChildInstantiation, bool StartProcess, string Source, ref string InputXML)
         {
@@ -80,6 +81,10 @@ namespace Welbeza.ProcessManager
                 if (string.IsNullOrEmpty(GetText(process, Constants.PROCESSNAME)))
                 {
                     SetText(process, Constants.PROCESSNAME, GetText(definition, Constants.PROCESSNAME));
+                }
+                if (process.SelectSingleNode("SOLUTIONNAME") == null)
+                {
+                    SetText(process, "SOLUTIONNAME", Source);
                 }
                 SetText(process, "STATUS", STATUS_NEW);
                 SetText(process, "PERCENTDONE", "0");
@@ -170,16 +175,16 @@ namespace Welbeza.ProcessManager
             return document.DocumentElement;
         }
 
-        // The request for a definition activity: PROCESS_ACTIVITY/ACTIVITY of Request with its ACTIVITYDEFINITIONID,
-        // else with its ACTIVITYNAME.
+        // The request for a definition activity: PROCESS_ACTIVITY/ACTIVITY of Request with its ACTIVITYDEFINITIONID (element,
+        // or the workbench's ActivityDefinitionID attribute), else with its ACTIVITYNAME.
         private static XmlElement FindActivityRequest(XmlElement Request, XmlElement ActivityDefinition)
         {
             string definitionID = GetText(ActivityDefinition, Constants.ACTIVITYID);
             string name = GetText(ActivityDefinition, Constants.ACTIVITYNAME);
             List<XmlElement> requests = Request == null ? new List<XmlElement>() : Request.SelectNodes("PROCESS_ACTIVITY/ACTIVITY").OfType<XmlElement>().ToList();
 
-            return requests.FirstOrDefault(r => GetText(r, "ACTIVITYDEFINITIONID") == definitionID)
-                ?? requests.FirstOrDefault(r => GetText(r, "ACTIVITYDEFINITIONID") == null && GetText(r, Constants.ACTIVITYNAME) == name);
+            return requests.FirstOrDefault(r => GetText(r, "ACTIVITYDEFINITIONID | @ActivityDefinitionID") == definitionID)
+                ?? requests.FirstOrDefault(r => GetText(r, "ACTIVITYDEFINITIONID | @ActivityDefinitionID") == null && GetText(r, Constants.ACTIVITYNAME) == name);
         }
 
         /// <summary>

@@ -449,11 +449,14 @@ namespace Welbeza.ProcessManager
         #region Reverse timeline
 
         /// <summary>
-        /// Schedules the activities of DeliverableXML (WORKFLOWPROCESS with PROCESS_ACTIVITY/ACTIVITY[ACTIVITYID,
-        /// DURATION] and PROCESS_TRANSITION/TRANSITION[FROMACTIVITY, TOACTIVITY]) backwards from ProcessDueDate: an
-        /// activity is due when its first successor starts (an end activity when the process is due). The dates are
-        /// written into DeliverableXML and given in UpdatedDateXML; ProcessStartdate is the earliest start and
-        /// ProcessDuration the working time between start and due, in days when Mode is DAYS, else in minutes.
+        /// Schedules the activities of DeliverableXML backwards from ProcessDueDate: an activity is due when its first
+        /// successor starts (an end activity when the process is due). DeliverableXML is a WORKFLOWPROCESS with
+        /// PROCESS_ACTIVITY/ACTIVITY (named by the workbench's ActivityDefinitionID attribute, else by ACTIVITYID; its
+        /// time is GetDuration's) and PROCESS_TRANSITION/TRANSITION[FROMACTIVITY, TOACTIVITY] between those names. An
+        /// activity that holds its task (SUBFLOWACTIVITY/WORKFLOWPROCESS, in the same form) runs from the first start to
+        /// the last due of the task's activities, scheduled back from the activity's due date. The dates are written into
+        /// DeliverableXML and given in UpdatedDateXML; ProcessStartdate is the earliest start and ProcessDuration the
+        /// working time between start and due, in days when Mode is DAYS, else in minutes.
         /// </summary>
         public string CalculateReverseTimeLine(ref string DeliverableXML, string Mode, DateTime ProcessDueDate, ref double ProcessDuration,
             ref DateTime ProcessStartdate, ref string UpdatedDateXML)
@@ -461,35 +464,15 @@ namespace Welbeza.ProcessManager
             try
             {
                 XmlElement process = LoadXmlElement(DeliverableXML);
-                List<XmlElement> activities = process.SelectNodes("PROCESS_ACTIVITY/ACTIVITY").OfType<XmlElement>().ToList();
-                List<string[]> transitions = process.SelectNodes("PROCESS_TRANSITION/TRANSITION").OfType<XmlElement>()
-                    .Select(t => new[] { GetText(t, "FROMACTIVITY"), GetText(t, "TOACTIVITY") }).ToList();
-                Dictionary<string, DateTime> starts = new Dictionary<string, DateTime>();
                 StringBuilder updated = new StringBuilder("<ACTIVITYCOLLECTION>");
-                DateTime due = ProcessDueDate;
+                string error = ScheduleBackwards(process, ProcessDueDate, updated, out ProcessStartdate);
                 long minutes;
 
-                while (starts.Count < activities.Count)
+                if (error != null)
                 {
-                    XmlElement next = activities.FirstOrDefault(a => !starts.ContainsKey(GetText(a, Constants.ACTIVITYID))
-                        && transitions.Where(t => t[0] == GetText(a, Constants.ACTIVITYID)).All(t => starts.ContainsKey(t[1])));
-                    if (next == null)
-                    {
-                        return PrepareErrorXML("PROCESS_TRANSITIONS_CYCLIC", "The transitions of the process form a cycle.");
-                    }
-                    string id = GetText(next, Constants.ACTIVITYID);
-                    List<DateTime> successorStarts = transitions.Where(t => t[0] == id).Select(t => starts[t[1]]).ToList();
-                    DateTime activityDue = successorStarts.Count == 0 ? ProcessDueDate : successorStarts.Min();
-                    DateTime activityStart = SubtractWorkingMinutes(activityDue, GetDuration(next));
-                    starts[id] = activityStart;
-                    SetText(next, Constants.STARTDATE, "").InnerXml = DateToXml(activityStart);
-                    SetText(next, "DUEDATE", "").InnerXml = DateToXml(activityDue);
-                    updated.Append("<ACTIVITY><ACTIVITYID>" + id + "</ACTIVITYID><STARTDATE>" + DateToXml(activityStart) + "</STARTDATE><DUEDATE>" + DateToXml(activityDue) + "</DUEDATE></ACTIVITY>");
+                    return error;
                 }
-                ProcessStartdate = starts.Count == 0 ? ProcessDueDate : starts.Values.Min();
-                SetText(process, Constants.STARTDATE, "").InnerXml = DateToXml(ProcessStartdate);
-                SetText(process, "DUEDATE", "").InnerXml = DateToXml(due);
-                minutes = WorkingMinutesBetween(ProcessStartdate, due);
+                minutes = WorkingMinutesBetween(ProcessStartdate, ProcessDueDate);
                 ProcessDuration = string.Equals(Mode, "DAYS", StringComparison.OrdinalIgnoreCase) ? (double)minutes / WorkingMinutesPerDay : minutes;
                 DeliverableXML = process.OuterXml;
                 UpdatedDateXML = updated.Append("</ACTIVITYCOLLECTION>").ToString();
@@ -499,6 +482,44 @@ namespace Welbeza.ProcessManager
             {
                 return PrepareErrorXML("PROCESSMANAGER_CALCULATEREVERSETIMELINE_FAILED", ex.Message);
             }
+        }
+
+        // CalculateReverseTimeLine's scheduling of one process element (the deliverable, or the task of one of its activities).
+        private string ScheduleBackwards(XmlElement Process, DateTime DueDate, StringBuilder Updated, out DateTime StartDate)
+        {
+            List<XmlElement> activities = Process.SelectNodes("PROCESS_ACTIVITY/ACTIVITY").OfType<XmlElement>().ToList();
+            List<string[]> transitions = Process.SelectNodes("PROCESS_TRANSITION/TRANSITION").OfType<XmlElement>()
+                .Select(t => new[] { GetText(t, "FROMACTIVITY"), GetText(t, "TOACTIVITY") }).ToList();
+            Dictionary<string, DateTime> starts = new Dictionary<string, DateTime>();
+            Func<XmlElement, string> name = a => GetText(a, "@ActivityDefinitionID | " + Constants.ACTIVITYID);
+
+            StartDate = DueDate;
+            while (starts.Count < activities.Count)
+            {
+                XmlElement next = activities.FirstOrDefault(a => !starts.ContainsKey(name(a)) && transitions.Where(t => t[0] == name(a)).All(t => starts.ContainsKey(t[1])));
+                if (next == null)
+                {
+                    return PrepareErrorXML("PROCESS_TRANSITIONS_CYCLIC", "The transitions of the process form a cycle.");
+                }
+                string id = name(next);
+                List<DateTime> successorStarts = transitions.Where(t => t[0] == id).Select(t => starts[t[1]]).ToList();
+                DateTime activityDue = successorStarts.Count == 0 ? DueDate : successorStarts.Min();
+                DateTime activityStart = SubtractWorkingMinutes(activityDue, GetDuration(next));
+                XmlElement task = next.SelectSingleNode("SUBFLOWACTIVITY/" + Constants.WORKFLOWPROCESS) as XmlElement;
+                string error = task == null ? null : ScheduleBackwards(task, activityDue, Updated, out activityStart);
+                if (error != null)
+                {
+                    return error;
+                }
+                starts[id] = activityStart;
+                SetText(next, Constants.STARTDATE, "").InnerXml = DateToXml(activityStart);
+                SetText(next, "DUEDATE", "").InnerXml = DateToXml(activityDue);
+                Updated.Append("<ACTIVITY><ACTIVITYID>" + id + "</ACTIVITYID><STARTDATE>" + DateToXml(activityStart) + "</STARTDATE><DUEDATE>" + DateToXml(activityDue) + "</DUEDATE></ACTIVITY>");
+            }
+            StartDate = starts.Count == 0 ? DueDate : starts.Values.Min();
+            SetText(Process, Constants.STARTDATE, "").InnerXml = DateToXml(StartDate);
+            SetText(Process, "DUEDATE", "").InnerXml = DateToXml(DueDate);
+            return null;
         }
 
         #endregion

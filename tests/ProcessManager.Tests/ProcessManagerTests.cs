@@ -171,7 +171,7 @@ namespace ProcessManager.Tests
             XmlDocument package = Load(packageXML);
             Assert.Equal("10", Text(package, "PACKAGEDEFINITION/PACKAGE/PACKAGEDEFINITIONID"));
             Assert.Equal(3, package.SelectNodes("PACKAGEDEFINITION/PACKAGE/PACKAGE_PROCESS/WORKFLOWPROCESS").Count);
-            Assert.Null(package.SelectSingleNode("//PROCESS_ACTIVITY"));
+            Assert.Equal("P", Text(package, "//WORKFLOWPROCESS[WORKFLOWPROCESSID='Q']/PROCESS_ACTIVITY/ACTIVITY/ACTIVITY_SUBFLOWINFORMATION/SUBFLOWINFORMATION/PROCESSREFID"));
 
             Assert.Null(pmi.GetProcessDefinitionByID(10, "Q", out definitionXML));
             Assert.Equal("P", Text(Load(definitionXML), "WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY/ACTIVITY_SUBFLOWINFORMATION/SUBFLOWINFORMATION/PROCESSREFID"));
@@ -217,7 +217,7 @@ namespace ProcessManager.Tests
             string inputXML = "<WORKFLOWPROCESS><STARTDATE><YEAR>2024</YEAR><MONTH>3</MONTH><DAY>4</DAY><HOUR>9</HOUR><MINUTE>0</MINUTE><SECOND>0</SECOND></STARTDATE></WORKFLOWPROCESS>";
             Assert.Null(pmi.CreateProcess("10", "Q", true, false, "Marketing Workbench", ref inputXML));
 
-            string subFlowID = Text(Load(inputXML), "WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY/SUBFLOWACTIVITY");
+            string subFlowID = Text(Load(inputXML), "WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY/SUBFLOWACTIVITY/WORKFLOWPROCESS/WORKFLOWPROCESSID");
             XmlDocument subFlow = GetProcess(subFlowID, "<ASSOCIATION><PROCESS_ACTIVITY Type='RELATION'><ACTIVITYNAME/></PROCESS_ACTIVITY></ASSOCIATION>");
             Assert.Equal(new DateTime(2024, 3, 4, 9, 0, 0), ALCommon.XmlToDateTime(subFlow.SelectSingleNode("WORKFLOWPROCESS/STARTDATE")));
             Assert.Equal(2, subFlow.SelectNodes("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY").Count);

@@ -12,7 +12,7 @@
 //     PROJECT: <ADDITIONALINFORMATION><REQUESTINFORMATION RESOURCEREQUESTID=''><RCHEAD RESCATHEADID=''><ACTINGRCHEAD ACTINGRESCATHEADID=''/></RCHEAD></REQUESTINFORMATION>...
 //     DELIVERABLE / TASK: REQUESTINFORMATION/PROJECT[@PROJECTID, @PROJECTNAME]/RCHEAD[@RESCATHEADID]/ACTINGRCHEAD[@ACTINGRESCATHEADID]
 //       /DELIVERABLE[@DEL_WORKFLOWID] or /TASK[@TASK_WORKFLOWID]/DELIVERABLE[@DELIVERABLENAME]. The project and deliverable of a
-//       process are found upwards: the process whose activity has it as SUBFLOWACTIVITY.
+//       process are found upwards: the process whose activity has it as SUBFLOWACTIVITY. Without a request the output is empty.
 //   CALCULATE_ROLLEDUP_REQUESTSTATUS (WORKFLOWPROCESS_ID, TYPE): rolls the STATUS of the resource requests of the process (sub-flows
 //     included) up into its ROLLEDUPREQUESTSTATUS field through the object manager: no request leaves it alone, one common status is
 //     taken as it is, a mix with an allocation is PARTIALLY ALLOCATED, any other mix is REQUESTED. The output stays empty.
@@ -238,7 +238,7 @@ namespace Welbeza.Services.Engines
                     }
                 }
             }
-            return result.Append("</ADDITIONALINFORMATION>").ToString();
+            return result.ToString().EndsWith("<ADDITIONALINFORMATION>") ? "" : result.Append("</ADDITIONALINFORMATION>").ToString();
         }
 
         private string CalculateRolledUpRequestStatus(string ProcessID)
