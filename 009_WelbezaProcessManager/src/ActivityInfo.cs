@@ -3,8 +3,8 @@ using System;
 namespace Welbeza
 {
     /// <summary>
-    /// One activity handed to the timeline calculation: its id, its set ("1" an activity of the initial set,
-    /// whose dates are the starting point, "2" a successor to reschedule) and, when given, the start date to use.
+    /// One activity handed to the timeline calculation: its id, its set ("1" an activity of the initial set, "2" a
+    /// successor; both are scheduled again) and, when given, the start date to use.
     /// Two ActivityInfo are equal when they name the same activity.
     /// </summary>
     public class ActivityInfo

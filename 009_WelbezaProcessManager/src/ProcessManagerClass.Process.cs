@@ -543,8 +543,9 @@ namespace Welbeza.ProcessManager
         #region Update
 
         /// <summary>
-        /// Writes the changes of a process (WORKFLOWPROCESS with its WORKFLOWPROCESSID). A changed STATUS goes through
-        /// ChangeProcessState (with the submit check when CheckSubmitValid); with CalculateTimeLine the process is
+        /// Writes the changes of a process (WORKFLOWPROCESS with its WORKFLOWPROCESSID). Changed transitions
+        /// (PROCESS_TRANSITION) mark the start and end activities again, as UpdateTransitions does. A changed STATUS goes
+        /// through ChangeProcessState (with the submit check when CheckSubmitValid); with CalculateTimeLine the process is
         /// scheduled again from its start date.
         /// </summary>
         public string UpdateProcess(bool CalculateTimeLine, bool CheckSubmitValid, ref string InputXML)
@@ -573,6 +574,11 @@ namespace Welbeza.ProcessManager
                     return error;
                 }
                 InputXML = xml;
+                error = process.SelectSingleNode("PROCESS_TRANSITION") == null ? null : MarkStartAndEndActivities(processID);
+                if (error != null)
+                {
+                    return error;
+                }
                 if (status != null && !IsStatus(GetText(FindStoredRecord(Constants.WORKFLOWPROCESS, processID), "STATUS"), status.InnerText.Trim()))
                 {
                     error = ChangeProcessState(Convert.ToUInt64(processID), status.InnerText.Trim(), CheckSubmitValid, false);
@@ -811,7 +817,7 @@ namespace Welbeza.ProcessManager
                 }
                 if (IsStatus(State, STATUS_COMPLETED))
                 {
-                    xml.Append("<PERCENTDONE>100</PERCENTDONE><ACTUALENDDATE>" + DateToXml(DateTime.Now) + "</ACTUALENDDATE>");
+                    xml.Append(PercentDoneXML(process, "PROCESS_INFORMATION", "WORKFLOWPROCESSINFO", 100) + "<ACTUALENDDATE>" + DateToXml(DateTime.Now) + "</ACTUALENDDATE>");
                 }
                 text = xml.Append("</WORKFLOWPROCESS>").ToString();
                 error = ExecuteEntityOperation("UPDATEDATA", ref text);
@@ -862,8 +868,9 @@ namespace Welbeza.ProcessManager
         /// Gives the activity the state State. Active makes a New process Active; Completed (with CheckSubmitValid, for an end
         /// activity, only when the process's IsSubmitValid holds) sets percent done to 100, starts the successors whose Join
         /// restriction is met (AND, the default: all predecessors done; OR/XOR: this one) and completes the process
-        /// when all its activities are done; Cancelled lets the successors go on the same way. With ApplyToSubFlows
-        /// the activity's sub-flow gets the state too. Percent done is then rolled up.
+        /// when all its activities are done; Cancelled lets the successors go on the same way. An activity that becomes
+        /// Active starts its New sub-flow process (and that its start activities); with ApplyToSubFlows the activity's
+        /// sub-flow gets any state. Percent done is then rolled up.
         /// </summary>
         public string ChangeActivityState(ulong ActivityID, string State, bool CheckSubmitValid, bool ApplyToSubFlows)
         {
@@ -891,14 +898,14 @@ namespace Welbeza.ProcessManager
                 }
                 if (IsStatus(State, STATUS_COMPLETED))
                 {
-                    moreXML = "<PERCENTDONE>100</PERCENTDONE><ACTUALENDDATE>" + DateToXml(DateTime.Now) + "</ACTUALENDDATE>";
+                    moreXML = PercentDoneXML(activity, "ACTIVITY_INFORMATION", "ACTIVITYINFORMATION", 100) + "<ACTUALENDDATE>" + DateToXml(DateTime.Now) + "</ACTUALENDDATE>";
                 }
                 error = SetActivityStatus(activityID, State, moreXML);
-                if (error == null && ApplyToSubFlows)
+                foreach (string subFlowID in GetLinks(FindStoredRecord(Constants.ACTIVITY, activityID), "SUBFLOWACTIVITY"))
                 {
-                    foreach (string subFlowID in GetLinks(FindStoredRecord(Constants.ACTIVITY, activityID), "SUBFLOWACTIVITY"))
+                    if (ApplyToSubFlows || (IsStatus(State, STATUS_ACTIVE) && IsStatus(GetText(FindStoredRecord(Constants.WORKFLOWPROCESS, subFlowID), "STATUS"), STATUS_NEW)))
                     {
-                        error = error ?? ChangeProcessState(Convert.ToUInt64(subFlowID), State, false, true);
+                        error = error ?? ChangeProcessState(Convert.ToUInt64(subFlowID), State, false, ApplyToSubFlows);
                     }
                 }
                 if (error != null || processID == null)

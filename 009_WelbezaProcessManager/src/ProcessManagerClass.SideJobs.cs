@@ -308,7 +308,8 @@ namespace Welbeza.ProcessManager
         #region Copy and remove
 
         /// <summary>
-        /// Copies the process with its activities, performers and transitions under new IDs, all New and 0 percent
+        /// Gives in Message the copy of the process, for the caller to store (ENTITY CREATEDATA): a WORKFLOWPROCESS with
+        /// its activities, performers and transitions, under new IDs (NewProcessID the process's), all New and 0 percent
         /// done; InputXML (a WORKFLOWPROCESS, may be empty) gives values for the copy. The other links that
         /// AssociationXML names (&lt;ASSOCIATION&gt;&lt;R Type='RELATION'/&gt;...) are copied too, the links to documents only
         /// with CopyAttachments. Sub-flows are not copied.
@@ -326,8 +327,7 @@ namespace Welbeza.ProcessManager
                 List<string> copiedRelations = new List<string>();
                 Dictionary<string, string> activityIDs = new Dictionary<string, string>();
                 StringBuilder transitions = new StringBuilder();
-                string xml;
-                string error;
+                XmlElement activities;
 
                 if (source == null)
                 {
@@ -350,25 +350,15 @@ namespace Welbeza.ProcessManager
                         process.AppendChild(copy.ImportNode(value, true));
                     }
                 }
-                xml = process.OuterXml;
-                error = ExecuteEntityOperation("CREATEDATA", ref xml);
-                if (error != null)
-                {
-                    return error;
-                }
-                NewProcessID = GetText(LoadXmlElement(xml), Constants.WORKFLOWPROCESSID);
-
+                NewProcessID = GetUniqueId();
+                SetText(process, Constants.WORKFLOWPROCESSID, NewProcessID);
+                activities = (XmlElement)process.AppendChild(copy.CreateElement("PROCESS_ACTIVITY"));
+                activities.SetAttribute("TYPE", "RELATION");
                 foreach (string activityID in GetLinks(source, "PROCESS_ACTIVITY"))
                 {
-                    XmlDocument activityDocument = new XmlDocument();
-                    XmlElement activity = CopyRecord(activityDocument, FindStoredRecord(Constants.ACTIVITY, activityID), Constants.ACTIVITY, copiedRelations, CopyAttachments);
-                    xml = "<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + NewProcessID + "</WORKFLOWPROCESSID><PROCESS_ACTIVITY TYPE='RELATION'>" + activity.OuterXml + "</PROCESS_ACTIVITY></WORKFLOWPROCESS>";
-                    error = ExecuteEntityOperation("UPDATEDATA", ref xml);
-                    if (error != null)
-                    {
-                        return error;
-                    }
-                    activityIDs[activityID] = GetText(LoadXmlElement(xml), "PROCESS_ACTIVITY/ACTIVITY/ACTIVITYID");
+                    activityIDs[activityID] = GetUniqueId();
+                    SetText((XmlElement)activities.AppendChild(CopyRecord(copy, FindStoredRecord(Constants.ACTIVITY, activityID), Constants.ACTIVITY, copiedRelations, CopyAttachments)),
+                        Constants.ACTIVITYID, activityIDs[activityID]);
                 }
                 foreach (string[] transition in GetTransitions(ProcessID))
                 {
@@ -377,9 +367,11 @@ namespace Welbeza.ProcessManager
                 }
                 if (transitions.Length > 0)
                 {
-                    xml = "<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + NewProcessID + "</WORKFLOWPROCESSID><PROCESS_TRANSITION TYPE='RELATION'>" + transitions + "</PROCESS_TRANSITION></WORKFLOWPROCESS>";
-                    return ExecuteEntityOperation("UPDATEDATA", ref xml);
+                    XmlElement relation = (XmlElement)process.AppendChild(copy.CreateElement("PROCESS_TRANSITION"));
+                    relation.SetAttribute("TYPE", "RELATION");
+                    relation.InnerXml = transitions.ToString();
                 }
+                Message = process.OuterXml;
                 return null;
             }
             catch (Exception ex)
@@ -431,12 +423,12 @@ namespace Welbeza.ProcessManager
         }
 
         /// <summary>
-        /// Removes the activities ActivityIDs (comma separated) from the process: their transitions go, each
-        /// predecessor is joined to each successor, the start and end marks follow. With DeleteSubFlows the sub-flow
-        /// processes of the removed activities go too. SelectionTime is the caller's view time; the store keeps no
-        /// versions to compare it with.
+        /// Removes the activities ActivityIDs (comma separated) from the process: their transitions and their sub-flow
+        /// processes go, each predecessor is joined to each successor, the start and end marks follow. With
+        /// CalculateTimeLine the activities that followed them are scheduled again (as CalculateTimeLine_Ex). SelectionTime
+        /// is the caller's view time; the store keeps no versions to compare it with.
         /// </summary>
-        public string DeleteActivitiesFromProcess(string ProcessID, string ActivityIDs, bool DeleteSubFlows, string SelectionTime)
+        public string DeleteActivitiesFromProcess(string ProcessID, string ActivityIDs, bool CalculateTimeLine, string SelectionTime)
         {
             try
             {
@@ -455,12 +447,17 @@ namespace Welbeza.ProcessManager
                 transitions = GetTransitions(ProcessID);
                 List<string[]> kept = transitions.Where(t => !removed.Contains(t[0]) && !removed.Contains(t[1])).ToList();
                 List<string[]> joined = new List<string[]>();
+                List<ActivityInfo> successors = new List<ActivityInfo>();
+                string totalDuration = null;
+                DateTime dueDate = default(DateTime);
                 foreach (string activityID in removed)
                 {
                     // The removed activity's neighbours, looking through other removed activities.
+                    List<string> after = Neighbours(transitions, activityID, removed, 1);
+                    successors.AddRange(after.Select(id => new ActivityInfo(id, "2")));
                     foreach (string predecessor in Neighbours(transitions, activityID, removed, 0))
                     {
-                        foreach (string successor in Neighbours(transitions, activityID, removed, 1))
+                        foreach (string successor in after)
                         {
                             if (!kept.Any(t => t[0] == predecessor && t[1] == successor) && !joined.Any(t => t[0] == predecessor && t[1] == successor))
                             {
@@ -497,15 +494,13 @@ namespace Welbeza.ProcessManager
                         error = error ?? DeleteEntity("TRANSITION", transition[2]);
                     }
                     error = error ?? DeleteEntity(Constants.ACTIVITY, activityID);
-                    if (DeleteSubFlows)
+                    foreach (string subFlowID in subFlows)
                     {
-                        foreach (string subFlowID in subFlows)
-                        {
-                            error = error ?? DeleteProcessRecords(subFlowID);
-                        }
+                        error = error ?? DeleteProcessRecords(subFlowID);
                     }
                 }
-                return error ?? MarkStartAndEndActivities(ProcessID);
+                error = error ?? MarkStartAndEndActivities(ProcessID);
+                return error == null && CalculateTimeLine ? this.CalculateTimeLine(ProcessID, default(DateTime), default(DateTime), successors, null, ref totalDuration, ref dueDate) : error;
             }
             catch (Exception ex)
             {
@@ -580,8 +575,8 @@ namespace Welbeza.ProcessManager
                 m_ReadCache = null;
                 XmlElement definition = LoadXmlElement(ProcessDefinition.SelectSingleNode("descendant-or-self::WORKFLOWPROCESS").OuterXml);
                 XPathNavigator request = Attributes == null ? null : Attributes.CreateNavigator().SelectSingleNode("descendant-or-self::WORKFLOWPROCESS");
-                string timeLineXML = null, totalDuration = null;
-                DateTime dueDate = default(DateTime);
+                string totalDuration;
+                DateTime dueDate;
                 string error;
                 string xml;
 
@@ -602,7 +597,7 @@ namespace Welbeza.ProcessManager
                 {
                     return error;
                 }
-                error = CalculateTimeLine_Ex(ProcessID, StartDate, null, ref timeLineXML, ref totalDuration, ref dueDate);
+                error = NewCalculateTimeLine(ProcessID, StartDate, out totalDuration, out dueDate);
                 if (error != null)
                 {
                     return error;

@@ -158,33 +158,26 @@ namespace Welbeza.ProcessManager
 
         /// <summary>
         /// Schedules the activities of the process forward: an activity starts when its last predecessor is due (a
-        /// start activity when the process starts) and is due its DURATION later. FromDate (when after year 1) is the
-        /// new start of the process. Activities null or empty: every activity is scheduled; else the activities it
-        /// names and everything after them (set "1" with a date, or set "2": from the date given, or later when a
-        /// predecessor is due later; set "1" without a date keeps its dates); a named activity of a sub-process (at any
-        /// depth) is scheduled there, with the sub-flow activity of this process above it. Completed activities keep theirs.
-        /// TimeLineXML gives the new dates (ACTIVITYCOLLECTION/ACTIVITY[ACTIVITYID, STARTDATE, DUEDATE]), TotalDuration the working minutes of the
-        /// process and ProcessDueDate its due date. A process that is the sub-flow of an activity moves that
-        /// activity, and the parent process is scheduled on from it; a scheduled activity's own sub-flow process is
-        /// scheduled from the activity's start, and the activity is due when that process is.
+        /// start activity when the process starts) and is due its DURATION later. The process keeps its start (FromDate
+        /// gives it when it has none); FromDate (when after year 1) is the day that re-timing starts from: no activity
+        /// scheduled again starts before it. Activities null or empty: every activity is scheduled; else the activities
+        /// it names and everything after them, from the date given or later when a predecessor is due later; a named
+        /// activity of a sub-process (at any depth) is scheduled there, with the sub-flow activity of this process above
+        /// it. Completed activities keep theirs. TimeLineXML is the caller's and is left as it is; TotalDuration gives
+        /// the working minutes of the process and ProcessDueDate its due date. A process that is the sub-flow of an
+        /// activity moves that activity, and the parent process is scheduled on from it; a scheduled activity's own
+        /// sub-flow process is scheduled from the activity's start, and the activity is due when that process is.
         /// </summary>
         public string CalculateTimeLine_Ex(string ProcessID, DateTime FromDate, List<ActivityInfo> Activities, ref string TimeLineXML, ref string TotalDuration, ref DateTime ProcessDueDate)
         {
-            try
-            {
-                m_ReadCache = null;
-                return ScheduleProcess(ProcessID, FromDate, Activities, false, ref TimeLineXML, ref TotalDuration, ref ProcessDueDate);
-            }
-            catch (Exception ex)
-            {
-                return PrepareErrorXML("PROCESSMANAGER_CALCULATETIMELINE_FAILED", ex.Message);
-            }
+            return CalculateTimeLine(ProcessID, default(DateTime), FromDate, Activities, null, ref TotalDuration, ref ProcessDueDate);
         }
 
         /// <summary>
         /// CalculateTimeLine_Ex after a deliverable was added to a project: the activities found in
         /// ConcurrentActivities (descendant ACTIVITY/ACTIVITYID, the project's timeline data read by the caller) are
-        /// scheduled too, and with SetBaseForCreateDeliverable the new dates are kept as the baseline.
+        /// scheduled too, and with SetBaseForCreateDeliverable the new dates of the activities that Activities names (the
+        /// new deliverable) and of their sub-flows are kept as their baseline.
         /// </summary>
         public string CalculateTimeLine_Ex_ForCreateDeliverable(string ProcessID, DateTime FromDate, List<ActivityInfo> Activities, XPathNavigator ConcurrentActivities,
             ref string TimeLineXML, ref string TotalDuration, ref DateTime ProcessDueDate)
@@ -203,8 +196,8 @@ namespace Welbeza.ProcessManager
                         }
                     }
                 }
-                m_ReadCache = null;
-                return ScheduleProcess(ProcessID, FromDate, activities, m_SetBaseForCreateDeliverable, ref TimeLineXML, ref TotalDuration, ref ProcessDueDate);
+                return CalculateTimeLine(ProcessID, default(DateTime), FromDate, activities,
+                    m_SetBaseForCreateDeliverable && Activities != null ? Activities.Select(a => a.ActivityID).ToList() : null, ref TotalDuration, ref ProcessDueDate);
             }
             catch (Exception ex)
             {
@@ -213,14 +206,28 @@ namespace Welbeza.ProcessManager
         }
 
         /// <summary>
-        /// Schedules every activity of the process from StartDate; gives the process's working minutes and due date.
+        /// Schedules every activity of the process from StartDate, its new start (year 1: its own start); gives the
+        /// process's working minutes and due date.
         /// </summary>
         public string NewCalculateTimeLine(string ProcessID, DateTime StartDate, out string TotalProcessDuration, out DateTime ProcessDueDate)
         {
-            string timeLineXML = null;
             TotalProcessDuration = null;
             ProcessDueDate = default(DateTime);
-            return CalculateTimeLine_Ex(ProcessID, StartDate, null, ref timeLineXML, ref TotalProcessDuration, ref ProcessDueDate);
+            return CalculateTimeLine(ProcessID, StartDate, default(DateTime), null, null, ref TotalProcessDuration, ref ProcessDueDate);
+        }
+
+        private string CalculateTimeLine(string ProcessID, DateTime StartDate, DateTime FromDate, List<ActivityInfo> Activities, List<string> Baseline,
+            ref string TotalDuration, ref DateTime ProcessDueDate)
+        {
+            try
+            {
+                m_ReadCache = null;
+                return ScheduleProcess(ProcessID, StartDate, FromDate, Activities, Baseline, ref TotalDuration, ref ProcessDueDate);
+            }
+            catch (Exception ex)
+            {
+                return PrepareErrorXML("PROCESSMANAGER_CALCULATETIMELINE_FAILED", ex.Message);
+            }
         }
 
         /// <summary>
@@ -233,7 +240,7 @@ namespace Welbeza.ProcessManager
             {
                 XPathNavigator processID = WorkflowProcess == null ? null : WorkflowProcess.SelectSingleNode("descendant-or-self::WORKFLOWPROCESSID");
                 List<ActivityInfo> activities = new List<ActivityInfo>();
-                string timeLineXML = null, totalDuration = null;
+                string totalDuration = null;
                 DateTime dueDate = default(DateTime);
 
                 if (processID == null)
@@ -254,7 +261,7 @@ namespace Welbeza.ProcessManager
                         activities.Add(new ActivityInfo(activityID.ToString(), "2"));
                     }
                 }
-                return ScheduleProcess(processID.Value.Trim(), default(DateTime), activities, false, ref timeLineXML, ref totalDuration, ref dueDate);
+                return ScheduleProcess(processID.Value.Trim(), default(DateTime), default(DateTime), activities, null, ref totalDuration, ref dueDate);
             }
             catch (Exception ex)
             {
@@ -262,8 +269,10 @@ namespace Welbeza.ProcessManager
             }
         }
 
-        private string ScheduleProcess(string ProcessID, DateTime FromDate, List<ActivityInfo> Activities, bool SetBaseline,
-            ref string TimeLineXML, ref string TotalDuration, ref DateTime ProcessDueDate, bool ScheduleParent = true)
+        // StartDate (when after year 1) is the new start of the process; the activities of Baseline get their new dates as
+        // their baseline. An activity named with set "0" keeps its dates and what follows it is scheduled again.
+        private string ScheduleProcess(string ProcessID, DateTime StartDate, DateTime FromDate, List<ActivityInfo> Activities, List<string> Baseline,
+            ref string TotalDuration, ref DateTime ProcessDueDate, bool ScheduleParent = true)
         {
             XmlElement process = FindStoredRecord(Constants.WORKFLOWPROCESS, ProcessID);
             List<string> activityIDs;
@@ -273,7 +282,6 @@ namespace Welbeza.ProcessManager
             Dictionary<string, ActivityInfo> listed = new Dictionary<string, ActivityInfo>();
             HashSet<string> affected = new HashSet<string>();
             List<string> order = new List<string>();
-            StringBuilder timeLine = new StringBuilder("<ACTIVITYCOLLECTION>");
             StringBuilder update = new StringBuilder();
             DateTime processStart;
             DateTime processDue;
@@ -288,13 +296,13 @@ namespace Welbeza.ProcessManager
             // A start activity starts when the process does: a transition into it is no predecessor (a sub-flow activity spliced
             // after the only activity of a process, its start and its end, leads back into it).
             transitions.RemoveAll(t => GetText(FindStoredRecord(Constants.ACTIVITY, t[1]), "STARTACTIVITY") == "True");
-            if (FromDate.Year > 1)
+            if (StartDate.Year > 1)
             {
-                processStart = ToWorkingTime(FromDate);
+                processStart = ToWorkingTime(StartDate);
             }
             else if (!TryReadDate(process.SelectSingleNode(Constants.STARTDATE), out processStart))
             {
-                processStart = ToWorkingTime(DateTime.Now);
+                processStart = ToWorkingTime(FromDate.Year > 1 ? FromDate : DateTime.Now);
             }
 
             // The activities to schedule.
@@ -320,7 +328,7 @@ namespace Welbeza.ProcessManager
                             continue;
                         }
                         listed[id] = info;
-                        if (info.SetCode != "1" || info.HasStartDate)
+                        if (info.SetCode != "0")
                         {
                             affected.Add(id);
                         }
@@ -378,12 +386,18 @@ namespace Welbeza.ProcessManager
                 {
                     start = ToWorkingTime(info.StartDate);
                 }
+                if (FromDate > start)
+                {
+                    start = ToWorkingTime(FromDate);
+                }
                 due = AddWorkingMinutes(start, GetDuration(activity));
                 // The sub-flow process of the activity runs from the activity's start; the activity is due when it is.
+                bool baseline = Baseline != null && Baseline.Contains(id);
                 foreach (string subFlowID in GetLinks(activity, "SUBFLOWACTIVITY").Where(p => FindStoredRecord(Constants.WORKFLOWPROCESS, p) != null))
                 {
-                    string subFlowTimeLine = null, subFlowDuration = null;
-                    error = ScheduleProcess(subFlowID, start, null, SetBaseline, ref subFlowTimeLine, ref subFlowDuration, ref due, false);
+                    string subFlowDuration = null;
+                    error = ScheduleProcess(subFlowID, start, default(DateTime), null, baseline ? GetLinks(FindStoredRecord(Constants.WORKFLOWPROCESS, subFlowID), "PROCESS_ACTIVITY") : null,
+                        ref subFlowDuration, ref due, false);
                     if (error != null)
                     {
                         return error;
@@ -391,9 +405,8 @@ namespace Welbeza.ProcessManager
                 }
                 starts[id] = start;
                 dues[id] = due;
-                timeLine.Append("<ACTIVITY><ACTIVITYID>" + id + "</ACTIVITYID><STARTDATE>" + DateToXml(start) + "</STARTDATE><DUEDATE>" + DateToXml(due) + "</DUEDATE></ACTIVITY>");
                 update.Append("<ACTIVITY><ACTIVITYID>" + id + "</ACTIVITYID><STARTDATE>" + DateToXml(start) + "</STARTDATE><DUEDATE>" + DateToXml(due) + "</DUEDATE>"
-                    + (SetBaseline ? "<BASELINESTARTDATE>" + DateToXml(start) + "</BASELINESTARTDATE><BASELINEDUEDATE>" + DateToXml(due) + "</BASELINEDUEDATE>" : "")
+                    + (baseline ? "<BASELINESTARTDATE>" + DateToXml(start) + "</BASELINESTARTDATE><BASELINEDUEDATE>" + DateToXml(due) + "</BASELINEDUEDATE>" : "")
                     + "</ACTIVITY>");
             }
 
@@ -406,7 +419,6 @@ namespace Welbeza.ProcessManager
             {
                 return error;
             }
-            TimeLineXML = timeLine.Append("</ACTIVITYCOLLECTION>").ToString();
             TotalDuration = WorkingMinutesBetween(processStart, processDue).ToString(CultureInfo.InvariantCulture);
             ProcessDueDate = processDue;
 
@@ -423,10 +435,10 @@ namespace Welbeza.ProcessManager
                 error = ExecuteEntityOperation("UPDATEDATA", ref xml);
                 if (error == null && parentProcessID != null)
                 {
-                    string parentTimeLine = null, parentDuration = null;
+                    string parentDuration = null;
                     DateTime parentDue = default(DateTime);
-                    error = ScheduleProcess(parentProcessID, default(DateTime), new List<ActivityInfo> { new ActivityInfo(parentActivityID, "1") }, false,
-                        ref parentTimeLine, ref parentDuration, ref parentDue);
+                    error = ScheduleProcess(parentProcessID, default(DateTime), default(DateTime), new List<ActivityInfo> { new ActivityInfo(parentActivityID, "0") }, null,
+                        ref parentDuration, ref parentDue);
                 }
             }
             return error;
@@ -506,9 +518,10 @@ namespace Welbeza.ProcessManager
         #region Percent done
 
         /// <summary>
-        /// Sets the process's PERCENTDONE from its activities (each weighted by its DURATION, a completed one counting
-        /// 100, cancelled ones left out). The activity whose sub-flow the process is takes the same percent; with
-        /// RollUp its process is worked out again, and so on up.
+        /// Sets the process's PERCENTDONE, kept on its WORKFLOWPROCESSINFO, from its activities' (kept on their
+        /// ACTIVITYINFORMATION; each weighted by its DURATION, a done one, Completed or Cancelled, counting 100). The
+        /// activity whose sub-flow the process is takes the same percent; with RollUp its process is worked out again,
+        /// and so on up.
         /// </summary>
         public string CalculatePercentDoneForParent(string ProcessID, bool RollUp)
         {
@@ -530,17 +543,18 @@ namespace Welbeza.ProcessManager
                 {
                     XmlElement activity = FindStoredRecord(Constants.ACTIVITY, activityID);
                     double activityPercent;
-                    if (activity == null || IsStatus(GetText(activity, "STATUS"), STATUS_CANCELLED))
+                    if (activity == null)
                     {
                         continue;
                     }
-                    if (IsStatus(GetText(activity, "STATUS"), STATUS_COMPLETED))
+                    if (IsDone(GetText(activity, "STATUS")))
                     {
                         activityPercent = 100;
                     }
                     else
                     {
-                        double.TryParse(GetText(activity, "PERCENTDONE") ?? "0", NumberStyles.Float, CultureInfo.InvariantCulture, out activityPercent);
+                        double.TryParse(GetText(FindStoredRecord("ACTIVITYINFORMATION", GetLinks(activity, "ACTIVITY_INFORMATION").FirstOrDefault()), "PERCENTDONE") ?? "0",
+                            NumberStyles.Float, CultureInfo.InvariantCulture, out activityPercent);
                     }
                     weighted += activityPercent * GetDuration(activity);
                     total += GetDuration(activity);
@@ -548,11 +562,12 @@ namespace Welbeza.ProcessManager
                     count++;
                 }
                 percent = (int)Math.Round(total > 0 ? weighted / total : (count > 0 ? sum / count : 0));
-                xml = "<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + ProcessID + "</WORKFLOWPROCESSID><PERCENTDONE>" + percent + "</PERCENTDONE></WORKFLOWPROCESS>";
+                xml = "<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + ProcessID + "</WORKFLOWPROCESSID>" + PercentDoneXML(process, "PROCESS_INFORMATION", "WORKFLOWPROCESSINFO", percent) + "</WORKFLOWPROCESS>";
                 string parentActivityID = GetParentActivityID(ProcessID);
                 if (parentActivityID != null)
                 {
-                    xml += "<ACTIVITY><ACTIVITYID>" + parentActivityID + "</ACTIVITYID><PERCENTDONE>" + percent + "</PERCENTDONE></ACTIVITY>";
+                    xml += "<ACTIVITY><ACTIVITYID>" + parentActivityID + "</ACTIVITYID>"
+                        + PercentDoneXML(FindStoredRecord(Constants.ACTIVITY, parentActivityID), "ACTIVITY_INFORMATION", "ACTIVITYINFORMATION", percent) + "</ACTIVITY>";
                 }
                 error = ExecuteEntityOperation("UPDATEDATA", ref xml);
                 if (error != null || !RollUp || parentActivityID == null)
@@ -566,6 +581,14 @@ namespace Welbeza.ProcessManager
             {
                 return PrepareErrorXML("PROCESSMANAGER_CALCULATEPERCENTDONE_FAILED", ex.Message);
             }
+        }
+
+        // The relation Relation of Record with its information record (the linked one, else a new one) holding Percent.
+        private static string PercentDoneXML(XmlElement Record, string Relation, string InformationType, int Percent)
+        {
+            string informationID = GetLinks(Record, Relation).FirstOrDefault();
+            return "<" + Relation + " TYPE='RELATION'><" + InformationType + ">" + (informationID == null ? "" : "<" + InformationType + "ID>" + informationID + "</" + InformationType + "ID>")
+                + "<PERCENTDONE>" + Percent + "</PERCENTDONE></" + InformationType + "></" + Relation + ">";
         }
 
         #endregion

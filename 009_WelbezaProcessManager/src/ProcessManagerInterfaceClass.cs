@@ -96,9 +96,9 @@ namespace Welbeza.Framework
             return m_ProcessManager.ChangeActivityState(ActivityID, State, CheckSubmitValid, ApplyToSubFlows);
         }
 
-        public string DeleteActivitiesFromProcess(string ProcessID, string ActivityIDs, bool DeleteSubFlows, string SelectionTime)
+        public string DeleteActivitiesFromProcess(string ProcessID, string ActivityIDs, bool CalculateTimeLine, string SelectionTime)
         {
-            return m_ProcessManager.DeleteActivitiesFromProcess(ProcessID, ActivityIDs, DeleteSubFlows, SelectionTime);
+            return m_ProcessManager.DeleteActivitiesFromProcess(ProcessID, ActivityIDs, CalculateTimeLine, SelectionTime);
         }
 
         public string CopyProcess(string ProcessID, string AssociationXML, string InputXML, bool CopyAttachments, out string NewProcessID, out string Message)

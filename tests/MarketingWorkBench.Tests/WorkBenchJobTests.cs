@@ -12,7 +12,7 @@ namespace MarketingWorkBench.Tests
     // it. Records that other parts of the program write (relationship declarations, resource categories, allocations,
     // components and their assets) are seeded through the entity store's files (EntityStore.cs).
     [Collection("WorkBench")]
-    public class WorkBenchJobTests
+    public partial class WorkBenchJobTests
     {
         private readonly WorkBenchFixture fixture;
 

@@ -135,31 +135,34 @@ namespace ProcessManager.Tests
             Assert.Null(pmi.ChangeActivityState(Convert.ToUInt64(ActivityID(process, "A")), "Completed", false, false));
 
             XmlDocument read = GetProcess(processID, "<ASSOCIATION><PROCESS_ACTIVITY Type='RELATION'><ACTIVITYNAME/><STATUS/></PROCESS_ACTIVITY></ASSOCIATION>");
-            Assert.Equal("33", Text(read, "WORKFLOWPROCESS/PERCENTDONE"));
+            Assert.Equal("33", Text(read, "WORKFLOWPROCESS/PROCESS_INFORMATION/WORKFLOWPROCESSINFO/PERCENTDONE"));
             Assert.Equal("Active", Text(read, "WORKFLOWPROCESS/STATUS"));
             Assert.Equal("Active", Text(read, "WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYNAME='B']/STATUS"));
         }
 
         [Fact]
-        public void CalculateTimeLineStartsBWhenAIsDueAndTheProcessIsDueWithB()
+        public void CalculateTimeLineFromALaterDayStartsAThenAndBWhenAIsDue_AndTheProcessKeepsItsStart()
         {
-            XmlDocument process = CreateProject("P", false);
+            XmlDocument process = CreateProject("P", false, "<WORKFLOWPROCESS><STARTDATE><YEAR>2024</YEAR><MONTH>3</MONTH><DAY>4</DAY><HOUR>9</HOUR><MINUTE>0</MINUTE><SECOND>0</SECOND></STARTDATE></WORKFLOWPROCESS>");
             string processID = Text(process, "WORKFLOWPROCESS/WORKFLOWPROCESSID");
-            string timeLineXML = null, totalDuration = null;
+            string timeLineXML = "<WORKFLOWPROCESS/>", totalDuration = null;
             DateTime dueDate = default(DateTime);
 
-            Assert.Null(pmi.CalculateTimeLine_Ex(processID, new DateTime(2024, 3, 4, 9, 0, 0), null, ref timeLineXML, ref totalDuration, ref dueDate));
+            // Re-timing starts on Tuesday; the caller's XML is left as it is.
+            Assert.Null(pmi.CalculateTimeLine_Ex(processID, new DateTime(2024, 3, 5), null, ref timeLineXML, ref totalDuration, ref dueDate));
 
-            XmlDocument timeLine = Load(timeLineXML);
-            DateTime aDue = ALCommon.XmlToDateTime(timeLine.SelectSingleNode("ACTIVITYCOLLECTION/ACTIVITY[ACTIVITYID='" + ActivityID(process, "A") + "']/DUEDATE"));
-            DateTime bStart = ALCommon.XmlToDateTime(timeLine.SelectSingleNode("ACTIVITYCOLLECTION/ACTIVITY[ACTIVITYID='" + ActivityID(process, "B") + "']/STARTDATE"));
-            DateTime bDue = ALCommon.XmlToDateTime(timeLine.SelectSingleNode("ACTIVITYCOLLECTION/ACTIVITY[ACTIVITYID='" + ActivityID(process, "B") + "']/DUEDATE"));
-            Assert.Equal(new DateTime(2024, 3, 4, 17, 0, 0), aDue);
+            XmlDocument read = GetProcess(processID, "<ASSOCIATION><PROCESS_ACTIVITY Type='RELATION'><ACTIVITYNAME/><STARTDATE/><DUEDATE/></PROCESS_ACTIVITY></ASSOCIATION>");
+            DateTime aDue = ALCommon.XmlToDateTime(read.SelectSingleNode("//ACTIVITY[ACTIVITYNAME='A']/DUEDATE"));
+            DateTime bStart = ALCommon.XmlToDateTime(read.SelectSingleNode("//ACTIVITY[ACTIVITYNAME='B']/STARTDATE"));
+            DateTime bDue = ALCommon.XmlToDateTime(read.SelectSingleNode("//ACTIVITY[ACTIVITYNAME='B']/DUEDATE"));
+            Assert.Equal(new DateTime(2024, 3, 5, 17, 0, 0), aDue);
             Assert.Equal(aDue, bStart);
-            Assert.Equal(new DateTime(2024, 3, 6, 17, 0, 0), bDue);
+            Assert.Equal(new DateTime(2024, 3, 7, 17, 0, 0), bDue);
             Assert.Equal(bDue, dueDate);
-            Assert.Equal("1440", totalDuration);
-            Assert.Equal(bDue, ALCommon.XmlToDateTime(GetProcess(processID, null).SelectSingleNode("WORKFLOWPROCESS/DUEDATE")));
+            Assert.Equal(bDue, ALCommon.XmlToDateTime(read.SelectSingleNode("WORKFLOWPROCESS/DUEDATE")));
+            Assert.Equal(new DateTime(2024, 3, 4, 9, 0, 0), ALCommon.XmlToDateTime(read.SelectSingleNode("WORKFLOWPROCESS/STARTDATE")));
+            Assert.Equal("1920", totalDuration);
+            Assert.Equal("<WORKFLOWPROCESS/>", timeLineXML);
         }
 
         [Fact]

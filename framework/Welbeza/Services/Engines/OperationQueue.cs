@@ -1,14 +1,16 @@
-using System.Text;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace Welbeza.Services.Engines
 {
     /// <summary>
     /// The operations that one OMInterface.Execute applies: <INPUTXML>OPERATION...<TRANSACTION>TRUE|FALSE</TRANSACTION></INPUTXML>.
+    /// Each operation is read when Xml is built, so a parameter added after AddOperation goes with it.
     /// </summary>
     public partial class OperationQueue
     {
         private bool m_Transaction;
-        private StringBuilder m_Operations = new StringBuilder();
+        private List<Operation> m_Operations = new List<Operation>();
 
         public OperationQueue(bool Transaction)
         {
@@ -17,14 +19,14 @@ namespace Welbeza.Services.Engines
 
         public void AddOperation(Operation Operation)
         {
-            m_Operations.Append(Operation.Xml);
+            m_Operations.Add(Operation);
         }
 
         public string Xml
         {
             get
             {
-                return "<INPUTXML>" + m_Operations.ToString() + "<TRANSACTION>" + (m_Transaction ? "TRUE" : "FALSE") + "</TRANSACTION></INPUTXML>";
+                return "<INPUTXML>" + string.Concat(m_Operations.Select(o => o.Xml)) + "<TRANSACTION>" + (m_Transaction ? "TRUE" : "FALSE") + "</TRANSACTION></INPUTXML>";
             }
         }
     }
