@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Xml;
 using Xunit;
@@ -7,15 +8,15 @@ namespace MarketingWorkBench.Tests
 {
     // The workbench's jobs that lean on the process manager: starting, copying and deleting tasks and deliverables,
     // re-timing after a new transition, baselines and the reverse timeline. The tests declare package 20: project L1
-    // (Leaflet and Poster, both before Review), deliverables LL (Copy, which runs task LT, then Print) and LS (Design) and
-    // task LT (Ask); users 8 and 9 are the fixture's.
+    // (Leaflet and Poster, both before Review), deliverables LL (Copy, which runs task LT, then Print) and LS (Design), and
+    // task LT (Ask) of the task package; users 8 and 9 are the fixture's.
     public partial class WorkBenchJobTests
     {
         private static string Step(string ID, string Name, int Duration, string SubFlow)
         {
             return "<ACTIVITY><ACTIVITYID>" + ID + "</ACTIVITYID><ACTIVITYNAME>" + Name + "</ACTIVITYNAME><DURATION>" + Duration + "</DURATION>"
                 + "<ACTIVITY_INFORMATION><ACTIVITYINFORMATION><STARTMODE>Automatic</STARTMODE><STARTDATELOCKED>0</STARTDATELOCKED></ACTIVITYINFORMATION></ACTIVITY_INFORMATION>" + (SubFlow == null ? ""
-                : "<ACTIVITY_SUBFLOWINFORMATION><SUBFLOWINFORMATION><PACKAGEREFID>20</PACKAGEREFID><PROCESSREFID>" + SubFlow + "</PROCESSREFID></SUBFLOWINFORMATION></ACTIVITY_SUBFLOWINFORMATION>") + "</ACTIVITY>";
+                : "<ACTIVITY_SUBFLOWINFORMATION><SUBFLOWINFORMATION><PACKAGEREFID>" + (SubFlow == "LT" ? "3" : "20") + "</PACKAGEREFID><PROCESSREFID>" + SubFlow + "</PROCESSREFID></SUBFLOWINFORMATION></ACTIVITY_SUBFLOWINFORMATION>") + "</ACTIVITY>";
         }
 
         private static string Transition(string From, string To)
@@ -33,8 +34,11 @@ namespace MarketingWorkBench.Tests
                 + "<WORKFLOWPROCESS><WORKFLOWPROCESSID>LL</WORKFLOWPROCESSID><PROCESSNAME>Leaflet</PROCESSNAME><PROCESS_ACTIVITY>" + Step("LLA", "Copy", 480, "LT") + Step("LLB", "Print", 480, null)
                 + "</PROCESS_ACTIVITY><PROCESS_TRANSITION>" + Transition("LLA", "LLB") + "</PROCESS_TRANSITION></WORKFLOWPROCESS>"
                 + "<WORKFLOWPROCESS><WORKFLOWPROCESSID>LS</WORKFLOWPROCESSID><PROCESSNAME>Poster</PROCESSNAME><PROCESS_ACTIVITY>" + Step("LSA", "Design", 1440, null) + "</PROCESS_ACTIVITY></WORKFLOWPROCESS>"
-                + "<WORKFLOWPROCESS><WORKFLOWPROCESSID>LT</WORKFLOWPROCESSID><PROCESSNAME>Gather</PROCESSNAME><PROCESS_ACTIVITY>" + Step("LTA", "Ask", 480, null) + "</PROCESS_ACTIVITY></WORKFLOWPROCESS>"
                 + "</PACKAGE_PROCESS></PACKAGE>");
+            // The workbench finds a deliverable's tasks in the task package: LT joins the shipped one.
+            fixture.Write(@"T1\ProcessDefinitions\TaskPackage.xml", File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "install", "T1", "ProcessDefinitions", "TaskPackage.xml")).Replace("</PACKAGE_PROCESS>",
+                "<WORKFLOWPROCESS><WORKFLOWPROCESSID>LT</WORKFLOWPROCESSID><PROCESSNAME>Gather</PROCESSNAME><PROCESS_EXTENDEDATTRIBUTE><EXTENDEDATTRIBUTE><EXTENDEDATTRIBUTENAME>ProcessType</EXTENDEDATTRIBUTENAME>"
+                + "<VALUE>GatherInformation</VALUE></EXTENDEDATTRIBUTE></PROCESS_EXTENDEDATTRIBUTE><PROCESS_ACTIVITY>" + Step("LTA", "Ask", 480, null) + "</PROCESS_ACTIVITY></WORKFLOWPROCESS></PACKAGE_PROCESS>"));
             Seed("RELATIONSHIPS", "<RELATIONSHIP NAME='SUBFLOWACTIVITY' FROM='ACTIVITY' OBJECT='WORKFLOWPROCESS'/><RELATIONSHIP NAME='PROCESS_ACTIVITY' FROM='WORKFLOWPROCESS' OBJECT='ACTIVITY'/>"
                 + "<RELATIONSHIP NAME='DELIVERABLEMANAGER' FROM='WORKFLOWPROCESS' OBJECT='USER'/>");
             string project = "<WORKFLOWPROCESS><PROCESSNAME>Launch</PROCESSNAME></WORKFLOWPROCESS>", timeLine, duration;
@@ -64,7 +68,7 @@ namespace MarketingWorkBench.Tests
         private string AddTask(string DeliverableID, string Predecessor, string SubCategory)
         {
             string task = null;
-            Assert.Null(Engine().CreateTask(TaskXML("Gather", SubCategory), "20", "LT", DeliverableID, "<PREDECESSORLIST><ACTIVITY>" + Predecessor + "</ACTIVITY></PREDECESSORLIST>", ref task));
+            Assert.Null(Engine().CreateTask(TaskXML("Gather", SubCategory), "3", "LT", DeliverableID, "<PREDECESSORLIST><ACTIVITY>" + Predecessor + "</ACTIVITY></PREDECESSORLIST>", ref task));
             return Load(task).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
         }
 
