@@ -1,5 +1,5 @@
 // Stand-in for the named hierarchy engine (taxonomy management): the values of a named hierarchy are the
-// NAMEDHIERARCHYVALUE records of the tenant's entity store whose HIERARCHYNAME is the hierarchy's name.
+// NAMEDHIERARCHY records of the tenant's entity store (NHFacade describes them) whose HIERARCHYNAME is the hierarchy's name.
 using System.Text;
 using System.Xml;
 
@@ -20,7 +20,7 @@ namespace Welbeza.Services.Engines.TMSEngine
         public string GetNamedHierarchyValues(string HierarchyName, bool IncludeInactive, bool IncludeChildren, ref string NamedHierarchyXML)
         {
             StringBuilder result = new StringBuilder("<ROOT><NAMEDHIERARCHYVALUECOLLECTION>");
-            foreach (XmlElement value in new EntityStore(m_TenantName).Load("NAMEDHIERARCHYVALUE").DocumentElement.SelectNodes("NAMEDHIERARCHYVALUE"))
+            foreach (XmlElement value in new EntityStore(m_TenantName).Load("NAMEDHIERARCHY").DocumentElement.SelectNodes("NAMEDHIERARCHY"))
             {
                 XmlNode name = value.SelectSingleNode("HIERARCHYNAME");
                 if (name != null && name.InnerText.Trim() == HierarchyName)

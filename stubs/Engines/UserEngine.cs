@@ -1,5 +1,5 @@
 // Stand-in for the user directory (UGM engine, an LDAP-like user store): users and their groups are read
-// from the tenant's entity store, USER records linked to their groups through USER_GROUP elements.
+// from the tenant's entity store, in the form of GroupEngine (GROUP records link their users through GROUP_MEMBERUSER).
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -9,10 +9,14 @@ namespace Welbeza.Services.Engines.UGMEngine
 {
     public class UserEngine
     {
+        private ulong m_UserID;
+        private string m_Language;
         private string m_TenantName;
 
         public UserEngine(ulong UserID, string Language, string TenantName)
         {
+            m_UserID = UserID;
+            m_Language = Language;
             m_TenantName = TenantName;
         }
 
@@ -42,35 +46,28 @@ namespace Welbeza.Services.Engines.UGMEngine
         }
 
         /// <summary>
-        /// The users of the groups in GroupListXML (&lt;GROUPLIST&gt;&lt;GROUPID/&gt;...), each once, as
-        /// USERCOLLECTION/USER[USERID, FIRSTNAME, LASTNAME, EMAILID].
+        /// The users of the groups in GroupListXML (&lt;GROUPLIST&gt;&lt;GROUPID/&gt;...) and, with IncludeSubGroups, of the groups
+        /// below them, each once, as USERCOLLECTION/USER[USERID, FIRSTNAME, LASTNAME, EMAILID].
         /// </summary>
         public string GetAllUsersFromGroupHierarchyByGroupID(string GroupListXML, bool IncludeSubGroups, ref string UserCollectionXML)
         {
             XmlDocument groupList = new XmlDocument();
             groupList.LoadXml(GroupListXML);
-            HashSet<string> groups = new HashSet<string>();
+            List<string> groups = new List<string>();
             foreach (XmlNode group in groupList.DocumentElement.SelectNodes("GROUPID"))
             {
-                groups.Add(group.InnerText.Trim());
+                groups.Add(group.InnerText);
             }
             StringBuilder result = new StringBuilder("<USERCOLLECTION>");
-            foreach (XmlElement user in new EntityStore(m_TenantName).Load("USER").DocumentElement.SelectNodes("USER"))
+            foreach (XmlElement user in new GroupEngine(m_UserID, m_Language, m_TenantName).GetMembers(groups, IncludeSubGroups))
             {
-                foreach (XmlNode link in user.SelectNodes("USER_GROUP"))
+                result.Append("<USER>");
+                foreach (string field in new[] { "USERID", "FIRSTNAME", "LASTNAME", "EMAILID" })
                 {
-                    if (groups.Contains(link.InnerText.Trim()))
-                    {
-                        result.Append("<USER>");
-                        foreach (string field in new[] { "USERID", "FIRSTNAME", "LASTNAME", "EMAILID" })
-                        {
-                            XmlNode value = user.SelectSingleNode(field);
-                            result.Append(value == null ? "<" + field + "/>" : value.OuterXml);
-                        }
-                        result.Append("</USER>");
-                        break;
-                    }
+                    XmlNode value = user.SelectSingleNode(field);
+                    result.Append(value == null ? "<" + field + "/>" : value.OuterXml);
                 }
+                result.Append("</USER>");
             }
             UserCollectionXML = result.Append("</USERCOLLECTION>").ToString();
             return null;

@@ -5,8 +5,8 @@ using Xunit;
 namespace MarketingWorkBench.Tests
 {
     // An installation folder of its own: tenant T1 of the repository's install/ tree (package definitions, tenant
-    // settings) and an entity store seeded through its files (as EntityStore.cs describes them) with users 8 and 9
-    // and two briefs that user 9 initiated. The emulated registry points at it.
+    // settings, the store's types and relationships) and an entity store seeded through its files (as EntityStore.cs
+    // describes them) with users 8 and 9 and two briefs that user 9 initiated. The emulated registry points at it.
     public class WorkBenchFixture : TestInstallation
     {
         public string InstallationDir => InstallDir;
@@ -15,12 +15,11 @@ namespace MarketingWorkBench.Tests
         {
             CopyInstall(@"T1\ProcessDefinitions");
             CopyInstall(@"T1\Configuration");
+            CopyInstall(@"T1\Data");
             WriteStore("USER", "<USERCOLLECTION><USER><USERID>8</USERID><FIRSTNAME>Eve</FIRSTNAME><LASTNAME>Ng</LASTNAME><EMAILID>eve@example.org</EMAILID><STATUS>Active</STATUS><ISDELETED>0</ISDELETED></USER>"
                 + "<USER><USERID>9</USERID><FIRSTNAME>Max</FIRSTNAME><LASTNAME>Roe</LASTNAME><EMAILID>max@example.org</EMAILID><STATUS>Active</STATUS><ISDELETED>0</ISDELETED></USER></USERCOLLECTION>");
             WriteStore("BRIEF", "<BRIEFCOLLECTION><BRIEF><BRIEFID>1</BRIEFID><NAME>Spring</NAME><BRIEFINITIATOR TYPE='RELATION' OBJECT='USER'>9</BRIEFINITIATOR><BRIEF_ASSIGNEDTO_INDIVIDUAL TYPE='RELATION' OBJECT='USER'>9</BRIEF_ASSIGNEDTO_INDIVIDUAL></BRIEF>"
                 + "<BRIEF><BRIEFID>2</BRIEFID><NAME>Summer</NAME><BRIEFINITIATOR TYPE='RELATION' OBJECT='USER'>9</BRIEFINITIATOR></BRIEF></BRIEFCOLLECTION>");
-            WriteStore("RELATIONSHIPS", "<RELATIONSHIPCOLLECTION><RELATIONSHIP NAME='BRIEFINITIATOR' FROM='BRIEF' OBJECT='USER'/>"
-                + "<RELATIONSHIP NAME='PROCESSCOMPLETEACCESS_USER' FROM='WORKFLOWPROCESS' OBJECT='USER'/><RELATIONSHIP NAME='PROCESSCOMPLETEACCESS_GROUP' FROM='WORKFLOWPROCESS' OBJECT='GROUP'/></RELATIONSHIPCOLLECTION>");
             Write(Path.Combine("T1", "ProcessDefinitions", "CampaignPackage.xml"), "<PACKAGE><PACKAGEDEFINITIONID>4</PACKAGEDEFINITIONID><NAME>CAMPAIGN PACKAGE</NAME><PACKAGE_PROCESS>"
                 + "<WORKFLOWPROCESS><WORKFLOWPROCESSID>C1</WORKFLOWPROCESSID><PROCESSNAME>Campaign</PROCESSNAME><CURRENTVERSION>Yes</CURRENTVERSION>"
                 + "<PROCESS_RELATEDFACETS><FACET><RELATIONSHIPNAME>CAMPAIGN_BUDGET</RELATIONSHIPNAME></FACET><FACET><RELATIONSHIPNAME/></FACET></PROCESS_RELATEDFACETS>"

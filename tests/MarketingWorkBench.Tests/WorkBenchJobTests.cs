@@ -12,7 +12,7 @@ namespace MarketingWorkBench.Tests
     // it. Records that other parts of the program write (relationship declarations, resource categories, allocations,
     // components and their assets) are seeded through the entity store's files (EntityStore.cs).
     [Collection("WorkBench")]
-    public class WorkBenchJobTests
+    public partial class WorkBenchJobTests
     {
         private readonly WorkBenchFixture fixture;
 
@@ -364,7 +364,8 @@ namespace MarketingWorkBench.Tests
             {
                 Assert.Equal("New", reviews.SelectSingleNode("//PROCESSREVIEWDETAILS[PROCESSREVIEWDETAILSID='" + review.InnerText + "']/STATUS").InnerText);
             }
-            Assert.Equal(new[] { "cover.indd_Preview.pdf", "back.indd_Preview.pdf" }, reviews.SelectNodes("//FILE[FIELDNAME='FILEFORAPPROVAL']/DISPLAYNAME").Cast<XmlNode>().Select(n => n.InnerText));
+            Assert.Equal(new[] { "cover.indd_Preview.pdf", "back.indd_Preview.pdf" }, Stored("WORKFLOWPROCESS", taskID).SelectNodes("WORKFLOWPROCESS_PROCESSREVIEWDETAILS").Cast<XmlNode>()
+                .Select(review => reviews.SelectSingleNode("//PROCESSREVIEWDETAILS[PROCESSREVIEWDETAILSID='" + review.InnerText + "']/FILESYSTEM/FILE[FIELDNAME='FILEFORAPPROVAL']/DISPLAYNAME").InnerText));
             Assert.Equal("ReadOnly", Stored("WORKFLOWINFORMATION", informationID).SelectSingleNode("COMPONENTSYSTEMSTATUS").InnerText);
             Assert.Equal(taskID, Stored("USER", "9").SelectSingleNode("COMPONENTSYSTEM_LOCKEDBY").InnerText);
 

@@ -322,7 +322,7 @@ namespace StrategicPlanner.Tests
             Assert.Null(Helper().CheckForBudgetManagerAccess(SolutionConfiguration(), PlannerFixture.UserID, ref required, ref budgetManager, ref showAll));
             Assert.True(required && budgetManager && showAll);
 
-            fixture.WriteStore("USER", "<USERCOLLECTION><USER><USERID>42</USERID><GROUP_MEMBERUSER TYPE='RELATION' OBJECT='GROUP'>8</GROUP_MEMBERUSER></USER></USERCOLLECTION>");
+            fixture.WriteStore("GROUP", "<GROUPCOLLECTION><GROUP><GROUPID>8</GROUPID><GROUP_MEMBERUSER TYPE='RELATION' OBJECT='USER'>42</GROUP_MEMBERUSER></GROUP></GROUPCOLLECTION>");
             Assert.Null(Helper().CheckForBudgetManagerAccess(SolutionConfiguration(), PlannerFixture.UserID, ref required, ref budgetManager, ref showAll));
             Assert.True(required);
             Assert.False(budgetManager || showAll);
@@ -442,8 +442,6 @@ namespace StrategicPlanner.Tests
         [Fact]
         public void Notices_AddReaderSkipsMembersOfExistingGroups()
         {
-            fixture.WriteStore("GROUP", "<GROUPCOLLECTION><GROUP><GROUPID>7</GROUPID><NAME>Budget managers</NAME><GROUP_MEMBERUSER TYPE='RELATION' OBJECT='USER'>42</GROUP_MEMBERUSER>"
-                + "</GROUP></GROUPCOLLECTION>");
             string notice = "<PLAN><PLANID>5</PLANID><TITLE>Launch</TITLE></PLAN>";
 
             Helper().NotifiableUsersAddROPlanDetailsUser("<USERS><USER><USERID>42</USERID></USER><USER NEW='TRUE'><USERID>43</USERID></USER></USERS>",
@@ -622,6 +620,34 @@ namespace StrategicPlanner.Tests
             Assert.Equal(ActivityDeleteConditions.DELETEOK, Helper().CheckForActivityDeleteAccess(leafID, activity, ref notices, false, false));
             Assert.Equal(ActivityDeleteConditions.ACCESSDENIED, new StrategicPlanner_Helper(PlannerFixture.SessionID, "43", PlannerFixture.Tenant, PlannerFixture.Language, PlannerFixture.Solution)
                 .CheckForActivityDeleteAccess(leafID, activity, ref notices, false, false));
+        }
+
+        [Fact]
+        public void UserList_OfAllSystemUsers_ListsTheTenantsUsers()
+        {
+            string users = null, selected = null;
+            bool allSystemUsers = false;
+
+            Assert.Null(Helper().GetUserList(false, false, false, false, null, null, null, null, ref users, ref selected, ref allSystemUsers));
+
+            Assert.True(allSystemUsers);
+            Assert.Equal("alee", Value(users, "USERCOLLECTION/USER[USERID='42']/LOGINNAME"));
+        }
+
+        [Fact]
+        public void UserList_OfPermittedGroups_HoldsTheMembersOfTheirSubGroups()
+        {
+            fixture.WriteStore("USER", "<USERCOLLECTION><USER><USERID>41</USERID></USER><USER><USERID>42</USERID></USER><USER><USERID>43</USERID></USER></USERCOLLECTION>");
+            fixture.WriteStore("GROUP", "<GROUPCOLLECTION><GROUP><GROUPID>60</GROUPID><NAME>Stand crew</NAME><GROUP_MEMBERUSER TYPE='RELATION' OBJECT='USER'>41</GROUP_MEMBERUSER>"
+                + "<GROUP_MEMBERUSER TYPE='RELATION' OBJECT='USER'>42</GROUP_MEMBERUSER></GROUP><GROUP><GROUPID>61</GROUPID><NAME>Riggers</NAME><PARENTGROUPID>60</PARENTGROUPID>"
+                + "<GROUP_MEMBERUSER TYPE='RELATION' OBJECT='USER'>43</GROUP_MEMBERUSER></GROUP></GROUPCOLLECTION>");
+            string users = null, selected = null;
+            bool allSystemUsers = false;
+
+            Assert.Null(Helper().GetUserList(false, true, false, false, null, "<FilterCollection><RestrictedGroupList><GROUPID>60</GROUPID></RestrictedGroupList></FilterCollection>",
+                null, null, ref users, ref selected, ref allSystemUsers));
+
+            Assert.Equal("41,42,43", string.Join(",", new XPathDocument(new System.IO.StringReader(users)).CreateNavigator().Select("USERCOLLECTION/USER/USERID").Cast<XPathNavigator>().Select(id => id.Value)));
         }
     }
 }

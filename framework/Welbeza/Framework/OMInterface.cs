@@ -4,7 +4,8 @@
 //     <BRIEF><NAME>x</NAME><BRIEFINITIATOR TYPE='RELATION'>9</BRIEFINITIATOR></BRIEF></PARAM></OPERATION>...
 //   <TRANSACTION>TRUE</TRANSACTION></INPUTXML>
 // ENTITY CREATEDATA / UPDATEDATA and FACET CREATE / UPDATE write each record element of PARAM INPUTXML (a new
-// record gets the next ID of its type unless it brings its <TYPE>ID; the ID is written back into the queue XML).
+// record gets the next ID of its type unless it brings its key; the ID is written back into the queue XML). A record's
+// key is <TYPE>ID, or the PRIMARYKEY that the type's record in TYPE.xml names (EntityStore.GetKeyName).
 // A child element is a relationship when it has TYPE='RELATION', or when each of its children carries its own
 // <NAME>ID, or when its name holds '_' and each of its children has fields; other children are fields (a field
 // may hold XML, e.g. a date). A relationship holding records writes them too and links them; one holding an ID
@@ -114,8 +115,8 @@ namespace Welbeza.Framework
         }
 
         /// <summary>
-        /// Type information from the store's RELATIONSHIPS.xml: RELATION READTYPEHIERARCHY (TYPENAME) gives
-        /// TYPE[TYPEID, TYPENAME, PRIMARYKEY, FIELDCOLLECTION, RELATEDFACETTYPECOLLECTION/TYPE[@RelationshipName]];
+        /// Type information from the store's TYPE.xml and RELATIONSHIPS.xml: RELATION READTYPEHIERARCHY (TYPENAME) gives
+        /// TYPE[TYPEID, TYPENAME, PRIMARYKEY, FIELDCOLLECTION/FIELD[FIELDNAME, FIELDTYPE...], RELATEDFACETTYPECOLLECTION/TYPE[@RelationshipName]];
         /// RELATION READALLASSOCIATEDFACETTYPE (FACETTYPEID) gives RELATIONSHIPTYPECOLLECTION/RELATIONSHIPTYPE.
         /// Facet relationships are the RELATIONSHIP entries with OBJECTTYPE="FACET".
         /// </summary>
@@ -231,16 +232,26 @@ namespace Welbeza.Framework
             }
             AppendText(type, "TYPEID", TypeName);
             AppendText(type, "TYPENAME", TypeName);
-            AppendText(type, "PRIMARYKEY", TypeName + "ID");
-            foreach (XmlElement record in GetRecords(TypeName).DocumentElement.SelectNodes(TypeName))
+            AppendText(type, "PRIMARYKEY", m_Store.GetKeyName(TypeName));
+            // The fields that the type's TYPE record declares, each with its FIELDTYPE (FILE and BINDER are file fields);
+            // of a type that declares none, the fields that its records hold.
+            XmlElement declared = m_Store.FindType(TypeName);
+            if (declared != null && declared.SelectSingleNode("FIELDCOLLECTION") != null)
             {
-                foreach (XmlNode field in record.ChildNodes)
+                fields = (XmlElement)Output.ImportNode(declared.SelectSingleNode("FIELDCOLLECTION"), true);
+            }
+            else
+            {
+                foreach (XmlElement record in GetRecords(TypeName).DocumentElement.SelectNodes(TypeName))
                 {
-                    if (field is XmlElement && ((XmlElement)field).GetAttribute("TYPE") != "RELATION" && fieldNames.Add(field.Name))
+                    foreach (XmlNode field in record.ChildNodes)
                     {
-                        XmlElement fieldElement = Output.CreateElement("FIELD");
-                        AppendText(fieldElement, "FIELDNAME", field.Name);
-                        fields.AppendChild(fieldElement);
+                        if (field is XmlElement && ((XmlElement)field).GetAttribute("TYPE") != "RELATION" && fieldNames.Add(field.Name))
+                        {
+                            XmlElement fieldElement = Output.CreateElement("FIELD");
+                            AppendText(fieldElement, "FIELDNAME", field.Name);
+                            fields.AppendChild(fieldElement);
+                        }
                     }
                 }
             }
@@ -326,7 +337,7 @@ namespace Welbeza.Framework
                     {
                         foreach (XmlElement record in records)
                         {
-                            XmlNode key = record.SelectSingleNode(record.Name + "ID");
+                            XmlNode key = record.SelectSingleNode(m_Store.GetKeyName(record.Name));
                             DeleteRecord(record.Name, key == null ? "" : key.InnerText.Trim());
                         }
                     }
@@ -367,8 +378,9 @@ namespace Welbeza.Framework
         private string SaveRecord(XmlElement Request, bool MustExist)
         {
             string entityType = Request.Name;
+            string keyName = m_Store.GetKeyName(entityType);
             XmlDocument records = GetRecords(entityType);
-            XmlElement keyElement = (XmlElement)Request.SelectSingleNode(entityType + "ID");
+            XmlElement keyElement = (XmlElement)Request.SelectSingleNode(keyName);
             string id = keyElement == null ? "" : keyElement.InnerText.Trim();
             XmlElement stored = id.Length == 0 ? null : EntityStore.FindRecord(records, entityType, id);
 
@@ -383,13 +395,14 @@ namespace Welbeza.Framework
                     id = m_Store.NewID(entityType, records);
                 }
                 stored = records.CreateElement(entityType);
-                XmlElement storedKey = records.CreateElement(entityType + "ID");
-                storedKey.InnerText = id;
-                stored.AppendChild(storedKey);
+                foreach (string storedKeyName in new[] { entityType + "ID", keyName }.Distinct())
+                {
+                    stored.AppendChild(records.CreateElement(storedKeyName)).InnerText = id;
+                }
                 records.DocumentElement.AppendChild(stored);
                 if (keyElement == null)
                 {
-                    keyElement = Request.OwnerDocument.CreateElement(entityType + "ID");
+                    keyElement = Request.OwnerDocument.CreateElement(keyName);
                     Request.PrependChild(keyElement);
                 }
                 keyElement.InnerText = id;
@@ -398,7 +411,7 @@ namespace Welbeza.Framework
 
             foreach (XmlElement child in Request.ChildNodes.OfType<XmlElement>().ToList())
             {
-                if (child.Name == entityType + "ID")
+                if (child.Name == entityType + "ID" || child.Name == keyName)
                 {
                     continue;
                 }

@@ -8,11 +8,13 @@
 //
 //   <USERCOLLECTION NEXTID="3">                        root = type name + "COLLECTION"; NEXTID = next free ID
 //     <USER>                                           one element per record, named after the type
-//       <USERID>1</USERID>                             the primary key field is always <TYPE>ID
+//       <USERID>1</USERID>                             the primary key field is always <TYPE>ID (a type whose
+//                                                      record in TYPE.xml names another PRIMARYKEY carries that
+//                                                      field too, with the same value)
 //       <FIRSTNAME>Ann</FIRSTNAME>                     one child element per field, its text is the value
 //       <STARTDATE><DAY>5</DAY><MONTH>3</MONTH><YEAR>2024</YEAR></STARTDATE>
 //                                                      a date field holds DAY/MONTH/YEAR[/HOUR/MINUTE/SECOND]
-//       <USER_GROUP TYPE="RELATION" OBJECT="GROUP">7</USER_GROUP>
+//       <RESOURCECATHEAD TYPE="RELATION" OBJECT="RESOURCECAT">7</RESOURCECATHEAD>
 //                                                      a relationship: one element per related record,
 //                                                      named after the relationship, TYPE="RELATION",
 //                                                      OBJECT = the related type, text = the related ID
@@ -26,7 +28,8 @@
 //   <RELATIONSHIPCOLLECTION><RELATIONSHIP NAME="BRIEFINITIATOR" FROM="BRIEF" OBJECT="USER"/>
 //     <RELATIONSHIP NAME="ACTIVITY_INFORMATION" FROM="ACTIVITY" OBJECT="ACTIVITYINFORMATION" OBJECTTYPE="FACET"/>
 //   </RELATIONSHIPCOLLECTION> (FROM, the holder's type, and OBJECTTYPE="FACET" serve OMInterface.GetTypeData),
-//   else from the search: the type whose key <TYPE>ID is selected, filtered or sorted in the nested RELATIONSHIP.
+//   else from the search: the type, held in the store, whose key <TYPE>ID is selected, filtered or sorted in the nested
+//   RELATIONSHIP.
 //   A missing file is an empty type. IDs are allocated per entity type (NEXTID, or the highest ID + 1).
 //   Records are read and written whole; a write replaces the type's file.
 using System;
@@ -133,6 +136,28 @@ namespace Welbeza.Services.Engines
                 }
             }
             return null;
+        }
+
+        // The TYPE record of the type (TYPE.xml: TYPENAME, PRIMARYKEY, OBJECTTYPE, FIELDCOLLECTION), or null.
+        public XmlElement FindType(string TypeName)
+        {
+            foreach (XmlElement type in Load("TYPE").DocumentElement.SelectNodes("TYPE"))
+            {
+                XmlNode name = type.SelectSingleNode("TYPENAME");
+                if (name != null && name.InnerText.Trim() == TypeName)
+                {
+                    return type;
+                }
+            }
+            return null;
+        }
+
+        // The key field of a type: the PRIMARYKEY of its TYPE record, else <TYPE>ID.
+        public string GetKeyName(string TypeName)
+        {
+            XmlElement type = FindType(TypeName);
+            XmlNode key = type == null ? null : type.SelectSingleNode("PRIMARYKEY");
+            return key != null && key.InnerText.Trim().Length > 0 ? key.InnerText.Trim() : TypeName + "ID";
         }
 
         // The related type of a relationship named RelationshipName (RELATIONSHIPS.xml), or null.

@@ -482,8 +482,8 @@ namespace Welbeza.Services.Engines
             }
             List<string> candidates = names.Where(n => n.Length > 2 && n.EndsWith("ID", StringComparison.Ordinal))
                 .Select(n => n.Substring(0, n.Length - 2)).ToList();
-            // A type that the store holds comes first; else the key alone names the type of the linked records.
-            return candidates.FirstOrDefault(c => m_Store.Exists(c)) ?? candidates.FirstOrDefault();
+            // Only the key of a type that the store holds names one: EMAILID names no EMAIL type.
+            return candidates.FirstOrDefault(c => m_Store.Exists(c));
         }
 
         private List<XmlElement> Sort(List<XmlElement> Records, XmlElement Specification)

@@ -7,8 +7,8 @@ namespace Welbeza.Services.Engines.UGMEngine
     public partial class GroupEngine
     {
         /// <summary>
-        /// The groups of the user and, upwards, the groups that hold them (a GROUP record names its parent through
-        /// PARENTGROUP), as GROUPCOLLECTION/GROUP/GROUPID; null when the user has no group.
+        /// The groups that hold the user and, upwards, the groups that hold them (a GROUP record names its parent in
+        /// PARENTGROUPID), as GROUPCOLLECTION/GROUP/GROUPID; null when the user has no group.
         /// </summary>
         public string GetHierarchyForUser(string UserID, out string GroupCollectionXML)
         {
@@ -22,9 +22,15 @@ namespace Welbeza.Services.Engines.UGMEngine
             XmlDocument groups = store.Load("GROUP");
             List<string> found = new List<string>();
             Queue<string> pending = new Queue<string>();
-            foreach (XmlNode link in user.SelectNodes("USER_GROUP"))
+            foreach (XmlNode group in groups.DocumentElement.SelectNodes("GROUP"))
             {
-                pending.Enqueue(link.InnerText.Trim());
+                foreach (XmlNode link in group.SelectNodes("GROUP_MEMBERUSER"))
+                {
+                    if (link.InnerText.Trim() == UserID.Trim())
+                    {
+                        pending.Enqueue(Text(group, "GROUPID"));
+                    }
+                }
             }
             while (pending.Count > 0)
             {
@@ -37,10 +43,7 @@ namespace Welbeza.Services.Engines.UGMEngine
                 XmlElement group = EntityStore.FindRecord(groups, "GROUP", groupID);
                 if (group != null)
                 {
-                    foreach (XmlNode parent in group.SelectNodes("PARENTGROUP"))
-                    {
-                        pending.Enqueue(parent.InnerText.Trim());
-                    }
+                    pending.Enqueue(Text(group, "PARENTGROUPID"));
                 }
             }
             if (found.Count > 0)

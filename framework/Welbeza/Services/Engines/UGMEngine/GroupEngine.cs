@@ -1,12 +1,12 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 
 namespace Welbeza.Services.Engines.UGMEngine
 {
     /// <summary>
-    /// Groups and their users, from the tenant's entity store. A user belongs to a group when the USER record links
-    /// it through USER_GROUP, or the GROUP record links the user through GROUP_MEMBERUSER (relationship elements
-    /// holding the related record's ID).
+    /// Groups and their users, from the tenant's entity store. A GROUP record links each of its member users through
+    /// GROUP_MEMBERUSER (relationship elements holding the user's ID) and names the group it sits under in PARENTGROUPID.
     /// </summary>
     public partial class GroupEngine
     {
@@ -26,41 +26,54 @@ namespace Welbeza.Services.Engines.UGMEngine
         /// </summary>
         public bool checkIfSingleUserExistsforGroup(string GroupID, ref string UserID, ref string UserName)
         {
-            EntityStore store = new EntityStore(m_TenantName);
-            XmlDocument users = store.Load("USER");
-            XmlElement group = EntityStore.FindRecord(store.Load("GROUP"), "GROUP", GroupID.Trim());
-            List<string> memberIDs = new List<string>();
-            XmlElement member;
-
-            foreach (XmlElement user in users.DocumentElement.SelectNodes("USER"))
-            {
-                foreach (XmlNode link in user.SelectNodes("USER_GROUP"))
-                {
-                    XmlNode key = user.SelectSingleNode("USERID");
-                    if (link.InnerText.Trim() == GroupID.Trim() && key != null && !memberIDs.Contains(key.InnerText.Trim()))
-                    {
-                        memberIDs.Add(key.InnerText.Trim());
-                    }
-                }
-            }
-            if (group != null)
-            {
-                foreach (XmlNode link in group.SelectNodes("GROUP_MEMBERUSER"))
-                {
-                    if (link.InnerText.Trim().Length > 0 && !memberIDs.Contains(link.InnerText.Trim()))
-                    {
-                        memberIDs.Add(link.InnerText.Trim());
-                    }
-                }
-            }
-            if (memberIDs.Count != 1)
+            List<XmlElement> members = GetMembers(new[] { GroupID }, false);
+            if (members.Count != 1)
             {
                 return false;
             }
-            member = EntityStore.FindRecord(users, "USER", memberIDs[0]);
-            UserID = memberIDs[0];
-            UserName = member == null ? string.Empty : ALCommon.FormatUserName(member.OuterXml, m_TenantName, m_Language);
+            UserID = members[0].SelectSingleNode("USERID").InnerText.Trim();
+            UserName = ALCommon.FormatUserName(members[0].OuterXml, m_TenantName, m_Language);
             return true;
+        }
+
+        /// <summary>
+        /// The USER records of the members of the groups and, with IncludeSubGroups, of every group below them; each once.
+        /// </summary>
+        public List<XmlElement> GetMembers(IEnumerable<string> GroupIDs, bool IncludeSubGroups)
+        {
+            EntityStore store = new EntityStore(m_TenantName);
+            List<XmlElement> groups = store.Load("GROUP").DocumentElement.SelectNodes("GROUP").Cast<XmlElement>().ToList();
+            XmlDocument users = store.Load("USER");
+            List<string> groupIDs = GroupIDs.Select(id => id.Trim()).Distinct().ToList();
+            List<XmlElement> members = new List<XmlElement>();
+            for (int index = 0; IncludeSubGroups && index < groupIDs.Count; index++)
+            {
+                foreach (XmlElement subGroup in groups.Where(g => Text(g, "PARENTGROUPID") == groupIDs[index]))
+                {
+                    if (!groupIDs.Contains(Text(subGroup, "GROUPID")))
+                    {
+                        groupIDs.Add(Text(subGroup, "GROUPID"));
+                    }
+                }
+            }
+            foreach (XmlElement group in groups.Where(g => groupIDs.Contains(Text(g, "GROUPID"))))
+            {
+                foreach (XmlNode link in group.SelectNodes("GROUP_MEMBERUSER"))
+                {
+                    XmlElement user = EntityStore.FindRecord(users, "USER", link.InnerText.Trim());
+                    if (user != null && !members.Contains(user))
+                    {
+                        members.Add(user);
+                    }
+                }
+            }
+            return members;
+        }
+
+        private static string Text(XmlNode Record, string FieldName)
+        {
+            XmlNode field = Record.SelectSingleNode(FieldName);
+            return field == null ? "" : field.InnerText.Trim();
         }
     }
 }

@@ -2,12 +2,13 @@ using System.Collections.Generic;
 using System.Text;
 using System.Xml;
 using Welbeza.Services.Engines;
+using Welbeza.Services.Engines.UGMEngine;
 
 namespace Welbeza.Solutions.Facade.UGMFacade
 {
-    // Part 011's members of UserFacade. Group membership in the store: a USER record holds
-    // <GROUP_MEMBERUSER TYPE="RELATION" OBJECT="GROUP">group ID</GROUP_MEMBERUSER>; a GROUP record names
-    // the group it sits under in PARENTGROUPID.
+    // Part 011's members of UserFacade. Group membership in the store is GroupEngine's: a GROUP record holds
+    // <GROUP_MEMBERUSER TYPE="RELATION" OBJECT="USER">user ID</GROUP_MEMBERUSER> and names the group it sits under
+    // in PARENTGROUPID.
     public partial class UserFacade
     {
         /// <summary>
@@ -25,11 +26,11 @@ namespace Welbeza.Solutions.Facade.UGMFacade
         }
 
         /// <summary>
-        /// The users a SEARCH XML finds (search engine answer). Returns null, or the search error.
+        /// The users a SEARCH XML finds, as SEARCHOUTPUTXML/USERCOLLECTION/USER. Returns null, or the search error.
         /// </summary>
         public string GetUserList(string SearchXML, ref string UserListXML)
         {
-            string Error = new WelbezaSearch(System.Convert.ToUInt64(this.UserID), CurrentLanguage, TenantName).GetHierarchialData(SearchXML, ref UserListXML);
+            string Error = new WelbezaSearch(System.Convert.ToUInt64(this.UserID), CurrentLanguage, TenantName).GetHierarchialDataEx(SearchXML, ref UserListXML);
             return string.IsNullOrEmpty(Error) ? null : Error;
         }
 
@@ -39,40 +40,18 @@ namespace Welbeza.Solutions.Facade.UGMFacade
         /// </summary>
         public string GetAllUsersFromGroupHierarchyByGroupID(string GroupListXML, bool DirectMembersOnly, ref string UserListXML)
         {
-            EntityStore Store = new EntityStore(TenantName);
             XmlDocument Input = new XmlDocument();
-            XmlDocument Groups = Store.Load("GROUP");
             List<string> GroupIDs = new List<string>();
             StringBuilder Users = new StringBuilder("<USERCOLLECTION>");
 
             Input.LoadXml(GroupListXML);
             foreach (XmlNode GroupID in Input.SelectNodes("//GROUPID"))
             {
-                if (!GroupIDs.Contains(GroupID.InnerText.Trim()))
-                {
-                    GroupIDs.Add(GroupID.InnerText.Trim());
-                }
+                GroupIDs.Add(GroupID.InnerText);
             }
-            for (int Index = 0; !DirectMembersOnly && Index < GroupIDs.Count; Index++)
+            foreach (XmlElement User in new GroupEngine(System.Convert.ToUInt64(this.UserID), CurrentLanguage, TenantName).GetMembers(GroupIDs, !DirectMembersOnly))
             {
-                foreach (XmlNode SubGroup in Groups.DocumentElement.SelectNodes("GROUP[PARENTGROUPID='" + GroupIDs[Index] + "']/GROUPID"))
-                {
-                    if (!GroupIDs.Contains(SubGroup.InnerText.Trim()))
-                    {
-                        GroupIDs.Add(SubGroup.InnerText.Trim());
-                    }
-                }
-            }
-            foreach (XmlNode User in Store.Load("USER").DocumentElement.SelectNodes("USER"))
-            {
-                foreach (XmlNode Membership in User.SelectNodes("GROUP_MEMBERUSER"))
-                {
-                    if (GroupIDs.Contains(Membership.InnerText.Trim()))
-                    {
-                        Users.Append(User.OuterXml);
-                        break;
-                    }
-                }
+                Users.Append(User.OuterXml);
             }
             UserListXML = Users.Append("</USERCOLLECTION>").ToString();
             return null;

@@ -94,7 +94,7 @@ namespace Welbeza.Solutions.Facade.UGMFacade
         private void SaveRelatedRecord(EntityStore Store, XmlElement UserRecord, string RelationshipName, XmlElement Related)
         {
             string TypeName = Related.Name;
-            string KeyName = GetPrimaryKeyName(Store, TypeName);
+            string KeyName = Store.GetKeyName(TypeName);
             XmlDocument Records = Store.Load(TypeName);
             XmlNode KeyNode = Related.SelectSingleNode(KeyName);
             XmlElement Record = null;
@@ -140,7 +140,7 @@ namespace Welbeza.Solutions.Facade.UGMFacade
         // A detached facet record (its TYPE record has OBJECTTYPE FACET) belongs to the user alone and goes too.
         private static void DeleteOwnedRecord(EntityStore Store, string TypeName, string ID)
         {
-            XmlNode TypeNode = FindType(Store, TypeName);
+            XmlNode TypeNode = Store.FindType(TypeName);
             XmlNode ObjectTypeNode = TypeNode == null ? null : TypeNode.SelectSingleNode("OBJECTTYPE");
             if (ObjectTypeNode == null || ObjectTypeNode.InnerText != "FACET")
             {
@@ -153,27 +153,6 @@ namespace Welbeza.Solutions.Facade.UGMFacade
                 Records.DocumentElement.RemoveChild(Record);
                 Store.Save(TypeName, Records);
             }
-        }
-
-        private static XmlNode FindType(EntityStore Store, string TypeName)
-        {
-            foreach (XmlNode TypeNode in Store.Load("TYPE").DocumentElement.SelectNodes("TYPE"))
-            {
-                XmlNode NameNode = TypeNode.SelectSingleNode("TYPENAME");
-                if (NameNode != null && NameNode.InnerText == TypeName)
-                {
-                    return TypeNode;
-                }
-            }
-            return null;
-        }
-
-        // The key field of a type: PRIMARYKEY of its TYPE record in the store, else <TYPE>ID.
-        private static string GetPrimaryKeyName(EntityStore Store, string TypeName)
-        {
-            XmlNode TypeNode = FindType(Store, TypeName);
-            XmlNode KeyNode = TypeNode == null ? null : TypeNode.SelectSingleNode("PRIMARYKEY");
-            return KeyNode != null && KeyNode.InnerText.Length > 0 ? KeyNode.InnerText : TypeName + "ID";
         }
 
         private static void SetField(XmlElement Record, string FieldName, string InnerXml)
