@@ -10,7 +10,7 @@
 //   CART             CARTID, OWNERID (the user); CART_DIGITALASSET links to the assets in the cart
 //   SECURITYPOLICY   SECURITYPOLICYID, NAME, POLICYDETAILS/SECURITYPOLICY/{OWNER_PERMISSION,
 //                    EVERYONE_PERMISSION, G/GROUPID} with @BussinessAccessRightValue (0 none .. 5 full)
-//   USER             USERID, ISADMIN; USER_GROUP links to the user's groups
+//   USER             USERID, ISADMIN (its groups: GROUP records that link it through GROUP_MEMBERUSER, and their parents)
 // An empty return means success; any other return is error XML.
 using System;
 using System.Collections.Generic;
@@ -451,9 +451,12 @@ namespace Welbeza.StandInServices
             Right = Math.Max(Right, PolicyValue(policy.SelectSingleNode("POLICYDETAILS/SECURITYPOLICY/EVERYONE_PERMISSION")));
             if (Field(section, "OWNERID") == UserID())
                 Right = Math.Max(Right, PolicyValue(policy.SelectSingleNode("POLICYDETAILS/SECURITYPOLICY/OWNER_PERMISSION")));
-            if (user != null)
+            string groups;
+            if (new Welbeza.Services.Engines.UGMEngine.GroupEngine(ALServiceHeaderValue.UserID, ALServiceHeaderValue.Language, ALServiceHeaderValue.TenantName).GetHierarchyForUser(UserID(), out groups) == null && groups != null)
             {
-                foreach (XmlNode group in user.SelectNodes("USER_GROUP"))
+                XmlDocument hierarchy = new XmlDocument();
+                hierarchy.LoadXml(groups);
+                foreach (XmlNode group in hierarchy.SelectNodes("GROUPCOLLECTION/GROUP/GROUPID"))
                 {
                     foreach (XmlNode groupRight in policy.SelectNodes("POLICYDETAILS/SECURITYPOLICY/*[GROUPID]"))
                     {

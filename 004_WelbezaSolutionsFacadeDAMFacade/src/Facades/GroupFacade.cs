@@ -1,13 +1,11 @@
 using System;
-using System.Text;
-using System.Xml;
-using Welbeza.Services.Engines;
+using Welbeza.Services.Engines.UGMEngine;
 
 namespace Welbeza.Solutions.Facade.CommonFacade
 {
     /// <summary>
-    /// User groups, from the tenant's entity store: a USER record links its groups through
-    /// USER_GROUP relationship elements, a GROUP record its parent group through PARENTGROUPID.
+    /// User groups, from the tenant's entity store as the group engine keeps them (a GROUP record links its users
+    /// through GROUP_MEMBERUSER and names its parent group in PARENTGROUPID).
     /// </summary>
     public class GroupFacade : BaseFacade
     {
@@ -21,30 +19,13 @@ namespace Welbeza.Solutions.Facade.CommonFacade
         /// </summary>
         public string GetHierarchyForUser(string ForUserID, ref string HierarchyXml)
         {
-            EntityStore Store = new EntityStore(TenantName);
-            XmlElement User = EntityStore.FindRecord(Store.Load("USER"), "USER", ForUserID);
-            XmlDocument Groups = Store.Load("GROUP");
-            StringBuilder Output = new StringBuilder("<GROUPCOLLECTION>");
-            System.Collections.Generic.List<string> Seen = new System.Collections.Generic.List<string>();
-
-            if (User == null)
+            string Groups;
+            string ErrorXml = new GroupEngine(Convert.ToUInt64(UserID), CurrentLanguage, TenantName).GetHierarchyForUser(ForUserID, out Groups);
+            if (ErrorXml == null)
             {
-                return ALSolutionCommon.PrepareErrorXML("User " + ForUserID + " not found.");
+                HierarchyXml = Groups ?? "<GROUPCOLLECTION></GROUPCOLLECTION>";
             }
-            foreach (XmlNode Link in User.SelectNodes("USER_GROUP"))
-            {
-                string GroupID = Link.InnerText.Trim();
-                while (!string.IsNullOrEmpty(GroupID) && !Seen.Contains(GroupID))
-                {
-                    Seen.Add(GroupID);
-                    Output.AppendFormat("<GROUP><GROUPID>{0}</GROUPID></GROUP>", System.Security.SecurityElement.Escape(GroupID));
-                    XmlElement Group = EntityStore.FindRecord(Groups, "GROUP", GroupID);
-                    XmlNode Parent = Group == null ? null : Group.SelectSingleNode("PARENTGROUPID");
-                    GroupID = Parent == null ? null : Parent.InnerText.Trim();
-                }
-            }
-            HierarchyXml = Output.Append("</GROUPCOLLECTION>").ToString();
-            return null;
+            return ErrorXml;
         }
     }
 }
