@@ -38,7 +38,9 @@ namespace Welbeza.ProcessManager
         #region Submit checks
 
         /// <summary>
-        /// A task process can be submitted when it is Active and every activity before its end activities is done.
+        /// A task process (WORKFLOWCATEGORY Task) can be submitted when it is Active and every activity before its end
+        /// activities is done; a deliverable or project when it is Active and no process that its activities run as their
+        /// sub-flow is still open (the workbench completes a deliverable once its tasks are done).
         /// </summary>
         public bool IsSubmitValid(string TaskProcessID)
         {
@@ -48,10 +50,13 @@ namespace Welbeza.ProcessManager
             {
                 return false;
             }
+            bool isTask = GetLinks(process, "WORKFLOWPROCESS_WORKFLOWINFORMATION")
+                .Any(id => IsStatus(GetText(FindStoredRecord("WORKFLOWINFORMATION", id), "WORKFLOWCATEGORY"), "Task"));
             foreach (string activityID in GetLinks(process, "PROCESS_ACTIVITY"))
             {
                 XmlElement activity = FindStoredRecord(Constants.ACTIVITY, activityID);
-                if (activity != null && GetText(activity, "ENDACTIVITY") != "True" && !IsDone(GetText(activity, "STATUS")))
+                if (activity != null && (isTask ? GetText(activity, "ENDACTIVITY") != "True" && !IsDone(GetText(activity, "STATUS"))
+                    : GetLinks(activity, "SUBFLOWACTIVITY").Any(id => !IsDone(GetText(FindStoredRecord(Constants.WORKFLOWPROCESS, id), "STATUS")))))
                 {
                     return false;
                 }

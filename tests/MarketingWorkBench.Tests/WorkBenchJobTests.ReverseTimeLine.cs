@@ -92,10 +92,10 @@ namespace MarketingWorkBench.Tests
                 "<PREDECESSORLIST><ACTIVITY>" + create + "</ACTIVITY></PREDECESSORLIST>", ref task));
             string taskID = Load(task).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
             string node = Load(fixture.Read("ACTIVITY")).SelectSingleNode("//ACTIVITY[SUBFLOWACTIVITY='" + taskID + "']/ACTIVITYID").InnerText;
-            // The deliverable is started and its own first step done: only the task keeps it open.
-            Welbeza.Framework.ProcessManagerInterfaceClass processManager = new Welbeza.Framework.ProcessManagerInterfaceClass(5, 9, "en-US", "T1");
-            Assert.Null(processManager.ChangeProcessState(ulong.Parse(deliverableID), "Active", false, false));
-            Assert.Null(processManager.ChangeActivityState(ulong.Parse(create), "Completed", false, false));
+            Assert.Null(new Welbeza.Framework.ProcessManagerInterfaceClass(5, 9, "en-US", "T1").ChangeProcessState(ulong.Parse(deliverableID), "Active", false, false));
+            // While its task is open the deliverable can not be completed.
+            string completed = "<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + deliverableID + "</WORKFLOWPROCESSID><STATUS>Completed</STATUS></WORKFLOWPROCESS>";
+            Assert.Contains("PROCESS_SUBMIT_NOT_VALID", Engine().UpdateDeliverable(false, Welbeza.MWB_TimeLineEvents.Modified, ref completed));
 
             string error = Engine().DeleteTask(deliverableID, node);
 
