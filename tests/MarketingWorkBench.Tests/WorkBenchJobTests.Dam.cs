@@ -81,7 +81,7 @@ namespace MarketingWorkBench.Tests
             string before = Stored("DIGITALASSET", sources[0]).OuterXml + Stored("DIGITALASSET", sources[1]).OuterXml;
 
             Assert.Null(Engine().UpdateBriefDeliverablesAndStatus(Load(brief).SelectSingleNode("BRIEF/BRIEFID").InnerText, projectID, "Accepted", "CREATEDELIVERABLES",
-                new[] { new[] { "CALCULATEANDSHOWBASELINE", "NO" } }, out returned));
+                WithoutBaseline, out returned));
 
             XmlNodeList deliverables = Stored("WORKFLOWPROCESS", projectID).SelectNodes("PROJECT_DELIVERABLE");
             Assert.Equal(2, deliverables.Count);

@@ -141,7 +141,7 @@ namespace MarketingWorkBench.Tests
             string project = "<WORKFLOWPROCESS><PROCESSNAME>Fair</PROCESSNAME></WORKFLOWPROCESS>";
             Assert.Null(Engine().CreateProject("1", "P1", false, ref project));
             string projectID = Load(project).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
-            Assert.Null(Engine().UpdateBriefDeliverablesAndStatus(briefID, projectID, "Project Created", "CreateDeliverables", new[] { new[] { "CALCULATEANDSHOWBASELINE", "NO" } }, out made));
+            Assert.Null(Engine().UpdateBriefDeliverablesAndStatus(briefID, projectID, "Project Created", "CreateDeliverables", WithoutBaseline, out made));
             made = Load(fixture.Read("WORKFLOWPROCESS")).SelectSingleNode("//WORKFLOWPROCESS[DELIVERABLE_SPEC and DELIVERABLEMANAGER]/WORKFLOWPROCESSID").InnerText;
             Assert.Null(Engine().CopyDeliverable(made, projectID, false, out copyOfMade, out packageID, out processID));
             Assert.Equal("4", Specification(copyOfMade).SelectSingleNode("PAGES").InnerText);

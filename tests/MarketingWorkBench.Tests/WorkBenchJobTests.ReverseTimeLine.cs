@@ -9,8 +9,6 @@ namespace MarketingWorkBench.Tests
     // deliverable's last task.
     public partial class WorkBenchJobTests
     {
-        private static readonly string[][] WithoutBaseline = { new[] { "CALCULATEANDSHOWBASELINE", "NO" } };
-
         private static string CreateLaunchProject()
         {
             string project = "<WORKFLOWPROCESS><PROCESSNAME>Launch</PROCESSNAME></WORKFLOWPROCESS>";
@@ -87,9 +85,7 @@ namespace MarketingWorkBench.Tests
             XmlDocument deliverable = CreateDeliverable(out projectID, out first);
             string deliverableID = deliverable.SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
             string create = deliverable.SelectSingleNode("//ACTIVITY[STARTACTIVITY='True']/ACTIVITYID").InnerText;
-            Assert.Null(Engine().CreateTask("<WORKFLOWPROCESS><PROCESSNAME>Proof</PROCESSNAME><WORKFLOWPROCESS_WORKFLOWINFORMATION TYPE='RELATION'><WORKFLOWINFORMATION><WORKFLOWCATEGORY>Task</WORKFLOWCATEGORY>"
-                + "<WORKFLOWSUBCATEGORY>Assignment</WORKFLOWSUBCATEGORY></WORKFLOWINFORMATION></WORKFLOWPROCESS_WORKFLOWINFORMATION><TASKINITIATOR TYPE='RELATION'>9</TASKINITIATOR></WORKFLOWPROCESS>", "3", "T1", deliverableID,
-                "<PREDECESSORLIST><ACTIVITY>" + create + "</ACTIVITY></PREDECESSORLIST>", ref task));
+            Assert.Null(Engine().CreateTask(TaskXML("Proof", "Assignment"), "3", "T1", deliverableID, "<PREDECESSORLIST><ACTIVITY>" + create + "</ACTIVITY></PREDECESSORLIST>", ref task));
             string taskID = Load(task).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
             string node = Load(fixture.Read("ACTIVITY")).SelectSingleNode("//ACTIVITY[SUBFLOWACTIVITY='" + taskID + "']/ACTIVITYID").InnerText;
             Assert.Null(new Welbeza.Framework.ProcessManagerInterfaceClass(5, 9, "en-US", "T1").ChangeProcessState(ulong.Parse(deliverableID), "Active", false, false));

@@ -82,6 +82,8 @@ namespace MarketingWorkBench.Tests
             Assert.Equal(1, Notifications("5102", "8").Count);
         }
 
+        private static readonly string[][] WithoutBaseline = { new[] { "CALCULATEANDSHOWBASELINE", "NO" } };
+
         // A project with a deliverable that user 9 manages, after the project's first activity.
         private static XmlDocument CreateDeliverable(out string ProjectID, out string FirstActivityID)
         {
@@ -90,7 +92,7 @@ namespace MarketingWorkBench.Tests
             ProjectID = Load(project).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
             FirstActivityID = Load(project).SelectSingleNode("//ACTIVITY[STARTACTIVITY='True']/ACTIVITYID").InnerText;
             Assert.Null(Engine().CreateDeliverable("<WORKFLOWPROCESS><PROCESSNAME>Leaflet</PROCESSNAME><DELIVERABLEMANAGER TYPE='RELATION'>9</DELIVERABLEMANAGER></WORKFLOWPROCESS>", "2", "D1", ProjectID,
-                "<PREDECESSORLIST><ACTIVITY>" + FirstActivityID + "</ACTIVITY></PREDECESSORLIST>", new[] { new[] { "CALCULATEANDSHOWBASELINE", "NO" } }, ref deliverable));
+                "<PREDECESSORLIST><ACTIVITY>" + FirstActivityID + "</ACTIVITY></PREDECESSORLIST>", WithoutBaseline, ref deliverable));
             return Load(deliverable);
         }
 
@@ -175,7 +177,7 @@ namespace MarketingWorkBench.Tests
 
         private DateTime Date(string EntityType, string ID, string Field)
         {
-            return Welbeza.ALCommon.XmlToDateTime(Stored(EntityType, ID).SelectSingleNode(Field));
+            return DateOf(Stored(EntityType, ID), Field);
         }
 
         [Fact]
@@ -220,7 +222,7 @@ namespace MarketingWorkBench.Tests
             string projectID = Load(project).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
             Assert.Null(Engine().CreateDeliverable("<WORKFLOWPROCESS><PROCESSNAME>Flyer</PROCESSNAME><DELIVERABLEMANAGER TYPE='RELATION'>9</DELIVERABLEMANAGER></WORKFLOWPROCESS>", "6", "F1", projectID,
                 "<PREDECESSORLIST><ACTIVITY>" + Load(project).SelectSingleNode("//ACTIVITY[STARTACTIVITY='True']/ACTIVITYID").InnerText + "</ACTIVITY></PREDECESSORLIST>",
-                new[] { new[] { "CALCULATEANDSHOWBASELINE", "NO" } }, ref deliverable));
+                WithoutBaseline, ref deliverable));
             string deliverableID = Load(deliverable).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
 
             string error = Engine().CopyDeliverable(deliverableID, projectID, false, out copyID, out packageID, out processID);
@@ -327,7 +329,7 @@ namespace MarketingWorkBench.Tests
                 + "<DELIVERABLE_COMPONENT TYPE='RELATION'>901</DELIVERABLE_COMPONENT><DELIVERABLE_COMPONENT TYPE='RELATION'>902</DELIVERABLE_COMPONENT></WORKFLOWPROCESS>", "5", "D2",
                 Load(project).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText,
                 "<PREDECESSORLIST><ACTIVITY>" + Load(project).SelectSingleNode("//ACTIVITY[STARTACTIVITY='True']/ACTIVITYID").InnerText + "</ACTIVITY></PREDECESSORLIST>",
-                new[] { new[] { "CALCULATEANDSHOWBASELINE", "NO" } }, ref deliverable));
+                WithoutBaseline, ref deliverable));
             Assert.Null(Engine().CreateTask("<WORKFLOWPROCESS><PROCESSNAME>Proof all</PROCESSNAME><WORKFLOWPROCESS_WORKFLOWINFORMATION TYPE='RELATION'><WORKFLOWINFORMATION><WORKFLOWCATEGORY>Task</WORKFLOWCATEGORY>"
                 + "<WORKFLOWSUBCATEGORY>Route</WORKFLOWSUBCATEGORY></WORKFLOWINFORMATION></WORKFLOWPROCESS_WORKFLOWINFORMATION><TASKINITIATOR TYPE='RELATION'>9</TASKINITIATOR></WORKFLOWPROCESS>",
                 "3", "T1", Load(deliverable).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText,
