@@ -519,12 +519,15 @@ namespace Welbeza.StandInServices
             {
                 if (EntityType == "PLAN" && Record == null && Entity.SelectSingleNode("ISRCFORECASTLOCKED") == null)
                     SetField(Entity, "ISRCFORECASTLOCKED", "0");
-                XmlNode parent = Entity.SelectSingleNode("MARKETINGACTIVITY_HIERARCHY[@HIERARCHY='BOTTOMUP']");
-                int level = Entity.SelectSingleNode("PLAN_MARKETINGACTIVITIES[@HIERARCHY='BOTTOMUP']") != null ? 0 : -1;
-                if (parent != null && !int.TryParse(Text(EntityStore.FindRecord(Load("MARKETINGACTIVITY"), "MARKETINGACTIVITY", parent.InnerText.Trim()), "ACTIVITYLEVEL"), out level))
-                    level = -1;
-                if (EntityType == "MARKETINGACTIVITY" && Record == null && level >= 0 && Entity.SelectSingleNode("ACTIVITYLEVEL") == null)
-                    SetField(Entity, "ACTIVITYLEVEL", (level + 1).ToString());
+                if (EntityType == "MARKETINGACTIVITY" && Record == null && Entity.SelectSingleNode("ACTIVITYLEVEL") == null)
+                {
+                    XmlNode parent = Entity.SelectSingleNode("MARKETINGACTIVITY_HIERARCHY[@HIERARCHY='BOTTOMUP']");
+                    string parentLevel = parent != null ? Text(EntityStore.FindRecord(Load("MARKETINGACTIVITY"), "MARKETINGACTIVITY", parent.InnerText.Trim()), "ACTIVITYLEVEL")
+                        : Entity.SelectSingleNode("PLAN_MARKETINGACTIVITIES[@HIERARCHY='BOTTOMUP']") != null ? "0" : "";
+                    int level;
+                    if (int.TryParse(parentLevel, out level))
+                        SetField(Entity, "ACTIVITYLEVEL", (level + 1).ToString());
+                }
                 string prefix = EntityType == "PLAN" ? "PLAN_" : EntityType == "MARKETINGACTIVITY" ? "MARKETING_ACTIVITY_" : null;
                 foreach (string role in prefix == null ? new string[0] : Record == null ? new[] { "CREATOR", "MODIFIER" } : new[] { "MODIFIER" })
                 {
