@@ -1,41 +1,29 @@
 // Stand-in for the named hierarchy engine (taxonomy management): the values of a named hierarchy are the
-// NAMEDHIERARCHY records of the tenant's entity store (NHFacade describes them) whose HIERARCHYNAME is the hierarchy's name.
-using System.Text;
-using System.Xml;
+// NAMEDHIERARCHY records of the tenant's entity store, read as NHFacade reads them.
+using Welbeza.Solutions.Facade.TMSFacade;
 
 namespace Welbeza.Services.Engines.TMSEngine
 {
     public class NHEngine
     {
+        private ulong m_UserID;
+        private string m_Language;
         private string m_TenantName;
 
         public NHEngine(ulong UserID, string Language, string TenantName)
         {
+            m_UserID = UserID;
+            m_Language = Language;
             m_TenantName = TenantName;
         }
 
         /// <summary>
-        /// The values as ROOT/NAMEDHIERARCHYVALUECOLLECTION/NAMEDHIERARCHYVALUE[NAMEDHIERARCHYID, NAME, DISPLAYTEXTID].
+        /// The values as ROOT/NAMEDHIERARCHYVALUECOLLECTION/NAMEDHIERARCHYVALUE[NAMEDHIERARCHYID, NAME, DISPLAYTEXTID, PARENTID]:
+        /// obsolete ones only with IncludeInactive, those below the first level only with IncludeChildren.
         /// </summary>
         public string GetNamedHierarchyValues(string HierarchyName, bool IncludeInactive, bool IncludeChildren, ref string NamedHierarchyXML)
         {
-            StringBuilder result = new StringBuilder("<ROOT><NAMEDHIERARCHYVALUECOLLECTION>");
-            foreach (XmlElement value in new EntityStore(m_TenantName).Load("NAMEDHIERARCHY").DocumentElement.SelectNodes("NAMEDHIERARCHY"))
-            {
-                XmlNode name = value.SelectSingleNode("HIERARCHYNAME");
-                if (name != null && name.InnerText.Trim() == HierarchyName)
-                {
-                    result.Append("<NAMEDHIERARCHYVALUE>");
-                    foreach (string field in new[] { "NAMEDHIERARCHYID", "NAME", "DISPLAYTEXTID" })
-                    {
-                        XmlNode fieldValue = value.SelectSingleNode(field);
-                        result.Append(fieldValue == null ? "<" + field + "/>" : fieldValue.OuterXml);
-                    }
-                    result.Append("</NAMEDHIERARCHYVALUE>");
-                }
-            }
-            NamedHierarchyXML = result.Append("</NAMEDHIERARCHYVALUECOLLECTION></ROOT>").ToString();
-            return null;
+            return new NHFacade("0", m_UserID.ToString(), m_TenantName, m_Language).GetNamedHierarchyValues(HierarchyName, IncludeInactive, !IncludeChildren, ref NamedHierarchyXML);
         }
     }
 }
