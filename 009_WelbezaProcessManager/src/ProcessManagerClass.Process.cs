@@ -48,7 +48,8 @@ namespace Welbeza.ProcessManager
         /// <summary>
         /// Creates an instance of the process ProcessDefinitionID of package PackageDefinitionID. InputXML (a
         /// WORKFLOWPROCESS, may be empty) gives the values of the instance; its PROCESS_ACTIVITY/ACTIVITY entries are
-        /// the requests for the definition's activities (matched by ACTIVITYDEFINITIONID, else ACTIVITYNAME). Source is
+        /// the requests for the definition's activities (matched by ACTIVITYDEFINITIONID, else ACTIVITYNAME); their values and
+        /// those of their ACTIVITY_INFORMATION/ACTIVITYINFORMATION hold over the definition's. Source is
         /// kept as its SOLUTIONNAME unless InputXML names one. With ChildInstantiation the sub-flows of the activities are
         /// created too; with StartProcess the new process is made Active. On success InputXML is the stored instance with
         /// its new IDs, its activities' sub-flow processes nested in them (SUBFLOWACTIVITY/WORKFLOWPROCESS).
@@ -307,12 +308,18 @@ namespace Welbeza.ProcessManager
                 SetText(activity, "DURATION", "0");
             }
             // The activity's information record names its definition: ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYDEFINITIONID;
-            // it keeps the activity's DURATION too, where the workbench reads and changes it.
+            // it keeps the activity's DURATION too, where the workbench reads and changes it. The request's values of it
+            // hold over the definition's.
             XmlElement information = (XmlElement)activity.AppendChild(ActivityDefinition.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION") != null
                 ? document.ImportNode(ActivityDefinition.SelectSingleNode("ACTIVITY_INFORMATION"), true) : document.CreateElement("ACTIVITY_INFORMATION"));
             information.SetAttribute("TYPE", "RELATION");
             SetText((XmlElement)information.SelectSingleNode("ACTIVITYINFORMATION") ?? (XmlElement)information.AppendChild(document.CreateElement("ACTIVITYINFORMATION")),
                 "ACTIVITYDEFINITIONID", GetText(ActivityDefinition, Constants.ACTIVITYID));
+            foreach (XmlElement field in ActivityRequest == null ? new XmlElement[0]
+                : ActivityRequest.SelectNodes("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/*[not(self::ACTIVITYINFORMATIONID or self::ACTIVITYDEFINITIONID)]").OfType<XmlElement>())
+            {
+                SetText((XmlElement)information.SelectSingleNode("ACTIVITYINFORMATION"), field.Name, "").InnerXml = field.InnerXml;
+            }
             if (string.IsNullOrEmpty(GetText(information, "ACTIVITYINFORMATION/DURATION")))
             {
                 SetText((XmlElement)information.SelectSingleNode("ACTIVITYINFORMATION"), "DURATION", GetText(activity, "DURATION"));

@@ -163,7 +163,8 @@ namespace Welbeza.ProcessManager
         /// scheduled again starts before it. Activities null or empty: every activity is scheduled; else the activities
         /// it names and everything after them, from the date given or later when a predecessor is due later; a named
         /// activity of a sub-process (at any depth) is scheduled there, with the sub-flow activity of this process above
-        /// it. Completed activities keep theirs. TimeLineXML is the caller's and is left as it is; TotalDuration gives
+        /// it. An activity whose information has STARTDATELOCKED 1 keeps its stored start unless a predecessor is due later.
+        /// Completed activities keep theirs. TimeLineXML is the caller's and is left as it is; TotalDuration gives
         /// the working minutes of the process and ProcessDueDate its due date. A process that is the sub-flow of an
         /// activity moves that activity, and the parent process is scheduled on from it; a scheduled activity's own
         /// sub-flow process is scheduled from the activity's start, and the activity is due when that process is.
@@ -380,11 +381,18 @@ namespace Welbeza.ProcessManager
                     continue;
                 }
                 List<string> predecessors = transitions.Where(t => t[1] == id).Select(t => t[0]).ToList();
+                DateTime stored = start;
                 start = predecessors.Count == 0 ? processStart : predecessors.Select(p => dues[p]).Max();
                 // A given start date holds unless a predecessor is due later.
                 if (listed.TryGetValue(id, out info) && info.HasStartDate && (predecessors.Count == 0 || ToWorkingTime(info.StartDate) > start))
                 {
                     start = ToWorkingTime(info.StartDate);
+                }
+                // So does the stored start of an activity whose information locks it (STARTDATELOCKED 1).
+                if (hasStart && GetText(FindStoredRecord("ACTIVITYINFORMATION", GetLinks(activity, "ACTIVITY_INFORMATION").FirstOrDefault()), "STARTDATELOCKED") == "1"
+                    && (predecessors.Count == 0 || ToWorkingTime(stored) > start))
+                {
+                    start = ToWorkingTime(stored);
                 }
                 if (FromDate > start)
                 {

@@ -48,6 +48,28 @@ namespace MarketingWorkBench.Tests
         }
 
         [Fact]
+        public void CalculateReverseTLAndCareateDeliverable_AfterTheProjectsStart_KeepsTheDeliverableEndingAtItsDueDate()
+        {
+            string projectID = CreateLaunchProject(), deliverable = null;
+            bool beyondProject = false;
+            DateTime due = DateTime.Today.AddDays(28);
+            while (due.DayOfWeek != DayOfWeek.Wednesday)
+            {
+                due = due.AddDays(1);
+            }
+            due = due.AddHours(13);
+
+            Assert.Null(Engine().CalculateReverseTLAndCareateDeliverable("<WORKFLOWPROCESS><PROCESSNAME>Leaflet</PROCESSNAME><PROCESS_INFORMATION TYPE='RELATION'><WORKFLOWPROCESSINFO>"
+                + "<STARTDATELOCKED>0</STARTDATELOCKED></WORKFLOWPROCESSINFO></PROCESS_INFORMATION></WORKFLOWPROCESS>", due, DateTime.Today, "2", "D1", projectID, null, WithoutBaseline, ref deliverable, ref beyondProject));
+
+            // As the project's timeline left them once the deliverable was added.
+            XmlNode[] activities = Stored("WORKFLOWPROCESS", Load(deliverable).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText).SelectNodes("PROCESS_ACTIVITY")
+                .Cast<XmlNode>().Select(a => Stored("ACTIVITY", a.InnerText)).ToArray();
+            Assert.True(activities.Min(a => DateOf(a, "STARTDATE")) >= DateTime.Today.AddDays(20));
+            Assert.Equal(due, activities.Max(a => DateOf(a, "DUEDATE")));
+        }
+
+        [Fact]
         public void Deliverable_WithATaskTypeActivity_LinksItsTaskAndIsScheduledBackOverTheTasksActivities()
         {
             fixture.Write(@"T1\ProcessDefinitions\ReviewPackage.xml", "<PACKAGE><PACKAGEDEFINITIONID>9</PACKAGEDEFINITIONID><NAME>REVIEW PACKAGE</NAME><PACKAGE_PROCESS><WORKFLOWPROCESS><WORKFLOWPROCESSID>D9</WORKFLOWPROCESSID>"
