@@ -731,8 +731,9 @@ namespace Welbeza.StandInServices
         }
 
         /// <summary>
-        /// Adds (operation ADD) or removes the users of str_UserID_Choice_MAIDs ("user$ALSEP$relation$ALSEP$id,id"
-        /// entries joined by $ALNXT$) to or from the role relation of the listed activities.
+        /// Adds (operation ADD...) or removes the users of str_UserID_Choice_MAIDs to or from the role relation of the
+        /// listed activities. The input is the planner's USERCOLLECTION: each USER with its USERID and a SEARCHXML whose
+        /// SEARCH names the role (TARGETENTITY/RELATIONSHIP/@NAME) and filters MARKETINGACTIVITYID on the activities.
         /// </summary>
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
         public string UserRolesBatchUpdates(string str_UserID_Choice_MAIDs, string str_EntityID, int i_EntityLevel, string str_OperationName, string str_SearchXML, string str_BMSelectionType, ref string str_AuditInfo)
@@ -742,12 +743,13 @@ namespace Welbeza.StandInServices
             {
                 StringBuilder log = new StringBuilder("<AUDITINFO>");
                 bool add = !string.Equals(str_OperationName, "REMOVE", StringComparison.OrdinalIgnoreCase) && !string.Equals(str_OperationName, "DELETE", StringComparison.OrdinalIgnoreCase);
-                foreach (string entry in (str_UserID_Choice_MAIDs ?? "").Split(new[] { "$ALNXT$" }, StringSplitOptions.RemoveEmptyEntries))
+                foreach (XmlElement user in Parse(str_UserID_Choice_MAIDs).SelectNodes("USERCOLLECTION/USER[SEARCHXML]"))
                 {
-                    string[] parts = entry.Split(new[] { "$ALSEP$" }, StringSplitOptions.None);
-                    if (parts.Length < 3)
-                        return Error("ERR_SP_USERROLES_INPUT", "Each entry needs a user, a role and activities: " + entry);
-                    foreach (string activity in SplitIDs(parts[2]))
+                    XmlNode target = user.SelectSingleNode("SEARCHXML/SEARCH/TARGETENTITY");
+                    string[] parts = { Text(user, "USERID"), Text(target, "RELATIONSHIP/@NAME") };
+                    if (parts[0].Length == 0 || parts[1].Length == 0)
+                        return Error("ERR_SP_USERROLES_INPUT", "Each user needs a USERID and a search that names the role: " + user.OuterXml);
+                    foreach (string activity in target.SelectNodes("FILTERLIST/FILTER[EXPRESSION='MARKETINGACTIVITYID']/EXPRESSIONVALUE").OfType<XmlNode>().Select(x => x.InnerText.Trim()))
                     {
                         if (EntityStore.FindRecord(store.Load("MARKETINGACTIVITY"), "MARKETINGACTIVITY", activity) == null)
                             return NotFound("MARKETINGACTIVITY", activity);
