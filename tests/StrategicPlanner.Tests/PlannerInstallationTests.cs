@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -11,7 +12,9 @@ namespace StrategicPlanner.Tests
 {
     /// <summary>
     /// Planner jobs that rest on the sample installation: the invoice budget setting, the activity access search
-    /// templates, named-hierarchy display texts, the region tree, resource labels and the periodwise grid template.
+    /// templates, named-hierarchy display texts, the region tree, resource labels, the periodwise grid template, batch role
+    /// updates, measurement search, forecast check messages, the version configuration, activity paths in notices and the
+    /// status search filter.
     /// </summary>
     [Collection("Planner")]
     public class PlannerInstallationTests
@@ -130,6 +133,76 @@ namespace StrategicPlanner.Tests
             Assert.Equal(Enumerable.Range(1, 6).Select(number => "Period " + number), Values(grid, "gridconfiguration/header/headercolumn[starts-with(@name,'HOURSP')]/@displaytextid"));
             Assert.Equal(new[] { "$HOURSP6C", "$HOURSP6R" }, Values(grid, "gridconfiguration/levels/level/datafield[@name='HOURSP6']/data/leveldatacolumn/@value"));
             Assert.Equal(new[] { "9" }, Values(grid, "gridconfiguration/header/headercolumn[@name='TOTAL']/@order"));
+        }
+
+        [Fact]
+        public void UserRolesBatchUpdates_GivesEachBuiltUserTheRoleOnItsActivities()
+        {
+            string activity = "<MARKETINGACTIVITY><NAME>Events</NAME><MARKETING_ACTIVITY_OWNER TYPE='RELATION' OBJECT='USER'>42</MARKETING_ACTIVITY_OWNER></MARKETINGACTIVITY>";
+            Assert.Null(new MarketingActivityFacade(SessionID, UserID, Tenant, Language).CreateMarketingActivity(ref activity));
+            string activityID = Values(activity, "//MARKETINGACTIVITYID").Single(), audit = null;
+            string users = Helper().CreateUserID_MAIDs_SearchXMLForAddUsers_SelectedLevels(new Hashtable { { "303", activityID } },
+                "<USERCOLLECTION><USER><USERID>303</USERID></USER></USERCOLLECTION>", "ADD_MA_READER", null);
+
+            Assert.Null(Helper().UserRolesBatchUpdates(users, activityID, 1, "ADD_MA_READER", null, null, ref audit, null));
+
+            Assert.Equal(StrategicPlanner_Helper.USERACCESS.READ_ACCESS, Helper().ValidateAcessForMarketingActivity_RestfulAPI(activityID, "303"));
+        }
+
+        [Fact]
+        public void Measurements_AreFoundThroughTheShippedSearch()
+        {
+            string type = "<MEASUREMENTTYPE><NAME>Visitors</NAME></MEASUREMENTTYPE>", result = null;
+            Assert.Null(new MetricsFacade(SessionID, UserID, Tenant, Language).CreateMeasurementType(ref type));
+
+            Assert.Null(Helper().GetMeasurements("ALL", "1", ref result));
+
+            Assert.Equal(new[] { "Visitors" }, Values(result, "//MEASUREMENTTYPE/NAME"));
+        }
+
+        [Fact]
+        public void ForecastCheck_AnswersAReadableMessage()
+        {
+            bool matching;
+            string code;
+
+            string error = Helper().IsForecastConfigurationsMatching("2039", out matching, out code);
+
+            Assert.Equal("ERR_SP_Forecast_CongifNotExists", code);
+            Assert.StartsWith("No complete forecast configuration exists", Values(error, "//ERRORMESSAGE").Single());
+        }
+
+        [Fact]
+        public void VersionConfiguration_TakesTheRelationshipOfANewFacetType()
+        {
+            XPathNavigator icm = new XPathDocument(new System.IO.StringReader("<CONFIGURATION><FACETTYPES><FACETTYPE><RELATIONSHIPNAME>MARKETINGACTIVITY_EVENTDETAILS</RELATIONSHIPNAME>"
+                + "</FACETTYPE></FACETTYPES></CONFIGURATION>")).CreateNavigator().SelectSingleNode("CONFIGURATION");
+
+            Helper().UpdateSolutionConfiguration(icm);
+
+            string version = System.IO.File.ReadAllText(fixture.FullPath(@"T1\StrategicPlanner\Configuration\XML\VersionConfiguration.xml"));
+            Assert.Equal(new[] { "MARKETINGACTIVITY_EVENTDETAILS" }, Values(version, "VERSIONCONFIGURATION/ENTITYNAME[@name='MARKETINGACTIVITY']/RELATIONSHIPLIST/RELATIONSHIP/@NAME"));
+        }
+
+        [Fact]
+        public void AddUsersNotice_ShowsTheActivityPathWithTheSeparator()
+        {
+            string details = "<MARKETINGACTIVITY><MARKETINGACTIVITYID>7</MARKETINGACTIVITYID><NAME>Harbour parade</NAME><ACTIVITYLEVEL>2</ACTIVITYLEVEL>"
+                + "<ACTIVITYPATH>Harbour Festival$ALP$Harbour parade</ACTIVITYPATH><MARKETING_ACTIVITY_READERS TYPE='RELATION'>43</MARKETING_ACTIVITY_READERS></MARKETINGACTIVITY>";
+
+            Assert.Null(Helper().SendAddUsersNotification(details, "Readers", "Campaign"));
+
+            Assert.Contains("Harbour Festival > Harbour parade", Values(fixture.ReadStore("NOTIFICATION").OuterXml, "//ACTIVITYPATH"));
+        }
+
+        [Fact]
+        public void ActivityStatusFilter_OffersTheStatusesWithTheirDisplayTexts()
+        {
+            string values = Helper().GetActivityStatusValues(null);
+
+            Assert.Equal(new[] { "Planned", "Approved", "Closed", "None" }, Values(values, "FilterValueList/FilterValue/Value"));
+            Assert.Equal(new[] { "SP_ActivityStatus_Planned", "SP_ActivityStatus_Approved", "SP_ActivityStatus_Closed" },
+                Values(values, "FilterValueList/FilterValue[Value!='None']/@DisplayTextID"));
         }
     }
 }
