@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Security;
 using System.Text;
@@ -134,8 +135,7 @@ namespace Welbeza.StandInServices
             return result;
         }
 
-        // Plain fields of the input replace the record's; relations are added, or removed with DISASSOCIATE='TRUE'.
-        // The updated records go back in EntityXML.
+        // Writes each input entity into its record (Store.UpdateRecord); the updated records go back in EntityXML.
         private string Update(string EntityType, ref string EntityXML)
         {
             string input = EntityXML;
@@ -153,25 +153,9 @@ namespace Welbeza.StandInServices
                     XmlElement record = EntityStore.FindRecord(records, EntityType, id);
                     if (record == null)
                         return NotFound(EntityType, id);
-                    store.KeepServerFields(EntityType, entity, record);
-                    foreach (XmlElement field in entity.ChildNodes.OfType<XmlElement>().Where(x => x.LocalName != EntityType + "ID").ToList())
-                    {
-                        if (!IsRelation(field))
-                        {
-                            foreach (XmlNode old in record.SelectNodes(field.LocalName))
-                                record.RemoveChild(old);
-                            record.AppendChild(records.ImportNode(field, true));
-                        }
-                        else if (field.GetAttribute("HIERARCHY") == "BOTTOMUP")
-                            store.Relate(OwnerType(field), field.InnerText.Trim(), field.LocalName, EntityType, id);
-                        else if (field.GetAttribute("DISASSOCIATE") == "TRUE")
-                        {
-                            foreach (XmlNode old in record.SelectNodes(field.LocalName).OfType<XmlNode>().Where(x => x.InnerText.Trim() == field.InnerText.Trim()).ToList())
-                                record.RemoveChild(old);
-                        }
-                        else if (!record.SelectNodes(field.LocalName).OfType<XmlNode>().Any(x => x.InnerText.Trim() == field.InnerText.Trim()))
-                            record.AppendChild(Store.PlainRelation(records, field));
-                    }
+                    string error = store.UpdateRecord(EntityType, entity, record);
+                    if (error != null)
+                        return error;
                     entity.ParentNode.ReplaceChild(document.ImportNode(record, true), entity);
                 }
                 store.Save(EntityType, records);
@@ -199,12 +183,9 @@ namespace Welbeza.StandInServices
                         return NotFound(EntityType, id);
                     if ((EntityType == "PLAN" || EntityType == "MARKETINGACTIVITY") && store.Children(EntityType, id).Count > 0)
                         return Error("ERR_SP_SUBACTIVITIESPRESENT", EntityType + " " + id + " still has activities under it.");
-                    string parentType, parentID;
-                    if (EntityType == "MARKETINGACTIVITY" && store.FindParent(id, out parentType, out parentID))
-                        store.Unrelate(parentType, parentID, parentType == "PLAN" ? "PLAN_MARKETINGACTIVITIES" : "MARKETINGACTIVITY_HIERARCHY", id);
-                    records.DocumentElement.RemoveChild(record);
                 }
-                store.Save(EntityType, records);
+                foreach (string id in ids)
+                    store.Remove(EntityType, id);
                 return null;
             });
         }
@@ -551,9 +532,101 @@ namespace Welbeza.StandInServices
                 return copy;
             }
 
+            // Writes Entity into Record: plain fields replace the record's; relations are added, or removed with DISASSOCIATE='TRUE'.
+            public string UpdateRecord(string EntityType, XmlElement Entity, XmlElement Record)
+            {
+                string id = Text(Record, EntityType + "ID");
+                KeepServerFields(EntityType, Entity, Record);
+                string error = KeepHeld(Entity, Record);
+                if (error != null)
+                    return error;
+                foreach (XmlElement field in Entity.ChildNodes.OfType<XmlElement>().Where(x => x.LocalName != EntityType + "ID").ToList())
+                {
+                    if (!IsRelation(field))
+                    {
+                        foreach (XmlNode old in Record.SelectNodes(field.LocalName))
+                            Record.RemoveChild(old);
+                        Record.AppendChild(Record.OwnerDocument.ImportNode(field, true));
+                    }
+                    else if (field.GetAttribute("HIERARCHY") == "BOTTOMUP")
+                        Relate(OwnerType(field), field.InnerText.Trim(), field.LocalName, EntityType, id);
+                    else if (field.GetAttribute("DISASSOCIATE") == "TRUE")
+                    {
+                        foreach (XmlNode old in Record.SelectNodes(field.LocalName).OfType<XmlNode>().Where(x => x.InnerText.Trim() == field.InnerText.Trim()).ToList())
+                            Record.RemoveChild(old);
+                    }
+                    else if (!Record.SelectNodes(field.LocalName).OfType<XmlNode>().Any(x => x.InnerText.Trim() == field.InnerText.Trim()))
+                        Record.AppendChild(PlainRelation(Record.OwnerDocument, field));
+                }
+                return null;
+            }
+
+            // A relation element that holds records (ESTIMATE_ESTIMATEEXPIREINFO/ESTIMATEEXPIREINFO, FORECASTCONFIGURATION_FORECASTPERIODS/
+            // FORECASTPERIODS) keeps each as a record of its type, updated when it names its ID, else created, and becomes plain links
+            // to them in Entity. On a change they replace Record's links of that name; the records no longer linked are removed.
+            private string KeepHeld(XmlElement Entity, XmlElement Record)
+            {
+                List<XmlElement> holders = Entity.ChildNodes.OfType<XmlElement>()
+                    .Where(x => x.SelectSingleNode("*") != null && (IsRelation(x) || m_Store.GetRelatedType(x.LocalName, false) != null)).ToList();
+                List<XmlElement> dropped = new List<XmlElement>();
+                foreach (string name in Record == null ? new List<string>() : holders.Select(x => x.LocalName).Distinct().ToList())
+                    foreach (XmlElement old in Record.SelectNodes(name).OfType<XmlElement>().ToList())
+                        dropped.Add((XmlElement)Record.RemoveChild(old));
+                foreach (XmlElement holder in holders)
+                {
+                    foreach (XmlElement held in holder.ChildNodes.OfType<XmlElement>().ToList())
+                    {
+                        string type = held.LocalName, id = Text(held, type + "ID");
+                        XmlElement record = id.Length == 0 ? null : EntityStore.FindRecord(Load(type), type, id);
+                        string error = id.Length == 0 ? CreateRecord(type, held) : record == null ? NotFound(type, id) : UpdateRecord(type, held, record);
+                        if (error != null)
+                            return error;
+                        if (record != null)
+                            Save(type, Load(type));
+                        XmlElement link = (XmlElement)Entity.InsertBefore(Entity.OwnerDocument.CreateElement(holder.LocalName), holder);
+                        link.SetAttribute("TYPE", "RELATION");
+                        link.SetAttribute("OBJECT", type);
+                        link.InnerText = Text(held, type + "ID");
+                    }
+                    Entity.RemoveChild(holder);
+                }
+                foreach (XmlElement old in dropped.Where(x => RelatedType(x) != null && !Entity.SelectNodes(x.LocalName).OfType<XmlNode>().Any(l => l.InnerText.Trim() == x.InnerText.Trim())))
+                    Remove(RelatedType(old), old.InnerText.Trim());
+                return null;
+            }
+
+            // The type a link names: its OBJECT attribute, else the related type that RELATIONSHIPS.xml declares.
+            private string RelatedType(XmlElement Link)
+            {
+                return Link.GetAttribute("OBJECT").Length > 0 ? Link.GetAttribute("OBJECT") : m_Store.GetRelatedType(Link.LocalName, false);
+            }
+
+            // Removes a record and every link to it that the records of the store hold.
+            public void Remove(string EntityType, string ID)
+            {
+                XmlDocument records = Load(EntityType);
+                XmlElement record = EntityStore.FindRecord(records, EntityType, ID);
+                if (record != null)
+                    records.DocumentElement.RemoveChild(record);
+                Save(EntityType, records);
+                foreach (string type in new DirectoryInfo(m_Store.DataFolder).GetFiles("*.xml").Select(x => Path.GetFileNameWithoutExtension(x.Name)).Union(m_Loaded.Keys).ToList())
+                {
+                    XmlDocument holders = Load(type);
+                    List<XmlElement> links = holders.DocumentElement.SelectNodes("*/*[not(@PARENTID='TRUE')]").OfType<XmlElement>()
+                        .Where(x => IsRelation(x) && x.InnerText.Trim() == ID && RelatedType(x) == EntityType).ToList();
+                    foreach (XmlElement link in links)
+                        link.ParentNode.RemoveChild(link);
+                    if (links.Count > 0)
+                        Save(type, holders);
+                }
+            }
+
             // Adds Entity as a new record; its new ID is written into Entity (<TYPE>ID first).
             public string CreateRecord(string EntityType, XmlElement Entity)
             {
+                string held = KeepHeld(Entity, null);
+                if (held != null)
+                    return held;
                 XmlDocument records = Load(EntityType);
                 string id = m_Store.NewID(EntityType, records);
                 XmlElement record = records.CreateElement(EntityType);
@@ -729,11 +802,11 @@ namespace Welbeza.StandInServices
                 return null;
             }
 
-            // Activity ID -> the OUTSTANDINGCOMMITTEDAMOUNT of its commitments that are not void.
+            // Activity ID -> the OUTSTANDINGCOMMITTEDAMOUNT of its commitments that are not void (STATUS Void).
             public Dictionary<string, double> Committed()
             {
                 Dictionary<string, double> committed = new Dictionary<string, double>();
-                foreach (XmlElement commitment in Load("COMMITMENT").DocumentElement.SelectNodes("COMMITMENT[not(COMMITMENTSTATUS='VOID')]"))
+                foreach (XmlElement commitment in Load("COMMITMENT").DocumentElement.SelectNodes("COMMITMENT[not(STATUS='Void')]"))
                 {
                     foreach (XmlNode activity in commitment.SelectNodes("COMMITMENT_LIST"))
                     {

@@ -1,6 +1,6 @@
 // Stands in for the product's strategic planner web service (ALServices/ALStrategicPlannerWS.asmx), a server that
 // runs against SQL Server and is not here. It keeps the planner's objects in the caller's tenant entity store
-// (framework EntityStore, one file per type): PLAN, MARKETINGACTIVITY, COMMITMENT, INVOICE, ESTIMATE, VENDOR,
+// (framework EntityStore, one file per type): PLAN, MARKETINGACTIVITY, COMMITMENT, INVOICE, ESTIMATE, VENDORS,
 // RATECARDITEMTYPE, MEASUREMENTTYPE, MEASUREMENT, KPITYPE, KPI, FORECASTCONFIGURATION, SANDBOX, ACTUALSJOB,
 // OBJECTIVE, and records the effects that leave the store (notices) as NOTIFICATION records.
 // Conventions of the real service kept here: a null return is success, anything else is error XML
@@ -68,6 +68,7 @@ namespace Welbeza.StandInServices
                 List<string> copied = (strElementsToCopy ?? "").Split(',').Select(x => x.Trim()).Where(x => x.Length > 0).ToList();
                 XmlDocument input = Parse(planXML);
                 XmlElement plan = Entities(input, "PLAN").FirstOrDefault() ?? (XmlElement)input.AppendChild(input.CreateElement("PLAN"));
+                store.KeepServerFields("PLAN", plan, null);
                 foreach (XmlElement field in source.ChildNodes.OfType<XmlElement>())
                 {
                     bool relation = IsRelation(field);
@@ -295,12 +296,12 @@ namespace Welbeza.StandInServices
         public string GetCommitmentProcess(string PackageName, ref string CommitmentProcessList) { return ListByField("PROCESS", "PACKAGENAME", PackageName, ref CommitmentProcessList); }
 
         /// <summary>
-        /// Marks the commitments in CommitmentXML as void (COMMITMENTSTATUS VOID); their money is available again.
+        /// Marks the commitments in CommitmentXML as void (STATUS Void); their money is available again.
         /// </summary>
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
         public string MarkCommitmentAsVoid(string CommitmentXML)
         {
-            return KeepAvailable(() => SetStatus("COMMITMENT", CommitmentXML, "COMMITMENTSTATUS", "VOID"));
+            return KeepAvailable(() => SetStatus("COMMITMENT", CommitmentXML, "STATUS", "Void"));
         }
 
         // ---------- invoices ----------
@@ -375,7 +376,9 @@ namespace Welbeza.StandInServices
 
         /// <summary>
         /// Copies the estimates; the values in the XML file at str_UpdatedValuesXMLFilePath (ESTIMATE elements
-        /// with ESTIMATEID) override the copied fields. Estimates listed for new rates get their work items'
+        /// with ESTIMATEID) override the copied fields. A copy gets copies of its source's work items (ESTIMATE_WORKITEM);
+        /// the auto flags give the copy the next ESTIMATENUMBER of the "Estimate Series" and its work items the next
+        /// WORKITEMNUMBER of the "WorkItem Series". Copies of estimates listed for new rates get their work items'
         /// rates from the current rate card.
         /// </summary>
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
@@ -397,7 +400,20 @@ namespace Welbeza.StandInServices
                         foreach (XmlElement field in changes.ChildNodes.OfType<XmlElement>().Where(x => x.LocalName != "ESTIMATEID"))
                             SetField(copy, field.LocalName, field.InnerText);
                     if (b_AutoEstimateNumber)
-                        SetField(copy, "ESTIMATENUMBER", "");
+                        SetField(copy, "ESTIMATENUMBER", InfrastructureService.NextInSeries(ALServiceHeaderValue.TenantName, "Estimate Series"));
+                    foreach (XmlElement link in copy.SelectNodes("ESTIMATE_WORKITEM").OfType<XmlElement>())
+                    {
+                        XmlElement workItem = EntityStore.FindRecord(store.Load("WORKITEM"), "WORKITEM", link.InnerText.Trim());
+                        if (workItem == null)
+                            return NotFound("WORKITEM", link.InnerText.Trim());
+                        workItem = (XmlElement)workItem.CloneNode(true);
+                        if (b_AutoWorkitemNumber)
+                            SetField(workItem, "WORKITEMNUMBER", InfrastructureService.NextInSeries(ALServiceHeaderValue.TenantName, "WorkItem Series"));
+                        string failed = store.CreateRecord("WORKITEM", workItem);
+                        if (failed != null)
+                            return failed;
+                        link.InnerText = Text(workItem, "WORKITEMID");
+                    }
                     string error = store.CreateRecord("ESTIMATE", copy);
                     if (error != null)
                         return error;
@@ -462,15 +478,15 @@ namespace Welbeza.StandInServices
 
         // ---------- vendors and rate-card item types ----------
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
-        public string CreateVendor(ref string VendorXML) { return Create("VENDOR", ref VendorXML); }
+        public string CreateVendor(ref string VendorXML) { return Create("VENDORS", ref VendorXML); }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
-        public string GetVendor(ulong VendorID, string VendorAttributesXML, string AssociationXML, out string RetVendorXML) { return Get("VENDOR", VendorID.ToString(), out RetVendorXML, AssociationXML); }
+        public string GetVendor(ulong VendorID, string VendorAttributesXML, string AssociationXML, out string RetVendorXML) { return Get("VENDORS", VendorID.ToString(), out RetVendorXML, AssociationXML); }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
-        public string GetVendorList(string InputFilterXML, string VendorAttributesXML, string AssociationXML, out string ReturnVendorList) { return List("VENDOR", InputFilterXML, out ReturnVendorList); }
+        public string GetVendorList(string InputFilterXML, string VendorAttributesXML, string AssociationXML, out string ReturnVendorList) { return List("VENDORS", InputFilterXML, out ReturnVendorList); }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
-        public string UpdateVendor(ref string VendorXML) { return Update("VENDOR", ref VendorXML); }
+        public string UpdateVendor(ref string VendorXML) { return Update("VENDORS", ref VendorXML); }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
-        public string DeleteVendor(ulong VendorID) { return Delete("VENDOR", VendorID.ToString()); }
+        public string DeleteVendor(ulong VendorID) { return Delete("VENDORS", VendorID.ToString()); }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]
         public string CreateRateCardItemType(ref string RateCardItemTypeXML) { return Create("RATECARDITEMTYPE", ref RateCardItemTypeXML); }
         [WebMethod, SoapHeader("ALServiceHeaderValue")]

@@ -1,7 +1,7 @@
 // Stands in for the GetNextIDInSeries method of the product's infrastructure web service (ALServices/SolreVo.asmx):
-// the next number of a named number series (commitments, invoices) of the caller's tenant. The series are SERIES
-// records of the tenant's entity store (framework EntityStore): NAME, PREFIX (optional), LASTID; a series that
-// is not there yet starts at 1.
+// the next number of a named number series (commitments, invoices, copied estimates and work items) of the
+// caller's tenant. The series are SERIES records of the tenant's entity store (framework EntityStore): NAME,
+// PREFIX (optional), LASTID; a series that is not there yet starts at 1.
 using System.Web.Services;
 using System.Web.Services.Protocols;
 using System.Xml;
@@ -21,7 +21,14 @@ namespace Welbeza.StandInServices
                 return "The request carries no tenant.";
             if (string.IsNullOrEmpty(SeriesName))
                 return "No series name was given.";
-            EntityStore store = new EntityStore(SeriesHeader.TenantName);
+            NextID = NextInSeries(SeriesHeader.TenantName, SeriesName);
+            return "";
+        }
+
+        // Moves the series on and gives its next number (PREFIX and LASTID); the planner stand-in numbers its copies with it.
+        internal static string NextInSeries(string TenantName, string SeriesName)
+        {
+            EntityStore store = new EntityStore(TenantName);
             lock (EntityStore.Lock)
             {
                 XmlDocument series = store.Load("SERIES");
@@ -45,10 +52,9 @@ namespace Welbeza.StandInServices
                 long.TryParse(last.InnerText, out lastID);
                 last.InnerText = (lastID + 1).ToString();
                 XmlNode prefix = record.SelectSingleNode("PREFIX");
-                NextID = (prefix == null ? "" : prefix.InnerText) + last.InnerText;
                 store.Save("SERIES", series);
+                return (prefix == null ? "" : prefix.InnerText) + last.InnerText;
             }
-            return "";
         }
     }
 }

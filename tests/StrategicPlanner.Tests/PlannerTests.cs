@@ -173,19 +173,19 @@ namespace StrategicPlanner.Tests
         public void Vendors_RateCardItemTypes_AndTheResourceGantt()
         {
             VendorFacade vendors = new VendorFacade(PlannerFixture.SessionID, PlannerFixture.UserID, PlannerFixture.Tenant, PlannerFixture.Language, PlannerFixture.Solution);
-            string vendor = "<VENDOR><NAME>Print Co</NAME></VENDOR>";
+            string vendor = "<VENDORS><NAME>Print Co</NAME></VENDORS>";
             string itemType = "<RATECARDITEMTYPE><NAME>Design hour</NAME></RATECARDITEMTYPE>";
             string chart = null;
             Assert.Null(vendors.CreateVendor(ref vendor));
             Assert.Null(vendors.CreateRateCardItemType(ref itemType));
             Assert.Null(vendors.DeleteRateCardItemType(ulong.Parse(Value(itemType, "//RATECARDITEMTYPEID"))));
             fixture.WriteStore("RESOURCEDEF", "<RESOURCEDEFCOLLECTION><RESOURCEDEF><RESOURCEDEFID>3</RESOURCEDEFID><RESDEFNAME>Designer</RESDEFNAME><ISOBSOLETE>1</ISOBSOLETE>"
-                + "<VENDORSID>" + Value(vendor, "//VENDORID") + "</VENDORSID><RESOURCEDEF_ALLOCATION TYPE='RELATION' OBJECT='ALLOCATION'>8</RESOURCEDEF_ALLOCATION></RESOURCEDEF></RESOURCEDEFCOLLECTION>");
+                + "<VENDORSID>" + Value(vendor, "//VENDORSID") + "</VENDORSID><RESOURCEDEF_ALLOCATION TYPE='RELATION' OBJECT='ALLOCATION'>8</RESOURCEDEF_ALLOCATION></RESOURCEDEF></RESOURCEDEFCOLLECTION>");
             fixture.WriteStore("ALLOCATION", "<ALLOCATIONCOLLECTION><ALLOCATION><ALLOCATIONID>8</ALLOCATIONID><STARTDATE><DAY>1</DAY><MONTH>4</MONTH><YEAR>2024</YEAR></STARTDATE>"
                 + "<ENDDATE><DAY>30</DAY><MONTH>4</MONTH><YEAR>2024</YEAR></ENDDATE><HOURS>40</HOURS></ALLOCATION></ALLOCATIONCOLLECTION>");
             System.Collections.Generic.Dictionary<string, string> placeHolders = new System.Collections.Generic.Dictionary<string, string>
             {
-                { "~VENDORID~", Value(vendor, "//VENDORID") }, { "DataPlaceHolder", "((~XMLDATA_PLACEHOLDER~))" }
+                { "~VENDORID~", Value(vendor, "//VENDORSID") }, { "DataPlaceHolder", "((~XMLDATA_PLACEHOLDER~))" }
             };
 
             Assert.Null(vendors.GetGantChartXML("VendorResources", "ResourceGantt", placeHolders, ref chart));
@@ -675,6 +675,141 @@ namespace StrategicPlanner.Tests
                 null, null, ref users, ref selected, ref allSystemUsers));
 
             Assert.Equal("41,42,43", string.Join(",", new XPathDocument(new System.IO.StringReader(users)).CreateNavigator().Select("USERCOLLECTION/USER/USERID").Cast<XPathNavigator>().Select(id => id.Value)));
+        }
+
+        [Fact]
+        public void DeletedEstimate_NoLongerHoldsBackItsActivitysDelete()
+        {
+            string activityID = CreateActivity("Stage lights", "PLAN_MARKETINGACTIVITIES", CreatePlan("Harbour Days 2032", "1000"), "750", "750");
+            EstimateFacade estimates = Facade<EstimateFacade>();
+            string estimate = "<ESTIMATE><ESTIMATENAME>Lights</ESTIMATENAME><MARKETINGACTIVITY_ESTIMATE TYPE='RELATION' HIERARCHY='BOTTOMUP'>" + activityID + "</MARKETINGACTIVITY_ESTIMATE></ESTIMATE>";
+            XPathNavigator activity = new XPathDocument(new System.IO.StringReader("<MARKETINGACTIVITYCOLLECTION><MARKETINGACTIVITY><MARKETINGACTIVITYID>" + activityID
+                + "</MARKETINGACTIVITYID><STATUS>Approved</STATUS></MARKETINGACTIVITY></MARKETINGACTIVITYCOLLECTION>")).CreateNavigator(), notices = null;
+            Assert.Null(estimates.CreateEstimate(ref estimate));
+            Assert.Equal(ActivityDeleteConditions.ESTIMATESPRESENT, Helper().CheckForActivityDeleteAccess(activityID, activity, ref notices, false, false));
+
+            Assert.Null(estimates.DeleteEstimate(ulong.Parse(Value(estimate, "//ESTIMATEID"))));
+
+            Assert.Equal("ERR_SP_ESTIMATE_NOTFOUND", Value(estimates.DeleteEstimate(999999), "//CODE"));
+            Assert.Equal(ActivityDeleteConditions.DELETEOK, Helper().CheckForActivityDeleteAccess(activityID, activity, ref notices, false, false));
+        }
+
+        [Fact]
+        public void RevisedEstimate_UpdatesItsExpireInfoAndKeepsOneLinkToIt()
+        {
+            fixture.WriteStore("ESTIMATEEXPIREINFO", "<ESTIMATEEXPIREINFOCOLLECTION><ESTIMATEEXPIREINFO><ESTIMATEEXPIREINFOID>63</ESTIMATEEXPIREINFOID><ISLATEST>1</ISLATEST>"
+                + "</ESTIMATEEXPIREINFO></ESTIMATEEXPIREINFOCOLLECTION>");
+            EstimateFacade estimates = Facade<EstimateFacade>();
+            string estimate = "<ESTIMATE><ESTIMATENAME>Booth</ESTIMATENAME><ESTIMATESTATUS>Expired</ESTIMATESTATUS>"
+                + "<ESTIMATE_ESTIMATEEXPIREINFO TYPE='RELATION' OBJECT='ESTIMATEEXPIREINFO'>63</ESTIMATE_ESTIMATEEXPIREINFO></ESTIMATE>";
+            Assert.Null(estimates.CreateEstimate(ref estimate));
+            string id = Value(estimate, "//ESTIMATEID");
+
+            Assert.Null(estimates.ReviseExpiredEstimates(null, null, null, null, "<rows><row id='" + id + "'><cell id='REASONTOREVISE' nv='Prices rose'/>"
+                + "<cell id='EXPIRATIONDATE' nv='2040-06-30'/></row></rows>", id, false));
+
+            Assert.Equal("Prices rose", Value(fixture.ReadStore("ESTIMATEEXPIREINFO").OuterXml, "//ESTIMATEEXPIREINFO[ESTIMATEEXPIREINFOID='63']/REVISEDREASON"));
+            Assert.Equal("63", string.Join(",", fixture.ReadStore("ESTIMATE").SelectNodes("//ESTIMATE[ESTIMATEID='" + id + "']/ESTIMATE_ESTIMATEEXPIREINFO").Cast<XmlNode>().Select(x => x.InnerXml)));
+        }
+
+        [Fact]
+        public void CopiedEstimate_GetsNumberedWorkItemsOfItsOwnAtTheNewRates()
+        {
+            fixture.WriteStore("RATECARDITEM", "<RATECARDITEMCOLLECTION><RATECARDITEM><RATECARDITEMID>42</RATECARDITEMID><RATE>1400</RATE></RATECARDITEM></RATECARDITEMCOLLECTION>");
+            fixture.WriteStore("WORKITEM", "<WORKITEMCOLLECTION><WORKITEM><WORKITEMID>52</WORKITEMID><RATE>1200</RATE><WORKITEM_RATECARDITEM TYPE='RELATION' OBJECT='RATECARDITEM'>42"
+                + "</WORKITEM_RATECARDITEM></WORKITEM></WORKITEMCOLLECTION>");
+            string estimate = "<ESTIMATE><ESTIMATENAME>Stage</ESTIMATENAME><ESTIMATE_WORKITEM TYPE='RELATION'>52</ESTIMATE_WORKITEM></ESTIMATE>";
+            Assert.Null(Facade<EstimateFacade>().CreateEstimate(ref estimate));
+            string id = Value(estimate, "//ESTIMATEID");
+
+            Assert.Null(Facade<EstimateFacade>().CopyEstimates(null, id, id, true, true));
+
+            string copy = fixture.ReadStore("ESTIMATE").SelectSingleNode("//ESTIMATE[ESTIMATEID!='" + id + "']").OuterXml, workItems = fixture.ReadStore("WORKITEM").OuterXml;
+            Assert.NotEmpty(Value(copy, "ESTIMATE/ESTIMATENUMBER"));
+            Assert.NotEqual("52", Value(copy, "ESTIMATE/ESTIMATE_WORKITEM"));
+            Assert.Equal("1400", Value(workItems, "//WORKITEM[WORKITEMID='" + Value(copy, "ESTIMATE/ESTIMATE_WORKITEM") + "']/RATE"));
+            Assert.NotEmpty(Value(workItems, "//WORKITEM[WORKITEMID='" + Value(copy, "ESTIMATE/ESTIMATE_WORKITEM") + "']/WORKITEMNUMBER"));
+            Assert.Equal("1200", Value(workItems, "//WORKITEM[WORKITEMID='52']/RATE"));
+        }
+
+        [Fact]
+        public void Vendor_MadeThroughTheFacade_IsListedForTheUser()
+        {
+            string vendor = "<VENDORS><NAME>Quay Print</NAME><DESCRIPTION>Posters</DESCRIPTION><VENDORTYPE>Print</VENDORTYPE><ISOBSOLETE>0</ISOBSOLETE></VENDORS>";
+            Assert.Null(new VendorFacade(PlannerFixture.SessionID, PlannerFixture.UserID, PlannerFixture.Tenant, PlannerFixture.Language, PlannerFixture.Solution).CreateVendor(ref vendor));
+
+            string list = Helper().FetchUserAssociatedItems("VENDORS", false, "", fixture.FullPath(@"T1\StrategicPlanner\Configuration\XML\SolutionConfiguration.xml")).ToString();
+
+            Assert.Equal("Quay Print", Value(list, "VENDORSCOLLECTION/VENDORS[VENDORSID='" + Value(vendor, "//VENDORSID") + "']/NAME"));
+        }
+
+        [Fact]
+        public void ForecastPeriods_AreKeptAsLinkedRecordsThatAnUpdateReplaces()
+        {
+            ForecastConfigurationFacade forecasts = new ForecastConfigurationFacade(PlannerFixture.SessionID, PlannerFixture.UserID, PlannerFixture.Tenant, PlannerFixture.Language, PlannerFixture.Solution);
+            string periods = "<FORECASTCONFIGURATION_FORECASTPERIODS>" + string.Concat(Enumerable.Range(1, 4).Select(q => "<FORECASTPERIODS><PERIODNUMBER>" + q + "</PERIODNUMBER>"
+                + "<PERIODNAME>Quarter " + q + "</PERIODNAME><PERIODABBREVIATION>P" + q + "</PERIODABBREVIATION><QUARTER>Q" + q + "</QUARTER><STARTDATE><DAY>1</DAY><MONTH>" + (3 * q - 2)
+                + "</MONTH><YEAR>2040</YEAR></STARTDATE><ENDDATE><DAY>28</DAY><MONTH>" + 3 * q + "</MONTH><YEAR>2040</YEAR></ENDDATE></FORECASTPERIODS>")) + "</FORECASTCONFIGURATION_FORECASTPERIODS>";
+            string configuration = "<FORECASTCONFIGURATION><FISCALYEAR>2040</FISCALYEAR><DURATIONTYPE>PERIOD</DURATIONTYPE>" + periods + "</FORECASTCONFIGURATION>", quarters, stored;
+            int count;
+            Assert.Null(forecasts.CreateForecastConfiguration(ref configuration));
+
+            Assert.Null(forecasts.UpdateForecastConfiguration("<FORECASTCONFIGURATION><FORECASTCONFIGURATIONID>" + Value(configuration, "//FORECASTCONFIGURATIONID")
+                + "</FORECASTCONFIGURATIONID>" + periods + "</FORECASTCONFIGURATION>"));
+
+            Assert.Null(Helper().GetForecastPeriodCount("2040", out count));
+            Assert.Equal(4, count);
+            Assert.Null(forecasts.GetForecastQuarterDefinitions("2040", out quarters, out stored));
+            Assert.Equal("P2$AL$", Value(quarters, "FORECASTQUARTERS/QUARTER[QUARTERNAME='Q2']/QUARTERDURATIONS"));
+        }
+
+        [Fact]
+        public void CopiedPlan_HasTheUserWhoCopiedItAsCreator()
+        {
+            string copy = "<PLAN><TITLE>Harbour Days 2033</TITLE></PLAN>";
+            System.Collections.Generic.List<string> roles = null;
+            Assert.Null(Facade<PlanFacade>().CopyPlan(ulong.Parse(CreatePlan("Harbour Days 2032", "1000")), ref copy, ""));
+
+            Helper().CheckAcessForPlan(Value(copy, "//PLANID"), PlannerFixture.UserID, new[] { "PLAN_CREATOR" }, new string[0], ref roles);
+
+            Assert.Contains("PLAN_CREATOR", roles);
+        }
+
+        [Fact]
+        public void VoidCommitment_IsListedAsVoidAndFreesItsMoney()
+        {
+            CommitmentFacade commitments = Facade<CommitmentFacade>();
+            string activityID = CreateActivity("Stage lights", "PLAN_MARKETINGACTIVITIES", CreatePlan("Harbour Days 2032", "1000"), "750", "750");
+            string commitment = "<COMMITMENT><COMMITMENT_LIST TYPE='RELATION'>" + activityID + "</COMMITMENT_LIST><OUTSTANDINGCOMMITTEDAMOUNT><AMOUNT>300</AMOUNT></OUTSTANDINGCOMMITTEDAMOUNT></COMMITMENT>", list;
+            Assert.Null(commitments.CreateCommitment(false, ref commitment));
+
+            Assert.Null(commitments.MarkCommitmentAsVoid("<COMMITMENT><COMMITMENTID>" + Value(commitment, "//COMMITMENTID") + "</COMMITMENTID></COMMITMENT>"));
+
+            Assert.Null(commitments.GetCommitmentList("", "", "", out list));
+            Assert.Equal("Void", Value(list, "COMMITMENTCOLLECTION/COMMITMENT/STATUS"));
+            Assert.Equal("750", Available());
+        }
+
+        [Fact]
+        public void ActivityATSBreakup_IsKeptAsRecordsLinkedToTheirCostCentre()
+        {
+            fixture.WriteStore("COSTCENTERS", "<COSTCENTERSCOLLECTION><COSTCENTERS><COSTCENTERSID>81</COSTCENTERSID><NAME>Quayside</NAME></COSTCENTERS></COSTCENTERSCOLLECTION>");
+            string activityID = CreateActivity("Stage lights", "PLAN_MARKETINGACTIVITIES", CreatePlan("Harbour Days 2032", "1000"), "750", "750"), found = null;
+            MarketingActivityFacade activities = Facade<MarketingActivityFacade>();
+            Func<string, string> breakup = amount => "<MARKETINGACTIVITY><MARKETINGACTIVITYID>" + activityID + "</MARKETINGACTIVITYID><MARKETINGACTIVITY_ATSBREAKUP TYPE='RELATION'><ATSBREAKUP>"
+                + "<ATSAMOUNT><AMOUNT>" + amount + "</AMOUNT></ATSAMOUNT><COSTCENTERS_ATSBREAKUP TYPE='RELATION'>81</COSTCENTERS_ATSBREAKUP></ATSBREAKUP></MARKETINGACTIVITY_ATSBREAKUP></MARKETINGACTIVITY>";
+            string first = breakup("500"), second = breakup("700");
+            Assert.Null(activities.UpdateMarketingActivity_ATS(ref first));
+
+            Assert.Null(activities.UpdateMarketingActivity_ATS(ref second));
+
+            Assert.Null(activities.GetMarketingActivity_ATSBreakup("<SEARCH><TARGETOBJECT>MARKETINGACTIVITY</TARGETOBJECT><TARGETENTITY><SELECTLIST><EXPRESSION><FIELDNAME>MARKETINGACTIVITYID"
+                + "</FIELDNAME></EXPRESSION></SELECTLIST><FILTERLIST><FILTER><FILTERID>1</FILTERID><EXPRESSION>MARKETINGACTIVITYID</EXPRESSION><OPERATOR>EQUALTO</OPERATOR><EXPRESSIONVALUE>"
+                + activityID + "</EXPRESSIONVALUE></FILTER></FILTERLIST><RELATIONSHIP NAME='MARKETINGACTIVITY_ATSBREAKUP'><SELECTLIST><EXPRESSION><FIELDNAME>ATSAMOUNT</FIELDNAME></EXPRESSION>"
+                + "</SELECTLIST><RELATIONSHIP NAME='COSTCENTERS_ATSBREAKUP'><SELECTLIST><EXPRESSION><FIELDNAME>NAME</FIELDNAME></EXPRESSION></SELECTLIST></RELATIONSHIP></RELATIONSHIP>"
+                + "</TARGETENTITY></SEARCH>", ref found));
+            Assert.Equal("700 81", string.Join(" ", new XPathDocument(new System.IO.StringReader(found)).CreateNavigator()
+                .Select("//MARKETINGACTIVITY_ATSBREAKUP/ATSBREAKUP/ATSAMOUNT/AMOUNT | //ATSBREAKUP/COSTCENTERS_ATSBREAKUP/COSTCENTERS/COSTCENTERSID").Cast<XPathNavigator>().Select(x => x.Value)));
         }
     }
 }
