@@ -12,7 +12,7 @@ namespace DAMFacade.Tests
     /// <summary>
     /// The DAM facade jobs, run the way the DAM pages call them, against the stand-in DAM and search services.
     /// </summary>
-    public class DamFacadeTests : IClassFixture<DamFixture>
+    public partial class DamFacadeTests : IClassFixture<DamFixture>
     {
         private const string S = DamFixture.SessionID, U = DamFixture.UserID, T = DamFixture.Tenant, L = DamFixture.Language;
         private readonly DamFixture fixture;

@@ -84,7 +84,8 @@ namespace Welbeza.Solutions.Facade.TMSFacade
 
         /// <summary>
         /// The schema of the related types of kind RelatedObjectType (Direction DESCENDENT: the types
-        /// TypeName holds) as TYPEINFOCOLLECTION/TYPE[@RelationshipName]/{TYPENAME,PRIMARYKEY,FIELDCOLLECTION}.
+        /// TypeName holds) as TYPEINFOCOLLECTION/TYPE[@RelationshipName]/{TYPENAME,PRIMARYKEY,FIELDCOLLECTION},
+        /// each with its own related types in RELATEDFACETTYPECOLLECTION/TYPE.
         /// </summary>
         public string GetAssociatedSchemaByName(string ObjectType, string TypeName, string RelatedObjectType, string Direction, ref string Schema)
         {
@@ -93,7 +94,8 @@ namespace Welbeza.Solutions.Facade.TMSFacade
 
         /// <summary>
         /// The related types of kind RelatedObjectType without their fields, as
-        /// TYPE/RELATEDFACETTYPECOLLECTION/TYPE[@RelationshipName]/{TYPENAME,PRIMARYKEY}.
+        /// TYPE/RELATEDFACETTYPECOLLECTION/TYPE[@RelationshipName]/{TYPENAME,PRIMARYKEY}, each with its own
+        /// related types in RELATEDFACETTYPECOLLECTION/TYPE.
         /// </summary>
         public string GetAssociatedAdditionalFacets(string ObjectType, string TypeName, string RelatedObjectType, ref string Facets)
         {
@@ -115,21 +117,36 @@ namespace Welbeza.Solutions.Facade.TMSFacade
                 return ALSolutionCommon.PrepareErrorXML("Type " + TypeName + " not found.");
             }
             OutputDoc.AppendChild(OutputDoc.CreateElement(CollectionName));
+            AppendRelatedTypes(OutputDoc.DocumentElement, Type, RelatedObjectType, WithFields, TypeName);
+            Output = OutputDoc.OuterXml;
+            return null;
+        }
+
+        // Appends the related types of Type under Collection, each with its own related types in
+        // RELATEDFACETTYPECOLLECTION; a type already on the path (Path: the type names from the top) is not opened again.
+        private void AppendRelatedTypes(XmlElement Collection, XmlElement Type, string RelatedObjectType, bool WithFields, string Path)
+        {
+            XmlDocument OutputDoc = Collection.OwnerDocument;
             foreach (XmlNode Relationship in GetRelationshipTypes(Type, RelatedObjectType))
             {
-                XmlElement RelatedType = FindType(RelatedObjectType, FieldText(Relationship, "CONTAINSTYPENAME"));
+                string RelatedName = FieldText(Relationship, "CONTAINSTYPENAME");
+                XmlElement RelatedType = FindType(RelatedObjectType, RelatedName);
                 XmlElement Item = OutputDoc.CreateElement("TYPE");
                 Item.SetAttribute("RelationshipName", FieldText(Relationship, "RELATIONSHIPNAME"));
-                Item.AppendChild(OutputDoc.CreateElement("TYPENAME")).InnerText = FieldText(Relationship, "CONTAINSTYPENAME");
+                Item.AppendChild(OutputDoc.CreateElement("TYPENAME")).InnerText = RelatedName;
                 Item.AppendChild(OutputDoc.CreateElement("PRIMARYKEY")).InnerText = RelatedType == null ? "" : FieldText(RelatedType, "PRIMARYKEY");
                 if (WithFields && RelatedType != null && RelatedType.SelectSingleNode("FIELDCOLLECTION") != null)
                 {
                     Item.AppendChild(OutputDoc.ImportNode(RelatedType.SelectSingleNode("FIELDCOLLECTION"), true));
                 }
-                OutputDoc.DocumentElement.AppendChild(Item);
+                Collection.AppendChild(Item);
+                if (RelatedType != null && Array.IndexOf(Path.Split('/'), RelatedName) < 0
+                    && GetRelationshipTypes(RelatedType, RelatedObjectType).Count > 0)
+                {
+                    AppendRelatedTypes((XmlElement)Item.AppendChild(OutputDoc.CreateElement("RELATEDFACETTYPECOLLECTION")),
+                        RelatedType, RelatedObjectType, WithFields, Path + "/" + RelatedName);
+                }
             }
-            Output = OutputDoc.OuterXml;
-            return null;
         }
     }
 }

@@ -18,6 +18,7 @@
 // links name), and so does a relationship that RELATIONSHIPS.xml declares with the record's type as OBJECT.
 // Fields that are not there are left out; a record always brings its key <TYPE>ID.
 // A selected file field comes back in the FILESYSTEM of the result record (WelbezaSearch.004.cs).
+// A SEARCH with CARTID='c' (DamFacadeBase.SetCartIDAttribute) leaves out the records that cart c links.
 // AUTHORIZATIONREQUIRED and PRIVILEGENAME are not checked: the store holds no access rights.
 using System;
 using System.Collections.Generic;
@@ -258,10 +259,20 @@ namespace Welbeza.Services.Engines
                 int.TryParse(maxText, out maxResultSize);
             }
 
+            // <SEARCH CARTID='c'> leaves out the records that cart c holds (its CART_<TARGETOBJECT> links).
+            HashSet<string> inCart = new HashSet<string>();
+            XmlElement cart = Search.GetAttribute("CARTID").Trim().Length == 0 ? null
+                : EntityStore.FindRecord(LoadType("CART"), "CART", Search.GetAttribute("CARTID").Trim());
+            foreach (XmlNode link in cart == null ? Enumerable.Empty<XmlNode>() : cart.SelectNodes("CART_" + targetObject).Cast<XmlNode>())
+            {
+                inCart.Add(link.InnerText.Trim());
+            }
+
             records = new List<XmlElement>();
             foreach (XmlElement record in LoadType(targetObject).DocumentElement.SelectNodes(targetObject))
             {
-                if (MatchesFilterList(record, targetObject, (XmlElement)targetEntity.SelectSingleNode("FILTERLIST")))
+                if (MatchesFilterList(record, targetObject, (XmlElement)targetEntity.SelectSingleNode("FILTERLIST"))
+                    && !inCart.Contains(GetText(record, targetObject + "ID") ?? ""))
                 {
                     records.Add(record);
                 }
