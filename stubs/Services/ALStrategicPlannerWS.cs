@@ -747,7 +747,7 @@ namespace Welbeza.StandInServices
         }
 
         /// <summary>
-        /// Adds (operation ADD...) or removes the users of str_UserID_Choice_MAIDs to or from the role relation of the
+        /// Adds (operation ADD) or removes the users of str_UserID_Choice_MAIDs to or from the role relation of the
         /// listed activities. The input is the planner's USERCOLLECTION: each USER with its USERID and a SEARCHXML whose
         /// SEARCH names the role (TARGETENTITY/RELATIONSHIP/@NAME) and filters MARKETINGACTIVITYID on the activities.
         /// </summary>
