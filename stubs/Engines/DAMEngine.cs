@@ -212,14 +212,20 @@ namespace Welbeza.Services.Engines.DAMEngine
 
         /// <summary>
         /// Creates the DIGITALASSET of AssetXML as the DAM server does: it keeps its own copy of each file that the request
-        /// names (FILESYSTEM/FILE with a PATH), and the content revision that the request creates is the asset's current
-        /// revision (DIGITALASSET_CURRENTREVISION, linked from both sides). AssetXML comes back with its DIGITALASSETID.
+        /// names (FILESYSTEM/FILE with a PATH), an asset that the request gives no EXPIRYDATE has an empty one (it does not
+        /// expire), and the content revision that the request creates is the asset's current revision
+        /// (DIGITALASSET_CURRENTREVISION, linked from both sides). AssetXML comes back with its DIGITALASSETID.
         /// </summary>
         public string CreateDigitalAsset(bool CheckDuplicate, ref string AssetXML)
         {
             XmlDocument queue = new XmlDocument();
             queue.LoadXml("<INPUTXML><OPERATION><OBJECTNAME>ENTITY</OBJECTNAME><METHOD>CREATEDATA</METHOD><PARAM Name='INPUTXML'>" + AssetXML
                           + "</PARAM></OPERATION><TRANSACTION>TRUE</TRANSACTION></INPUTXML>");
+            XmlNode asset = queue.SelectSingleNode("INPUTXML/OPERATION/PARAM/DIGITALASSET");
+            if (asset.SelectSingleNode("EXPIRYDATE") == null)
+            {
+                asset.AppendChild(queue.CreateElement("EXPIRYDATE"));
+            }
             foreach (XmlElement file in queue.SelectNodes("//FILESYSTEM/FILE[normalize-space(PATH)!='']"))
             {
                 file.SetAttribute("Operation", "CREATE");

@@ -12,7 +12,7 @@ namespace DAMFacade.Tests
     /// <summary>
     /// The DAM facade jobs, run the way the DAM pages call them, against the stand-in DAM and search services.
     /// </summary>
-    public class DamFacadeTests : IClassFixture<DamFixture>
+    public partial class DamFacadeTests : IClassFixture<DamFixture>
     {
         private const string S = DamFixture.SessionID, U = DamFixture.UserID, T = DamFixture.Tenant, L = DamFixture.Language;
         private readonly DamFixture fixture;
@@ -365,12 +365,12 @@ namespace DAMFacade.Tests
         }
 
         // Runs the catalog job on its worker thread and waits for the job folder at the cataloger's mount point.
-        private string CatalogAndWaitForJob(string additionalInfo)
+        private string CatalogAndWaitForJob(string assetID, string sectionID, string additionalInfo)
         {
             string userFolder = Path.Combine(fixture.MountPoint, "jdoe");
             if (Directory.Exists(userFolder))
                 Directory.Delete(userFolder, true);
-            new DAM_CheckIn(S, U, T, L).CatalogDigitalAssets("9", "3", additionalInfo);
+            new DAM_CheckIn(S, U, T, L).CatalogDigitalAssets(assetID, sectionID, additionalInfo);
             for (int wait = 0; wait < 300; wait++)
             {
                 string[] jobs = Directory.Exists(userFolder) ? Directory.GetDirectories(userFolder, "CatalogJob_*") : new string[0];
@@ -386,7 +386,7 @@ namespace DAMFacade.Tests
         {
             SeedCatalogedAsset(false);
 
-            string job = CatalogAndWaitForJob("<DIGITALASSET_PHOTO><PHOTO><WIDTH>20</WIDTH></PHOTO></DIGITALASSET_PHOTO>");
+            string job = CatalogAndWaitForJob("9", "3", "<DIGITALASSET_PHOTO><PHOTO><WIDTH>20</WIDTH></PHOTO></DIGITALASSET_PHOTO>");
 
             Assert.NotNull(job);
             Assert.Equal("jpeg bytes", File.ReadAllText(Path.Combine(job, "Originals", "car.jpg")));
@@ -404,7 +404,7 @@ namespace DAMFacade.Tests
         {
             SeedCatalogedAsset(true);
 
-            string job = CatalogAndWaitForJob(null);
+            string job = CatalogAndWaitForJob("9", "3", null);
 
             Assert.NotNull(job);
             Assert.True(File.Exists(Path.Combine(job, "Originals", "car.jpg")));

@@ -13,11 +13,12 @@
 // names). ENTITY DELETE takes ENTITYTYPENAME and ENTITYID. FACET BATCHUPDATE sets the given fields on every
 // record of the type that its FILTERLIST selects. With TRANSACTION TRUE nothing is written when one operation
 // fails. Execute returns null, or <ERROR><ERRORCODE/><MESSAGE/></ERROR>.
-// A record's FILESYSTEM whose FILEs carry Operation='CREATE' or 'DELETE' changes the stored FILESYSTEM: a CREATE FILE
-// takes a copy of the file at its PATH (a relative PATH is in the file store) into the tenant's file store
-// <InstallationDir><Tenant>\FileStore\ and is kept with the stored file's PATH (relative to the store); a DELETE FILE
-// removes the stored FILE of that PATH, and its file in the store once the records are written. Other FILESYSTEMs are
-// fields.
+// A record's FILESYSTEM whose FILEs (or the FILEs of its BINDERs, a binder being matched by FIELDNAME) carry
+// Operation='CREATE' or 'DELETE' changes the stored FILESYSTEM: a CREATE FILE takes a copy of the file at its PATH (a
+// relative PATH is in the file store) into the tenant's file store <InstallationDir><Tenant>\FileStore\ and is kept with
+// the stored file's PATH (relative to the store) and an OBJECTID, the FILEID of a new FILE record (FILEID, NAME, PATH) of
+// the store; a DELETE FILE removes the stored FILE of that PATH with its FILE record, and its file in the store once the
+// records are written. Other FILESYSTEMs are fields.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -419,7 +420,7 @@ namespace Welbeza.Framework
                 {
                     ApplyRelationship(stored, entityType, id, child);
                 }
-                else if (child.Name == "FILESYSTEM" && child.SelectSingleNode("FILE[@Operation]") != null)
+                else if (child.Name == "FILESYSTEM" && child.SelectSingleNode("FILE[@Operation] | BINDER/FILE[@Operation]") != null)
                 {
                     SaveFiles(stored, child);
                 }
@@ -431,12 +432,25 @@ namespace Welbeza.Framework
             return id;
         }
 
-        // Applies the CREATE and DELETE FILEs of a request's FILESYSTEM to the stored one (see the head of this file).
+        // Applies the CREATE and DELETE FILEs of a request's FILESYSTEM, or of a BINDER in it, to the stored one (see the
+        // head of this file).
         private void SaveFiles(XmlElement Stored, XmlElement FileSystem)
         {
-            XmlElement storedFiles = (XmlElement)Stored.SelectSingleNode("FILESYSTEM") ?? (XmlElement)Stored.AppendChild(Stored.OwnerDocument.CreateElement("FILESYSTEM"));
+            XmlNode fieldName = FileSystem.SelectSingleNode("FIELDNAME");
+            XmlElement storedFiles = Stored.SelectNodes(FileSystem.Name).Cast<XmlElement>()
+                                     .FirstOrDefault(f => fieldName == null || f.SelectNodes("FIELDNAME").Cast<XmlNode>().Any(n => n.InnerText.Trim() == fieldName.InnerText.Trim()))
+                                     ?? (XmlElement)Stored.AppendChild(Stored.OwnerDocument.CreateElement(FileSystem.Name));
+            XmlDocument fileRecords = GetRecords("FILE");
             foreach (XmlElement file in FileSystem.ChildNodes.OfType<XmlElement>())
             {
+                if (file.Name != "FILE")
+                {
+                    if (file.Name == "BINDER")
+                        SaveFiles(storedFiles, file);
+                    else
+                        SetField(storedFiles, file);
+                    continue;
+                }
                 string operation = file.GetAttribute("Operation").Trim().ToUpperInvariant();
                 XmlNode pathNode = file.SelectSingleNode("PATH");
                 string path = pathNode == null ? "" : pathNode.InnerText.Trim();
@@ -450,6 +464,12 @@ namespace Welbeza.Framework
                         if (inStore)
                         {
                             m_DeletedFiles.Add(fullPath);
+                            XmlElement record = old.SelectSingleNode("OBJECTID") == null ? null : EntityStore.FindRecord(fileRecords, "FILE", old.SelectSingleNode("OBJECTID").InnerText.Trim());
+                            if (record != null)
+                            {
+                                fileRecords.DocumentElement.RemoveChild(record);
+                                m_ChangedTypes.Add("FILE");
+                            }
                         }
                     }
                     continue;
@@ -466,6 +486,11 @@ namespace Welbeza.Framework
                     {
                         kept.RemoveChild(uploadPath);
                     }
+                    string fileID = m_Store.NewID("FILE", fileRecords);
+                    fileRecords.DocumentElement.AppendChild(fileRecords.CreateElement("FILE")).InnerXml = "<FILEID>" + fileID + "</FILEID><NAME>"
+                        + SecurityElement.Escape(Path.GetFileName(path.Replace('\\', '/'))) + "</NAME><PATH>" + SecurityElement.Escape(storedName) + "</PATH>";
+                    m_ChangedTypes.Add("FILE");
+                    (kept.SelectSingleNode("OBJECTID") ?? kept.AppendChild(Stored.OwnerDocument.CreateElement("OBJECTID"))).InnerText = fileID;
                 }
             }
         }
