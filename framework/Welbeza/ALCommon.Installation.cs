@@ -182,13 +182,14 @@ namespace Welbeza
 
         /// <summary>
         /// A new id, unique in the installation's run and greater than every id given before
-        /// (taken from the clock, so ids stay apart from the small per-type record numbers).
+        /// (taken from the clock, so ids stay apart from the small per-type record numbers): the
+        /// microseconds since 1970, which stay below 2^53 (a double, and so XPath, holds them exactly).
         /// </summary>
         public static void GenerateUniqueID(ref ulong UniqueID)
         {
             lock (UniqueIDLock)
             {
-                ulong candidate = (ulong)DateTime.UtcNow.Ticks;
+                ulong candidate = (ulong)((DateTime.UtcNow.Ticks - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).Ticks) / 10);
                 if (candidate <= m_LastUniqueID)
                 {
                     candidate = m_LastUniqueID + 1;

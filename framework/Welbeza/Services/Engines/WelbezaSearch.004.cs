@@ -2,8 +2,8 @@
 // reads the rendition's FILESYSTEM/FILE back). The object manager keeps a record's file fields the way the program
 // sends them, in the record's FILESYSTEM element: FILESYSTEM/FILE or FILESYSTEM/BINDER, each naming its field in
 // FIELDNAME. A file field named in a SELECTLIST comes back the same way, in a FILESYSTEM element of the result record.
-// Named with FileRequired='YES', the caller asks for the file itself: its FILE comes back as a file to write
-// (Operation='CREATE' on the stored PATH), so that a record written with it gets a copy of its own.
+// Named with FileRequired='YES', the caller asks for the file itself: its FILE (or each FILE of its BINDER) comes back as
+// a file to write (Operation='CREATE' on the stored PATH), so that a record written with it gets a copy of its own.
 using System.Xml;
 
 namespace Welbeza.Services.Engines
@@ -33,9 +33,12 @@ namespace Welbeza.Services.Engines
                         Output.AppendChild(fileSystem);
                     }
                     XmlElement answered = (XmlElement)fileSystem.AppendChild(Output.OwnerDocument.ImportNode(file, true));
-                    if (file.Name == "FILE" && string.Equals(((XmlElement)expression.SelectSingleNode("FIELDNAME")).GetAttribute("FileRequired"), "YES", System.StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(((XmlElement)expression.SelectSingleNode("FIELDNAME")).GetAttribute("FileRequired"), "YES", System.StringComparison.OrdinalIgnoreCase))
                     {
-                        answered.SetAttribute("Operation", "CREATE");
+                        foreach (XmlElement required in answered.SelectNodes("self::FILE | FILE"))
+                        {
+                            required.SetAttribute("Operation", "CREATE");
+                        }
                     }
                 }
             }

@@ -662,7 +662,7 @@ namespace Welbeza.Services.Engines
             }
         }
 
-        // '(4,7)', "('A', 'B')" or '4,7' become the items 4 7 / A B.
+        // '(4,7)', "('A', 'B')" or '4,7' become the items 4 7 / A B; in a quoted item '' is one '.
         private static List<string> SplitList(string List)
         {
             List<string> items = new List<string>();
@@ -674,9 +674,15 @@ namespace Welbeza.Services.Engines
             StringBuilder item = new StringBuilder();
             bool quoted = false;
             bool wasQuoted = false;
-            foreach (char c in text)
+            for (int index = 0; index < text.Length; index++)
             {
-                if (c == '\'')
+                char c = text[index];
+                if (c == '\'' && quoted && index + 1 < text.Length && text[index + 1] == '\'')
+                {
+                    item.Append(c);
+                    index++;
+                }
+                else if (c == '\'')
                 {
                     quoted = !quoted;
                     wasQuoted = true;
