@@ -18,14 +18,15 @@ namespace MarketingWorkBench.Tests
                 "<PREDECESSORLIST><ACTIVITY>" + deliverable.SelectSingleNode("//ACTIVITY[STARTACTIVITY='True']/ACTIVITYID").InnerText + "</ACTIVITY></PREDECESSORLIST>", ref task));
             string taskID = Load(task).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
             string[] steps = { "Work", "Approve" };
-            string cancelled = string.Concat(steps.Select(step => "<ACTIVITY ID='" + Load(task).SelectSingleNode("//PROCESS_ACTIVITY/ACTIVITY[ACTIVITYNAME='" + step + "']/ACTIVITYID").InnerText + "'>8</ACTIVITY>"));
+            string[] stepIDs = steps.Select(step => Load(task).SelectSingleNode("//PROCESS_ACTIVITY/ACTIVITY[ACTIVITYNAME='" + step + "']/ACTIVITYID").InnerText).ToArray();
+            string cancelled = string.Concat(stepIDs.Select(id => "<ACTIVITY ID='" + id + "'>8</ACTIVITY>"));
             int before = Notifications("5059", "8").Count;
 
             Assert.Null(Engine().StampNotificationToCategoryHeadForTask(taskID, "<EXTRAINFORMATION><CANCELLEDACTIVITIES>" + cancelled + "</CANCELLEDACTIVITIES></EXTRAINFORMATION>"));
             Assert.Contains("<ERRORCOLLECTION>", Engine().StampNotificationToCategoryHeadForTask("999", "<EXTRAINFORMATION><CANCELLEDACTIVITIES>" + cancelled + "</CANCELLEDACTIVITIES></EXTRAINFORMATION>"));
 
             Assert.Equal(steps, Notifications("5059", "8").Cast<XmlNode>().Skip(before).Select(notice => notice.SelectSingleNode("MESSAGE//ACTIVITYNAME").InnerText));
-            Assert.True(ulong.Parse(taskID) <= 1UL << 53, taskID);
+            Assert.All(stepIDs, id => Assert.True(ulong.Parse(id) <= 1UL << 53, id));
         }
 
         [Fact]

@@ -488,7 +488,7 @@ namespace Welbeza.Framework
                     }
                     string fileID = m_Store.NewID("FILE", fileRecords);
                     fileRecords.DocumentElement.AppendChild(fileRecords.CreateElement("FILE")).InnerXml = "<FILEID>" + fileID + "</FILEID><NAME>"
-                        + SecurityElement.Escape(Path.GetFileName(path.Replace('\\', '/'))) + "</NAME><PATH>" + SecurityElement.Escape(storedName) + "</PATH>";
+                        + SecurityElement.Escape(file.SelectSingleNode("NAME") == null ? Path.GetFileName(path.Replace('\\', '/')) : file.SelectSingleNode("NAME").InnerText) + "</NAME><PATH>" + SecurityElement.Escape(storedName) + "</PATH>";
                     m_ChangedTypes.Add("FILE");
                     (kept.SelectSingleNode("OBJECTID") ?? kept.AppendChild(Stored.OwnerDocument.CreateElement("OBJECTID"))).InnerText = fileID;
                 }
