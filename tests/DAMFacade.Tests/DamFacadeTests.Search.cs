@@ -24,7 +24,7 @@ namespace DAMFacade.Tests
                 + "<PHOTO_EXIF TYPE=\"RELATION\" OBJECT=\"EXIF\">6</PHOTO_EXIF></PHOTO></PHOTOCOLLECTION>");
             fixture.WriteStore("EXIF", "<EXIFCOLLECTION><EXIF><EXIFID>6</EXIFID><MAKE>Canon</MAKE></EXIF></EXIFCOLLECTION>");
 
-            string job = CatalogAndWaitForJob(null);
+            string job = CatalogAndWaitForJob("9", "3", null);
 
             Assert.NotNull(job);
             XmlNode photo = Load(File.ReadAllText(Path.Combine(job, "AssetInfo"))).SelectSingleNode("ASSETINFO/SECTION/DIGITALASSET/DIGITALASSET_PHOTO/PHOTO");
