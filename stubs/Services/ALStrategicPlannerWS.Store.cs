@@ -563,13 +563,14 @@ namespace Welbeza.StandInServices
 
             // A relation element that holds records (ESTIMATE_ESTIMATEEXPIREINFO/ESTIMATEEXPIREINFO, FORECASTCONFIGURATION_FORECASTPERIODS/
             // FORECASTPERIODS) keeps each as a record of its type, updated when it names its ID, else created, and becomes plain links
-            // to them in Entity. On a change they replace Record's links of that name; the records no longer linked are removed.
+            // to them in Entity. On a change they replace Record's links of that name, and the records no longer linked are removed,
+            // unless the holder's records are marked MODIFIED='TRUE' (changes of those records, beside which the others stay).
             private string KeepHeld(XmlElement Entity, XmlElement Record)
             {
                 List<XmlElement> holders = Entity.ChildNodes.OfType<XmlElement>()
                     .Where(x => x.SelectSingleNode("*") != null && (IsRelation(x) || m_Store.GetRelatedType(x.LocalName, false) != null)).ToList();
                 List<XmlElement> dropped = new List<XmlElement>();
-                foreach (string name in Record == null ? new List<string>() : holders.Select(x => x.LocalName).Distinct().ToList())
+                foreach (string name in Record == null ? new List<string>() : holders.Where(x => x.SelectSingleNode("*[@MODIFIED='TRUE']") == null).Select(x => x.LocalName).Distinct().ToList())
                     foreach (XmlElement old in Record.SelectNodes(name).OfType<XmlElement>().ToList())
                         dropped.Add((XmlElement)Record.RemoveChild(old));
                 foreach (XmlElement holder in holders)

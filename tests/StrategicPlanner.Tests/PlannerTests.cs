@@ -697,11 +697,11 @@ namespace StrategicPlanner.Tests
         [Fact]
         public void RevisedEstimate_UpdatesItsExpireInfoAndKeepsOneLinkToIt()
         {
-            fixture.WriteStore("ESTIMATEEXPIREINFO", "<ESTIMATEEXPIREINFOCOLLECTION><ESTIMATEEXPIREINFO><ESTIMATEEXPIREINFOID>63</ESTIMATEEXPIREINFOID><ISLATEST>1</ISLATEST>"
-                + "</ESTIMATEEXPIREINFO></ESTIMATEEXPIREINFOCOLLECTION>");
+            fixture.WriteStore("ESTIMATEEXPIREINFO", "<ESTIMATEEXPIREINFOCOLLECTION><ESTIMATEEXPIREINFO><ESTIMATEEXPIREINFOID>62</ESTIMATEEXPIREINFOID><ISLATEST>0</ISLATEST>"
+                + "</ESTIMATEEXPIREINFO><ESTIMATEEXPIREINFO><ESTIMATEEXPIREINFOID>63</ESTIMATEEXPIREINFOID><ISLATEST>1</ISLATEST></ESTIMATEEXPIREINFO></ESTIMATEEXPIREINFOCOLLECTION>");
             EstimateFacade estimates = Facade<EstimateFacade>();
-            string estimate = "<ESTIMATE><ESTIMATENAME>Booth</ESTIMATENAME><ESTIMATESTATUS>Expired</ESTIMATESTATUS>"
-                + "<ESTIMATE_ESTIMATEEXPIREINFO TYPE='RELATION' OBJECT='ESTIMATEEXPIREINFO'>63</ESTIMATE_ESTIMATEEXPIREINFO></ESTIMATE>";
+            string estimate = "<ESTIMATE><ESTIMATENAME>Booth</ESTIMATENAME><ESTIMATESTATUS>Expired</ESTIMATESTATUS><ESTIMATE_ESTIMATEEXPIREINFO TYPE='RELATION' OBJECT='ESTIMATEEXPIREINFO'>62"
+                + "</ESTIMATE_ESTIMATEEXPIREINFO><ESTIMATE_ESTIMATEEXPIREINFO TYPE='RELATION' OBJECT='ESTIMATEEXPIREINFO'>63</ESTIMATE_ESTIMATEEXPIREINFO></ESTIMATE>";
             Assert.Null(estimates.CreateEstimate(ref estimate));
             string id = Value(estimate, "//ESTIMATEID");
 
@@ -709,7 +709,9 @@ namespace StrategicPlanner.Tests
                 + "<cell id='EXPIRATIONDATE' nv='2040-06-30'/></row></rows>", id, false));
 
             Assert.Equal("Prices rose", Value(fixture.ReadStore("ESTIMATEEXPIREINFO").OuterXml, "//ESTIMATEEXPIREINFO[ESTIMATEEXPIREINFOID='63']/REVISEDREASON"));
-            Assert.Equal("63", string.Join(",", fixture.ReadStore("ESTIMATE").SelectNodes("//ESTIMATE[ESTIMATEID='" + id + "']/ESTIMATE_ESTIMATEEXPIREINFO").Cast<XmlNode>().Select(x => x.InnerXml)));
+            // The older expire information stays, as does the link to it.
+            Assert.Equal("62,63", string.Join(",", fixture.ReadStore("ESTIMATE").SelectNodes("//ESTIMATE[ESTIMATEID='" + id + "']/ESTIMATE_ESTIMATEEXPIREINFO").Cast<XmlNode>().Select(x => x.InnerXml)));
+            Assert.NotNull(fixture.ReadStore("ESTIMATEEXPIREINFO").SelectSingleNode("//ESTIMATEEXPIREINFO[ESTIMATEEXPIREINFOID='62']"));
         }
 
         [Fact]
