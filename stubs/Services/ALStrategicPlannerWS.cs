@@ -762,18 +762,18 @@ namespace Welbeza.StandInServices
                 foreach (XmlElement user in Parse(str_UserID_Choice_MAIDs).SelectNodes("USERCOLLECTION/USER[SEARCHXML]"))
                 {
                     XmlNode target = user.SelectSingleNode("SEARCHXML/SEARCH/TARGETENTITY");
-                    string[] parts = { Text(user, "USERID"), Text(target, "RELATIONSHIP/@NAME") };
-                    if (parts[0].Length == 0 || parts[1].Length == 0)
+                    string userID = Text(user, "USERID"), role = Text(target, "RELATIONSHIP/@NAME");
+                    if (userID.Length == 0 || role.Length == 0)
                         return Error("ERR_SP_USERROLES_INPUT", "Each user needs a USERID and a search that names the role: " + user.OuterXml);
                     foreach (string activity in target.SelectNodes("FILTERLIST/FILTER[EXPRESSION='MARKETINGACTIVITYID']/EXPRESSIONVALUE").OfType<XmlNode>().Select(x => x.InnerText.Trim()))
                     {
                         if (EntityStore.FindRecord(store.Load("MARKETINGACTIVITY"), "MARKETINGACTIVITY", activity) == null)
                             return NotFound("MARKETINGACTIVITY", activity);
                         if (add)
-                            store.Relate("MARKETINGACTIVITY", activity, parts[1], "USER", parts[0]);
+                            store.Relate("MARKETINGACTIVITY", activity, role, "USER", userID);
                         else
-                            store.Unrelate("MARKETINGACTIVITY", activity, parts[1], parts[0]);
-                        log.AppendFormat("<ENTRY OPERATION='{0}' USERID='{1}' ROLE='{2}' MARKETINGACTIVITYID='{3}'/>", add ? "ADD" : "REMOVE", SecurityElement.Escape(parts[0]), SecurityElement.Escape(parts[1]), SecurityElement.Escape(activity));
+                            store.Unrelate("MARKETINGACTIVITY", activity, role, userID);
+                        log.AppendFormat("<ENTRY OPERATION='{0}' USERID='{1}' ROLE='{2}' MARKETINGACTIVITYID='{3}'/>", add ? "ADD" : "REMOVE", SecurityElement.Escape(userID), SecurityElement.Escape(role), SecurityElement.Escape(activity));
                     }
                 }
                 audit = log.Append("</AUDITINFO>").ToString();
