@@ -82,9 +82,9 @@ namespace BRALAVEL.Solutions.Pages
                     {
 
                         if (AllowedHostPattern == null)
-                            AllowedHostPattern = TmpAccessDomain;
+                            AllowedHostPattern = Regex.Escape(TmpAccessDomain);
                         else
-                            AllowedHostPattern += "|" + TmpAccessDomain;                           
+                            AllowedHostPattern += "|" + Regex.Escape(TmpAccessDomain);                           
 
                     }
                 }
@@ -109,7 +109,8 @@ namespace BRALAVEL.Solutions.Pages
                 {
                     AllowedHostPattern = "NULL";
                 }
-                AllowedHostPattern = @"\b(" + AllowedHostPattern + @")\b";
+                if (AllowedHostPattern != "")
+                    AllowedHostPattern = @"(^|\.)(" + AllowedHostPattern + @")$";
             }
             return AllowedHostPattern;
         }
