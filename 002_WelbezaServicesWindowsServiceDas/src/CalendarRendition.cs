@@ -25,22 +25,22 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
         private string m_SessionID;
         private string m_UserID;
         /// <summary>
-        /// These fields are static, so every instance in the process shares the displayed month and
-        /// year, and the property setters write them for all.
+        /// These fields belong to each instance, so every calendar keeps its own displayed month and
+        /// year, and the property setters write them for that instance only.
         /// </summary>
-        public static string m_displayMonth = null;
-        public static string m_displayYear = null;
+        public string m_displayMonth = null;
+        public string m_displayYear = null;
 
         public string displayMonth
         {
-            get { return CalendarRendition.m_displayMonth; }
-            set { CalendarRendition.m_displayMonth = value; }
+            get { return this.m_displayMonth; }
+            set { this.m_displayMonth = value; }
         }
 
         public string displayYear
         {
-            get { return CalendarRendition.m_displayYear; }
-            set { CalendarRendition.m_displayYear = value; }
+            get { return this.m_displayYear; }
+            set { this.m_displayYear = value; }
         }
 
         public string HolidayFilter = null;
@@ -1305,9 +1305,11 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
             {
                 if (InvokerChannel.AdditionalInfoNode.SelectSingleNode("Params") != null)
                 {
-                    // When Params is present, it must contain both STARTDATE and ENDDATE.
-                    StartDateValue = InvokerChannel.AdditionalInfoNode.SelectSingleNode("Params/STARTDATE").InnerText;
-                    EndDateValue = InvokerChannel.AdditionalInfoNode.SelectSingleNode("Params/ENDDATE").InnerText;
+                    // When Params is present, STARTDATE and ENDDATE are read if they exist.
+                    if (InvokerChannel.AdditionalInfoNode.SelectSingleNode("Params/STARTDATE") != null)
+                        StartDateValue = InvokerChannel.AdditionalInfoNode.SelectSingleNode("Params/STARTDATE").InnerText;
+                    if (InvokerChannel.AdditionalInfoNode.SelectSingleNode("Params/ENDDATE") != null)
+                        EndDateValue = InvokerChannel.AdditionalInfoNode.SelectSingleNode("Params/ENDDATE").InnerText;
                 }
 
                 //Retrieving the Fiscal Month XML Path and Year XML path
@@ -2036,7 +2038,9 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
                     throw new Exception(Welbeza.Localization.GetStringByPath("ALErrorResource", m_TenantName, m_Language, "ERR_DB_FileNotFound_Shared") + XSLPath);
                 }
                 Transformer = Welbeza.ALCommon.GetXslCompiledTransformObject(XSLPath);
-                ALCalendarOutputFile = File.Create(Welbeza.ALCommon.GetTempPath() + "AllocationCalendarOutput.xml");
+                if (!Directory.Exists(Welbeza.ALCommon.GetTempPath() + m_SessionID))
+                    Directory.CreateDirectory(Welbeza.ALCommon.GetTempPath() + m_SessionID);
+                ALCalendarOutputFile = File.Create(Welbeza.ALCommon.GetTempPath() + m_SessionID + "\\AllocationCalendarOutput_" + InvokerChannel.ChannelID + ".xml");
                 xmltextwriter = new XmlTextWriter(ALCalendarOutputFile, Encoding.UTF8);
 
                 Transformer.Transform(SearchOutputDoc, xmltextwriter);
@@ -2044,7 +2048,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
 
                 //Load the generated XML into a XML DOM document object
                 xmldoc_AllocationCalendarInput = new XmlDocument();
-                xmldoc_AllocationCalendarInput.Load(Welbeza.ALCommon.GetTempPath() + "AllocationCalendarOutput.xml");
+                xmldoc_AllocationCalendarInput.Load(Welbeza.ALCommon.GetTempPath() + m_SessionID + "\\AllocationCalendarOutput_" + InvokerChannel.ChannelID + ".xml");
 
                 resourceNode = xmldoc_AllocationCalendarInput.SelectSingleNode("Calendar/Events");
                 if (resourceNode != null)
@@ -2321,7 +2325,10 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
             {
                 CurrencyDoc = new XmlDocument();
                 CurrencyDoc.LoadXml(SearchOutput);
-                strCountry = CurrencyDoc.SelectSingleNode("USERCOLLECTION/USER/COUNTRY").InnerText;
+                if (CurrencyDoc.SelectSingleNode("USERCOLLECTION/USER/COUNTRY") != null)
+                {
+                    strCountry = CurrencyDoc.SelectSingleNode("USERCOLLECTION/USER/COUNTRY").InnerText;
+                }
                 UserCountry = strCountry;
                 return strCountry;
             }
@@ -2633,7 +2640,9 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
                             throw new Exception(Welbeza.Localization.GetStringByPath("ALErrorResource", m_TenantName, m_Language, "ERR_DB_FileNotFound_Shared") + XSLPath);
                         }
                         Transformer = Welbeza.ALCommon.GetXslCompiledTransformObject(XSLPath);
-                        ALCalendarOutputFile = File.Create(Welbeza.ALCommon.GetTempPath() + "UnAvailabilityCalendarOutput.xml");
+                        if (!Directory.Exists(Welbeza.ALCommon.GetTempPath() + m_SessionID))
+                            Directory.CreateDirectory(Welbeza.ALCommon.GetTempPath() + m_SessionID);
+                        ALCalendarOutputFile = File.Create(Welbeza.ALCommon.GetTempPath() + m_SessionID + "\\UnAvailabilityCalendarOutput_" + InvokerChannel.ChannelID + ".xml");
                         xmltextwriter = new XmlTextWriter(ALCalendarOutputFile, Encoding.UTF8);
 
                         Transformer.Transform(SearchOutputDoc, xmltextwriter);
@@ -2641,7 +2650,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
 
                         //Load the generated XML into a XML DOM document object
                         SearchOutputDoc = new XmlDocument();
-                        SearchOutputDoc.Load(Welbeza.ALCommon.GetTempPath() + "UnAvailabilityCalendarOutput.xml");
+                        SearchOutputDoc.Load(Welbeza.ALCommon.GetTempPath() + m_SessionID + "\\UnAvailabilityCalendarOutput_" + InvokerChannel.ChannelID + ".xml");
                         resourceNode = SearchOutputDoc.SelectSingleNode("Calendar/Events");
                         if (resourceNode != null)
                         {
