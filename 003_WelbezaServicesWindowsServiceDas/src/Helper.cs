@@ -124,7 +124,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
             XmlDocument ResultDocument = null;
             XmlNode ResultNode = null;
             XmlNode SingleNode = null;
-            SortedList<decimal,XmlNode> NodeSortedList = new SortedList<decimal,XmlNode>();
+            SortedList<decimal,List<XmlNode>> NodeSortedList = new SortedList<decimal,List<XmlNode>>();
             int DuplicateCount = 0;
            
             // With no attribute name, the input list is returned unchanged, still tied to its own
@@ -142,22 +142,28 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
                         // FormatException on a non-numeric attribute value. Nothing here catches
                         // it.
                         if (!NodeSortedList.ContainsKey(Convert.ToDecimal(((XmlElement)XmlNodeListToSort[Index]).GetAttribute(Attribute))))
-                            NodeSortedList.Add(Convert.ToDecimal(((XmlElement)XmlNodeListToSort[Index]).GetAttribute(Attribute)), XmlNodeListToSort[Index]);
-                        else
-                            NodeSortedList.Add(Convert.ToDecimal(((XmlElement)XmlNodeListToSort[Index]).GetAttribute(Attribute))+(Convert.ToDecimal(1000) + Convert.ToDecimal(DuplicateCount)), XmlNodeListToSort[Index]);
+                            NodeSortedList.Add(Convert.ToDecimal(((XmlElement)XmlNodeListToSort[Index]).GetAttribute(Attribute)), new List<XmlNode>());
+                        NodeSortedList[Convert.ToDecimal(((XmlElement)XmlNodeListToSort[Index]).GetAttribute(Attribute))].Add(XmlNodeListToSort[Index]);
                     }
                     else
-                        NodeSortedList.Add(Convert.ToDecimal(1000 + DuplicateCount), XmlNodeListToSort[Index]);
+                    {
+                        if (!NodeSortedList.ContainsKey(Convert.ToDecimal(1000 + DuplicateCount)))
+                            NodeSortedList.Add(Convert.ToDecimal(1000 + DuplicateCount), new List<XmlNode>());
+                        NodeSortedList[Convert.ToDecimal(1000 + DuplicateCount)].Add(XmlNodeListToSort[Index]);
+                    }
 
                     DuplicateCount += 1;
                 }
                 if (NodeSortedList.Count > 0)
                 {
-                    foreach(decimal key in NodeSortedList.Keys)
+                    foreach(List<XmlNode> KeyNodes in NodeSortedList.Values)
                     {
-                        NodeSortedList.TryGetValue(key,out SingleNode);
-                        if(SingleNode!=null)
-                            ResultNode.AppendChild(ResultDocument.ImportNode(SingleNode, true));
+                        foreach(XmlNode KeyNode in KeyNodes)
+                        {
+                            SingleNode = KeyNode;
+                            if(SingleNode!=null)
+                                ResultNode.AppendChild(ResultDocument.ImportNode(SingleNode, true));
+                        }
                     }
                 }
                 else
@@ -784,7 +790,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
                        // Adds the refresh div id and the channel key, both built from dashboard,
                        // page and channel ids. For example, dashboard 1, page 2 and channel 3 give
                        // 'Div_Channel_Refresh_DID:1_PID:2_CID:3' and 'DID:1_PID:2_CID:3'.
-                       JavaScriptParam = JavaScriptParam + ",'Div_Channel_Refresh_DID:" + InvokerChannel.DashboardID + "_PID:" + InvokerChannel.PageID
+                       JavaScriptParam = (string.IsNullOrEmpty(JavaScriptParam) ? "" : JavaScriptParam + ",") + "'Div_Channel_Refresh_DID:" + InvokerChannel.DashboardID + "_PID:" + InvokerChannel.PageID
                            + "_CID:" +  ChannelID + "','DID:" + InvokerChannel.DashboardID + "_PID:" + InvokerChannel.PageID + "_CID:" +  ChannelID +  "'";
                          
                         URLParameters = DisplayColumn.SelectSingleNode("UrlParam");
@@ -1075,11 +1081,11 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
                     // Channel parameters are gathered apart and nested last. The result is
                     // <AdditionalInfo>extras<Params>channel params</Params></AdditionalInfo>. The
                     // space before '>' in closing tags is allowed in XML.
-                    ChannelParam.Append("<" + Param1 + ">" + ColumnValue + "</" + Param1 + " >");
+                    ChannelParam.Append("<" + Param1 + ">" + System.Security.SecurityElement.Escape(ColumnValue) + "</" + Param1 + " >");
                 }
                 else
                 {
-                    AdditionalParam.Append("<" + Param1 + ">" + ColumnValue + "</" + Param1 + " >");
+                    AdditionalParam.Append("<" + Param1 + ">" + System.Security.SecurityElement.Escape(ColumnValue) + "</" + Param1 + " >");
                 }
             }
             ChannelParam.Append("</Params>");
@@ -1144,7 +1150,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
 
                     FileNode = Doc.CreateElement("FILESYSTEM");
 
-                    FileNode.InnerXml = "<FILE><NAME>" + FileName + "</NAME>" + "<PATH>" + FiletoTransferPath + "</PATH>" + "<DISPLAYNAME>" + FileName + "</DISPLAYNAME></FILE>";
+                    FileNode.InnerXml = "<FILE><NAME>" + System.Security.SecurityElement.Escape(FileName) + "</NAME>" + "<PATH>" + System.Security.SecurityElement.Escape(FiletoTransferPath) + "</PATH>" + "<DISPLAYNAME>" + System.Security.SecurityElement.Escape(FileName) + "</DISPLAYNAME></FILE>";
 
                     FileListNode.AppendChild(FileNode);
                 }
