@@ -96,7 +96,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
 
                     if (objGroup != null)
                     {
-                        tempArray = SelectedFilters.Split(',');
+                        tempArray = SelectedFilters.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                         //If all fiters are selected then it will delete all filters							
                         if (tempArray.Length == objGroup.SelectNodes("Row").Count)
                         {
