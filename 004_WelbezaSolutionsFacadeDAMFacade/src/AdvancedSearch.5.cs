@@ -174,10 +174,15 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                     UpdateUserParamXML = RootNode.OuterXml;
                     ObjUserFacade = new UserFacade(SessionID, UserID, TenantName, CurrentLanguage);
                     ErrorXML = ObjUserFacade.UpdateUser(ref UpdateUserParamXML);
+                    string UpdateErrorXML = ErrorXML;
                     // The list is refreshed even when UpdateUser has returned an error, so the
                     // cache always mirrors the server after a delete attempt. If QueryIDs is null,
                     // Split throws and the catch block returns the message.
                     GetPredefinedSearchQueryListXML(FacetRelationShipName, false);
+                    if (null != UpdateErrorXML)
+                    {
+                        ErrorXML = UpdateErrorXML;
+                    }
                 }
             }
             catch (Exception ExcepObj)
@@ -508,9 +513,8 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                             if (null != DataNode)
                             {
                                 // The current Data is removed so that the saved query replaces the
-                                // rows on screen instead of being added to them. Its reference is
-                                // kept because its OwnerDocument is needed later to import the new
-                                // Data.
+                                // rows on screen instead of being added to them. The new Data is
+                                // imported later into the document that owns the list.
                                 ListNode.RemoveChild(DataNode);
                             }
 
@@ -706,10 +710,9 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                                     DataUrlNode.InnerText = NamedHeirarchyDoc.InnerXml;
                                 }
                             }
-                            // The Data is imported into the state document that owns the removed
-                            // node. If the list had no Data before, DataNode is null and the load
-                            // stops silently.
-                            ListNode.AppendChild(DataNode.OwnerDocument.ImportNode(PQDataNode, true));
+                            // The Data is imported into the state document that owns the list
+                            // node, so this also works when the list had no Data before.
+                            ListNode.AppendChild(ListNode.OwnerDocument.ImportNode(PQDataNode, true));
 
                             // NumberOfRows is reset to match the imported rows, because blanked
                             // rows are still counted as rows.
