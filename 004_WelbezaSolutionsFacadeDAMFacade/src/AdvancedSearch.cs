@@ -451,6 +451,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                                     NavigationPath.AppendFormat("{0}.{1}", TargetCollection[i], Relationship);
                                 }
 
+                                IsNH = false;
                                 if (!string.Equals(Attribute, "CURRENCY", StringComparison.CurrentCultureIgnoreCase))
                                 {
                                     IsNH = isNamedHierarchyField(Source, SourceNode);
