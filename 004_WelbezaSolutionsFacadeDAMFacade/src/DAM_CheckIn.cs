@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Configuration;
 using System.IO;
+using System.Linq;
 using System.Security.Principal;
 using System.Text;
 using System.Threading;
@@ -356,7 +357,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
 
                     xdocFacetInformation.LoadXml(xFacetInformation.ToString());
 
-                    foreach (XmlNode xNodeToCheck in xdocFacetInformation.SelectNodes("/ADDITIONALINFO/*[@TYPE]"))
+                    foreach (XmlNode xNodeToCheck in xdocFacetInformation.SelectNodes("/ADDITIONALINFO/*[@TYPE]").Cast<XmlNode>().ToList())
                     {
                         if (XmlDoc.DocumentElement.SelectSingleNode(xNodeToCheck.Name) != null)
                         {
@@ -509,6 +510,8 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                 bRet = true;
             }
 
+            try
+            {
             string DigitalAssetCollection = objCatalogDigitalAssetInput.DigitalAssetCollection;
             string SectionID = objCatalogDigitalAssetInput.SectionID;
             string AdditionalInfoXml = objCatalogDigitalAssetInput.AdditionalInfoXml;
@@ -548,10 +551,14 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                 }
             }
 
+            }
+            finally
+            {
             //UNDO for Impersonation
             if (bRet)
             {
                 ic.Undo();
+            }
             }
 
             ThreadCatalogAssets.Abort();
@@ -1409,6 +1416,8 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                 ALSolutionCommon.EncodeSpecialCharacters(ref SectionPath);
                 ResultXML.AppendFormat("<SECTION Path=\"{0}\">", SectionPath);
 
+                if (null != tmpNode)
+                {
                 var sbReplacedPath = tmpNode.SelectNodes("DIGITALASSET/*/*/FILESYSTEM/BINDER/FILE");
 
                 foreach (XmlNode singlePath in sbReplacedPath)
@@ -1427,6 +1436,8 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                     {
                         singlePath.SelectSingleNode("PATH").InnerText = singlePath.SelectSingleNode("PATH").InnerText + "\\" + singlePath.SelectSingleNode("FILEID").InnerText;
                     }
+                }
+
                 }
 
                 foreach (XPathNavigator xt in xt1)
