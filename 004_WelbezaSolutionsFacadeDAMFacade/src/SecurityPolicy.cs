@@ -182,6 +182,16 @@ namespace Welbeza.Solutions.Facade.DAMFacade
             catch (Exception ex)
             {
                 strEntityOutput = ALSolutionCommon.PrepareErrorXML(ex.Message);
+                if (!string.IsNullOrEmpty(strTempPath))
+                {
+                    try
+                    {
+                        File.WriteAllText(strTempPath, strEntityOutput);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
             }
         }
         /// <summary>
