@@ -90,14 +90,19 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                         xmlNode_SubmittedDate = xmlNode_Brief.SelectSingleNode("SUBMITTEDDATE");
 
                         strReturn = objInfraEngine.GetNextIDInSeries("BriefUniqueID_Series", ref strNextID);
+                        if (!string.IsNullOrEmpty(strReturn) || string.IsNullOrEmpty(strNextID))
+                        {
+                            ALEngineErrorObj.AppendError("MWBENGINE_BRIEF_COPYBRIEFFAILED", this.GetType().ToString(), "CopyBrief", null, strReturn);
+                            return ALEngineErrorObj.ErrorCollectionXML;
+                        }
                         // The id is written in place only when the series call succeeded, returned
-                        // a value, and the node already exists. Every other case falls to the else
+                        // a value, and the node already exists. A missing node falls to the else
                         // branch below.
                         if (string.IsNullOrEmpty(strReturn) && !string.IsNullOrEmpty(strNextID) && (xmlNode_BriefUniqueID != null))
                         {
                             xmlNode_BriefUniqueID.InnerText = strNextID;
                         }
-                        else //errors occured or node not available 
+                        else //node not available 
                         {
                             //Add Node
                             xmlNode_BriefUniqueID = xmlDocBriefDetail.CreateElement("BRIEFUNIQUEID");
