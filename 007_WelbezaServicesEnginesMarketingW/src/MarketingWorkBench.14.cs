@@ -401,9 +401,9 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                                 objNotificationHelper.Init("5007", UserID.ToString());
                                 EmailChannel EmailChannelObj = new EmailChannel((PriorityType)0, false);
                                 EmailChannelObj.AddRecipient("TO", str_OldUserID, false);
-                                // The name is taken from the activity node and escaped because it
-                                // is placed into an XML attribute below.
-                                string str_Contributor = ALSpecialCharHandling.TrimAndReplaceSpecialChars(GetUserName(tmpContributor));
+                                // The name is taken from the activity's contributor user node and
+                                // escaped because it is placed into an XML attribute below.
+                                string str_Contributor = ALSpecialCharHandling.TrimAndReplaceSpecialChars(GetUserName(tmpContributor.SelectSingleNode("ACTIVITY_CONTRIBUTOR/USER")));
                                 objNotificationHelper.AddChannel(EmailChannelObj);
                                 MessageXml = new StringBuilder(100);
                                 SubjectXml = new StringBuilder(100);
