@@ -440,7 +440,9 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                         nav1 = doc1.CreateNavigator();
 
                         // This is the Task Id whose is under consideration
-                        _curActivityID = nav1.SelectSingleNode("WORKFLOWPROCESS/SUBFLOWACTIVITY/ACTIVITY/ACTIVITYID").Value;
+                        XPathNavigator curActivityIdNav = nav1.SelectSingleNode("WORKFLOWPROCESS/SUBFLOWACTIVITY/ACTIVITY/ACTIVITYID");
+                        if (curActivityIdNav != null)
+                            _curActivityID = curActivityIdNav.Value;
 
                         // This navigator has all necessary informations about the Task Process
                         nav1 = nav1.SelectSingleNode("WORKFLOWPROCESS/SUBFLOWACTIVITY/ACTIVITY/PROCESS_ACTIVITY/WORKFLOWPROCESS");
@@ -824,11 +826,10 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                             case MWB_TimeLineEvents.TASK_START_END:
                             case MWB_TimeLineEvents.TASK_START:
                                 #region TASK_START_END
-                                // When _tempXML was already read in the status step, the
-                                // transition association below is never requested. The earlier
-                                // read used only the SUBFLOWACTIVITY association, so
-                                // GetMaxDueFromPredecessors then works from that smaller XML.
-                                if (_tempXML == null)
+                                // When _tempXML was already read in the status step, it is read
+                                // again for TASK_START so that the transition association below
+                                // is requested. TASK_START_END reuses the earlier read.
+                                if (_tempXML == null || TimeLineEvent == MWB_TimeLineEvents.TASK_START)
                                 {
                                     // Only TASK_START needs the PROCESS_TRANSITION FROM and TO
                                     // activities with their due dates, because
@@ -945,6 +946,12 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                                         }
                                     }
                                     ErrorReturn = objPM.CalculateTimeLine_Ex(_activityID, tlmStartDate, activityList, ref ERROR, ref timeLineXml, ref timeLineEndDate);
+                                    if (!string.IsNullOrEmpty(ErrorReturn))
+                                    {
+                                        ALEngineErrorObj.AppendError("MWBENGINE_DELIVERABLE_UPDATEDELIVERABLEFAILED",
+                                            this.GetType().ToString(), "UpdateDeliverable", null, ErrorReturn);
+                                        ErrorXml = ALEngineErrorObj.ErrorCollectionXML;
+                                    }
                                 }
                                 #endregion
                                 break;
