@@ -172,6 +172,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine {
 						workflowProcessNode.RemoveChild(workflowProcessNode.SelectSingleNode("BASESTARTDATE"));
 					if (workflowProcessNode.SelectSingleNode("BASEENDDATE") != null)
 						workflowProcessNode.RemoveChild(workflowProcessNode.SelectSingleNode("BASEENDDATE"));
+					InputXML = taskXMLDoc.OuterXml;
 					taskStatusNav = inputXPathNav.SelectSingleNode("WORKFLOWPROCESS/STATUS");
 					if(tmpNav1.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO/STARTDATELOCKED") != null)
 					{
