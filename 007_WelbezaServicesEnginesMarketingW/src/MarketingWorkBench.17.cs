@@ -74,11 +74,11 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                     searchstrXML = objSearch.GetDataUsingStoredProcedure("GET_ACTIVITY_ALLOCATIONLIST", GetParameterForStoredProcedure(DeliverableIDs, "DELIVERABLE"), ref selectiontime);
                     if (!String.IsNullOrEmpty(searchstrXML))
                     {
-                        // On this error path the method does not return early; it still falls
-                        // through to the rolled-up status update and the last-deliverable check
-                        // below, whose result replaces this error XML.
+                        // On this error path the method returns the error XML at once, skipping
+                        // the rolled-up status update and the last-deliverable check below.
                         ALEngineErrorObj.AppendError(strErrorMsgKey, this.GetType().ToString(), "DeleteDeliverable", null, searchstrXML);
                         searchstrXML = ALEngineErrorObj.ErrorCollectionXML;
+                        return searchstrXML;
                     }
                     else
                     {
