@@ -455,6 +455,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                             while (xpathnav_Orders_1.MoveNext())
                             {
                                 deliverableProductionSpecification = null;
+                                str_PrimaryKeyTag = null;
                                 xpathNav_Ord = xpathnav_Orders_1.Current;
                                 string str_DelPackageDefID = xpathNav_Ord.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO/PACKAGEDEFINITIONID").Value;
                                 string str_ProcessDefID = xpathNav_Ord.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO/PROCESSDEFINITIONID").Value;
@@ -484,6 +485,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                                     ALEngineErrorObj.AppendError("MWBENGINE_DELIVERABLE_CREATEDELIVERABLEFAILED", this.GetType().ToString(), "UpdateBriefDeliverablesAndStatus",
                                               null, str_ErrorXML);
                                     str_ErrorXML = ALEngineErrorObj.ErrorCollectionXML;
+                                    return str_ErrorXML;
                                 }
                                 else if (!string.IsNullOrEmpty(deliverableProductionSpecification))
                                 {
@@ -545,6 +547,13 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                             if (string.IsNullOrEmpty(str_ErrorXML))
                             {
                                 str_ReturnXML = str_OrderDeliverableXML;
+                            }
+                            else
+                            {
+                                ALEngineErrorObj.AppendError("MWBENGINE_BRIEF_UPDATEBRIEFFAILED", this.GetType().ToString(), "UpdateBriefDeliverablesAndStatus",
+                                          null, str_ErrorXML);
+                                str_ErrorXML = ALEngineErrorObj.ErrorCollectionXML;
+                                return str_ErrorXML;
                             }
                         }
                     }
