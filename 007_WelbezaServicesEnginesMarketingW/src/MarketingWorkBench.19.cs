@@ -684,9 +684,8 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                         ActivityInfoList.Add(objActInfo);
 
                         // tmpParentProcessNode is set only when the deliverable sits under a
-                        // project. Otherwise this dereference throws and the association is
-                        // reported as failed.
-                        ProjectID = tmpParentProcessNode.SelectSingleNode("WORKFLOWPROCESSID").InnerText;
+                        // project. Otherwise the deliverable itself is the process to re-time.
+                        ProjectID = tmpParentProcessNode != null ? tmpParentProcessNode.SelectSingleNode("WORKFLOWPROCESSID").InnerText : ParentProcessID;
                     }
 				}   
                 return Output;
