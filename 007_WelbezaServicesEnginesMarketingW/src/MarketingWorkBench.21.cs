@@ -365,7 +365,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 
                     EndNode = Asso_WFProcessNode.SelectSingleNode("PROCESS_ACTIVITY/ACTIVITY" +
                                                        "[ENDACTIVITY/text() = 'True']");
-                    if (EndNode != null)
+                    if (EndNode != null && !(bEndActivity && XListPredOfCurActivity.Count == 1))
                     {
                         string sEndActivityRESTID = EndNode.SelectSingleNode("ACTIVITYID").InnerText;
                         //<TRANSITION>
