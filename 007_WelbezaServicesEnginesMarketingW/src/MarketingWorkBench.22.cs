@@ -167,6 +167,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                     // task does not carry over to the next.
                     bSetOffsetFlag = false;
                     bSingleOffset = false;
+                    strLog_StartDate_Value = null;
                     oOp = null;
                     oOpQ = null;
                     oOp = new Operation("ENTITY", "UPDATEDATA");
@@ -208,7 +209,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                         case "MULTI-FILEROUTE":
                             {
                                 strDMUserLoginName = GetRouteMethod(oNdProcess.CreateNavigator(), ref bSetStartDateForProcess);
-                                if (bSetStartDateForProcess && strA_SolutionConfig[0].Length > 0)
+                                if (bSetStartDateForProcess && strA_SolutionConfig.Length > 0 && strA_SolutionConfig[0].Length > 0)
                                 {
                                     strLog_StartDate_Value = GetRouteActivityInputXML(oNdActivity, htable_sol_config);
                                 }
@@ -259,7 +260,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                             break;
                     }
 
-                    oNdOffset = oNdProcess.SelectSingleNode("PROCESS_EXTENDEDATTRIBUTE/EXTENDEDATTRIBUTE[EXTENDEDATTRIBUTENAME='Offset']");
+                    oNdOffset = oNdProcess != null ? oNdProcess.SelectSingleNode("PROCESS_EXTENDEDATTRIBUTE/EXTENDEDATTRIBUTE[EXTENDEDATTRIBUTENAME='Offset']") : null;
                     if (oNdOffset != null)
                     {
                         oNdOffset = oNdOffset.SelectSingleNode("VALUE");
