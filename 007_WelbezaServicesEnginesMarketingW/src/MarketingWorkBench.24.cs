@@ -330,6 +330,11 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
         /// </summary>
         private void FindSuccessorsOfActivity(string str_ActivityID, XPathNavigator nav_ProcessTransition, string str_DeletedActivityIDs, ref List<ActivityInfo> SuccessorActivityInfo)
         {
+            FindSuccessorsOfActivity(str_ActivityID, nav_ProcessTransition, str_DeletedActivityIDs, ref SuccessorActivityInfo, new HashSet<string>());
+        }
+
+        private void FindSuccessorsOfActivity(string str_ActivityID, XPathNavigator nav_ProcessTransition, string str_DeletedActivityIDs, ref List<ActivityInfo> SuccessorActivityInfo, HashSet<string> visitedActivityIDs)
+        {
             XPathNodeIterator nodesTransition = null;
             ActivityInfo tempActivityInfo = null;
             bool bool_CheckForActivities = false;
@@ -337,6 +342,8 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
             string str_CheckActivityID = null;
             try
             {
+                if (!visitedActivityIDs.Add(str_ActivityID))
+                    return;
                 sb_DeletedActivityIDs = new StringBuilder(100);
                 // This selects the target activity ids of all transitions leaving this activity.
                 // The id is quoted into the XPath, so it must not contain an apostrophe.
@@ -363,7 +370,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                         {
                             // This recursion walks past a run of deleted activities to the first
                             // surviving successors downstream.
-                            FindSuccessorsOfActivity(navActivityID.Value, nav_ProcessTransition, str_DeletedActivityIDs, ref SuccessorActivityInfo);
+                            FindSuccessorsOfActivity(navActivityID.Value, nav_ProcessTransition, str_DeletedActivityIDs, ref SuccessorActivityInfo, visitedActivityIDs);
                         }
                     }
                 }
