@@ -830,6 +830,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                         ALEngineErrorObj.AppendError("ERR_MWB_REOPENPROCESS_REMOVEDEPENDENCYFAILED",
                             this.GetType().ToString(), "RaiseEvent", null, strResult);
                         strResult = ALEngineErrorObj.ErrorCollectionXML;
+                        return strResult;
                     }
                 }
                 // If there are no precursor activities an error is recorded, so this error path
