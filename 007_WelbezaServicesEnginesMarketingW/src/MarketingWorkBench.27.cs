@@ -513,7 +513,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                         // Execute takes the request by ref, and a null return means success. Only
                         // on success is the parent timeline recalculated.
                         strTimeLineRes = omNavigator.Execute(ref strResult);
-                        if (strTimeLineRes == null)
+                        if (strTimeLineRes == null && xp_ActivityInfoID != null)
                         {
                             List<ActivityInfo> objActList = new List<ActivityInfo>();                          
                             strParentID = xp_ActivityInfoID.SelectSingleNode("WORKFLOWPROCESSID").Value;   
