@@ -762,13 +762,14 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                             {
                                 workflowprocessXML = xpnavWrkProc.OuterXml;
                                 start = workflowprocessXML.IndexOf("<WORKFLOWPROCESSID>");
-                                end = workflowprocessXML.IndexOf("</WORKFLOWPROCESSID>", start);
-                                if (start != -1 && end != -1) workflowprocessXML = workflowprocessXML.Remove(start, end);
+                                end = start != -1 ? workflowprocessXML.IndexOf("</WORKFLOWPROCESSID>", start) : -1;
+                                if (start != -1 && end != -1) workflowprocessXML = workflowprocessXML.Remove(start, end + ("</WORKFLOWPROCESSID>").Length - start);
 
-                                start = workflowprocessXML.IndexOf("<WORKFLOWPROCESS>") + ("<WORKFLOWPROCESS>").Length;
-                                end = workflowprocessXML.IndexOf("</WORKFLOWPROCESS>", start) - ("</WORKFLOWPROCESS>").Length;
+                                start = workflowprocessXML.IndexOf("<WORKFLOWPROCESS>");
+                                end = start != -1 ? workflowprocessXML.LastIndexOf("</WORKFLOWPROCESS>") : -1;
+                                if (start != -1) start += ("<WORKFLOWPROCESS>").Length;
 
-                                if (start != -1 && end != -1) workflowprocessXML = workflowprocessXML.Substring(start, end);
+                                if (start != -1 && end >= start) workflowprocessXML = workflowprocessXML.Substring(start, end - start);
 
                                 if (!string.IsNullOrEmpty(workflowprocessXML))
                                 {
