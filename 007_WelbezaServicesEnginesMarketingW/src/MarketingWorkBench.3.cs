@@ -57,11 +57,12 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                             resReqNode = null;
                             selectedGroup = null;
                             allowedGroup = null;
+                            IsSelected = false;
                             if (performerTyp.SelectSingleNode("ISSELECTED") != null)
                             {
-                                // IsSelected is declared outside both loops and is only assigned
+                                // IsSelected is reset for each performer type and is only assigned
                                 // when ISSELECTED exists. A performer type without that element is
-                                // judged by the value left from the previous one.
+                                // treated as not selected.
                                 IsSelected = (performerTyp.SelectSingleNode("ISSELECTED").InnerText == "1")?true:false ;
                             }
                             if (IsSelected)
@@ -411,9 +412,9 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                                     {
                                         actNode.SelectSingleNode("SUBFLOWACTIVITY/WORKFLOWPROCESS").InnerXml += subprocessNavigator.SelectSingleNode("PROCESS_TRANSITION").OuterXml;
                                     }
-                                    // The subcategory text is only written into outPutXMLdoc here.
-                                    // In this branch it is not flushed into actNode before the
-                                    // loop moves to the next activity.
+                                    // The subcategory text is built in outPutXMLdoc here.
+                                    // It is then flushed into the subflow of actNode and the
+                                    // builder is cleared before the next activity.
                                     outPutXMLdoc.Append("<WORKFLOWPROCESS_WORKFLOWINFORMATION>\r\n" +
                                                                     "<WORKFLOWINFORMATION>\r\n" +
                                                                         "<WORKFLOWSUBCATEGORY>");
@@ -421,6 +422,8 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                                     outPutXMLdoc.Append(            "</WORKFLOWSUBCATEGORY>\r\n" +
                                                                     "</WORKFLOWINFORMATION>\r\n" +
                                                                 "</WORKFLOWPROCESS_WORKFLOWINFORMATION>");
+                                    actNode.SelectSingleNode("SUBFLOWACTIVITY/WORKFLOWPROCESS").InnerXml += outPutXMLdoc.ToString();
+                                    outPutXMLdoc.Remove(0, outPutXMLdoc.Length);
                                 }
                             }
                             else
