@@ -104,13 +104,13 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                         endIndex = strWFProcess.IndexOf("</WORKFLOWPROCESSID>", startIndex);
                         if (startIndex != -1 && endIndex != -1)
                         {
-                            strWFProcess = strWFProcess.Remove(startIndex, endIndex);
+                            strWFProcess = strWFProcess.Remove(startIndex, endIndex - startIndex + ("</WORKFLOWPROCESSID>").Length);
                         }
                         startIndex = strWFProcess.IndexOf("<WORKFLOWPROCESS>") + ("<WORKFLOWPROCESS>").Length;
-                        endIndex = strWFProcess.IndexOf("</WORKFLOWPROCESS>", startIndex) - ("</WORKFLOWPROCESS>").Length;
+                        endIndex = strWFProcess.IndexOf("</WORKFLOWPROCESS>", startIndex);
                         if ((startIndex != -1 && endIndex != -1))
                         {
-                            strWFProcess = strWFProcess.Substring(startIndex, endIndex);
+                            strWFProcess = strWFProcess.Substring(startIndex, endIndex - startIndex);
                         }
                         if (!string.IsNullOrEmpty(strWFProcess))
                         {
