@@ -65,12 +65,12 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                     // "*" means no particular group, so it is kept out of the group filter.
                     // Duplicates are skipped by checking whether the ID text already appears in
                     // the comma list built so far.
-                    if (GroupID != "*" && sbTempGroupInput.ToString().Contains(GroupID) == false)
+                    if (GroupID != "*" && ("," + sbTempGroupInput.ToString()).Contains("," + GroupID + ",") == false)
                     {
                         sbTempGroupInput.Append(GroupID + ",");
                     }
                 }
-                else if (objtype.ToUpper() == "RESOURCECATEGORY" && sbTempResCatInput.ToString().Contains(GroupID) == false)
+                else if (objtype.ToUpper() == "RESOURCECATEGORY" && ("," + sbTempResCatInput.ToString()).Contains("," + GroupID + ",") == false)
                 {
                     // Category IDs go into their own list, so the RESOURCEDEF_USER relationship is
                     // added to the search only when a resource category was chosen.
@@ -78,7 +78,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 }
                 // For resource category entries the user part may itself be a comma list (see the
                 // split further down). It goes into the USERID IN filter as it stands.
-                if (sbTempUserInput.ToString().Contains(UserID) == false)
+                if (("," + sbTempUserInput.ToString()).Contains("," + UserID + ",") == false)
                 {
                     sbTempUserInput.Append(UserID + ",");
                 }
@@ -180,7 +180,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                                                         <FILTERID>1</FILTERID>
                                                         <EXPRESSION>RESOURCECATID</EXPRESSION>
                                                         <OPERATOR>IN</OPERATOR>
-                                                        <EXPRESSIONVALUE>{0}</EXPRESSIONVALUE>
+                                                        <EXPRESSIONVALUE>({0})</EXPRESSIONVALUE>
                                                         <ISCASESENSITIVE>False</ISCASESENSITIVE>                                                                
                                                     </FILTER>                                                    
                                                 </FILTERLIST>
