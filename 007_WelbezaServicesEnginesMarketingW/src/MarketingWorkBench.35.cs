@@ -68,6 +68,8 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 // OBJECTID, PROCESSDEFINITIONID and OBJECTSTATUS are read without a null check, so
                 // every OBJECT must carry them.
                 str_NewUserID = xpthNavi_Node.SelectSingleNode("NEWUSERID").Value;
+                str_PMOldID = null;
+                str_APMOldID = null;
 
                 // Empty or "0" for the new user means the object keeps its current assignment.
                 if ((!string.IsNullOrEmpty(str_NewUserID)) && (str_NewUserID != "0"))
@@ -694,6 +696,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
             {
                 xpathdocSource = new XPathDocument(new StringReader(str_OutputXML));
                 xpathnavSource = xpathdocSource.CreateNavigator();
+                str_OutputXML = null;
 
                 xPathItrTask = xpathnavSource.Select("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS");
                 // The loop only runs when the search returned tracking tasks under the
@@ -710,7 +713,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                         {
                             // The primary contributor is read so it can be disassociated before
                             // the new user is set as primary.
-                            xpathnavActivity = itrrXpathnav.SelectSingleNode("PROCESS_ACTIVITY/ACTIVITY/ACTIVITY_PRIMARYCONTRIBUTOR/USER/USERID");
+                            xpathnavActivity = itrrXXpathnav.SelectSingleNode("ACTIVITY_PRIMARYCONTRIBUTOR/USER/USERID");
                             if (xpathnavActivity != null)
                             {
                                 str_PrimaryUserID = xpathnavActivity.Value;
