@@ -146,8 +146,10 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 				                                            </SELECTLIST>
 				                                                <RELATIONSHIP NAME='ACTIVITY_CONTRIBUTOR'>
 					                                                <SELECTLIST>
-						                                                <FIELDNAME>USERID</FIELDNAME>
-						                                                <ALIAS>USERID</ALIAS>
+                                                                        <EXPRESSION>
+						                                                    <FIELDNAME>USERID</FIELDNAME>
+						                                                    <ALIAS>USERID</ALIAS>
+                                                                        </EXPRESSION>
 					                                                </SELECTLIST>
 				                                                </RELATIONSHIP>
                                                                 <RELATIONSHIP NAME='ACTIVITY_PRIMARYCONTRIBUTOR'>
