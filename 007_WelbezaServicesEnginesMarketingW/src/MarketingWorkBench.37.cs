@@ -514,7 +514,10 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 }
 
                 xmlNodeAcitve = xmlDoc.SelectSingleNode("WORKFLOWPROCESS/PROJECT_DELIVERABLE/WORKFLOWPROCESS/ACTINGPROJECTMANAGER");
-                ((XmlElement)xmlNodeAcitve).SetAttribute("ActingProjectManager", GetUserName(xmlNodeAcitve.SelectSingleNode("USER").CreateNavigator()));
+                if (xmlNodeAcitve != null)
+                {
+                    ((XmlElement)xmlNodeAcitve).SetAttribute("ActingProjectManager", GetUserName(xmlNodeAcitve.SelectSingleNode("USER").CreateNavigator()));
+                }
 
                 // If NEW Deliverable Manager is NOT Project Manager or Acting Project Manager and Deliverable is already associated
                 // with a Deliverable Manager
