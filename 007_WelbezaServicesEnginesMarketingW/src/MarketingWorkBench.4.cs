@@ -825,8 +825,9 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                                         objEmailChannel = new EmailChannel(PriorityType.High, false);
                                         if (objUserIterator != null && objUserIterator.Count == 1)
                                         {
-                                            objUserIterator.MoveNext();
-                                            objUserNode = objUserIterator.Current;
+                                            XPathNodeIterator objFirstUserIterator = objUserIterator.Clone();
+                                            objFirstUserIterator.MoveNext();
+                                            objUserNode = objFirstUserIterator.Current;
                                         }
                                         // The role is resolved again here with the same rules as
                                         // at 587.
