@@ -508,7 +508,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 // location.
                 if (DANode != null)
                 {
-                    FileName = ALSpecialCharHandling.TrimAndReplaceSpecialChars(DANode.SelectSingleNode("NAME").InnerText);
+                    FileName = ALSpecialCharHandling.TrimAndReplaceSpecialChars(DANode.SelectSingleNode("FILENAME").InnerText);
                     DisplayName = ALSpecialCharHandling.TrimAndReplaceSpecialChars(DANode.SelectSingleNode("FILESYSTEM/FILE/DISPLAYNAME").InnerText);
                     FilePath = ALSpecialCharHandling.TrimAndReplaceSpecialChars(DANode.SelectSingleNode("FILESYSTEM/FILE/PATH").InnerText);
                 }
