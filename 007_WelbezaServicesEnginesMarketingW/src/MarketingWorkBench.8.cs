@@ -856,7 +856,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                                             // its own, so every user receives a separate mail. The
                                             // mail is stamped only when contributors were found
                                             // for this role and a sender login could be resolved.
-                                            if (strdeliverablemanagerLogin.ToUpper() == "ACTIVITY_CONTRIBUTOR")
+                                            if (strdeliverablemanagerLogin != null && strdeliverablemanagerLogin.ToUpper() == "ACTIVITY_CONTRIBUTOR")
                                             {
                                                 // GetNotificationSender takes strSender by ref, so
                                                 // it may replace the SENDER attribute value. The
@@ -982,11 +982,11 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                                             }
                                         }
                                         
-                                        // The recipient set is rebuilt from the full USER_ROLE
-                                        // text used as a path. This replaces whatever the loop
+                                        // The recipient set is rebuilt from every role in the
+                                        // USER_ROLE text, joined as one path. This replaces whatever the loop
                                         // above selected, and every USER under it is added to one
                                         // shared channel.
-                                        iterUserData = xpathActivityCollectionNavigator.Select(xpathSenderNavigator.Value + "/" + "USER");
+                                        iterUserData = xpathActivityCollectionNavigator.Select(xpathSenderNavigator.Value.Replace(",", "/USER|") + "/" + "USER");
 
                                         // Add every role user.
                                         while (iterUserData.MoveNext())
