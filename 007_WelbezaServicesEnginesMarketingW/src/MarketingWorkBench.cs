@@ -215,6 +215,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 
                             if (_XPathNodeIterator1.Count > 0)
                             {
+                                _MaxDuration = 0;
                                 while (_XPathNodeIterator1.MoveNext())
                                 {
                                     // Discussion rows share one duration: the largest list
@@ -554,6 +555,11 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                             _ReturnXML = ALEngineErrorObj.ErrorCollectionXML;
                             return _ReturnXML;
                         }
+                    }
+                    else
+                    {
+                        ALEngineErrorObj.AppendError("MWBENGINE_DELIVERABLE_MODIFYTIMELINEFAILED", this.GetType().ToString(), "ModifyTimeLineForTheDeliverable", null, _Error);
+                        _ReturnXML = ALEngineErrorObj.ErrorCollectionXML;
                     }
                 }
 
