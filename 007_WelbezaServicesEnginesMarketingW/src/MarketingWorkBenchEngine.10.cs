@@ -192,6 +192,10 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 
                         // On changing the start date Update Process
                         str_WhereClause3 = obj_PMInterfaceClass.UpdateActivityStartDates(obj_ActivityStartDate);
+                        if (str_WhereClause3 != null)
+                        {
+                            return str_WhereClause3;
+                        }
                         // The timeline is recalculated only after the start date update succeeds.
                         if (str_WhereClause3 == null)
                         {
@@ -617,9 +621,14 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 							string processAnnotationMethod;
 							bool isDocmsMediaFile = false;
 							processAnnotationMethod = xmlelmt_wfp.XPathSelectElement("WORKFLOWPROCESS_WORKFLOWINFORMATION/WORKFLOWINFORMATION/ANNOTATIONMETHOD").Value;
-							// This reads the first FILE under FILESYSTEM, which is not necessarily
-							// the PROCESSFILE entry found above.
-							processFile = xmlelmt_wfp.XPathSelectElement("FILESYSTEM/FILE").ToString();
+							// This reads the PROCESSFILE entry under FILESYSTEM. Without one, there
+							// is nothing to align.
+							XElement processFileElmt = xmlelmt_wfp.XPathSelectElements("FILESYSTEM/FILE").Where(i => i.Element("FIELDNAME").Value == "PROCESSFILE").FirstOrDefault();
+							if (processFileElmt == null)
+							{
+								break;
+							}
+							processFile = processFileElmt.ToString();
 							fileName = ALCommon.GetInnerValue(ref processFile, "<NAME>", "</NAME>");
 							site_url.GetTenantSetting(TenantName, "CONFIGURATION/APPROVALSETTINGS/PDFPROCESSOR", ref str_AnnotationAllow);
 							ALCommon.IsMediaFile(TenantName, fileName, str_AnnotationAllow, ref allAnnotations, ref isDocmsMediaFile);
@@ -722,7 +731,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                                                                             <DISPLAYNAME>" + (ALSpecialCharHandling.TrimAndReplaceSpecialChars(subnode.Element("DISPLAYNAME").Value)) + @"</DISPLAYNAME>
                                                                             <NAME>" + (ALSpecialCharHandling.TrimAndReplaceSpecialChars(subnode.Element("NAME").Value)) + @"</NAME>
                                                                             <FILESIZE>" + subnode.Element("FILESIZE").Value + @"</FILESIZE>
-                                                                            <DESCRIPTION>" + subnode.Element("DESCRIPTION").Value + @"</DESCRIPTION>
+                                                                            <DESCRIPTION>" + System.Security.SecurityElement.Escape(subnode.Element("DESCRIPTION").Value) + @"</DESCRIPTION>
                                                                         </FILE>   
                                                                     </FILESYSTEM>                                                                           
                                                                     <STATUS>New</STATUS>
