@@ -310,6 +310,10 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                         // The whole batch is built first and sent in one Execute call. When no
                         // activity qualified, the queue is sent with no operations.
                         ReturnXML = objOMInterface.Execute(ref SearchXML);
+                        if (!string.IsNullOrEmpty(ReturnXML) && ErrorCollXML == null)
+                        {
+                            ErrorCollXML = ReturnXML;
+                        }
                     }
                 }
 
@@ -373,6 +377,10 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                         }
                         SearchXML = objOperationQueue.Xml;
                         ReturnXML = objOMInterface.Execute(ref SearchXML);
+                        if (!string.IsNullOrEmpty(ReturnXML) && ErrorCollXML == null)
+                        {
+                            ErrorCollXML = ReturnXML;
+                        }
                     }
                 }
 
@@ -424,10 +432,9 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                     UpdatedActivityIdList = UpdatedActivityIdList.Substring(0, UpdatedActivityIdList.LastIndexOf(","));
                 }
 
-                // ReturnXML holds only the result of the last block that ran, so an error from the
-                // deliverable or task pass is overwritten by a later pass's result. The output
-                // lists still keep the ids gathered by earlier passes.
-                return ReturnXML;
+                // An Execute error from the deliverable or task pass is kept and returned even when
+                // a later pass succeeds. The output lists still keep the ids gathered by all passes.
+                return ErrorCollXML ?? ReturnXML;
             }
             catch (Exception ex)
             {
