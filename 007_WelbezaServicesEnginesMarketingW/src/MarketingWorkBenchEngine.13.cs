@@ -73,7 +73,9 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 							str_ProcessDefinitionID = xpProjectNavigator.SelectSingleNode("PROCESSDEFINITIONID").Value;
 							str_NewUserID = xpProjectNavigator.SelectSingleNode("NEWUSERID").Value;
 							// CURRENTPM and CURRENTAPM are optional. When a node is absent,
-							// str_PMID or str_APMID keeps whatever value it already holds.
+							// str_PMID or str_APMID stays null for this project.
+							str_PMID = null;
+							str_APMID = null;
 							if (xpProjectNavigator.SelectSingleNode("CURRENTPM") != null)
 							{
 								str_PMID = xpProjectNavigator.SelectSingleNode("CURRENTPM").Value;
@@ -190,6 +192,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 										// project's complete-access user group. The check runs for
 										// each deliverable against the whole project XML.
 										blnIsCompleteAccessUserGroupAssociated = isUserFromProjectCompleteAccessUserGroup(str_OldUserID, xpChildNavigator.OuterXml);
+										blnRemoveKeys = false;
 										if (str_PMAPM.ToUpper() == "PM")
 										{
 											// After handing over PM, task links are moved only if
@@ -255,12 +258,11 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 																																	<TASKINITIATOR TYPE='RELATION'>{2}</TASKINITIATOR>", xpDeliverableTaskNavigator.SelectSingleNode("WORKFLOWPROCESSID").Value, str_OldUserID, str_NewUserID);
 														if (xpActivityNavigator != null)
 														{
-															// The primary contributor is read from the first
-															// activity under the task, which need not be the
-															// matched one. If there is none, the old user is
+															// The primary contributor is read from the matched
+															// activity. If there is none, the old user is
 															// used, so the disassociate element always names a
 															// user.
-															xpTemp = xpDeliverableTaskIter.Current.SelectSingleNode("PROCESS_ACTIVITY/ACTIVITY/ACTIVITY_PRIMARYCONTRIBUTOR/USER/USERID");
+															xpTemp = xpActivityNavigator.SelectSingleNode("ACTIVITY_PRIMARYCONTRIBUTOR/USER/USERID");
 															if (xpTemp != null)
 															{
 																str_PrimaryContributorID = xpTemp.Value;
@@ -385,6 +387,8 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 						{
 							str_ProcessDefinitionID = xpDeliverableNavigator.SelectSingleNode("PROCESSDEFINITIONID").Value;
 							str_NewUserID = xpDeliverableNavigator.SelectSingleNode("NEWUSERID").Value;
+							str_PMID = null;
+							str_APMID = null;
 							if (xpDeliverableNavigator.SelectSingleNode("CURRENTPM") != null)
 							{
 								str_PMID = xpDeliverableNavigator.SelectSingleNode("CURRENTPM").Value;
@@ -426,6 +430,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 								str_WorkflowCategory = xpIterDeliverableTaskCollAssigned.Current.SelectSingleNode("WORKFLOWPROCESS_WORKFLOWINFORMATION/WORKFLOWINFORMATION/TASKCAT").Value;
 								str_TaskInitiatorID = xpIterDeliverableTaskCollAssigned.Current.SelectSingleNode("TASKINITIATOR/USER/USERID").Value;
 								blnIsCompletAccessUserGroupAssociated = isUserFromProjectCompleteAccessUserGroup(str_OldUserID, xpNavProjectAssigned.OuterXml);
+								blnRemoveKeys = false;
 								// Task links move only when the old user has no other hold on the
 								// parent project, meaning not in the complete-access group and
 								// neither PM nor APM.
@@ -455,11 +460,11 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 																					<TASKINITIATOR TYPE='RELATION'>{2}</TASKINITIATOR>", str_DeliverableTaskID, str_OldUserID, str_NewUserID);
 											if (xptActivityNavigator != null)
 											{
-												// The primary contributor comes from the first
-												// activity under the task. If there is none, it
+												// The primary contributor comes from the matched
+												// activity. If there is none, it
 												// falls back to the old user so the disassociate
 												// element is never empty.
-												xptPrimaryContributorNavigator = xpIterDeliverableTaskCollAssigned.Current.SelectSingleNode("PROCESS_ACTIVITY/ACTIVITY/ACTIVITY_PRIMARYCONTRIBUTOR/USER/USERID");
+												xptPrimaryContributorNavigator = xptActivityNavigator.SelectSingleNode("ACTIVITY_PRIMARYCONTRIBUTOR/USER/USERID");
 												if (xptPrimaryContributorNavigator != null)
 												{
 													str_PrimaryContributorID = xptPrimaryContributorNavigator.Value;
