@@ -33,9 +33,10 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
             // element or nothing is selected.
             xpObjRoot = xpDocEventDetailsXML.CreateNavigator().Select("EXTRAINFORMATION/PROJECTCOLLECTION/PROJECT");
 
-            // The six values are declared outside the loop, so a PROJECT missing one of these
-            // elements reuses the value read for the previous PROJECT.
+            // The six values are declared outside the loop and cleared at the start of each
+            // PROJECT, so a PROJECT missing one of these elements is not processed.
             foreach (XPathNavigator xpNav in xpObjRoot) {
+                strProjectId = strNewUserId = strOldUserId = strProcessDefinitionId = strRole = strMarketingMgrId = null;
                 if (xpNav.SelectSingleNode("PROJECTID") != null) {
                     strProjectId = xpNav.SelectSingleNode("PROJECTID").Value;
                 }
