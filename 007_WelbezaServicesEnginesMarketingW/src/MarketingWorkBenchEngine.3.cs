@@ -31,7 +31,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
             StringBuilder dealLocateCommands = null;
             string strWorkflowProcessID = null;
             string strTaskInitiatorID = null;
-            DateTime ActualEndDate = DateTime.Now;
+            DateTime ActualEndDate = DateTime.Today;
             DateTime wdToDate = DateTime.Now;
             DateTime wdFromDate = DateTime.Now;
             DateTime taskEndTime = DateTime.Now;
@@ -333,8 +333,8 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                     xmlDoc.LoadXml(OPRsp_Comp_ReqDep);
 
                     // When the activity has no actual end date, ActualEndDate keeps its start
-                    // value of DateTime.Now, which includes the current time of day. The day
-                    // counts below are then measured from now.
+                    // value of DateTime.Today, which is today's date at midnight. The day
+                    // counts below are then measured from today.
                     if (xmlDoc.SelectSingleNode("ACTIVITYCOLLECTION/ACTIVITY/ACTUALENDDATE") != null)
                     {
                         // The date is built from its YEAR, MONTH and DAY parts at midnight, so the
@@ -481,9 +481,9 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 
 
                 // When no allocation ran past the actual end date, the batch holds only the empty
-                // wrapper. In that case nothing is saved and no email goes out. The batch is also
-                // left empty when the search returned an error.
-                if (dealLocateCommands.ToString() != "<INPUTXML></INPUTXML>")
+                // wrapper. In that case nothing is saved and no email goes out. The batch is never
+                // built when the search returned an error, and then nothing is saved either.
+                if (dealLocateCommands != null && dealLocateCommands.ToString() != "<INPUTXML></INPUTXML>")
                 {
                     objOM = new OMInterface(base.UserID, base.Language, base.TenantName);
                     Ipxml = dealLocateCommands.ToString();
