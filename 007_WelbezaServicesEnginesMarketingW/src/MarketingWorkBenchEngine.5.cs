@@ -546,8 +546,8 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                         // The update targets the same activity that was found. It uses the id
                         // returned by the search rather than the caller's input string.
                         sb_UpdateInputXML.AppendFormat("<ACTIVITY MODIFIED='TRUE'><ACTIVITYID>{0}</ACTIVITYID>", xn_ACTIVITY.SelectSingleNode("ACTIVITYID").Value);
-                        str_ResReqID = xn_ACTIVITY.SelectSingleNode("ACTIVITY_RESOURCEREQUEST/RESOURCEREQUEST/RESOURCEREQUESTID").Value;
-                        str_RESOURCECATHEADID = xn_ACTIVITY.SelectSingleNode("ACTIVITY_RESOURCEREQUEST/RESOURCEREQUEST/RESCAT_RESREQUEST/RESOURCECAT/RESOURCECATHEAD/USER/USERID").Value;
+                        str_ResReqID = xn_ACTIVITY.SelectSingleNode("ACTIVITY_RESOURCEREQUEST/RESOURCEREQUEST/RESOURCEREQUESTID") != null ? xn_ACTIVITY.SelectSingleNode("ACTIVITY_RESOURCEREQUEST/RESOURCEREQUEST/RESOURCEREQUESTID").Value : null;
+                        str_RESOURCECATHEADID = xn_ACTIVITY.SelectSingleNode("ACTIVITY_RESOURCEREQUEST/RESOURCEREQUEST/RESCAT_RESREQUEST/RESOURCECAT/RESOURCECATHEAD/USER/USERID") != null ? xn_ACTIVITY.SelectSingleNode("ACTIVITY_RESOURCEREQUEST/RESOURCEREQUEST/RESCAT_RESREQUEST/RESOURCECAT/RESOURCECATHEAD/USER/USERID").Value : null;
                         // Allocations and contributors are cleared only when the request is
                         // Allocated or Partially Allocated. For any other status, only the DRAFT
                         // reset below is applied.
@@ -558,7 +558,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                             // single space is the only partial form that matches.
                             if (str_ACTIVITYSTATUS.ToUpper().Equals("PARTIALLY ALLOCATED") || str_ACTIVITYSTATUS.ToUpper().Equals("ALLOCATED"))
                             {
-                                str_PInstID = xn_ACTIVITY.SelectSingleNode("ACTIVITY_PRIMARYCONTRIBUTOR/USER/USERID").Value;
+                                str_PInstID = xn_ACTIVITY.SelectSingleNode("ACTIVITY_PRIMARYCONTRIBUTOR/USER/USERID") != null ? xn_ACTIVITY.SelectSingleNode("ACTIVITY_PRIMARYCONTRIBUTOR/USER/USERID").Value : null;
                                 str_ServiceID = xn_ACTIVITY.SelectSingleNode("ACTIVITY_RESOURCEREQUEST/RESOURCEREQUEST/RESCAT_RESREQUEST/RESOURCECAT/RESOURCECATHEAD/USER/USERID").Value;
                                 xn_PERFORMERTYPE = xn_ACTIVITY.SelectSingleNode("ACTIVITY_PERFORMERTYPE/PERFORMERTYPE[ISSELECTED/text()='1']");
                                 str_PERFORMERTYPE = xn_PERFORMERTYPE.SelectSingleNode("PERFORMERTYPEID").Value;
