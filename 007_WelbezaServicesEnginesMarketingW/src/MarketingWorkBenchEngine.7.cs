@@ -135,8 +135,8 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 }
 
                 // The due date is set 30 days after now, so a copy made on the 20th of a 31-day
-                // month is due on the 19th of the next month. This step reuses the str_StartDate
-                // builder, which is only created when a STARTDATE node is present.
+                // month is due on the 19th of the next month. This step creates its own
+                // str_StartDate builder, so it does not depend on a STARTDATE node.
                 xn_DueDateNode = xn_BriefNode.SelectSingleNode("DUEDATE");
                 if (xn_DueDateNode != null)
                 {
@@ -144,7 +144,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                     dt_DueDate = new DateTime();
 
                     dt_DueDate = DateTime.Now.AddDays(30);
-                    str_StartDate.Remove(0, str_StartDate.Length);
+                    str_StartDate = new StringBuilder(100);
                     str_StartDate.Append("<YEAR>" + dt_DueDate.Year.ToString() + "</YEAR>" + "<MONTH>" + dt_DueDate.Month.ToString() + "</MONTH><DAY>" + dt_DueDate.Day.ToString() + "</DAY>");
                     xn_DueDateNode.InnerXml = str_StartDate.ToString();
                 }
