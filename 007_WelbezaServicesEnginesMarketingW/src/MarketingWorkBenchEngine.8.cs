@@ -121,9 +121,13 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 objXPathDocumentTrans = new XPathDocument(new StringReader(cultureList));
                 objXPathNavigatorTrans = objXPathDocumentTrans.CreateNavigator();
 
-                // This assumes the search returned a BRIEF element. BRIEFTYPEID may still be
-                // missing, and then the configuration names start with "_".
+                // Nothing is transferred when the search returned no BRIEF element. BRIEFTYPEID may
+                // still be missing, and then the configuration names start with "_".
                 objXPathNavigatorTrans = objXPathNavigatorTrans.SelectSingleNode("BRIEFCOLLECTION/BRIEF");
+                if (objXPathNavigatorTrans == null)
+                {
+                    return;
+                }
 
                 objXPathNavigatorTransTemp = objXPathNavigatorTrans.SelectSingleNode("BRIEFTYPEID");
                 if (objXPathNavigatorTransTemp != null)
@@ -401,8 +405,8 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 }
 
                 // This buffer is reused as the list of users already notified. After the group
-                // step it still begins with the GROUPLIST text, and the check below is a plain
-                // substring test on the comma-separated ids that follow.
+                // step it still begins with the GROUPLIST text, and the check below matches a
+                // whole comma-delimited id among the ids that follow.
                 objNavIterator_User = null;
                 if (!string.IsNullOrEmpty(str_GroupUsersXML))
                 {
@@ -415,7 +419,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                         // A user reachable through several groups, or both directly and through a
                         // group, appears more than once. The seen-list check sends them a single
                         // mail.
-                        if (stbr_UGs.ToString().Contains(strUserID))
+                        if (("," + stbr_UGs.ToString() + ",").Contains("," + strUserID + ","))
                         {
                             continue;
                         }
