@@ -688,7 +688,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                                      </RELATIONSHIP>");
                 }
 
-                sb_SearchXML.Append("<RELATIONSHIP NAME='BRIEF_ASSETREFERENCES'><SELECTLIST><EXPRESSION><FIELDNAME>DIGITALASEETID</FIELDNAME></EXPRESSION></SELECTLIST></RELATIONSHIP>");
+                sb_SearchXML.Append("<RELATIONSHIP NAME='BRIEF_ASSETREFERENCES'><SELECTLIST><EXPRESSION><FIELDNAME>DIGITALASSETID</FIELDNAME></EXPRESSION></SELECTLIST></RELATIONSHIP>");
 
                 sb_SearchXML.Append(@"<FILTERLIST>
                                         <FILTER>
