@@ -2269,37 +2269,35 @@ namespace PostInstallationUpdateForHotFix
                     FilePath = BasePath + @"Configuration\XML\Welbeza.xml";
                     if (HotFixCommon.IsFileDroppedByInstaller(FilePath))
                     {
-                        // File.Copy without the overwrite flag throws when the target already
-                        // exists. That exception is not caught locally and reaches the outer
-                        // handler, which aborts the installer.
-                        File.Copy(BasePath + @"Configuration\XML\Welbeza.xml", ShareDriveRoot + @"Configuration\XML\Welbeza.xml");
+                        // Copies left on the share by an earlier installation are overwritten.
+                        File.Copy(BasePath + @"Configuration\XML\Welbeza.xml", ShareDriveRoot + @"Configuration\XML\Welbeza.xml", true);
                         HotFixCommon.WriteLog("1_PostInstallationUpdateLog", "Copied 'Welbeza.xml' to " + ShareDriveRoot + @"Configuration\XML\Welbeza.xml");
                     }
 
                     FilePath = BasePath + @"Configuration\XML\ALCleanUp.xml";
                     if (HotFixCommon.IsFileDroppedByInstaller(FilePath))
                     {
-                        File.Copy(BasePath + @"Configuration\XML\ALCleanUp.xml", ShareDriveRoot + @"Configuration\XML\ALCleanUp.xml");
+                        File.Copy(BasePath + @"Configuration\XML\ALCleanUp.xml", ShareDriveRoot + @"Configuration\XML\ALCleanUp.xml", true);
                         HotFixCommon.WriteLog("1_PostInstallationUpdateLog", "Copied 'ALCleanUp.xml' to " + ShareDriveRoot + @"Configuration\XML\ALCleanUp.xml");
                     }
 
                     FilePath = BasePath + @"Configuration\XML\Welbeza Queue Manager Config.xml";
                     if (HotFixCommon.IsFileDroppedByInstaller(FilePath))
                     {
-                        File.Copy(BasePath + @"Configuration\XML\Welbeza Queue Manager Config.xml", ShareDriveRoot + @"Configuration\XML\Welbeza Queue Manager Config.xml");
+                        File.Copy(BasePath + @"Configuration\XML\Welbeza Queue Manager Config.xml", ShareDriveRoot + @"Configuration\XML\Welbeza Queue Manager Config.xml", true);
                         HotFixCommon.WriteLog("1_PostInstallationUpdateLog", "Copied 'Welbeza Queue Manager Config.xml' to " + ShareDriveRoot + @"Configuration\XML\Welbeza Queue Manager Config.xml");
                     }
 
                     FilePath = BasePath + @"Configuration\XML\MediaRequestRouter.xml";
                     if (HotFixCommon.IsFileDroppedByInstaller(FilePath))
                     {
-                        File.Copy(BasePath + @"Configuration\XML\MediaRequestRouter.xml", ShareDriveRoot + @"Configuration\XML\MediaRequestRouter.xml");
+                        File.Copy(BasePath + @"Configuration\XML\MediaRequestRouter.xml", ShareDriveRoot + @"Configuration\XML\MediaRequestRouter.xml", true);
                         HotFixCommon.WriteLog("1_PostInstallationUpdateLog", "Copied 'MediaRequestRouter.xml' to " + ShareDriveRoot + @"Configuration\XML\MediaRequestRouter.xml");
                     }
                     FilePath = BasePath + @"Configuration\XML\FrameWork_Tree.xml";
                     if (HotFixCommon.IsFileDroppedByInstaller(FilePath))
                     {
-                        File.Copy(BasePath + @"Configuration\XML\FrameWork_Tree.xml", ShareDriveRoot + @"Configuration\XML\FrameWork_Tree.xml");
+                        File.Copy(BasePath + @"Configuration\XML\FrameWork_Tree.xml", ShareDriveRoot + @"Configuration\XML\FrameWork_Tree.xml", true);
                         HotFixCommon.WriteLog("1_PostInstallationUpdateLog", "Copied 'FrameWork_Tree.xml' to " + ShareDriveRoot + @"Configuration\XML\FrameWork_Tree.xml");
                     }
                 }
@@ -2324,8 +2322,7 @@ namespace PostInstallationUpdateForHotFix
                     FilePath = BasePath + @"Configuration\XML\Welbeza.xml";
                     if (HotFixCommon.IsFileDroppedByInstaller(FilePath))
                     {
-                        // Same copy rules as the Solutions share. An existing target file throws
-                        // and aborts through the outer handler.
+                        // An existing target file throws and aborts through the outer handler.
                         File.Copy(BasePath + @"Configuration\XML\Welbeza.xml", ShareDriveRoot_WebService + @"Configuration\XML\Welbeza.xml");
                         HotFixCommon.WriteLog("1_PostInstallationUpdateLog", "Copied 'Welbeza.xml' to " + ShareDriveRoot + @"Configuration\XML\Welbeza.xml");
                     }
@@ -2704,7 +2701,7 @@ namespace PostInstallationUpdateForHotFix
                 }
                 else
                 {
-                    if (MSOfficeProcessorUNCaccessable == "TRUE")
+                    if (FLVGeneratorUNCaccessable == "TRUE")
                     {
                         if (!IPAddress.TryParse(FLVGeneratorMachineIP, out result))
                             strContents = strContents.Replace("$MP_FLVGENERATORPROCESSOR_QPATH$", "OS:" + FLVGeneratorMachineIP + @"\Private$\");
@@ -2743,6 +2740,7 @@ namespace PostInstallationUpdateForHotFix
                     strContents = strContents.Replace(@"$WSMACHINEIP$\Private$\", "//" + WebServiceMachineIP + "/msmq/Private$/");
                     strContents = strContents.Replace("$LOCALMACHINEIP_PROTOCOL$", "HTTP");
                     strContents = strContents.Replace(@"$LOCALMACHINEIP$\Private$\", "//" + LocalMachineIP + "/msmq/Private$/");
+                    strContents = strContents.Replace("$LOCALMACHINEIP$", LocalMachineIP);
                 }
 
                 strContents = strContents.Replace("$INSTALLATIONDIR$", BasePath);
