@@ -1458,7 +1458,7 @@ namespace Welbeza.Solutions
 
                         {
 
-                            TempString.Replace("'", "''");
+                            TempString.Replace("'", "''''");
 
                         }
 
