@@ -900,8 +900,8 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                         sb_SandboxXML.Append(@"<SANDBOX>
                                                 <SANDBOXID>" + arrStr_Params[0] + @"</SANDBOXID>
                                                 <SANDBOX_XML>" + strDatastructXML + @"</SANDBOX_XML>
-                                                <COMMENTS>" + arrStr_Params[6] + @"</COMMENTS>
-                                                <ADDITIONALINFORMATION>" + arrStr_Params[5] + @"</ADDITIONALINFORMATION>
+                                                <COMMENTS>" + SecurityElement.Escape(arrStr_Params[6]) + @"</COMMENTS>
+                                                <ADDITIONALINFORMATION>" + SecurityElement.Escape(arrStr_Params[5]) + @"</ADDITIONALINFORMATION>
                                                 <ISSANDBOXLOCKED>0</ISSANDBOXLOCKED>
                                                 <SANDBOX_LOCKEDBY TYPE='RELATION' DISASSOCIATE='TRUE'>" + arrStr_Params[7] + @"</SANDBOX_LOCKEDBY>
                                                 <SANDBOX_SANDBOXLOGINFO TYPE='RELATION'>
@@ -952,8 +952,8 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                     sb_SandboxXML.Append(@"<SANDBOX>
                                                 <SANDBOXID>" + arrStr_Params[0] + @"</SANDBOXID>
                                                 <SANDBOX_XML>" + strDatastructXML + @"</SANDBOX_XML>
-                                                <COMMENTS>" + arrStr_Params[6] + @"</COMMENTS>
-                                                <ADDITIONALINFORMATION>" + arrStr_Params[5] + @"</ADDITIONALINFORMATION>
+                                                <COMMENTS>" + SecurityElement.Escape(arrStr_Params[6]) + @"</COMMENTS>
+                                                <ADDITIONALINFORMATION>" + SecurityElement.Escape(arrStr_Params[5]) + @"</ADDITIONALINFORMATION>
                                                 <ISSANDBOXLOCKED>0</ISSANDBOXLOCKED>
                                                 <SANDBOX_LOCKEDBY TYPE='RELATION' DISASSOCIATE='TRUE'>" + arrStr_Params[7] + @"</SANDBOX_LOCKEDBY>
                                                 <SANDBOX_SANDBOXLOGINFO TYPE='RELATION'>
