@@ -684,6 +684,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                 foreach (XPathNavigator row in iter)
                 {
                     Date = new DateTime();
+                    _str_ReasonToRevise = null; _str_EstimateExpireInfoId = null;
                     _str_EstimateID = row.GetAttribute("id", "");
 
                     cell = row.SelectSingleNode("cell[contains(@id, 'REASONTOREVISE')]");
@@ -735,6 +736,10 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
 
                     // Call UpdateEstimate to update the available Estimate details
                     _ResponseMsg = PlannerServiceObj.UpdateEstimate(ref EstimateInnerXml);
+                    if (!string.IsNullOrEmpty(_ResponseMsg))
+                    {
+                        return (_ResponseMsg);
+                    }
 
                     //Create Estimate version
                     _str_LoggedUserDetails = getLoggedUserDetails();
