@@ -1371,10 +1371,13 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                                  ForecastDurationType = str_ActivityForecastDuration;
                                 break;
                          }
-                         // The error string this call returns is ignored. On failure the ref
-                         // strings keep their values from the previous level, and those values are
-                         // written into this level.
-                         getLevelDataAndHeaderInnerXMLs(FiscalMonth, ForecastDurationType, numberOfPeriods, ref DataInnerXML, ref HeaderInnerXML, ConfigDetails);
+                         // An error from this call is returned at once, so this level is not
+                         // written and the grid file is not saved.
+                         ReturnbleXML = getLevelDataAndHeaderInnerXMLs(FiscalMonth, ForecastDurationType, numberOfPeriods, ref DataInnerXML, ref HeaderInnerXML, ConfigDetails);
+                         if (!string.IsNullOrEmpty(ReturnbleXML))
+                         {
+                             return ReturnbleXML;
+                         }
                          headercolumnN.InnerXml = DataInnerXML;
                          levelheadercolumnN.InnerXml = HeaderInnerXML;
                      }// end while
