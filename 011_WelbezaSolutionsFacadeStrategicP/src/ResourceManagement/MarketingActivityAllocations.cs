@@ -437,9 +437,9 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade.ResourceManagement
 
                         while (xPathIter.MoveNext())
                         {
-                            // strResCat is not reset per request. A request without a category
-                            // keeps the id of the previous request that had one, and that id is
-                            // then written into its request and allocation events.
+                            // strResCat is reset per request. A request without a category gets
+                            // an empty category id in its request and allocation events.
+                            strResCat = null;
                             if (xPathIter.Current.SelectSingleNode("RESCAT_RESREQUEST/RESOURCECAT/RESOURCECATID") != null)
                             {
                                 strResCat = xPathIter.Current.SelectSingleNode("RESCAT_RESREQUEST/RESOURCECAT/RESOURCECATID").Value;
@@ -450,7 +450,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade.ResourceManagement
                                 // Requests are deduplicated by a substring test against the markup
                                 // built so far. A request id met again in the same search result
                                 // is emitted only once to REQUESTLIST.
-                                if (strResource == null || (!strResource.Contains(strRequestID)))
+                                if (strResource == null || (!strResource.Contains("<Event id='" + strRequestID + "'")))
                                 {
                                     // Request dates are reformatted through the tenant's format
                                     // settings into yyyy/MM/dd. The date-range parsing below
@@ -467,7 +467,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade.ResourceManagement
                                 // Categories are deduplicated the same way as requests, by a
                                 // substring test on the category markup accumulated so far. Each
                                 // category appears once even when several requests share it.
-                                if (strResourceCat == null || (!strResourceCat.Contains(strResCat)))
+                                if (strResourceCat == null || (!strResourceCat.Contains("<Event id='" + strResCat + "'")))
                                 {
                                     strResourceCatName = xPathIter.Current.SelectSingleNode("RESCAT_RESREQUEST/RESOURCECAT/RESOURCECATNAME").Value;
                                     strResourceCatPath = xPathIter.Current.SelectSingleNode("RESCAT_RESREQUEST/RESOURCECAT/RESCATPATH").Value;
@@ -505,12 +505,12 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade.ResourceManagement
                                 strStartDate = ALCommon.FormatDateTimeField(ALCommon.GetFormatXMLPath(TenantName), xPathIterAllocation.Current.SelectSingleNode("FROMDATE/DAY").Value, xPathIterAllocation.Current.SelectSingleNode("FROMDATE/MONTH").Value, xPathIterAllocation.Current.SelectSingleNode("FROMDATE/YEAR").Value, xPathIterAllocation.Current.SelectSingleNode("FROMDATE/HOUR").Value, xPathIterAllocation.Current.SelectSingleNode("FROMDATE/MINUTE").Value, xPathIterAllocation.Current.SelectSingleNode("FROMDATE/SECOND").Value, objCultureInfo, "yyyy/MM/dd");
                                 strEndDate = ALCommon.FormatDateTimeField(ALCommon.GetFormatXMLPath(TenantName), xPathIterAllocation.Current.SelectSingleNode("TODATE/DAY").Value, xPathIterAllocation.Current.SelectSingleNode("TODATE/MONTH").Value, xPathIterAllocation.Current.SelectSingleNode("TODATE/YEAR").Value, xPathIterAllocation.Current.SelectSingleNode("TODATE/HOUR").Value, xPathIterAllocation.Current.SelectSingleNode("TODATE/MINUTE").Value, xPathIterAllocation.Current.SelectSingleNode("TODATE/SECOND").Value, objCultureInfo, "yyyy/MM/dd");
 
+                                strResourcedefid = null;
                                 if (xPathIterAllocation.Current.SelectSingleNode("RESOURCEDEFALLOCATION/RESOURCEDEF/RESOURCEDEFID") != null)
                                 {
-                                    // strResourcedefid also carries over between allocations. When
-                                    // an allocation has no RESOURCEDEF node, the previous id stays
-                                    // in place and is written into that allocation's resourcedefid
-                                    // attribute.
+                                    // strResourcedefid is reset for each allocation. When an
+                                    // allocation has no RESOURCEDEF node, its resourcedefid
+                                    // attribute is written empty.
                                     strResourcedefid = xPathIterAllocation.Current.SelectSingleNode("RESOURCEDEFALLOCATION/RESOURCEDEF/RESOURCEDEFID").Value;
                                 }
                                 if (xPathIterAllocation.Current.SelectSingleNode("RESOURCEDEFALLOCATION/RESOURCEDEF") != null)
@@ -524,7 +524,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade.ResourceManagement
                                     // the same substring test as requests and categories. The
                                     // resourcecatid attribute on that entry is the category of the
                                     // request where the definition was first met.
-                                    if (strResourceDef == null || (!strResourceDef.Contains(strResourcedefid)))
+                                    if (strResourceDef == null || (!strResourceDef.Contains("<Event id='" + strResourcedefid + "'")))
                                     {
                                         strResourceDefName = xPathIterAllocation.Current.SelectSingleNode("RESOURCEDEFALLOCATION/RESOURCEDEF/RESDEFNAME").Value;
                                         strIsObsolete = "0";
