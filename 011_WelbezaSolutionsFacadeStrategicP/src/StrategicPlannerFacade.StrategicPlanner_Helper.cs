@@ -356,7 +356,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
 										            </EXPRESSION>
                                                 </SELECTLIST>
                                             </TARGETENTITY>
-                                        </SEARCH>", CurrentLanguage, TenantName, UserID, SessionID, str_UserID);
+                                        </SEARCH>", CurrentLanguage, TenantName, UserID, SessionID, System.Security.SecurityElement.Escape(str_UserID));
 
             cSearchConfiguration = new SearchConfiguration(SessionID, UserID, TenantName, CurrentLanguage);
             strCheck = cSearchConfiguration.GetHierarchialData( sbInput.ToString(), ref strOutputXml);
