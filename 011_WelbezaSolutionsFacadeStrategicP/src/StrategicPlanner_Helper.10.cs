@@ -98,7 +98,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade {
                 // The status is read from the field's own Value child, which the Item-removal
                 // loops above leave in place. Only the Item children are cleared, so the entity's
                 // current status survives the rebuild of the option list.
-                xmlTempStatus = (XmlElement)xmlTempNode.SelectSingleNode("Value");
+                xmlTempStatus = xmlTempNode != null ? (XmlElement)xmlTempNode.SelectSingleNode("Value") : null;
                 if (xmlTempStatus != null) {
                     MarketingActivityStatus = xmlTempStatus.InnerText;
                 }
@@ -147,8 +147,8 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade {
                     // After the configured options are added, the current status is guaranteed to
                     // be selectable. If the configuration did not list it as a target of itself,
                     // an Item holding the current value is appended so the form can still show it.
-                    xmlMode = (XmlElement)xmlTempNode.SelectSingleNode("Item[Value=" + ALXmlUtil.GetXpathValueString(MarketingActivityStatus) + "]");
-                    if (xmlMode == null) {
+                    xmlMode = xmlTempNode != null ? (XmlElement)xmlTempNode.SelectSingleNode("Item[Value=" + ALXmlUtil.GetXpathValueString(MarketingActivityStatus) + "]") : null;
+                    if (xmlTempNode != null && xmlMode == null) {
                         xmlMode = xDoc.CreateElement("Item");
                         xmlModeSub = xDoc.CreateElement("Value");
                         xmlStatusNode = xDoc.CreateElement("DisplayValue");
