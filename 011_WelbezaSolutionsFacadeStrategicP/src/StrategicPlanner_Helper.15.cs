@@ -329,7 +329,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                         break;
                         case "ADD_PLAN_READER":
                         str_Relations_reader = new StringBuilder(100);                        
-                        str_Relations_reader.Append("<RELATIONSHIP NAME='MARKETING_ACTIVITY_COORDINATOR'>" +
+                        str_Relations_reader.Append("<RELATIONSHIP NAME='MARKETING_ACTIVITY_READERS'>" +
                                                     @"<SELECTLIST>
 					                                        <EXPRESSION>
 						                                        <FIELDNAME>USERID</FIELDNAME>
