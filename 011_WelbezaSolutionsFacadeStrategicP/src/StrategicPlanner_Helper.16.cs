@@ -298,7 +298,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                     // Inside TARGETENTITY the RELATIONSHIP comes first, then the activity
                     // FILTERLIST. The closing tags appended next match the TARGETENTITY and SEARCH
                     // opened in the format string above.
-                    sb_SearchXML.Append(sb_SearchPlanLevelsXML.ToString());
+                    sb_SearchXML.Append(sb_SearchPlanLevelsXML == null ? string.Empty : sb_SearchPlanLevelsXML.ToString());
                     sb_SearchXML.Append(sb_FilterList.ToString());
                     sb_SearchXML.Append(@"</TARGETENTITY>
                                 </SEARCH>");
