@@ -278,7 +278,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                     SubjectBuilder.AppendFormat(@"<SUBJECT>{0}</SUBJECT>", PlanNav.InnerXml);
                     if (NotificationCode != null)
                     {
-                        NotifyObj = new NotificationFacadeClass(base.SessionID, base.UserID, base.TenantName, TaskControlLibrary, TaskControlLibrary);
+                        NotifyObj = new NotificationFacadeClass(base.SessionID, base.UserID, base.TenantName, base.CurrentLanguage, TaskControlLibrary);
 
                         Notification_ReturnMessage = NotifyObj.SendNotification(PlanXmlDoc.InnerXml, SubjectBuilder.ToString(), MessageBuilder.ToString(), NotificationCode);
                         if (Notification_ReturnMessage != null)
