@@ -673,7 +673,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                         xpNodeItr_Location = xpNav_Temp.Select("USER/USERID");
                         // The author users and author group members share MDList with the reader
                         // branch below. A user found in several of these relationships is
-                        // therefore emitted only once, under MARKETING_ACTIVITY_COORDINATOR.
+                        // therefore emitted only once, under the first role that matches.
                         AddUserRelations("MARKETING_ACTIVITY_COORDINATOR", sb_ActivityRoles, xpNodeItr_Location, MDList);
                     }
                     xpNav_Temp = xpNav_PLAN.SelectSingleNode("PLAN_AUTHOR_GROUP");
@@ -689,16 +689,16 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                     if (xpNav_Temp != null)
                     {
                         xpNodeItr_Location = xpNav_Temp.Select("USER/USERID");
-                        // Readers are also emitted as MARKETING_ACTIVITY_COORDINATOR here. They
+                        // Readers are emitted as MARKETING_ACTIVITY_READERS here. They
                         // share MDList with the authors, so a reader who is already an author is
                         // not added again.
-                        AddUserRelations("MARKETING_ACTIVITY_COORDINATOR", sb_ActivityRoles, xpNodeItr_Location, MDList);
+                        AddUserRelations("MARKETING_ACTIVITY_READERS", sb_ActivityRoles, xpNodeItr_Location, MDList);
                     }
                     xpNav_Temp = xpNav_PLAN.SelectSingleNode("PLAN_READER_GROUP");
                     if (xpNav_Temp != null)
                     {
                         xpNodeItr_Location = xpNav_Temp.Select("GROUP/GROUP_MEMBERUSER/USER/USERID");
-                        AddUserRelations("MARKETING_ACTIVITY_COORDINATOR", sb_ActivityRoles, xpNodeItr_Location, MDList);
+                        AddUserRelations("MARKETING_ACTIVITY_READERS", sb_ActivityRoles, xpNodeItr_Location, MDList);
                     }
                 }
                 if (Flag_BM_PropagationReq)
