@@ -580,9 +580,9 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                 xpUserIter = xpNav.Select("UserSelectionXML/SelectedUsersList/USER");
                 foreach (XPathNavigator xpNavigattor in xpUserIter)
                 {
-                    // Contains is a plain substring test on the raw file text, so user ID 12 also
-                    // matches a file that mentions 123. A USER with no USERID child throws.
-                    if (strFileContent != null && strFileContent.Contains(xpNavigattor.SelectSingleNode("USERID").Value))
+                    // The user ID must equal a whole element or attribute value in the invitee
+                    // file. A USER with no USERID child throws.
+                    if (strFileContent != null && IsUserIDInFile(strFileContent, xpNavigattor.SelectSingleNode("USERID").Value))
                     {
                         xmlNode.InnerXml += xpNavigattor.OuterXml;    
                     }
@@ -604,6 +604,13 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
             return strFile.StartsWith(strFolder, StringComparison.OrdinalIgnoreCase);
         }
 
+        private static bool IsUserIDInFile(string str_FileContent, string str_UserID)
+        {
+            XPathNavigator xpNavFile = new XPathDocument(new StringReader(str_FileContent)).CreateNavigator();
+            string strLiteral = "normalize-space(" + Welbeza.ALXmlUtil.GetXpathValueString(str_UserID) + ")";
+            return xpNavFile.SelectSingleNode("//*[not(*)][normalize-space(.)=" + strLiteral + "] | //@*[normalize-space(.)=" + strLiteral + "]") != null;
+        }
+
         /// <summary>
         /// Runs a hierarchical search for the forecast configuration of one fiscal year, along with
         /// its periods sorted by PERIODNUMBER ascending. It returns error XML, or an empty or null
@@ -620,8 +627,8 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                 if (!string.IsNullOrEmpty(str_FiscalYear))
                 {
                     sbInputXML = new StringBuilder(1024);
-                    // The values are inserted into the XML with no escaping, so a fiscal year or
-                    // session value holding "<" or "&" produces malformed search XML.
+                    // The fiscal year is escaped before insertion. The session values are inserted
+                    // with no escaping, so one holding "<" or "&" produces malformed search XML.
                     sbInputXML.AppendFormat(@"<SEARCH>
                             <TARGETOBJECT>FORECASTCONFIGURATION</TARGETOBJECT>
                             <AUTHORIZATIONREQUIRED>FALSE</AUTHORIZATIONREQUIRED>
@@ -712,7 +719,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                                     </SORTLIST>
                                 </RELATIONSHIP>
                             </TARGETENTITY>
-                        </SEARCH>", this.CurrentLanguage, this.TenantName, this.UserID, this.SessionID, str_FiscalYear);
+                        </SEARCH>", this.CurrentLanguage, this.TenantName, this.UserID, this.SessionID, System.Security.SecurityElement.Escape(str_FiscalYear));
                     objSearchConfiguration = new SearchConfiguration(this.SessionID, this.UserID, this.TenantName, this.CurrentLanguage);
                     strReturnData = objSearchConfiguration.GetHierarchialData(sbInputXML.ToString(), ref strOutputXML);
                 }
