@@ -612,7 +612,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                         obj_Help = new DurationsHelper();
                         obj_Help.StartDate = dteStartDate.ToString("dd-MM-yyyy");
                         obj_Help.EndDate = dteEndDate.ToString("dd-MM-yyyy");
-                        obj_Help.Quarter = Localization.GetString("ALResource",TenantName, "SP_Q1_Shared");
+                        obj_Help.Quarter = Localization.GetString("ALResource",TenantName, "SP_Q" + (i + 1).ToString() + "_Shared");
                         
                         strMonthName = dtFormatInfo.GetAbbreviatedMonthName(iQuarter);
                         // The second and third month names wrap in the same way. With iQuarter 11,
