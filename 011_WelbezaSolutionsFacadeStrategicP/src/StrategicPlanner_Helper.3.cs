@@ -281,6 +281,11 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                 SPResultXPathNav = xmldoc.CreateNavigator();
                 SPResultXPathNav = SPResultXPathNav.SelectSingleNode("MARKETINGACTIVITYCOLLECTION/MARKETINGACTIVITY");
 
+                if (SPResultXPathNav == null)
+                {
+                    return iUserAccessType;
+                }
+
                 strSearchOutputXML = SPResultXPathNav.InnerXml;
                 SyncCache("ActivityRO_" + MarketingActivityID, "MARKETINGACTIVITYCOLLECTION/MARKETINGACTIVITY", SPCacheOperations.OverWrite, ref strSearchOutputXML);
                 GetUserAccessRoles(SuppliedUserId, SPResultXPathNav, ROActivityColumnsList, ref AccessRoles);
@@ -536,7 +541,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                     sb_AccessFilterList.Append(strFilterUserID);
                     // The exclusion filter is ANDed after the existing terms. For example,
                     // "((1)AND(2)" becomes "((1)AND(2)AND(3)" before closing.
-                    strCompleteFilterExpression = strCompleteFilterExpression + "AND(" + SearchInputFilterID.ToString() + ")";
+                    strCompleteFilterExpression = (strCompleteFilterExpression == "<FILTERCOMBINATION>" ? "<FILTERCOMBINATION>((1)" : strCompleteFilterExpression) + "AND(" + SearchInputFilterID.ToString() + ")";
                 }
             }
 
