@@ -444,6 +444,10 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
 					// The per-filter buffer is cleared on each pass, so a skipped or dropped
 					// filter leaves nothing behind in the list.
 					_sb_level_1.Remove(0, _sb_level_1.Length);
+					_controlType = null;
+					_operator = null;
+					_fieldType = null;
+					_sValue = null;
 					XNav = null;
 					xnIterator_FilterValues = xnIterator_Level_1.Current.Select("FilterValueList/FilterValue");
 
@@ -644,7 +648,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
 												AF.GetNHPath("MARKETINGACTIVITYTYPE", ALSpecialCharHandling.TrimAndReplaceSpecialChars(_temp), ref _Path);
 												if (!string.IsNullOrEmpty(_Path))
 												{
-													_sb_level_1.AppendFormat("{0}", ALSpecialCharHandling.TrimAndReplaceSpecialChars(_Path.Replace("'", "''")));
+													_sb_level_1.AppendFormat("'{0}'", ALSpecialCharHandling.TrimAndReplaceSpecialChars(_Path.Replace("'", "''")));
 												}
 												else
 												{
