@@ -335,11 +335,11 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
 							return ActivityDeleteConditions.UNKNOWNERROR;
 						}
 					}
-					else if (StatusNav.InnerXml.ToUpper().Equals("PENDING"))
+					else if (StatusNav != null && StatusNav.InnerXml.ToUpper().Equals("PENDING"))
 					{
 						return ActivityDeleteConditions.MARKETINGACTIVITY_SUBMITTEDFORAPPROVAL;
 					}
-					else if (StatusNav.InnerXml.ToUpper().Equals("UNDER REVIEW"))
+					else if (StatusNav != null && StatusNav.InnerXml.ToUpper().Equals("UNDER REVIEW"))
 					{
 						return ActivityDeleteConditions.MARKETINGACTIVITY_UNDERREVIEW;
 					}
@@ -399,6 +399,10 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                     if (ActivityNav != null)
                     {
                         ActivityNav.MoveToParent();
+                    }
+                    else
+                    {
+                        return null;
                     }
                     ActivityDetailsXML = ActivityNav.OuterXml;
                     xpNav_ActivityLevel = ActivityNav.SelectSingleNode("ACTIVITYLEVEL");
