@@ -86,6 +86,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                     // here. Nothing from the previous filter, including a NONE skip, carries over.
                     filterExpression.Remove(0, filterExpression.Length);
                     FilterValue_Nav = null;
+                    NHNavigator = null;
 
                     // Only LISTBOX filters are limited to selected values. IsSelected is
                     // uppercased with translate because XPath 1.0 has no upper-case function, so
@@ -114,7 +115,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                     {
                         // A FilterValue holding only text has no child element, so the element
                         // itself is tried. An empty one counts as no value.
-                        FilterValue_Nav = Filters__Iter.Current.SelectSingleNode("FilterValueList/FilterValue");
+                        FilterValue_Nav = Filters__Iter.Current.SelectSingleNode(Filters__Iter.Current.GetAttribute("UIType", "").ToUpper().Equals("LISTBOX") ? "FilterValueList/FilterValue[translate(@IsSelected,'abcdefghijklmnopqrstuvwxyz','ABCDEFGHIJKLMNOPQRSTUVWXYZ')='TRUE']" : "FilterValueList/FilterValue");
                         if (FilterValue_Nav != null && string.IsNullOrEmpty(FilterValue_Nav.InnerXml))
                         {
                             FilterValue_Nav = null;
@@ -726,10 +727,10 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                     {
                         // XMLResult is reused here to carry the configured fiscal month name. The
                         // year is only derived from settings when no forecast period covers the
-                        // date. An empty month or JANUARY leaves the calendar year.
+                        // date. An empty month, or JANUARY without PreviousYear, leaves the calendar year.
                         GetFiscalYesrSettings(SolutionConfigNav,ref XMLResult, ref PreviousYear, ref FiscalYearReq);
                         int monthValue;
-                        if (!string.IsNullOrEmpty(XMLResult) && !XMLResult.ToUpper().Equals("JANUARY"))
+                        if (!string.IsNullOrEmpty(XMLResult) && (!XMLResult.ToUpper().Equals("JANUARY") || PreviousYear))
                         {
                             monthValue = GetMonthNumeric(XMLResult);
                             // With PreviousYear set, a fiscal year carries the number of the
