@@ -375,7 +375,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
 
         /// <summary>
         /// Applies the named XSLT to the search result and passes the two legend colours as the
-        /// ALLOCATIONCOLOR and UNAVAILABLECOLOR parameters. A null colour is passed unchanged.
+        /// ALLOCATIONCOLOR and UNAVAILABLECOLOR parameters. A null colour is not passed.
         /// </summary>
         private void TransFormData_ForGanttChart(string SearchResult, string strXSLTName, string strAllocationsColor, string strUnavailColor, ref string strTransformedXML)
         {
@@ -387,8 +387,10 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
             XmlWriterSettings o_XmlWriterSettings = null;
             XsltArgumentList xsltarg_List = null;
             xsltarg_List = new XsltArgumentList();
-            xsltarg_List.AddParam("ALLOCATIONCOLOR", "", strAllocationsColor);
-            xsltarg_List.AddParam("UNAVAILABLECOLOR", "", strUnavailColor);
+            if (strAllocationsColor != null)
+                xsltarg_List.AddParam("ALLOCATIONCOLOR", "", strAllocationsColor);
+            if (strUnavailColor != null)
+                xsltarg_List.AddParam("UNAVAILABLECOLOR", "", strUnavailColor);
 
             // The stylesheet path is the solution's XSLT folder, a backslash, then the name plus
             // ".xslt". For example, the name "ResourceGantt" gives "<folder>\ResourceGantt.xslt".
