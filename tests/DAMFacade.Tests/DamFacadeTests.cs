@@ -152,6 +152,20 @@ namespace DAMFacade.Tests
         }
 
         [Fact]
+        public void TickedFiltersWithATrailingCommaAreDeletedAndTheOthersKept()
+        {
+            string listXml;
+            AdvancedSearch search = BuildNameContainsGrid(out listXml);
+            search.AddNewRow(2);
+
+            Assert.True(search.DeleteFilter("2,3,"));
+
+            XmlNodeList rows = Load(search.GetListXML()).SelectNodes("List/Data/Group/Row");
+            Assert.Equal(1, rows.Count);
+            Assert.Equal("CONTAINS", ((XmlElement)rows[0].SelectSingleNode("Column[@Name='Operator']")).GetAttribute("SelectedValue"));
+        }
+
+        [Fact]
         public void Job4_SavedQueryIsListedGotBackAndDeleted()
         {
             string listXml;
