@@ -429,6 +429,20 @@ namespace DAMFacade.Tests
         }
 
         [Fact]
+        public void CatalogJobOfAnAssetTypeWithoutFacetsWritesTheAssetInfo()
+        {
+            SeedCatalogedAsset(false);
+            fixture.WriteStore("TYPE", "<TYPECOLLECTION><TYPE><TYPEID>1</TYPEID><TYPENAME>DIGITALASSET</TYPENAME><OBJECTTYPE>ENTITY</OBJECTTYPE>"
+                + "<PRIMARYKEY>DIGITALASSETID</PRIMARYKEY></TYPE></TYPECOLLECTION>");
+
+            string job = CatalogAndWaitForJob("9", "3", null);
+
+            Assert.NotNull(job);
+            Assert.True(File.Exists(Path.Combine(job, "Originals", "car.jpg")));
+            Assert.Equal("car.jpg", Load(File.ReadAllText(Path.Combine(job, "AssetInfo"))).SelectSingleNode("ASSETINFO/SECTION/DIGITALASSET/NAME").InnerText);
+        }
+
+        [Fact]
         public void CatalogerStateOfARemoteCatalogerComesFromTheInfrastructureService()
         {
             Microsoft.Win32.Registry.SetValue(DamFixture.WelbezaKey + @"\CATALOGER", "Communication Protocol", "http://");
