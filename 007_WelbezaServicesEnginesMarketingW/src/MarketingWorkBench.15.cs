@@ -820,6 +820,12 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                                     // place of a real date in every branch that does not set one.
                                     tlmStartDate = new System.DateTime(1, 1, 1);
                                     ErrorReturn = objPM.CalculateTimeLine_Ex(_activityID, tlmStartDate, activityList, ref ERROR, ref timeLineXml, ref timeLineEndDate);
+                                    if (!string.IsNullOrEmpty(ErrorReturn))
+                                    {
+                                        ALEngineErrorObj.AppendError("MWBENGINE_DELIVERABLE_UPDATEDELIVERABLEFAILED",
+                                            this.GetType().ToString(), "UpdateDeliverable", null, ErrorReturn);
+                                        ErrorXml = ALEngineErrorObj.ErrorCollectionXML;
+                                    }
                                 }
                                 #endregion
                                 break;
@@ -995,6 +1001,12 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                                     }
                                     tlmStartDate = new System.DateTime(1, 1, 1);
                                     ErrorReturn = objPM.CalculateTimeLine_Ex(_activityID, tlmStartDate, activityList, ref ERROR, ref timeLineXml, ref timeLineEndDate);
+                                    if (!string.IsNullOrEmpty(ErrorReturn))
+                                    {
+                                        ALEngineErrorObj.AppendError("MWBENGINE_DELIVERABLE_UPDATEDELIVERABLEFAILED",
+                                            this.GetType().ToString(), "UpdateDeliverable", null, ErrorReturn);
+                                        ErrorXml = ALEngineErrorObj.ErrorCollectionXML;
+                                    }
                                 }
                                 #endregion
                                 break;
