@@ -468,6 +468,12 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                                     {
                                         str_PrimaryKeyTag = "<WORKFLOWPROCESSUNIQUEID>" + str_WFUnqiueID + "</WORKFLOWPROCESSUNIQUEID>";
                                     }
+                                    else
+                                    {
+                                        ALEngineErrorObj.AppendError("MWBENGINE_DELIVERABLE_CREATEDELIVERABLEFAILED", this.GetType().ToString(), "UpdateBriefDeliverablesAndStatus",
+                                                  null, str_ErrorXML);
+                                        return ALEngineErrorObj.ErrorCollectionXML;
+                                    }
                                 }
                                 //copy component facet digital assets only if any are selected
                                 if (!string.IsNullOrEmpty(str_componentFacetAssociatedAssets) && str_componentFacetAssociatedAssets.Contains("COMPONENTFACET_" + str_ProcessDefID))
