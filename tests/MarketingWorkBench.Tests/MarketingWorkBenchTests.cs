@@ -175,6 +175,19 @@ namespace MarketingWorkBench.Tests
         }
 
         [Fact]
+        public void UpdateProcessOperationXML_AfterASelectedPerformerType_LeavesAnUnselectedOneWhoseGroupWasDeleted()
+        {
+            string process = "<WORKFLOWPROCESS><PROCESS_ACTIVITY><ACTIVITY><STARTACTIVITY>False</STARTACTIVITY><ENDACTIVITY>False</ENDACTIVITY><ACTIVITY_PERFORMERTYPE>"
+                + "<PERFORMERTYPE><TYPE>User</TYPE><ISSELECTED>1</ISSELECTED></PERFORMERTYPE>"
+                + "<PERFORMERTYPE><TYPE>Group</TYPE><ALLOWEDTYPE>GROUP</ALLOWEDTYPE><PERFORMERTYPE_SELECTEDGROUP><GROUP><GROUPID>4</GROUPID><ISDELETED>1</ISDELETED></GROUP></PERFORMERTYPE_SELECTEDGROUP></PERFORMERTYPE>"
+                + "</ACTIVITY_PERFORMERTYPE></ACTIVITY></PROCESS_ACTIVITY></WORKFLOWPROCESS>";
+
+            Engine().updateProcessOperationXMLforDeletedGrpAndObsoleteCat(ref process);
+
+            Assert.Equal("4", Load(process).SelectSingleNode("//PERFORMERTYPE[TYPE='Group']/PERFORMERTYPE_SELECTEDGROUP/GROUP/GROUPID").InnerText);
+        }
+
+        [Fact]
         public void GetProjectTypes_WithoutAProjectPackage_ReportsProjectTypesNotFound()
         {
             string types;
