@@ -9,14 +9,14 @@ namespace MarketingWorkBench.Tests
     public partial class WorkBenchJobTests
     {
         // A document with its file put in a DAM section as the workbench puts one (PrepareInputXMLForDigitalAsset); gives
-        // its DIGITALASSETID.
-        private string Document(string SectionPath, string Name)
+        // its DIGITALASSETID. The document and its rendition are named Title, or else as the file.
+        private string Document(string SectionPath, string Name, string Title = null)
         {
             ulong section = 0;
             fixture.Write(@"T1\Upload\" + Name, Name + " content");
             Assert.Null(new Section(9, "en-US", "T1").CreateSectionsOnPath(SectionPath, ref section));
-            string document = "<DIGITALASSET><NAME>" + Name + "</NAME><MARKEDASDELETED>0</MARKEDASDELETED><DIGITALASSET_CONTENTREVISION TYPE='RELATION'><CONTENTREVISION><VERSIONNUMBER>1</VERSIONNUMBER>"
-                + "<CONTENTREVISION_RENDITION TYPE='RELATION'><ASSETRENDITION><NAME>" + Name + "</NAME><RENDITIONTYPE>Original</RENDITIONTYPE><FILENAME>" + Name + "</FILENAME><FILESYSTEM><FILE>"
+            string document = "<DIGITALASSET><NAME>" + (Title ?? Name) + "</NAME><MARKEDASDELETED>0</MARKEDASDELETED><DIGITALASSET_CONTENTREVISION TYPE='RELATION'><CONTENTREVISION><VERSIONNUMBER>1</VERSIONNUMBER>"
+                + "<CONTENTREVISION_RENDITION TYPE='RELATION'><ASSETRENDITION><NAME>" + (Title ?? Name) + "</NAME><RENDITIONTYPE>Original</RENDITIONTYPE><FILENAME>" + Name + "</FILENAME><FILESYSTEM><FILE>"
                 + "<FIELDNAME>ACTUALFILE</FIELDNAME><NAME>" + Name + "</NAME><DISPLAYNAME>" + Name + "</DISPLAYNAME><PATH>" + fixture.FullPath(@"T1\Upload\" + Name) + "</PATH></FILE></FILESYSTEM>"
                 + "</ASSETRENDITION></CONTENTREVISION_RENDITION></CONTENTREVISION></DIGITALASSET_CONTENTREVISION><SECTION_DIGITALASSET TYPE='RELATION' PARENTID='TRUE'>" + section + "</SECTION_DIGITALASSET></DIGITALASSET>";
             Assert.Null(new DigitalAsset(9, "en-US", "T1").CreateDigitalAsset(false, ref document));
@@ -58,6 +58,17 @@ namespace MarketingWorkBench.Tests
                 Assert.NotEqual(FileOf(source), FileOf(copy));
                 Assert.Equal("floorplan.pdf content", File.ReadAllText(FileOf(copy)));
             }
+        }
+
+        [Fact]
+        public void CopyTemplateDocuments_OfADocumentNamedOtherThanItsFile_KeepsTheFilesName()
+        {
+            Document(@"Template Vault\45", "stand.pdf", "Stand plan");
+
+            Assert.Null(Engine().CopyTemplateDocuments("45$AL$46"));
+
+            XmlNode revision = Stored("CONTENTREVISION", Stored("DIGITALASSET", SectionAssets(@"Template Vault\46")[0].InnerText).SelectSingleNode("DIGITALASSET_CURRENTREVISION").InnerText);
+            Assert.Equal("stand.pdf", Stored("ASSETRENDITION", revision.SelectSingleNode("CONTENTREVISION_RENDITION").InnerText).SelectSingleNode("FILENAME").InnerText);
         }
 
         [Fact]
