@@ -266,6 +266,20 @@ namespace MarketingWorkBench.Tests
         }
 
         [Fact]
+        public void CopyBrief_OfABriefWithADueDateButNoStartDate_IsDueThirtyDaysFromToday()
+        {
+            string briefType = "<BRIEFTYPE><NAME>Banner</NAME></BRIEFTYPE>", copyID, copyTypeID;
+            Assert.Null(Engine().CreateBriefType(ref briefType));
+            string brief = "<BRIEF><NAME>Winter</NAME><BRIEFTYPEID>" + Load(briefType).SelectSingleNode("BRIEFTYPE/BRIEFTYPEID").InnerText + "</BRIEFTYPEID><BRIEFINITIATOR TYPE='RELATION'>9</BRIEFINITIATOR>"
+                + "<DUEDATE><DAY>1</DAY><MONTH>12</MONTH><YEAR>2024</YEAR></DUEDATE></BRIEF>";
+            Assert.Null(Engine().CreateBrief(ref brief));
+
+            Assert.Null(Engine().CopyBrief(Load(brief).SelectSingleNode("BRIEF/BRIEFID").InnerText, null, out copyID, out copyTypeID));
+
+            Assert.Equal(DateTime.Today.AddDays(30), DateOf(Stored("BRIEF", copyID), "DUEDATE"));
+        }
+
+        [Fact]
         public void ResourceRequests_AreSubmittedAndAllocationsOfAnAllocatedRequestWithdrawn()
         {
             Seed("RELATIONSHIPS", "<RELATIONSHIP NAME='RESCAT_RESREQUEST' FROM='RESOURCECAT' OBJECT='RESOURCEREQUEST'/><RELATIONSHIP NAME='RESOURCECATHEAD' FROM='USER' OBJECT='RESOURCECAT'/>"
