@@ -314,6 +314,17 @@ namespace MarketingWorkBench.Tests
         }
 
         [Fact]
+        public void DeleteAllocations_OfAStepOfACategoryNotYetRequested_LeavesTheStepAsItIs()
+        {
+            Seed("PERFORMERTYPE", "<PERFORMERTYPE><PERFORMERTYPEID>983</PERFORMERTYPEID><TYPE>ResourceCategory</TYPE><ISSELECTED>1</ISSELECTED></PERFORMERTYPE>");
+            Seed("ACTIVITY", "<ACTIVITY><ACTIVITYID>953</ACTIVITYID><ACTIVITYNAME>Fold</ACTIVITYNAME><ACTIVITY_PERFORMERTYPE TYPE='RELATION' OBJECT='PERFORMERTYPE'>983</ACTIVITY_PERFORMERTYPE></ACTIVITY>");
+
+            Engine().DeleteAllocations("953");
+
+            Assert.Equal("983", Stored("ACTIVITY", "953").SelectSingleNode("ACTIVITY_PERFORMERTYPE").InnerText);
+        }
+
+        [Fact]
         public void ComponentPreviews_AreMergedIntoTheTasksFileSelectedForReviewAndLocked()
         {
             File.WriteAllText(Path.Combine(fixture.InstallationDir, "T1", "ProcessDefinitions", "ComponentPackage.xml"), "<PACKAGE><PACKAGEDEFINITIONID>5</PACKAGEDEFINITIONID><NAME>COMPONENT PACKAGE</NAME><PACKAGE_PROCESS>"
