@@ -280,6 +280,21 @@ namespace MarketingWorkBench.Tests
         }
 
         [Fact]
+        public void CopyBrief_KeepsTheAssetsThatTheBriefRefersTo()
+        {
+            Seed("DIGITALASSET", "<DIGITALASSET><DIGITALASSETID>931</DIGITALASSETID><NAME>logo.png</NAME></DIGITALASSET>");
+            string briefType = "<BRIEFTYPE><NAME>Logo</NAME></BRIEFTYPE>", copyID, copyTypeID;
+            Assert.Null(Engine().CreateBriefType(ref briefType));
+            string brief = "<BRIEF><NAME>Rebrand</NAME><BRIEFTYPEID>" + Load(briefType).SelectSingleNode("BRIEFTYPE/BRIEFTYPEID").InnerText + "</BRIEFTYPEID><BRIEFINITIATOR TYPE='RELATION'>9</BRIEFINITIATOR>"
+                + "<BRIEF_ASSETREFERENCES TYPE='RELATION'>931</BRIEF_ASSETREFERENCES></BRIEF>";
+            Assert.Null(Engine().CreateBrief(ref brief));
+
+            Assert.Null(Engine().CopyBrief(Load(brief).SelectSingleNode("BRIEF/BRIEFID").InnerText, null, out copyID, out copyTypeID));
+
+            Assert.Equal("931", Stored("BRIEF", copyID).SelectSingleNode("BRIEF_ASSETREFERENCES").InnerText);
+        }
+
+        [Fact]
         public void ResourceRequests_AreSubmittedAndAllocationsOfAnAllocatedRequestWithdrawn()
         {
             Seed("RELATIONSHIPS", "<RELATIONSHIP NAME='RESCAT_RESREQUEST' FROM='RESOURCECAT' OBJECT='RESOURCEREQUEST'/><RELATIONSHIP NAME='RESOURCECATHEAD' FROM='USER' OBJECT='RESOURCECAT'/>"
