@@ -262,6 +262,27 @@ namespace StrategicPlanner.Tests
             Assert.Equal("APPLIED", Value(fixture.ReadStore("SANDBOX").OuterXml, "//SANDBOX[SANDBOXID='" + sandboxID + "']/STATUS"));
         }
 
+        [Fact]
+        public void BulkUpdates_CommentWithAnAmpersand_IsApplied()
+        {
+            BulkUpdatesFacade bulkUpdates = Facade<BulkUpdatesFacade>();
+            string planID = CreatePlan("Launch", "1000"), sandbox;
+            Assert.Null(bulkUpdates.EditBottomUpForPlan("<CONFIGURATION/>", "<PARAM><PLANID>" + planID + "</PLANID></PARAM>", out sandbox));
+            string sandboxID = Value(sandbox, "/SANDBOX/SANDBOXID");
+            fixture.Write(@"T1\sandbox.xml", "<BudgetReAllocationSandbox><PLAN><PLANID>" + planID + "</PLANID><ALLOCATEDAMOUNT>1200</ALLOCATEDAMOUNT></PLAN></BudgetReAllocationSandbox>");
+
+            bulkUpdates.ValidateAndApplyBulkChanges(sandboxID, "Reallocation", "", fixture.FullPath(@"T1\sandbox.xml"), "<CONFIGURATION/>", "", "Events & shows", PlannerFixture.UserID);
+
+            SP_ProceassingStatusClass status = default(SP_ProceassingStatusClass);
+            for (int wait = 0; wait < 300 && !status.bUpdationComplete; wait++)
+            {
+                System.Threading.Thread.Sleep(100);
+                try { status = bulkUpdates.GetStatus(sandboxID); } catch (System.IO.IOException) { } catch (InvalidOperationException) { }
+            }
+            Assert.Null(status.strErrorXML);
+            Assert.Equal("1200", Value(fixture.ReadStore("PLAN").OuterXml, "//PLAN[PLANID='" + planID + "']/ALLOCATEDAMOUNT"));
+        }
+
         private void SeedForecastConfiguration()
         {
             System.Text.StringBuilder periods = new System.Text.StringBuilder("<FORECASTPERIODSCOLLECTION>");
