@@ -736,6 +736,24 @@ namespace StrategicPlanner.Tests
         }
 
         [Fact]
+        public void RevisedEstimates_ARowWithoutExpireInfo_LeavesTheRecordOfTheRowBefore()
+        {
+            fixture.WriteStore("ESTIMATEEXPIREINFO", "<ESTIMATEEXPIREINFOCOLLECTION><ESTIMATEEXPIREINFO><ESTIMATEEXPIREINFOID>63</ESTIMATEEXPIREINFOID><ISLATEST>1</ISLATEST>"
+                + "</ESTIMATEEXPIREINFO></ESTIMATEEXPIREINFOCOLLECTION>");
+            EstimateFacade estimates = Facade<EstimateFacade>();
+            string booth = "<ESTIMATE><ESTIMATENAME>Booth</ESTIMATENAME><ESTIMATE_ESTIMATEEXPIREINFO TYPE='RELATION' OBJECT='ESTIMATEEXPIREINFO'>63</ESTIMATE_ESTIMATEEXPIREINFO></ESTIMATE>";
+            string print = "<ESTIMATE><ESTIMATENAME>Print run</ESTIMATENAME></ESTIMATE>";
+            Assert.Null(estimates.CreateEstimate(ref booth));
+            Assert.Null(estimates.CreateEstimate(ref print));
+            string boothID = Value(booth, "//ESTIMATEID"), printID = Value(print, "//ESTIMATEID");
+
+            Assert.Null(estimates.ReviseExpiredEstimates(null, null, null, null, "<rows><row id='" + boothID + "'><cell id='REASONTOREVISE' nv='Prices rose'/></row><row id='"
+                + printID + "'><cell id='REASONTOREVISE' nv='New venue'/></row></rows>", boothID + "," + printID, false));
+
+            Assert.Equal("Prices rose", Value(fixture.ReadStore("ESTIMATEEXPIREINFO").OuterXml, "//ESTIMATEEXPIREINFO[ESTIMATEEXPIREINFOID='63']/REVISEDREASON"));
+        }
+
+        [Fact]
         public void CopiedEstimate_GetsNumberedWorkItemsOfItsOwnAtTheNewRates()
         {
             fixture.WriteStore("RATECARDITEM", "<RATECARDITEMCOLLECTION><RATECARDITEM><RATECARDITEMID>42</RATECARDITEMID><RATE>1400</RATE></RATECARDITEM></RATECARDITEMCOLLECTION>");
