@@ -507,6 +507,34 @@ namespace StrategicPlanner.Tests
         }
 
         [Fact]
+        public void ResourceChart_AllocationWithoutAResource_IsNotGivenTheResourceOfTheOneBefore()
+        {
+            string june = "<FROMDATE><DAY>3</DAY><MONTH>6</MONTH><YEAR>2024</YEAR><HOUR>0</HOUR><MINUTE>0</MINUTE><SECOND>0</SECOND></FROMDATE>"
+                + "<TODATE><DAY>7</DAY><MONTH>6</MONTH><YEAR>2024</YEAR><HOUR>0</HOUR><MINUTE>0</MINUTE><SECOND>0</SECOND></TODATE>";
+            string allocation = "<ALLOCATION><ALLOCATIONID>{0}</ALLOCATIONID><ALLOCATIONTYPE>STRATEGICPLANNER_PLANNING</ALLOCATIONTYPE>" + june
+                + "<PERCENTAGEALLOCATION>50</PERCENTAGEALLOCATION><ALLOCATION>20</ALLOCATION><COMMENTS/><HOURSPERDAY>4</HOURSPERDAY></ALLOCATION>";
+            fixture.WriteStore("MARKETINGACTIVITY", "<MARKETINGACTIVITYCOLLECTION><MARKETINGACTIVITY><MARKETINGACTIVITYID>1</MARKETINGACTIVITYID><NAME>Trade show</NAME><ACTIVITYPATH>Launch</ACTIVITYPATH>"
+                + "<MA_RESOURCEREQUEST TYPE='RELATION' OBJECT='RESOURCEREQUEST'>5</MA_RESOURCEREQUEST></MARKETINGACTIVITY></MARKETINGACTIVITYCOLLECTION>");
+            fixture.WriteStore("RESOURCEREQUEST", "<RESOURCEREQUESTCOLLECTION><RESOURCEREQUEST><RESOURCEREQUESTID>5</RESOURCEREQUESTID><STATUS>INPROGRESS</STATUS>"
+                + "<REQUESTTYPE>STRATEGICPLANNER_PLANNING</REQUESTTYPE>" + june + "<ALLOCATION>40</ALLOCATION><COMMENTS/><UNITOFMEASURE>HOURS</UNITOFMEASURE>"
+                + "<RESREQUEST_ALLOCATION TYPE='RELATION' OBJECT='ALLOCATION'>8</RESREQUEST_ALLOCATION><RESREQUEST_ALLOCATION TYPE='RELATION' OBJECT='ALLOCATION'>9</RESREQUEST_ALLOCATION>"
+                + "</RESOURCEREQUEST></RESOURCEREQUESTCOLLECTION>");
+            fixture.WriteStore("ALLOCATION", "<ALLOCATIONCOLLECTION>" + string.Format(allocation, 8) + string.Format(allocation, 9) + "</ALLOCATIONCOLLECTION>");
+            fixture.WriteStore("RESOURCEDEF", "<RESOURCEDEFCOLLECTION><RESOURCEDEF><RESOURCEDEFID>3</RESOURCEDEFID><RESDEFNAME>Designer</RESDEFNAME>"
+                + string.Concat(new[] { "SUNDAY", "MONDAY", "TUESDAY", "WEDNESDAY", "THURSDAY", "FRIDAY", "SATURDAY" }.Select(day => "<AVAIL_ON_" + day + ">1</AVAIL_ON_" + day + ">"))
+                + "<RESOURCEDEFALLOCATION TYPE='RELATION' OBJECT='ALLOCATION'>8</RESOURCEDEFALLOCATION></RESOURCEDEF></RESOURCEDEFCOLLECTION>");
+            Welbeza.Solutions.Facade.StrategicPlannerFacade.ResourceManagement.Session session = new Welbeza.Solutions.Facade.StrategicPlannerFacade.ResourceManagement.Session
+            {
+                SessionID = PlannerFixture.SessionID, UserID = PlannerFixture.UserID, Tenant = PlannerFixture.Tenant, Language = PlannerFixture.Language, SolutionName = PlannerFixture.Solution
+            };
+
+            string chart = new Welbeza.Solutions.Facade.StrategicPlannerFacade.ResourceManagement.MarketingActivityAllocations().GetCategoryWiseResourceAllocationdetailsForMA(session, "1");
+
+            Assert.Equal("3", Value(chart, "//ALLOCATIONLIST/Event[@id='8']/@resourcedefid"));
+            Assert.Equal("", Value(chart, "//ALLOCATIONLIST/Event[@id='9']/@resourcedefid"));
+        }
+
+        [Fact]
         public void Facade_WithNonNumericSession_FailsBeforeAnyCall()
         {
             Assert.Throws<FormatException>(() => new PlanFacade("abc", PlannerFixture.UserID, PlannerFixture.Tenant, PlannerFixture.Language));
