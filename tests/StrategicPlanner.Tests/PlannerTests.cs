@@ -195,6 +195,22 @@ namespace StrategicPlanner.Tests
         }
 
         [Fact]
+        public void ResourceGantt_WithoutAnUnavailableLegend_IsBuilt()
+        {
+            string configuration = fixture.FullPath(@"T1\StrategicPlanner\Configuration\XML\GanttChartConfiguration.xml"), chart = null;
+            System.IO.File.WriteAllText(configuration, System.IO.File.ReadAllText(configuration).Replace("<Legend Name=\"Unavailable\">#CC3333</Legend>", ""));
+            System.Collections.Generic.Dictionary<string, string> placeHolders = new System.Collections.Generic.Dictionary<string, string>
+            {
+                { "~VENDORID~", "1" }, { "DataPlaceHolder", "((~XMLDATA_PLACEHOLDER~))" }
+            };
+
+            Assert.Null(new VendorFacade(PlannerFixture.SessionID, PlannerFixture.UserID, PlannerFixture.Tenant, PlannerFixture.Language, PlannerFixture.Solution)
+                .GetGantChartXML("VendorResources", "ResourceGantt", placeHolders, ref chart));
+
+            Assert.Contains(">#3366CC</Legend>", chart);
+        }
+
+        [Fact]
         public void Measurements_RecalculateTheEntityKPIs()
         {
             MetricsFacade metrics = Facade<MetricsFacade>();
