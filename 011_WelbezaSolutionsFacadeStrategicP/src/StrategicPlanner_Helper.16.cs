@@ -118,9 +118,9 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                     {
                         switch (str_OperationName)
                         {
-                            // ADD_PLAN_AUTHOR, ADD_PLAN_READER and ADD_MA_COORDINATOR emit the
-                            // same MARKETING_ACTIVITY_COORDINATOR relationship. Keep the three in
-                            // step when changing one.
+                            // ADD_PLAN_AUTHOR and ADD_MA_COORDINATOR emit the same
+                            // MARKETING_ACTIVITY_COORDINATOR relationship, ADD_PLAN_READER and
+                            // ADD_MA_READER the same MARKETING_ACTIVITY_READERS one.
                             case "ADD_PLAN_AUTHOR":
                                 sb_SearchPlanLevelsXML = new StringBuilder();
                                 // The $AL$USERID$AL$ token is left as a literal; nothing in this
@@ -146,7 +146,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                                 break;
                             case "ADD_PLAN_READER":
                                 sb_SearchPlanLevelsXML = new StringBuilder(100);
-                                sb_SearchPlanLevelsXML.Append(@"<RELATIONSHIP NAME='MARKETING_ACTIVITY_COORDINATOR'>
+                                sb_SearchPlanLevelsXML.Append(@"<RELATIONSHIP NAME='MARKETING_ACTIVITY_READERS'>
 			                                        <SELECTLIST>
 				                                        <EXPRESSION>
 					                                        <FIELDNAME>USERID</FIELDNAME>
