@@ -110,6 +110,10 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                     SPResultXPathDoc = new XPathDocument(new StringReader(strSearchOutputXML));
                     SPResultXPathNav = SPResultXPathDoc.CreateNavigator();
                     SPResultXPathNav = SPResultXPathNav.SelectSingleNode("MARKETINGACTIVITYCOLLECTION/MARKETINGACTIVITY");
+                    if (SPResultXPathNav == null)
+                    {
+                        return strError;
+                    }
                     // The cache entry is overwritten with the inner XML of the activity node
                     // together with its path, and reads at the top of this method use the same
                     // "ActivityRO_" key.
