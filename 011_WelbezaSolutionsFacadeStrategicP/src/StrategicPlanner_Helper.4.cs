@@ -448,6 +448,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
 					_operator = null;
 					_fieldType = null;
 					_sValue = null;
+					XpNav_NestedNH = null;
 					XNav = null;
 					xnIterator_FilterValues = xnIterator_Level_1.Current.Select("FilterValueList/FilterValue");
 
