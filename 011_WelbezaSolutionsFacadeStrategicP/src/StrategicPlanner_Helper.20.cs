@@ -884,7 +884,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                                                     </SELECTLIST>
                                                 </RELATIONSHIP>
                                             </TARGETENTITY>
-                                        </SEARCH>", this.CurrentLanguage, this.TenantName, this.UserID, this.SessionID, str_FiscalYear);
+                                        </SEARCH>", this.CurrentLanguage, this.TenantName, this.UserID, this.SessionID, System.Security.SecurityElement.Escape(str_FiscalYear));
                     objSearchConfiguration = new SearchConfiguration(this.SessionID, this.UserID, this.TenantName, this.CurrentLanguage);
                     // Only PERIODNUMBER is requested for the relationship, which keeps the output
                     // small, since just the count is needed.
