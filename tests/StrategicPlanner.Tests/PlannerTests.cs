@@ -477,6 +477,18 @@ namespace StrategicPlanner.Tests
         }
 
         [Fact]
+        public void PlanReaders_ArePropagatedToTheActivitiesAsReaders()
+        {
+            string plan = "<PLAN><TITLE>Launch</TITLE><PLAN_READERS TYPE='RELATION' OBJECT='USER'>42</PLAN_READERS></PLAN>";
+            Assert.Null(Facade<PlanFacade>().CreatePlan(ref plan));
+            System.Text.StringBuilder roles = new System.Text.StringBuilder();
+
+            Assert.Null(Helper().FetchPlanRolesToPropogate(Value(plan, "/PLAN/PLANID"), false, true, false, roles));
+
+            Assert.Equal("<MARKETING_ACTIVITY_READERS TYPE = 'RELATION'>42</MARKETING_ACTIVITY_READERS>", roles.ToString());
+        }
+
+        [Fact]
         public void Notices_AddReaderSkipsMembersOfExistingGroups()
         {
             string notice = "<PLAN><PLANID>5</PLANID><TITLE>Launch</TITLE></PLAN>";
