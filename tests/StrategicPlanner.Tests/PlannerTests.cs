@@ -352,6 +352,14 @@ namespace StrategicPlanner.Tests
         }
 
         [Fact]
+        public void ForecastCalendar_EachQuarterShowsItsOwnLabel()
+        {
+            System.Collections.Generic.List<DurationsHelper> quarters = Helper().GetFiscalYearForcastCalanderDurations("April", "QUARTERLY", "2024");
+
+            Assert.Equal(new[] { "Q1", "Q2", "Q3", "Q4" }, quarters.Select(quarter => quarter.Quarter));
+        }
+
+        [Fact]
         public void Access_BudgetManagerGroupDecidesTheFlags()
         {
             bool required = false, budgetManager = false, showAll = false;
