@@ -77,6 +77,12 @@ namespace StrategicPlanner.Tests
         }
 
         [Fact]
+        public void ActivityAccess_ToAnActivityThatIsNotStoredIsNone()
+        {
+            Assert.Equal(StrategicPlanner_Helper.USERACCESS.NO_ACCESS, Helper().ValidateAcessForMarketingActivity_RestfulAPI("999", "42"));
+        }
+
+        [Fact]
         public void NamedHierarchyValues_CarryTheirDisplayTexts()
         {
             fixture.WriteStore("NAMEDHIERARCHY", "<NAMEDHIERARCHYCOLLECTION><NAMEDHIERARCHY><NAMEDHIERARCHYID>21</NAMEDHIERARCHYID><NAME>Open</NAME><DISPLAYTEXTID>SP_Open</DISPLAYTEXTID>"
