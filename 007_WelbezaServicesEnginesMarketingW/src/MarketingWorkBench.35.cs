@@ -405,6 +405,8 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 // OBJECT. A missing node gives a null navigator, and reading its Value then
                 // throws.
                 str_NewUserID = xpthNavi_Node.SelectSingleNode("NEWUSERID").Value;
+                str_PMOldID = null;
+                str_APMOldID = null;
 
                 // An empty new user ID, or "0", means no reassignment for that object, and it is
                 // skipped entirely.
