@@ -212,6 +212,25 @@ namespace MarketingWorkBench.Tests
         }
 
         [Fact]
+        public void CreateTask_InADeliverableOfNoProject_IsStoredAndScheduledInTheDeliverable()
+        {
+            string deliverable = "<WORKFLOWPROCESS><PROCESSNAME>Poster</PROCESSNAME><DELIVERABLEMANAGER TYPE='RELATION'>9</DELIVERABLEMANAGER></WORKFLOWPROCESS>", task = null;
+            Assert.True(string.IsNullOrEmpty(Engine().CreateDeliverable("2", "D1", ref deliverable)));
+            string deliverableID = Load(deliverable).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+            string predecessor = Load(deliverable).SelectSingleNode("//ACTIVITY[STARTACTIVITY='True']/ACTIVITYID").InnerText;
+
+            string error = Engine().CreateTask("<WORKFLOWPROCESS><PROCESSNAME>Proof</PROCESSNAME><WORKFLOWPROCESS_WORKFLOWINFORMATION TYPE='RELATION'><WORKFLOWINFORMATION><WORKFLOWCATEGORY>Task</WORKFLOWCATEGORY>"
+                + "<WORKFLOWSUBCATEGORY>Assignment</WORKFLOWSUBCATEGORY></WORKFLOWINFORMATION></WORKFLOWPROCESS_WORKFLOWINFORMATION><TASKINITIATOR TYPE='RELATION'>9</TASKINITIATOR></WORKFLOWPROCESS>",
+                "3", "T1", deliverableID, "<PREDECESSORLIST><ACTIVITY>" + predecessor + "</ACTIVITY></PREDECESSORLIST>", ref task);
+
+            Assert.True(error == null, error);
+            string taskID = Load(task).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+            Assert.Equal(taskID, Stored("WORKFLOWPROCESS", deliverableID).SelectSingleNode("DELIVERABLE_TASK").InnerText);
+            string subFlowActivity = Load(fixture.Read("ACTIVITY")).SelectSingleNode("//ACTIVITY[SUBFLOWACTIVITY='" + taskID + "']/ACTIVITYID").InnerText;
+            Assert.True(Date("WORKFLOWPROCESS", deliverableID, "DUEDATE") >= Date("ACTIVITY", subFlowActivity, "DUEDATE"));
+        }
+
+        [Fact]
         public void CopyDeliverable_OfAPackageWithoutStartDateLocked_SplicesTheCopyWithTheOriginalsDuration_AndOfAnUnknownOneReportsAnError()
         {
             fixture.Write(@"T1\ProcessDefinitions\FlyerPackage.xml", "<PACKAGE><PACKAGEDEFINITIONID>6</PACKAGEDEFINITIONID><NAME>FLYER PACKAGE</NAME><PACKAGE_PROCESS><WORKFLOWPROCESS><WORKFLOWPROCESSID>F1</WORKFLOWPROCESSID>"
