@@ -136,6 +136,23 @@ namespace MarketingWorkBench.Tests
         }
 
         [Fact]
+        public void UpdateReassignRoles_OfADeliverableInAProjectWithoutActingManager_MovesItsManagerAndTellsTheNewOne()
+        {
+            string projectID, first;
+            string deliverableID = CreateDeliverable(out projectID, out first).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+            int before = Notifications("5024", "8").Count;
+
+            string error = Engine().UpdateReassignRoles("<OBJECTCOLLECTION><OBJECT><OBJECTID>" + deliverableID + "</OBJECTID><NEWUSERID>8</NEWUSERID><PROCESSDEFINITIONID>D1</PROCESSDEFINITIONID>"
+                + "<OBJECTSTATUS>New</OBJECTSTATUS></OBJECT></OBJECTCOLLECTION>", "DM", "DELIVERABLE", "9");
+
+            Assert.True(string.IsNullOrEmpty(error), error);
+            XmlNode stored = Stored("WORKFLOWPROCESS", deliverableID);
+            Assert.Equal("8", stored.SelectSingleNode("DELIVERABLEMANAGER").InnerText);
+            Assert.Null(stored.SelectSingleNode("WORKFLOWPROCESSCOLLECTION"));
+            Assert.Equal(before + 1, Notifications("5024", "8").Count);
+        }
+
+        [Fact]
         public void Task_IsCreatedAfterItsPredecessorReadUpdatedRestartedAndItsStepsFinished()
         {
             Seed("RELATIONSHIPS", "<RELATIONSHIP NAME='SUBFLOWACTIVITY' FROM='ACTIVITY' OBJECT='WORKFLOWPROCESS'/><RELATIONSHIP NAME='PROCESS_ACTIVITY' FROM='WORKFLOWPROCESS' OBJECT='ACTIVITY'/>"
