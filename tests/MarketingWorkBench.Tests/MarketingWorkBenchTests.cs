@@ -76,6 +76,23 @@ namespace MarketingWorkBench.Tests
         }
 
         [Fact]
+        public void CreateDeliverable_AfterTheEndActivity_LinksItToTheEndOnce()
+        {
+            XmlDocument project = Load(CreateProject("<WORKFLOWPROCESS><PROCESSNAME>Gala</PROCESSNAME></WORKFLOWPROCESS>"));
+            string projectID = project.SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+            string endActivity = project.SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ENDACTIVITY='True']/ACTIVITYID").InnerText;
+            string deliverable = null;
+
+            Assert.Null(Engine().CreateDeliverable("<WORKFLOWPROCESS><PROCESSNAME>Banner</PROCESSNAME></WORKFLOWPROCESS>", "2", "D1", projectID,
+                                                   "<PREDECESSORLIST><ACTIVITY>" + endActivity + "</ACTIVITY></PREDECESSORLIST>",
+                                                   new[] { new[] { "CALCULATEANDSHOWBASELINE", "NO" } }, ref deliverable));
+
+            string deliverableID = Load(deliverable).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+            string subFlowActivity = Load(fixture.Read("ACTIVITY")).SelectSingleNode("ACTIVITYCOLLECTION/ACTIVITY[SUBFLOWACTIVITY='" + deliverableID + "']/ACTIVITYID").InnerText;
+            Assert.Equal(1, Load(fixture.Read("TRANSITION")).SelectNodes("TRANSITIONCOLLECTION/TRANSITION[FROMACTIVITY='" + subFlowActivity + "' and TOACTIVITY='" + endActivity + "']").Count);
+        }
+
+        [Fact]
         public void GetTask_OfAnUnknownID_ReturnsTheTaskNotFoundError()
         {
             string task;
