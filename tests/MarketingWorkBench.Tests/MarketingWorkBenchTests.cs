@@ -131,6 +131,25 @@ namespace MarketingWorkBench.Tests
         }
 
         [Fact]
+        public void UpdateReassignRoles_OfBothRolesOfTwoProjects_GivesAnActingManagerOnlyWhereTheOldUserWasOne()
+        {
+            string first = Load(CreateProject("<WORKFLOWPROCESS><PROCESSNAME>Tour</PROCESSNAME><PROJECTMANAGER TYPE='RELATION'>9</PROJECTMANAGER><ACTINGPROJECTMANAGER TYPE='RELATION'>9</ACTINGPROJECTMANAGER></WORKFLOWPROCESS>"))
+                .SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+            string second = Load(CreateProject("<WORKFLOWPROCESS><PROCESSNAME>Fest</PROCESSNAME><PROJECTMANAGER TYPE='RELATION'>9</PROJECTMANAGER></WORKFLOWPROCESS>"))
+                .SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+
+            string error = Engine().UpdateReassignRoles("<OBJECTCOLLECTION><OBJECT><OBJECTID>" + first + "</OBJECTID><NEWUSERID>8</NEWUSERID><PROCESSDEFINITIONID>P1</PROCESSDEFINITIONID><OBJECTSTATUS>New</OBJECTSTATUS>"
+                + "<CURRENTPM>9</CURRENTPM><CURRENTAPM>9</CURRENTAPM></OBJECT><OBJECT><OBJECTID>" + second + "</OBJECTID><NEWUSERID>8</NEWUSERID><PROCESSDEFINITIONID>P1</PROCESSDEFINITIONID>"
+                + "<OBJECTSTATUS>New</OBJECTSTATUS><CURRENTPM>9</CURRENTPM></OBJECT></OBJECTCOLLECTION>", "BOTH", "PROJECT", "9");
+
+            Assert.True(string.IsNullOrEmpty(error), error);
+            XmlDocument processes = Load(fixture.Read("WORKFLOWPROCESS"));
+            Assert.Equal("8", processes.SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS[WORKFLOWPROCESSID='" + first + "']/ACTINGPROJECTMANAGER").InnerText);
+            Assert.Equal("8", processes.SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS[WORKFLOWPROCESSID='" + second + "']/PROJECTMANAGER").InnerText);
+            Assert.Null(processes.SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS[WORKFLOWPROCESSID='" + second + "']/ACTINGPROJECTMANAGER"));
+        }
+
+        [Fact]
         public void CreateBriefType_IsListedByGetBriefTypesWithItsNewID()
         {
             string briefType = "<BRIEFTYPE><NAME>Print</NAME></BRIEFTYPE>";
