@@ -2322,35 +2322,35 @@ namespace PostInstallationUpdateForHotFix
                     FilePath = BasePath + @"Configuration\XML\Welbeza.xml";
                     if (HotFixCommon.IsFileDroppedByInstaller(FilePath))
                     {
-                        // An existing target file throws and aborts through the outer handler.
-                        File.Copy(BasePath + @"Configuration\XML\Welbeza.xml", ShareDriveRoot_WebService + @"Configuration\XML\Welbeza.xml");
+                        // Same copy rules as the Solutions share.
+                        File.Copy(BasePath + @"Configuration\XML\Welbeza.xml", ShareDriveRoot_WebService + @"Configuration\XML\Welbeza.xml", true);
                         HotFixCommon.WriteLog("1_PostInstallationUpdateLog", "Copied 'Welbeza.xml' to " + ShareDriveRoot + @"Configuration\XML\Welbeza.xml");
                     }
 
                     FilePath = BasePath + @"Configuration\XML\ALCleanUp.xml";
                     if (HotFixCommon.IsFileDroppedByInstaller(FilePath))
                     {
-                        File.Copy(BasePath + @"Configuration\XML\ALCleanUp.xml", ShareDriveRoot_WebService + @"Configuration\XML\ALCleanUp.xml");
+                        File.Copy(BasePath + @"Configuration\XML\ALCleanUp.xml", ShareDriveRoot_WebService + @"Configuration\XML\ALCleanUp.xml", true);
                         HotFixCommon.WriteLog("1_PostInstallationUpdateLog", "Copied 'ALCleanUp.xml' to " + ShareDriveRoot + @"Configuration\XML\ALCleanUp.xml");
                     }
 
                     FilePath = BasePath + @"Configuration\XML\Welbeza Queue Manager Config.xml";
                     if (HotFixCommon.IsFileDroppedByInstaller(FilePath))
                     {
-                        File.Copy(BasePath + @"Configuration\XML\Welbeza Queue Manager Config.xml", ShareDriveRoot_WebService + @"Configuration\XML\Welbeza Queue Manager Config.xml");
+                        File.Copy(BasePath + @"Configuration\XML\Welbeza Queue Manager Config.xml", ShareDriveRoot_WebService + @"Configuration\XML\Welbeza Queue Manager Config.xml", true);
                         HotFixCommon.WriteLog("1_PostInstallationUpdateLog", "Copied 'Welbeza Queue Manager Config.xml' to " + ShareDriveRoot + @"Configuration\XML\Welbeza Queue Manager Config.xml");
                     }
 
                     FilePath = BasePath + @"Configuration\XML\MediaRequestRouter.xml";
                     if (HotFixCommon.IsFileDroppedByInstaller(FilePath))
                     {
-                        File.Copy(BasePath + @"Configuration\XML\MediaRequestRouter.xml", ShareDriveRoot_WebService + @"Configuration\XML\MediaRequestRouter.xml");
+                        File.Copy(BasePath + @"Configuration\XML\MediaRequestRouter.xml", ShareDriveRoot_WebService + @"Configuration\XML\MediaRequestRouter.xml", true);
                         HotFixCommon.WriteLog("1_PostInstallationUpdateLog", "Copied 'MediaRequestRouter.xml' to " + ShareDriveRoot + @"Configuration\XML\MediaRequestRouter.xml");
                     }
                     FilePath = BasePath + @"Configuration\XML\FrameWork_Tree.xml";
                     if (HotFixCommon.IsFileDroppedByInstaller(FilePath))
                     {
-                        File.Copy(BasePath + @"Configuration\XML\FrameWork_Tree.xml", ShareDriveRoot_WebService + @"Configuration\XML\FrameWork_Tree.xml");
+                        File.Copy(BasePath + @"Configuration\XML\FrameWork_Tree.xml", ShareDriveRoot_WebService + @"Configuration\XML\FrameWork_Tree.xml", true);
                         HotFixCommon.WriteLog("1_PostInstallationUpdateLog", "Copied 'FrameWork_Tree.xml' to " + ShareDriveRoot + @"Configuration\XML\FrameWork_Tree.xml");
                     }
                 }
