@@ -1281,7 +1281,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
                 {
                     if (SearchRecord.SelectSingleNode(QueryParam) != null)
                     {
-                        strQueryParams += "<" + QueryParam + ">" + SearchRecord.SelectSingleNode(QueryParam).InnerText + "</" + QueryParam + ">";
+                        strQueryParams += "<" + QueryParam + ">" + System.Security.SecurityElement.Escape(SearchRecord.SelectSingleNode(QueryParam).InnerText) + "</" + QueryParam + ">";
                     }
                 }
             }
