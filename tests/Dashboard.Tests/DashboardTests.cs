@@ -118,8 +118,25 @@ namespace Dashboard.Tests
             return document;
         }
 
+        [Fact]
+        public void CalendarChannel_ParamsWithoutEndDate_ShowsTheCurrentMonth()
+        {
+            XmlDocument request = LoadRequest();
+            Remove(request.SelectSingleNode("//Params/GENERATEEXCELREPORT"));
+            Remove(request.SelectSingleNode("//Params/ENDDATE"));
+
+            ChannelContextData context = Program.RunChannel(request.DocumentElement);
+
+            Assert.False(context.OutputData.ContainsKey("Error"), Convert.ToString(context.OutputData.ContainsKey("Error") ? context.OutputData["Error"] : null));
+            XmlDocument data = new XmlDocument();
+            data.Load(Directory.GetFiles(fixture.OutBox, "*.xml").Single());
+            XmlElement events = (XmlElement)data.SelectSingleNode("Calendar/Events");
+            DateTime month = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
+            Assert.Equal(month.ToString("yyyy'/'MM'/'dd"), events.GetAttribute("Start"));
+            Assert.Equal(month.AddMonths(1).AddDays(-1).ToString("yyyy'/'MM'/'dd"), events.GetAttribute("End"));
+        }
+
         [Theory]
-        [InlineData("//Params/ENDDATE")]
         [InlineData("//DisplayLayout/@XSLTFileName")]
         public void CalendarChannel_BadRequest_GivesTheErrorOutputAndReturns(string missing)
         {
