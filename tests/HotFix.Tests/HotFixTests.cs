@@ -70,6 +70,23 @@ namespace HotFix.Tests
             Assert.Contains("Updated file " + fixture.InstallDir + @"Binaries\DAMJobCopy.exe.Config", fixture.Read(Logs + "1_PostInstallationUpdateLog.txt"));
         }
 
+        // A share that still holds the earlier installation's copy of a dropped file gets the new one; the installer goes on.
+        [Fact]
+        public void PostInstallationUpdate_ReplacesTheEarlierInstallationsCopyOnTheShare()
+        {
+            string shared = Path.Combine(fixture.Root, "share", "Configuration", "XML", "Welbeza.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(shared));
+            File.WriteAllText(shared, "<Welbeza><TenantList><Tenant Name=\"Old\"/></TenantList></Welbeza>");
+            fixture.Write(@"Configuration\XML\Welbeza.xml", "<Welbeza><TenantList/></Welbeza>");
+            fixture.Write(@"OldInstallationBackup_Before_6_5_R1_U0_HF1\Configuration\XML\Welbeza.xml", "<Welbeza><TenantList><Tenant Name=\"T1\"/></TenantList></Welbeza>");
+            fixture.Write("ALBackupFileList_6_5_R1_U0_HF1.xml", "<Files><File>" + fixture.InstallDir + @"Configuration\XML\Welbeza.xml</File></Files>");
+
+            HotFixFixture.RunProgram("PostInstallationUpdateForHotFix");
+
+            Assert.Equal(fixture.Read(@"Configuration\XML\Welbeza.xml"), File.ReadAllText(shared));
+            Assert.DoesNotContain("aborting installer", fixture.Read(Logs + "WelbezaHotFixLog6_5_R1_U0_HF1.txt"));
+        }
+
         // Job 3: what both programs rest on - the service address from the installed state, the tenant calls and AES256.
         [Fact]
         public void HotFixCommon_ReachesTheInfrastructureServiceFromTheInstalledState()
