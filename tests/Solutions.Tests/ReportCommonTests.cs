@@ -51,6 +51,12 @@ namespace Solutions.Tests
         }
 
         [Fact]
+        public void AnApostropheInAnEqualToValueStaysInsideTheDoublyQuotedLiteral()
+        {
+            Assert.Equal("NAME  = N''O&apos;&apos;&apos;&apos;Neil'' ", Report("T1").GetFilterValue("a", "NAME", "EQUALTO", "O'Neil", "STRING", false));
+        }
+
+        [Fact]
         public void AnOperatorThatIsNoReportOperatorIsRefused()
         {
             Assert.Throws<ArgumentException>(() => Report("T1").GetFilterValue("a", "NAME", "BEGINSWITH", "x", "STRING", false));
