@@ -136,6 +136,21 @@ namespace Dashboard.Tests
             Assert.Equal(month.AddMonths(1).AddDays(-1).ToString("yyyy'/'MM'/'dd"), events.GetAttribute("End"));
         }
 
+        [Fact]
+        public void CalendarChannel_UserWithoutCountry_StillShowsTheEvents()
+        {
+            fixture.WriteStore("USER", "<USERCOLLECTION NEXTID=\"2\"><USER><USERID>1</USERID><LOGINNAME>asha</LOGINNAME></USER></USERCOLLECTION>");
+            XmlDocument request = LoadRequest();
+            Remove(request.SelectSingleNode("//Params/GENERATEEXCELREPORT"));
+
+            ChannelContextData context = Program.RunChannel(request.DocumentElement);
+
+            Assert.False(context.OutputData.ContainsKey("Error"), Convert.ToString(context.OutputData.ContainsKey("Error") ? context.OutputData["Error"] : null));
+            XmlDocument data = new XmlDocument();
+            data.Load(Directory.GetFiles(fixture.OutBox, "*.xml").Single());
+            Assert.NotNull(data.SelectSingleNode("Calendar/Events/Event[@name='Launch']"));
+        }
+
         [Theory]
         [InlineData("//DisplayLayout/@XSLTFileName")]
         public void CalendarChannel_BadRequest_GivesTheErrorOutputAndReturns(string missing)
