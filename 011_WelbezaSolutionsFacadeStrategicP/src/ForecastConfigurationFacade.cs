@@ -162,7 +162,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                                     </FILTER>
                                 </FILTERLIST>
                             </TARGETENTITY>
-                        </SEARCH>", CurrentLanguage, TenantName, UserID, SessionID, FiscalYear);
+                        </SEARCH>", CurrentLanguage, TenantName, UserID, SessionID, System.Security.SecurityElement.Escape(FiscalYear));
 
                          SearchObj = new SearchConfiguration(SessionID, UserID, TenantName, CurrentLanguage);
                          SearchResultData = SearchObj.GetHierarchialData(SearchXML.ToString(), ref ReturnedXML);
