@@ -569,9 +569,9 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                                 xmlPerformerTypeID.InnerText = iNewPerformerTypeID.ToString();
                             }
 
-                            // iDefaultProcess changes only when ISSELECTED is present. A performer
-                            // type without it keeps the value from the previous performer type of
-                            // the same activity.
+                            // iDefaultProcess is reset for each performer type. A performer type
+                            // without ISSELECTED is treated as not selected.
+                            iDefaultProcess = false;
                             if (childPerformerTypeNode.SelectSingleNode("ISSELECTED") != null)
                                 iDefaultProcess = childPerformerTypeNode.SelectSingleNode("ISSELECTED").InnerText == "1" ? true : false;
 
