@@ -453,8 +453,8 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
 			                                                <FILTERLIST>");
 
                         objBuilderMARelation = new StringBuilder();
-                        // Both DELETE_PLAN_AUTHOR and DELETE_PLAN_READER pair the plan
-                        // relationship with MARKETING_ACTIVITY_COORDINATOR on the activity side.
+                        // DELETE_PLAN_AUTHOR pairs the plan relationship with MARKETING_ACTIVITY_COORDINATOR
+                        // on the activity side, DELETE_PLAN_READER with MARKETING_ACTIVITY_READERS.
                         objBuilderMARelation.Append(@"<RELATIONSHIP NAME='MARKETING_ACTIVITY_COORDINATOR'>
 				                                        <SELECTLIST>
 					                                        <EXPRESSION>
@@ -505,7 +505,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
 			                                                <FILTERLIST>");
 
                         objBuilderMARelation = new StringBuilder(100);
-                        objBuilderMARelation.Append(@"<RELATIONSHIP NAME='MARKETING_ACTIVITY_COORDINATOR'>
+                        objBuilderMARelation.Append(@"<RELATIONSHIP NAME='MARKETING_ACTIVITY_READERS'>
 				                                        <SELECTLIST>
 					                                        <EXPRESSION>
 						                                        <FIELDNAME>USERID</FIELDNAME>

@@ -463,7 +463,7 @@ namespace StrategicPlanner.Tests
         {
             StrategicPlanner_Helper helper = Helper();
             string planID = CreatePlan("Launch", "1000");
-            string activity = "<MARKETINGACTIVITY><NAME>Events</NAME><MARKETING_ACTIVITY_COORDINATOR TYPE='RELATION' OBJECT='USER'>43</MARKETING_ACTIVITY_COORDINATOR>"
+            string activity = "<MARKETINGACTIVITY><NAME>Events</NAME><MARKETING_ACTIVITY_READERS TYPE='RELATION' OBJECT='USER'>43</MARKETING_ACTIVITY_READERS>"
                 + "<MARKETING_ACTIVITY_COORDINATOR TYPE='RELATION' OBJECT='USER'>42</MARKETING_ACTIVITY_COORDINATOR><PLAN_MARKETINGACTIVITIES TYPE='RELATION' HIERARCHY='BOTTOMUP'>" + planID
                 + "</PLAN_MARKETINGACTIVITIES></MARKETINGACTIVITY>";
             Assert.Null(Facade<MarketingActivityFacade>().CreateMarketingActivity(ref activity));
@@ -476,7 +476,7 @@ namespace StrategicPlanner.Tests
             Assert.Null(helper.DeleteUserAtLowerLevel_ForPlan("43", "DELETE_PLAN_READER", search, false, "", "", ref nonDeleted, ref audit));
 
             Assert.Null(Facade<MarketingActivityFacade>().GetMarketingActivity(ulong.Parse(activityID), "", "", out activity));
-            Assert.Equal(1, new XPathDocument(new System.IO.StringReader(activity)).CreateNavigator().Select("//MARKETING_ACTIVITY_COORDINATOR").Count);
+            Assert.Equal(0, new XPathDocument(new System.IO.StringReader(activity)).CreateNavigator().Select("//MARKETING_ACTIVITY_READERS").Count);
             Assert.Equal("42", Value(activity, "//MARKETING_ACTIVITY_COORDINATOR"));
             Assert.Contains("USERID='43'", audit);
             cached = "";
