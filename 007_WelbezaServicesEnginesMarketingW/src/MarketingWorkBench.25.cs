@@ -376,6 +376,12 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 
                 //Get new deliverbale unique ID
                 strDeliverableOut = objInfrastructureEngineClass.GetNextIDInSeries("DeliverableUniqueID_Series", ref strUniqueID);
+                if (!string.IsNullOrEmpty(strDeliverableOut) || string.IsNullOrEmpty(strUniqueID))
+                {
+                    ALEngineErrorObj.AppendError("MWBENGINE_DELIVERABLE_CREATE_COPYDELIVERABLE", this.GetType().ToString(), "CopyDeliverable", null, strDeliverableOut);
+                    strDeliverableOut = ALEngineErrorObj.ErrorCollectionXML;
+                    return strDeliverableOut;
+                }
                 //Add new deliverable unique ID
                 objWorkFlowProcessUniqueIDNode = objDomDocument.CreateElement("WORKFLOWPROCESSUNIQUEID");
                 objWorkFlowProcessUniqueIDNode.InnerText = strUniqueID;
@@ -443,6 +449,12 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 
                     //Get new task unique ID
                     strDeliverableOut = objInfrastructureEngineClass.GetNextIDInSeries("TaskUniqueID_Series", ref strUniqueID);
+                    if (!string.IsNullOrEmpty(strDeliverableOut) || string.IsNullOrEmpty(strUniqueID))
+                    {
+                        ALEngineErrorObj.AppendError("MWBENGINE_DELIVERABLE_CREATE_COPYDELIVERABLE", this.GetType().ToString(), "CopyDeliverable", null, strDeliverableOut);
+                        strDeliverableOut = ALEngineErrorObj.ErrorCollectionXML;
+                        return strDeliverableOut;
+                    }
                     //Add new deliverable unique ID
                     objWorkFlowProcessUniqueIDNode = objDomDocument.CreateElement("WORKFLOWPROCESSUNIQUEID");
                     objWorkFlowProcessUniqueIDNode.InnerText = strUniqueID;
