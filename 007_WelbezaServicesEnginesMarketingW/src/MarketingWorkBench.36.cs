@@ -387,6 +387,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 
             foreach (XPathNavigator objProject in objXPathNI)
             {
+                strProjectID = strNewUserID = strProcessDefID = strPMAPM = null;
                 if (objProject.SelectSingleNode("PROJECTID") != null)
                 {
                     strProjectID = objProject.SelectSingleNode("PROJECTID").Value;
@@ -434,6 +435,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 
             foreach (XPathNavigator objDeliverable in objXPathNI)
             {
+                strDeliverableID = strNewUserID = strOldUserID = strPMID = strAPMID = strProcessDefID = null;
                 if (objDeliverable.SelectSingleNode("DELIVERABLEID") != null)
                 {
                     strDeliverableID = objDeliverable.SelectSingleNode("DELIVERABLEID").Value;
