@@ -266,7 +266,7 @@ namespace DAMFacade.Tests
         [Fact]
         public void VaultThatTheWorkbenchMakesIsADamSectionWithItsAsset()
         {
-            // The two calls with which the workbench makes a deliverable's vault and copies a component's asset into it (MarketingWorkBench.24.cs).
+            // The two calls with which the workbench makes a deliverable's vault and copies a component's asset into it (MarketingWorkBench.AssetCopyAndDeleteSuccessors.cs).
             Welbeza.Services.Engines.DAMEngine.Section engine = new Welbeza.Services.Engines.DAMEngine.Section(1, L, T);
             ulong vault = 0;
             Assert.Null(engine.CreateSectionsOnPath(@"MWB Vault\4711\Compoents\1", ref vault));
