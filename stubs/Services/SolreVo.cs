@@ -5,7 +5,7 @@
 //   <TenantList><Tenant Name="T1"><CONFIGURATION>...</CONFIGURATION></Tenant>...</TenantList>
 // The system user and the encryption key are the ones under HKLM\SOFTWARE\WELBEZA\BRALAVELEncryptionKey.
 // A null (or empty) return means success; any other return is an error text. Other parts add their methods
-// in their own pieces (SolreVo.<part>.cs).
+// in their own pieces (SolreVo.<what it holds>.cs).
 using System;
 using System.Collections.Concurrent;
 using System.IO;

@@ -17,7 +17,7 @@
 // follows the relationship backwards (to the records that hold it, and to those that the record's own PARENTID='TRUE'
 // links name), and so does a relationship that RELATIONSHIPS.xml declares with the record's type as OBJECT.
 // Fields that are not there are left out; a record always brings its key <TYPE>ID.
-// A selected file field comes back in the FILESYSTEM of the result record (WelbezaSearch.004.cs).
+// A selected file field comes back in the FILESYSTEM of the result record (WelbezaSearch.FileFields.cs).
 // A SEARCH with CARTID='c' (DamFacadeBase.SetCartIDAttribute) leaves out the records that cart c links.
 // AUTHORIZATIONREQUIRED and PRIVILEGENAME are not checked: the store holds no access rights.
 using System;

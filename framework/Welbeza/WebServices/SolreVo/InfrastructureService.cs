@@ -1,5 +1,5 @@
 // SOAP client proxy of the infrastructure web service (SolreVo.asmx), in the generated style. Parts add the web
-// methods they call in their own pieces (InfrastructureService.<part>.cs); the Url is set by the callers from
+// methods they call in their own pieces (InfrastructureService.<what it holds>.cs); the Url is set by the callers from
 // ALCommon.GetWebServiceURL("SolreVo").
 namespace Welbeza.WebServices.SolreVo {
     using System.Diagnostics;
