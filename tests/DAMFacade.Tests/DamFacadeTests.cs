@@ -93,7 +93,7 @@ namespace DAMFacade.Tests
         }
 
         [Fact]
-        public void Job1_UserPreferencesAndSavedQueriesAreFetchedAndCached()
+        public void UserPreferencesAndSavedQueriesAreFetchedAndCached()
         {
             fixture.WriteStore("USER", "<USERCOLLECTION><USER><USERID>1</USERID>"
                 + "<USER_DAMPERSONALISATION TYPE=\"RELATION\" OBJECT=\"DAMPERSONALIZATION\">4</USER_DAMPERSONALISATION>"
@@ -113,7 +113,7 @@ namespace DAMFacade.Tests
         }
 
         [Fact]
-        public void Job2_GridRowTakesTheFieldsAndOperatorsOfItsSource()
+        public void GridRowTakesTheFieldsAndOperatorsOfItsSource()
         {
             string listXml;
             BuildNameContainsGrid(out listXml);
@@ -128,7 +128,7 @@ namespace DAMFacade.Tests
         }
 
         [Fact]
-        public void Job3_GridBecomesASearchThatFindsTheMatchingAsset()
+        public void GridBecomesASearchThatFindsTheMatchingAsset()
         {
             string listXml;
             AdvancedSearch search = BuildNameContainsGrid(out listXml);
@@ -166,7 +166,7 @@ namespace DAMFacade.Tests
         }
 
         [Fact]
-        public void Job4_SavedQueryIsListedGotBackAndDeleted()
+        public void SavedQueryIsListedGotBackAndDeleted()
         {
             string listXml;
             AdvancedSearch search = BuildNameContainsGrid(out listXml);
@@ -204,7 +204,7 @@ namespace DAMFacade.Tests
         }
 
         [Fact]
-        public void Job5_SectionTreeShowsChildUnderRootInSortOrder()
+        public void SectionTreeShowsChildUnderRootInSortOrder()
         {
             DAM_SectionFacad sections = new DAM_SectionFacad(S, U, T, L);
             string root = CreateSection(sections, "Root", null);
@@ -233,7 +233,7 @@ namespace DAMFacade.Tests
         }
 
         [Fact]
-        public void Job6_CartContentsArePastedAndMovedAndSectionsMoved()
+        public void CartContentsArePastedAndMovedAndSectionsMoved()
         {
             DAM_SectionFacad sections = new DAM_SectionFacad(S, U, T, L);
             string first = CreateSection(sections, "First", null);
@@ -286,7 +286,7 @@ namespace DAMFacade.Tests
         }
 
         [Fact]
-        public void Job7_AccessRightsFollowTheSectionsSecurityPolicy()
+        public void AccessRightsFollowTheSectionsSecurityPolicy()
         {
             DAM_SectionFacad sections = new DAM_SectionFacad(S, U, T, L);
             string section = CreateSection(sections, "Private", null);
@@ -307,7 +307,7 @@ namespace DAMFacade.Tests
         }
 
         [Fact]
-        public void Job8_SecurityPolicyIsCreatedUpdatedWithStatusFileAndDeleted()
+        public void SecurityPolicyIsCreatedUpdatedWithStatusFileAndDeleted()
         {
             SecurityPolicy policies = new SecurityPolicy(S, U, T, L);
 
@@ -325,7 +325,7 @@ namespace DAMFacade.Tests
         }
 
         [Fact]
-        public void Job9_CheckInJobIsPreparedAndMovedToTheCatalogerMountPoint()
+        public void CheckInJobIsPreparedAndMovedToTheCatalogerMountPoint()
         {
             string upload = fixture.FullPath(@"T1\Upload\car.jpg");
             fixture.Write(@"T1\Upload\car.jpg", "jpeg bytes");
@@ -396,7 +396,7 @@ namespace DAMFacade.Tests
         }
 
         [Fact]
-        public void Job9_CatalogJobTakesTheAssetsFilesAndMetadataToTheCatalogerMountPoint()
+        public void CatalogJobTakesTheAssetsFilesAndMetadataToTheCatalogerMountPoint()
         {
             SeedCatalogedAsset(false);
 
@@ -455,7 +455,7 @@ namespace DAMFacade.Tests
         }
 
         [Fact]
-        public void Job10_AssetDetailsAreRenderedInOrderAndThumbnailsAdded()
+        public void AssetDetailsAreRenderedInOrderAndThumbnailsAdded()
         {
             DamCommon common = new DamCommon(S, U, T, L, "DAM", "Blue");
             fixture.WriteStore("FILE", "<FILECOLLECTION><FILE><FILEID>77</FILEID><NAME>x.jpg</NAME><PATH>x.jpg</PATH></FILE></FILECOLLECTION>");

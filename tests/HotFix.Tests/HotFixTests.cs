@@ -26,7 +26,7 @@ namespace HotFix.Tests
             return Regex.Matches(text, Regex.Escape(part)).Count;
         }
 
-        // Job 1: 005 from its start, run twice; the second run skips what the first one did.
+        // 005 from its start, run twice; the second run skips what the first one did.
         [Fact]
         public void DataMigration_RunsEachFeatureOnceForEveryTenant()
         {
@@ -44,7 +44,7 @@ namespace HotFix.Tests
             Assert.Empty(fixture.ErrorFiles());
         }
 
-        // Job 2: 008 from its start fills the dropped files, carries the tenants over and seeds the share.
+        // 008 from its start fills the dropped files, carries the tenants over and seeds the share.
         [Fact]
         public void PostInstallationUpdate_FillsTheDroppedFilesAndCarriesTheTenantsOver()
         {
@@ -87,7 +87,7 @@ namespace HotFix.Tests
             Assert.DoesNotContain("aborting installer", fixture.Read(Logs + "WelbezaHotFixLog6_5_R1_U0_HF1.txt"));
         }
 
-        // Job 3: what both programs rest on - the service address from the installed state, the tenant calls and AES256.
+        // what both programs rest on - the service address from the installed state, the tenant calls and AES256.
         [Fact]
         public void HotFixCommon_ReachesTheInfrastructureServiceFromTheInstalledState()
         {
