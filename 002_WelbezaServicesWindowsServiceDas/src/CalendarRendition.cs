@@ -233,7 +233,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
 
                     }
                     str_GroupsAssociated.Append(")");
-                    return str_GroupsAssociated.ToString(); ;
+                    return str_GroupsAssociated.ToString();
                 }
             }
             return null;

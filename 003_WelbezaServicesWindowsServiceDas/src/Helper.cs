@@ -1694,7 +1694,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
 
         public string FormatUserName(string UserXML, string TenantName, string Language)
         {
-            return ALCommon.FormatUserName(UserXML, TenantName, Language); ;
+            return ALCommon.FormatUserName(UserXML, TenantName, Language);
         }
 
         /// <summary>
