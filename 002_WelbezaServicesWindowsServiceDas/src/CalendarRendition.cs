@@ -1378,11 +1378,11 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
                 StandardParamsElement.SetAttribute("ActiveEnd", EndDateValue);
                 StandardParamsElement.SetAttribute("Month", MonthAttribValue);
                 StandardParamsElement.SetAttribute("Year", YearAttribValue);
-                if (DisplayLayoutNode.Attributes["RestrictToDateRangeInGanttView"] != null && !String.IsNullOrEmpty(DisplayLayoutNode.Attributes["RestrictToDateRangeInGanttView"].Value.ToString()))
+                if (DisplayLayoutNode.Attributes["RestrictToDateRangeInGanttView"] != null && !String.IsNullOrEmpty(DisplayLayoutNode.Attributes["RestrictToDateRangeInGanttView"].Value))
                 {
                     StandardParamsElement.SetAttribute("RestrictToDateRangeInGanttView", DisplayLayoutNode.Attributes["RestrictToDateRangeInGanttView"].Value);
                 }
-                if (DisplayLayoutNode.Attributes["RefreshEventsOnDateChange"] != null && !String.IsNullOrEmpty(DisplayLayoutNode.Attributes["RefreshEventsOnDateChange"].Value.ToString()) && DisplayLayoutNode.Attributes["RefreshEventsOnDateChange"].Value.ToString().ToUpper() == "TRUE")
+                if (DisplayLayoutNode.Attributes["RefreshEventsOnDateChange"] != null && !String.IsNullOrEmpty(DisplayLayoutNode.Attributes["RefreshEventsOnDateChange"].Value) && DisplayLayoutNode.Attributes["RefreshEventsOnDateChange"].Value.ToUpper() == "TRUE")
                 {
                     StandardParamsElement.SetAttribute("RefreshEventsOnDateChange", "true");
                 }
@@ -1681,28 +1681,28 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
                     {
                         if (i == 0)
                         {
-                            if (DisplayTextIDSplitArray[i].ToString() != null && DisplayTextIDSplitArray[i].ToString() != "")
+                            if (DisplayTextIDSplitArray[i] != null && DisplayTextIDSplitArray[i] != "")
                             {
-                                strDisplayString = Welbeza.ALSpecialCharHandling.TrimAndReplaceSpecialChars(Welbeza.Localization.GetStringByPath("ALResource", m_TenantName, m_Language, DisplayTextIDSplitArray[i].ToString()));
+                                strDisplayString = Welbeza.ALSpecialCharHandling.TrimAndReplaceSpecialChars(Welbeza.Localization.GetStringByPath("ALResource", m_TenantName, m_Language, DisplayTextIDSplitArray[i]));
                             }
                             else
                             {
-                                ConfigName = strConfigNameSplitArray[i].ToString();
+                                ConfigName = strConfigNameSplitArray[i];
                                 Welbeza.ALSpecialCharHandling.DecodeSpecialCharacters(ConfigName);
                                 strDisplayString = ConfigName;
                             }
                         }
                         else
                         {
-                            if (DisplayTextIDSplitArray[i].ToString() != null && DisplayTextIDSplitArray[i].ToString() != "")
+                            if (DisplayTextIDSplitArray[i] != null && DisplayTextIDSplitArray[i] != "")
                             {
                                 // Parts are joined with the display separator, for example
                                 // "Event>>Webinar".
-                                strDisplayString = strDisplayString + Separator + Welbeza.ALSpecialCharHandling.TrimAndReplaceSpecialChars(Welbeza.Localization.GetStringByPath("ALResource", m_TenantName, m_Language, DisplayTextIDSplitArray[i].ToString()));
+                                strDisplayString = strDisplayString + Separator + Welbeza.ALSpecialCharHandling.TrimAndReplaceSpecialChars(Welbeza.Localization.GetStringByPath("ALResource", m_TenantName, m_Language, DisplayTextIDSplitArray[i]));
                             }
                             else
                             {
-                                ConfigName = strConfigNameSplitArray[i].ToString();
+                                ConfigName = strConfigNameSplitArray[i];
                                 Welbeza.ALSpecialCharHandling.DecodeSpecialCharacters(ConfigName);
                                 strDisplayString = strDisplayString + Separator + ConfigName;
                             }
@@ -3488,12 +3488,12 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
                 QueryString = QueryString + "&SourceXmlPath" + intSourceCount + "=" + SourceXmlPathList[intSourceCount];
             }
 
-            if (ele_DisplayLayout.HasAttribute("ShowCalendarOnly") && ele_DisplayLayout.Attributes["ShowCalendarOnly"].Value.ToString().ToUpper() == "TRUE")
+            if (ele_DisplayLayout.HasAttribute("ShowCalendarOnly") && ele_DisplayLayout.Attributes["ShowCalendarOnly"].Value.ToUpper() == "TRUE")
             {
                 QueryString = QueryString + "&ShowCalendar=true&ShowGanttChart=false";
             }
             else 
-            if (ele_DisplayLayout.HasAttribute("ShowGanttChartOnly") && ele_DisplayLayout.Attributes["ShowGanttChartOnly"].Value.ToString().ToUpper() == "TRUE")
+            if (ele_DisplayLayout.HasAttribute("ShowGanttChartOnly") && ele_DisplayLayout.Attributes["ShowGanttChartOnly"].Value.ToUpper() == "TRUE")
             {
                 QueryString = QueryString + "&ShowCalendar=false&ShowGanttChart=true";
             }
@@ -3502,7 +3502,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
                 QueryString = QueryString + "&ShowCalendar=true&ShowGanttChart=true";
             }
 
-            if (ele_DisplayLayout.HasAttribute("DisableDateSetOption") && ele_DisplayLayout.Attributes["DisableDateSetOption"].Value.ToString().ToUpper() == "TRUE")
+            if (ele_DisplayLayout.HasAttribute("DisableDateSetOption") && ele_DisplayLayout.Attributes["DisableDateSetOption"].Value.ToUpper() == "TRUE")
             {
                 QueryString = QueryString + "&DisableDateSetOption=true";
             }

@@ -368,19 +368,19 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
             {
                 
                 if (Currency != null)
-                    return Currency +" "+ Convert.ToDouble(Amount).ToString("N", specificCultureInfo).ToString();
+                    return Currency +" "+ Convert.ToDouble(Amount).ToString("N", specificCultureInfo);
                 else
                 {
                     Double CurrencyAmount = Convert.ToDouble(Amount);
-                    return CurrencyAmount.ToString("N", specificCultureInfo).ToString();
+                    return CurrencyAmount.ToString("N", specificCultureInfo);
                 }
             }
             else
             {
                 if (Currency != null)
-                    return Currency + " " + Convert.ToDouble(Amount).ToString("N", specificCultureInfo).ToString();
+                    return Currency + " " + Convert.ToDouble(Amount).ToString("N", specificCultureInfo);
                 else
-                    return Convert.ToDouble(Amount).ToString("N", specificCultureInfo).ToString();
+                    return Convert.ToDouble(Amount).ToString("N", specificCultureInfo);
             }
 
             
@@ -411,7 +411,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
             specificCultureInfo.NumberFormat.NumberGroupSeparator = GroupSeparator;
 
             // Value is parsed with the current culture before the user's separators are applied.
-            return Convert.ToDouble(Value).ToString("N", specificCultureInfo).ToString();
+            return Convert.ToDouble(Value).ToString("N", specificCultureInfo);
 
         }
 
@@ -440,7 +440,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
             specificCultureInfo.NumberFormat.NumberGroupSeparator = GroupSeparator;
 
             // Formats through decimal, not double, so large or exact values avoid binary rounding.
-            return Convert.ToDecimal(Value).ToString("N", specificCultureInfo).ToString();
+            return Convert.ToDecimal(Value).ToString("N", specificCultureInfo);
 
         }
 
@@ -1610,7 +1610,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
             DateTime RestrictDate;
             int RestrictCount = 1;
 
-            if (((XmlElement)DisplayLayoutNode).HasAttribute("RestrictToDateRangeInGanttView") && !string.IsNullOrEmpty(DisplayLayoutNode.Attributes["RestrictToDateRangeInGanttView"].Value.ToString()))
+            if (((XmlElement)DisplayLayoutNode).HasAttribute("RestrictToDateRangeInGanttView") && !string.IsNullOrEmpty(DisplayLayoutNode.Attributes["RestrictToDateRangeInGanttView"].Value))
             {
                 // The attribute must fit in a short. A non-numeric value throws.
                 RestrictCount = Convert.ToInt16(DisplayLayoutNode.Attributes["RestrictToDateRangeInGanttView"].Value);
