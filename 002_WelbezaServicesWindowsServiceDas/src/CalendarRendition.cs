@@ -442,7 +442,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
 
             xmltextwriter = new XmlTextWriter(EventsXMLDataOutputFile, Encoding.UTF8);
 
-            AttribTargetObjectName = (XmlAttribute)displayLayoutNode.Attributes["CalendarID"];
+            AttribTargetObjectName = displayLayoutNode.Attributes["CalendarID"];
             if (AttribTargetObjectName != null)
             {
                 FlagCalendarID = AttribTargetObjectName.Value;
@@ -500,13 +500,13 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
                         ParametersList.AddParam("ParamTargetObjectName", "", TargetObjectName);
                         ParametersList.AddParam("ParamStartDateField", "", str_AttribStartDateFieldName);
                         ParametersList.AddParam("ParamEndDateField", "", str_AttribEndDateFieldName);
-                        AttribObjectTypeForColor = (XmlAttribute)displayLayoutNode.Attributes["ObjectTypeForColor"];
+                        AttribObjectTypeForColor = displayLayoutNode.Attributes["ObjectTypeForColor"];
                         if (AttribObjectTypeForColor != null)
                         {
                             ParametersList.AddParam("Paramobjecttype", "", AttribObjectTypeForColor.Value);
                             ObjectTypeForColor = AttribObjectTypeForColor.Value;
                         }
-                        AttribObjectPrimaryKey = (XmlAttribute)ParamTargetObjectName.Attributes["DateObjectPrimaryKey"];
+                        AttribObjectPrimaryKey = ParamTargetObjectName.Attributes["DateObjectPrimaryKey"];
                         if (AttribObjectPrimaryKey != null)
                         {
                             // Events take their id from the related date object when one is
@@ -558,7 +558,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
 
                     ParamTargetObjectName = iConfigurationNode.SelectSingleNode("CONFIGURATION/SearchTarget");
 
-                    AttribTargetObjectName = (XmlAttribute)ParamTargetObjectName.Attributes["PathSeparator"];
+                    AttribTargetObjectName = ParamTargetObjectName.Attributes["PathSeparator"];
                     if (AttribTargetObjectName != null)
                     {
                         ParametersList.AddParam("PathSeparator", "", AttribTargetObjectName.Value);
@@ -574,7 +574,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
                 {
                     ParamTargetObjectName = iConfigurationNode.SelectSingleNode("CONFIGURATION/SearchTarget");
 
-                    AttribTargetObjectName = (XmlAttribute)ParamTargetObjectName.Attributes["PathSeparator"];
+                    AttribTargetObjectName = ParamTargetObjectName.Attributes["PathSeparator"];
                     if (AttribTargetObjectName != null)
                     {
                         ParametersList = new XsltArgumentList();
@@ -839,10 +839,10 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
                 StandardParamsElement.SetAttribute("DateRangeOption", displayLayoutNode.Attributes.GetNamedItem("DateRangeOption").Value);
             }
 
-            AttribObjectTypeForColor = (XmlAttribute)displayLayoutNode.Attributes["DisplayAllItems"];
+            AttribObjectTypeForColor = displayLayoutNode.Attributes["DisplayAllItems"];
             if (AttribObjectTypeForColor != null && AttribObjectTypeForColor.Value == "Yes")
             {
-                AttribObjectPrimaryKey = (XmlAttribute)displayLayoutNode.Attributes["TextWrapOption"];
+                AttribObjectPrimaryKey = displayLayoutNode.Attributes["TextWrapOption"];
                 if (AttribObjectPrimaryKey != null)
                 {
                     StandardParamsElement = (XmlElement)GraphDataXmlDoc.SelectSingleNode("Calendar/Events");
@@ -1145,7 +1145,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
                 return;
             }
 
-            AttributeNode = (XmlAttribute)iConfigurationNode.SelectSingleNode("CONFIGURATION/DisplayLayout").Attributes["CheckForStatus"];
+            AttributeNode = iConfigurationNode.SelectSingleNode("CONFIGURATION/DisplayLayout").Attributes["CheckForStatus"];
             if (AttributeNode != null && AttributeNode.Value.ToUpper() == "TRUE")
             {
                 FlagStatusCheck = true;
@@ -1215,7 +1215,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
                         ele_handlerurl = (XmlElement)nd_CurrentColumnNode;
                         if (ele_handlerurl.HasAttribute("Url"))
                         {
-                            str_HTML = Helper.PrepareNavigationDetails((XmlNode)ele_handlerurl, nd_NewSearchRecord,ref InvokerChannel).ToString();
+                            str_HTML = Helper.PrepareNavigationDetails(ele_handlerurl, nd_NewSearchRecord,ref InvokerChannel).ToString();
                             if (str_HTML != null)
                             {
                                 // The returned attribute text is parsed as an element so that
@@ -1235,19 +1235,19 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
 
                                 ele_measure = iSearchOutputDoc.CreateElement("Link");
                                 ele_measure.InnerText = str_HTML;
-                                ((XmlNode)nd_CurrentNode).AppendChild(ele_measure);
+                                nd_CurrentNode.AppendChild(ele_measure);
                             }
                         }
                         if (ele_handlerurl.HasAttribute("LowerLevelLink"))
                         {
-                            setLowerLevelLinkDetails(ele_handlerurl, (XmlNode)nd_CurrentNode);
+                            setLowerLevelLinkDetails(ele_handlerurl, nd_CurrentNode);
                         }
                     }
                 }
 
                 if (ObjectInstanceElement.HasAttribute("LowerLevelLink"))
                 {
-                    setLowerLevelLinkDetails(ObjectInstanceElement, (XmlNode)nd_CurrentNode);
+                    setLowerLevelLinkDetails(ObjectInstanceElement, nd_CurrentNode);
                 }
 
                 // Related entities and facets are processed again for each matched record,
@@ -2012,7 +2012,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
                 if (xmlNL_Activity.Count > 0)
                 {
                     xmln_extendedobject = iConfigurationNode.SelectSingleNode("CONFIGURATION/SearchTarget");
-                    xmlA_informationtobedisplayedinchart = (XmlAttribute)xmln_extendedobject.Attributes["PathSeparator"];
+                    xmlA_informationtobedisplayedinchart = xmln_extendedobject.Attributes["PathSeparator"];
                     if (xmlA_informationtobedisplayedinchart != null)
                     {
                         str_ProcessInstanceName = xmlA_informationtobedisplayedinchart.Value;
@@ -2938,13 +2938,13 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
             node_TargetObject = iConfigurationNode.SelectSingleNode("CONFIGURATION/DisplayLayout/List/DisplayColumns/TargetObject");
             if (node_TargetObject != null)
             {
-                xmlA_CreateObject = (XmlAttribute)node_TargetObject.Attributes["CreateObject"];
+                xmlA_CreateObject = node_TargetObject.Attributes["CreateObject"];
                 if (xmlA_CreateObject != null)
                 {
                     StrCreateObject = xmlA_CreateObject.Value;
                 }
 
-                xmlA_CreateObject = (XmlAttribute)node_TargetObject.Attributes["CreateObjectParameters"];
+                xmlA_CreateObject = node_TargetObject.Attributes["CreateObjectParameters"];
                 if (xmlA_CreateObject != null)
                 {
                     strCreateObjectParameters = xmlA_CreateObject.Value;
@@ -2959,7 +2959,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
                                
                 if (!String.IsNullOrEmpty(strCreateEventURL))
                 {
-                    xmlA_CreateObject = (XmlAttribute)node_TargetObject.Attributes["CreateObjectLabel"];
+                    xmlA_CreateObject = node_TargetObject.Attributes["CreateObjectLabel"];
                     if (xmlA_CreateObject != null)
                     {
                         strCreateEventLabel = xmlA_CreateObject.Value;
@@ -3420,7 +3420,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
                 xmlN_DisplayLayout = iConfigurationNode.SelectSingleNode("CONFIGURATION/DisplayLayout");
                 if (xmlN_DisplayLayout != null)
                 {
-                    DisplayLayout_Attrib = (XmlAttribute)xmlN_DisplayLayout.Attributes["CalendarID"];
+                    DisplayLayout_Attrib = xmlN_DisplayLayout.Attributes["CalendarID"];
 
                     if (DisplayLayout_Attrib != null)
                     {
