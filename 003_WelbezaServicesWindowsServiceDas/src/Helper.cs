@@ -371,8 +371,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator.ChannelGenerators
                     return Currency +" "+ Convert.ToDouble(Amount).ToString("N", specificCultureInfo);
                 else
                 {
-                    Double CurrencyAmount = Convert.ToDouble(Amount);
-                    return CurrencyAmount.ToString("N", specificCultureInfo);
+                    return Convert.ToDouble(Amount).ToString("N", specificCultureInfo);
                 }
             }
             else
