@@ -438,8 +438,8 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                     for (int cnt = FieldListRows.Count + 1; cnt <= RowCount; cnt++)
                     {
                         NewNode = FieldListDoc.CreateElement("Row");
-                        ((XmlElement)NewNode).SetAttribute("Order", cnt.ToString());
-                        ((XmlElement)NewNode).SetAttribute("SelectionValue", cnt.ToString());
+                        NewNode.SetAttribute("Order", cnt.ToString());
+                        NewNode.SetAttribute("SelectionValue", cnt.ToString());
                         // addRow builds the column content for the row numbered cnt.
                         NewNode.InnerXml = addRow(cnt);
                         FieldListGroup.AppendChild(NewNode);

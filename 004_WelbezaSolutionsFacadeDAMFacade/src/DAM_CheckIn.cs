@@ -1322,7 +1322,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
 
                     ObjFileTransfer = new FileTransfer(base.SessionID, base.UserID, base.TenantName, base.CurrentLanguage);
                     ObjFileTransfer.GetFilePath = dirPath;
-                    ObjFileTransfer.UseMediaServer = (bool)MediaServerFlag;
+                    ObjFileTransfer.UseMediaServer = MediaServerFlag;
                     OutputXml = FileSystemNode.OuterXml;
 
                     //Get File

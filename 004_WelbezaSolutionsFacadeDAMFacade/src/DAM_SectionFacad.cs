@@ -257,7 +257,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                 // DoSearch. Otherwise the raw SEARCH element is sent to GetHierarchialData.
                 if (ConfigTreeNode.SelectSingleNode("SearchTarget") != null)
                 {
-                    objSearch.PrepareSearchInputXml(ConfigTreeNode, (XmlNode)null, SearchInputDoc);
+                    objSearch.PrepareSearchInputXml(ConfigTreeNode, null, SearchInputDoc);
 
                     if (!string.IsNullOrEmpty(SearchInputDoc.OuterXml))
                     {
