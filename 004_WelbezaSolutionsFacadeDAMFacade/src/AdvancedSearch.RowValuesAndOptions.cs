@@ -330,7 +330,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
 					relationshipDisplayName = ((XmlElement)node).GetAttribute("Value");
 					parentEntityTypeName =((XmlElement)node).GetAttribute("ParentEntityTypeName");
 					displayName = ((XmlElement)node).GetAttribute("DisplayText");
-					relationshipName = ((XmlElement)node).GetAttribute("RelationshipName"); ;
+					relationshipName = ((XmlElement)node).GetAttribute("RelationshipName");
 					
 					//If Last Node is empty then DOMDocument Fails to Load
 					if (relationshipName != "")

@@ -70,7 +70,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                 return strSecurityPolicyOutput;
             }
 
-            return strSecurityPolicyOutput; ;
+            return strSecurityPolicyOutput;
         }
 
         /// <summary>

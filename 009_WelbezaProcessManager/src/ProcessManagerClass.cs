@@ -579,7 +579,7 @@ namespace Welbeza.ProcessManager
             // is used.
             if (InputXMLRootNode != null && InputXMLRootNode.HasChildren == true)
             {
-                xPathNav = InputXMLRootNode.SelectSingleNode("" + "TRANSITIONRESTRICTIONSFORACTIVITY/TRANSITIONRESTRICTION/JOIN" + ""); ;
+                xPathNav = InputXMLRootNode.SelectSingleNode("" + "TRANSITIONRESTRICTIONSFORACTIVITY/TRANSITIONRESTRICTION/JOIN" + "");
                 if (xPathNav != null)
                 {
                     sbTransResInfo.Append("<" + Constants.TRANSITIONRESTRICTION + ">");
@@ -635,7 +635,7 @@ namespace Welbeza.ProcessManager
             // to the definition in that case.
             if (InputXMLRootNode != null && InputXMLRootNode.HasChildren == true)
             {
-                xPathNav = InputXMLRootNode.SelectSingleNode("" + "TRANSITIONRESTRICTIONSFORACTIVITY/TRANSITIONRESTRICTION/SPLIT" + ""); ;
+                xPathNav = InputXMLRootNode.SelectSingleNode("" + "TRANSITIONRESTRICTIONSFORACTIVITY/TRANSITIONRESTRICTION/SPLIT" + "");
                 if (xPathNav != null)
                 {
                     sbTransResInfo.Append("<TRANSITIONRESTRICTION>");
