@@ -234,7 +234,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
 
                     foreach (XmlNode oConfigField in oConfigFields)
                     {
-                        if (((sRatingConfigVal.ToUpper() == "NO") && ((oConfigField.InnerText.ToString().ToUpper() == "AVERAGERATING") || oConfigField.InnerText.ToString().ToUpper() == "NOOFUSERRATEDTHISASSET")))
+                        if (((sRatingConfigVal.ToUpper() == "NO") && ((oConfigField.InnerText.ToUpper() == "AVERAGERATING") || oConfigField.InnerText.ToUpper() == "NOOFUSERRATEDTHISASSET")))
                         {
                             //Don't add
                         }

@@ -224,8 +224,8 @@ namespace Welbeza.Solutions.Facade.DAMFacade
 
                             if (ChangedNodeList != null)
                             {
-                                ((XmlElement)RowOrderElement).SetAttribute("Order", ReceivedOrderNo.ToString());
-                                ((XmlElement)RowOrderElement).SetAttribute("SelectionValue", ReceivedOrderNo.ToString());
+                                ((XmlElement)RowOrderElement).SetAttribute("Order", ReceivedOrderNo);
+                                ((XmlElement)RowOrderElement).SetAttribute("SelectionValue", ReceivedOrderNo);
 
                                 ColumnElement = ChangedNodeList.SelectSingleNode("Column[@Name='Source']");
                                 string strValue = ColumnElement.Attributes.GetNamedItem("SelectedValue").Value;

@@ -105,7 +105,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                 // Control IDs end with the row number, so several search rows can be on one page
                 // without their IDs clashing. The client scripts build the same names from the row
                 // number.
-                objCurrencyDropDown.ID = "DD_Currency_" + RowNo.ToString();
+                objCurrencyDropDown.ID = "DD_Currency_" + RowNo;
 
                 objCurrencyDropDown.CssClass = "FormInputArea";
 
@@ -128,7 +128,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                         // Placeholder {0} (the row number) is not used in this format string. Only
                         // the rendered dropdown, {1}, is placed in the cell.
                         strBuild.AppendFormat("<table><tr><td>{1}</td><td>",
-                                            RowNo.ToString(),
+                                            RowNo,
                                             obSW.ToString());
 
                         if (splitString.Length > 1)
@@ -161,7 +161,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                     objCurrencyDropDown.RenderControl(new HtmlTextWriter(obSW));
 
                     strBuild.AppendFormat("<table><tr><td>{1}</td><td>",
-                                        RowNo.ToString(),
+                                        RowNo,
                                         obSW.ToString());
 
                     strBuild.AppendFormat("<input name=\"EB_Currency_{0}\" type=\"text\" size=\"20\" id=\"EB_Currency_{0}\" class=\"FormInputArea\"  Value=\"\" onblur=\"Validate_Currency('EB_Currency_{0}', '', '{1}', '{2}', '{3}', null, true)\"/>",
