@@ -166,7 +166,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                             // the foreach keeps iterating the original array it captured. An entry
                             // with nothing after "PA" yields a single part, and the [1] access
                             // below then throws into the catch block.
-                            arrDeliverableIds = strDel.Split(arrAttrib, StringSplitOptions.RemoveEmptyEntries); ;
+                            arrDeliverableIds = strDel.Split(arrAttrib, StringSplitOptions.RemoveEmptyEntries);
 
                             // Tasks are grouped by parent so each parent gets one deletion call,
                             // e.g. "D1PAT7" and "D1PAT9" give D1 -> "T7,T9". The entry is removed

@@ -609,9 +609,9 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
             {
                 // On an exception the out IDs are set to empty strings, not null, so callers can
                 // tell this from the early-return paths, which leave them null.
-                NewDeliverableID = string.Empty;;
+                NewDeliverableID = string.Empty;
                 PackageDefID = string.Empty;
-                ProcessDefID = string.Empty;;
+                ProcessDefID = string.Empty;
                 ALEngineErrorObj.AppendError("MWBENGINE_DELIVERABLE_COPYDELIVERABLE_FAILED", this.GetType().ToString(), "CopyDeliverable", err, strDeliverableOut);
                 strDeliverableOut = ALEngineErrorObj.ErrorCollectionXML;
                 return strDeliverableOut;

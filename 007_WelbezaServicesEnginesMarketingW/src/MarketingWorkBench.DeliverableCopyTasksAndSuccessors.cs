@@ -48,7 +48,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                     // The method name is recorded as "GetDeliverableTask", so errors can be traced
                     // under that name in the collection.
                     ALEngineErrorObj.AppendError("MWBENGINE_DELIVERABLE_READTASKS", GetType().ToString(), "GetDeliverableTask", null, strErrorXml);
-                    strErrorXml = ALEngineErrorObj.ErrorCollectionXML; ;
+                    strErrorXml = ALEngineErrorObj.ErrorCollectionXML;
                 }
                 // The return value is null on success, with TaskDetails holding the hierarchical
                 // result. On failure it is the collected error XML, and TaskDetails is whatever
@@ -561,7 +561,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 // The error is recorded under the name getDeliverableSuccessors, together with any
                 // raw error text received before the exception.
                 ALEngineErrorObj.AppendError("MWBENGINE_DELIVERABLE_READ_SUCCESSOR_FAILED", GetType().ToString(), "getDeliverableSuccessors", ex, strErrorXml);
-                strErrorXml = ALEngineErrorObj.ErrorCollectionXML; ;
+                strErrorXml = ALEngineErrorObj.ErrorCollectionXML;
                 return strErrorXml;
             }
         }

@@ -613,7 +613,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 sErrorXML = ALEngineError.PrepareExceptionXML(ex);
                 ExceptionTracing.LogError(TenantName, sErrorXML);
                 sErrorXML = ALEngineErrorObj.ErrorCollectionXML;
-                return sErrorXML; ;
+                return sErrorXML;
             }
         }
     }

@@ -553,7 +553,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                         }
                     }
                 }
-                str_ErroMessage = str_ResponseXml; ;
+                str_ErroMessage = str_ResponseXml;
             }
             catch (Exception e)
             {

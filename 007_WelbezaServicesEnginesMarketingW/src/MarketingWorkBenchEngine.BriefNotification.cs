@@ -296,7 +296,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 // Mode "MANAGE" and brief 42, the encrypted text is
                 // "Mode=MANAGE&BriefID=42&SourceType=BRIEF". SolutionPage carries the plain
                 // handler path.
-                strQueryString.AppendFormat("Language={0}&Mode={1}&SolutionPage={2}&Param={3}", this.Language,notificationType, strPath, Welbeza.ALCommon.Encrypt(strParam.ToString())); ;
+                strQueryString.AppendFormat("Language={0}&Mode={1}&SolutionPage={2}&Param={3}", this.Language,notificationType, strPath, Welbeza.ALCommon.Encrypt(strParam.ToString()));
                 strUrl = new StringBuilder();
                 // The final URL has the form protocol + address + "/tenant/default.aspx?" followed
                 // by the query string built above.
