@@ -431,7 +431,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
             try
             {
                 RESTEndActivityNode = Asso_WFProcessNode.SelectSingleNode("PROCESS_ACTIVITY/ACTIVITY" +
-                                                      "[ACTIVITYID/text() = '" + ActivityID.ToString() +
+                                                      "[ACTIVITYID/text() = '" + ActivityID +
                                                       "' and  ENDACTIVITY/text() = 'True']");
 
                 if ((RESTEndActivityNode != null) && (RESTEndActivityNode.HasChildNodes))

@@ -220,7 +220,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 								                <ALIAS>WORKFLOWCATEGORY</ALIAS>
 							                </EXPRESSION>
                                         </SELECTLIST>
-                                    </RELATIONSHIP>".ToString();
+                                    </RELATIONSHIP>";
         }
 
         #region ReassignRoles For Briefs PM

@@ -201,7 +201,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 OMInterfaceObj = new OMInterface(base.UserID, Language, TenantName);
                 // An empty result string is taken as success. Only then is InputXML parsed, and
                 // any other result leaves InValidErrorCode unchanged.
-                strResult = OMInterfaceObj.GetHierarchialData(sbTempInput.ToString().ToString(), ref InputXML);
+                strResult = OMInterfaceObj.GetHierarchialData(sbTempInput.ToString(), ref InputXML);
                 #endregion
                 #region Check the group/user and construct the errorxml
                 // if No error while calling GetHierarchialData Service

@@ -402,11 +402,11 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                             // HOURSPERDAY is a comma-separated list with one entry per day, read
                             // in order from FROMDATE. The loop below treats position i as the day
                             // FROMDATE plus i days.
-                            string[] sa = xnMgrResAlloc.SelectSingleNode("HOURSPERDAY").InnerXml.ToString().Split(',');
+                            string[] sa = xnMgrResAlloc.SelectSingleNode("HOURSPERDAY").InnerXml.Split(',');
                             // This starts from the total booked hours, and the hours of every
                             // zeroed day are subtracted from it. For example, a total of 40 with
                             // daily hours 8,8,8,8,8 and DeltaDays 2 leaves 24.
-                            DeltaHours = Double.Parse(xnMgrResAlloc.SelectSingleNode("ALLOCATION").InnerXml.ToString());
+                            DeltaHours = Double.Parse(xnMgrResAlloc.SelectSingleNode("ALLOCATION").InnerXml);
                             // This tracks the calendar day of the current HOURSPERDAY entry, so
                             // each freed day in the notification carries its real date.
                             taskEndTime = wdFromDate;
