@@ -54,7 +54,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 ALEngineErrorObj.AppendError("MWBENGINE_SEQUENCENUMBER_GETNEXTSEQUENCENUMBERFAILED",
                                                 this.GetType().ToString(),
                                             "GetNextSequenceNumber", e, null);
-                XMLResult = (ALEngineError.PrepareExceptionXML((Exception)e));
+                XMLResult = (ALEngineError.PrepareExceptionXML(e));
                 ExceptionTracing.LogError(base.TenantName, XMLResult);
                 XMLResult = ALEngineErrorObj.ErrorCollectionXML;
                 return XMLResult;
@@ -104,7 +104,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 ALEngineErrorObj.AppendError("MWBENGINE_DELIVERABLE_DELIVERABLEASSOCIATIONFAILED",
                                                 this.GetType().ToString(),
                                             "AssoDeliverableWithProject", eXc, null);
-                strError = (ALEngineError.PrepareExceptionXML((Exception)eXc));
+                strError = (ALEngineError.PrepareExceptionXML(eXc));
                 ExceptionTracing.LogError(base.TenantName, strError);
                 strError = ALEngineErrorObj.ErrorCollectionXML;
                 return strError;
@@ -152,7 +152,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 ALEngineErrorObj.AppendError("MWBENGINE_TASK_TASKASSOCIATIONFAILED",
                                                 this.GetType().ToString(),
                                             "AssoTaskWithDeliverable", eXc, null);
-                strError = (ALEngineError.PrepareExceptionXML((Exception)eXc));
+                strError = (ALEngineError.PrepareExceptionXML(eXc));
                 ExceptionTracing.LogError(base.TenantName, strError);
                 strError = ALEngineErrorObj.ErrorCollectionXML;
                 return strError;
@@ -231,7 +231,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 ALEngineErrorObj.AppendError("MWBENGINE_TRANSITION_REMOVETRANSITIONFROMSTARTANDENDFAILED",
                                                 this.GetType().ToString(),
                                                 "RemoveTransitionFromStartAndEnd", eXc, null);
-                strError = (ALEngineError.PrepareExceptionXML((Exception)eXc));
+                strError = (ALEngineError.PrepareExceptionXML(eXc));
                 ExceptionTracing.LogError(base.TenantName, strError);
                 strError = ALEngineErrorObj.ErrorCollectionXML;
                 ReturnXML = null;
@@ -415,7 +415,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 ALEngineErrorObj.AppendError("MWBENGINE_ACTIVITY_APPENDACTIVITYTOPREDECESSORSFAILED",
                                                 this.GetType().ToString(),
                                                 "AppendActivityToPredecessors", eXc, null);
-                sError = (ALEngineError.PrepareExceptionXML((Exception)eXc));
+                sError = (ALEngineError.PrepareExceptionXML(eXc));
                 ExceptionTracing.LogError(base.TenantName, sError);
                 sError = ALEngineErrorObj.ErrorCollectionXML;
             }
@@ -444,7 +444,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 ALEngineErrorObj.AppendError("MWBENGINE_ACTIVITY_CHECKFORENDACTIVITYFAILED",
                                                 this.GetType().ToString(),
                                                 "CheckForEndActivity", eXc, null);
-                sError = (ALEngineError.PrepareExceptionXML((Exception)eXc));
+                sError = (ALEngineError.PrepareExceptionXML(eXc));
                 ExceptionTracing.LogError(base.TenantName, sError);
                 sError = ALEngineErrorObj.ErrorCollectionXML;
                 return false;
@@ -556,7 +556,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 ALEngineErrorObj.AppendError("MWBENGINE_ACTIVITY_APPENDACTIVITYBETWEENSTARTANDENDFAILED",
                                                 this.GetType().ToString(),
                                                 "AppendActivityBetweenStartandEnd", eXc, null);
-                sError = (ALEngineError.PrepareExceptionXML((Exception)eXc));
+                sError = (ALEngineError.PrepareExceptionXML(eXc));
                 ExceptionTracing.LogError(base.TenantName, sError);
                 sError = ALEngineErrorObj.ErrorCollectionXML;
             }
@@ -685,7 +685,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                 ALEngineErrorObj.AppendError("MWBENGINE_ASSOCIATIONXML_GETASSOCIATIONXMLFORTASKFAILED",
                                                 this.GetType().ToString(),
                                             "GetAssociationXMLForTask", eXc, null);
-                strError = (ALEngineError.PrepareExceptionXML((Exception)eXc));
+                strError = (ALEngineError.PrepareExceptionXML(eXc));
                 ExceptionTracing.LogError(base.TenantName, strError);
                 strError = ALEngineErrorObj.ErrorCollectionXML;
                 return null;
