@@ -519,8 +519,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 												    <ALIAS>WORKFLOWPROCESSUNIQUEID</ALIAS>
 											    </EXPRESSION>
                                             </SELECTLIST></TARGETENTITY></SEARCH>", ProjectID);
-            string combinedRestuls = objOM.GetHierarchialData(sbProjectInput.ToString(), ref ProcessXML);
-            return combinedRestuls;
+            return objOM.GetHierarchialData(sbProjectInput.ToString(), ref ProcessXML);
         }
 
         /// <summary>
