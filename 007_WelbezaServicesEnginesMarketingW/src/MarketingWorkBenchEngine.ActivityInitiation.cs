@@ -28,9 +28,9 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 		public string IsActivityInitiationValid(string str_ActivityID)
 		{
 			string str_WorkFlowProcessId = null;
-			string str_WhereClause = null;
-			string str_WhereClause1 = null;
-			string str_WhereClause3 = null;
+			string str_SearchXML = null;
+			string str_SearchResultXML = null;
+			string str_ErrorXML = null;
 			WelbezaSearch obj_deliverableSearch = null;
 			XElement obj_Receivedxml1 = null;
 			XElement obj_XMLDoc = null;
@@ -76,10 +76,10 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 			Localization.SetCultureForPage(Language, TenantName);
 			obj_PMInterfaceClass = new ProcessManagerInterfaceClass(SessionID, UserID, Language, TenantName);
 			// Calling the function to set the Data viewed on Process Initiation
-			str_WhereClause3 = obj_PMInterfaceClass.TransferDataOnProcessInitialisation(str_ActivityID, "Active");
+			str_ErrorXML = obj_PMInterfaceClass.TransferDataOnProcessInitialisation(str_ActivityID, "Active");
 			// Every collaborator call follows the same rule: null means success, and non-null is
 			// error XML that is returned or wrapped.
-			if (str_WhereClause3 != null)
+			if (str_ErrorXML != null)
 			{
 				sDictionaryObj1 = new StringDictionary();
 				sDictionaryObj1.Add("SUBFLOWACTIVITYID",str_ActivityID);
@@ -87,16 +87,16 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 				ALEngineErrorObj = new ALEngineError();
 				// The underlying error is passed on inside the engine error, so the caller sees
 				// both.
-				ALEngineErrorObj.AppendError("PROCESS_DATA_TRANSFER_FAILED", this.GetType().ToString(), "IsActivityInitiationValid()", null, sDictionaryObj1,null, str_WhereClause3);
-				str_WhereClause3 = ALEngineErrorObj.ErrorCollectionXML;
-				return str_WhereClause3;
+				ALEngineErrorObj.AppendError("PROCESS_DATA_TRANSFER_FAILED", this.GetType().ToString(), "IsActivityInitiationValid()", null, sDictionaryObj1,null, str_ErrorXML);
+				str_ErrorXML = ALEngineErrorObj.ErrorCollectionXML;
+				return str_ErrorXML;
 			}
 			
 			// Initialize search
 			obj_deliverableSearch = new WelbezaSearch(UserID, Language, TenantName);
 			
 			// Framing input search xml for Activity start date
-			str_WhereClause = @"<SEARCH>
+			str_SearchXML = @"<SEARCH>
 				        <SESSIONINFO SessionID='" + SessionID + "' UserID='" + UserID + "' TenantName='" + TenantName + "' Language='" + Language + @"'/>
                         <TARGETOBJECT>ACTIVITY</TARGETOBJECT>
                         <TARGETOBJECTTYPE>ENTITY</TARGETOBJECTTYPE>
@@ -148,20 +148,20 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 			//Search input xml framed		
 
 			// Calling GetHierarchialData Method to execute the search based on the Input xml of marketingworkbench
-			str_WhereClause3 = obj_deliverableSearch.GetHierarchialData(str_WhereClause, ref str_WhereClause1);
+			str_ErrorXML = obj_deliverableSearch.GetHierarchialData(str_SearchXML, ref str_SearchResultXML);
 			
 			// Checking for error
-			if (str_WhereClause3 != null)
+			if (str_ErrorXML != null)
 			{
-                return str_WhereClause3;
+                return str_ErrorXML;
 			}
 			
 			// When the activity search returns nothing, the date step is skipped and str_ProjectID
 			// stays null. Concatenated into the next search, it becomes an empty filter value.
-			if (!String.IsNullOrEmpty(str_WhereClause1))
+			if (!String.IsNullOrEmpty(str_SearchResultXML))
 			{
 				// Loading the xml in Xelement object
-				obj_XMLDoc = XElement.Load(XmlReader.Create(new StringReader(str_WhereClause1)));
+				obj_XMLDoc = XElement.Load(XmlReader.Create(new StringReader(str_SearchResultXML)));
 				// Collecting Workflowprocess element of xml in Xelement object
 				xmlelmt_wfp = obj_XMLDoc.XPathSelectElement("ACTIVITY/SUBFLOWACTIVITY/WORKFLOWPROCESS");
 				// This is the subflow's WORKFLOWPROCESSID. It is used as the process filter for
@@ -191,19 +191,19 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                         }
 
                         // On changing the start date Update Process
-                        str_WhereClause3 = obj_PMInterfaceClass.UpdateActivityStartDates(obj_ActivityStartDate);
-                        if (str_WhereClause3 != null)
+                        str_ErrorXML = obj_PMInterfaceClass.UpdateActivityStartDates(obj_ActivityStartDate);
+                        if (str_ErrorXML != null)
                         {
-                            return str_WhereClause3;
+                            return str_ErrorXML;
                         }
                         // The timeline is recalculated only after the start date update succeeds.
-                        if (str_WhereClause3 == null)
+                        if (str_ErrorXML == null)
                         {
                             // Recalculate the process based on new activity start date
-                            str_WhereClause3 = obj_PMInterfaceClass.CalculateTimeLineForAutomaticActivity(obj_ActivityStartDate, XMLWorkFlowProcess.CreateNavigator());
-                            if (str_WhereClause3 != null)
+                            str_ErrorXML = obj_PMInterfaceClass.CalculateTimeLineForAutomaticActivity(obj_ActivityStartDate, XMLWorkFlowProcess.CreateNavigator());
+                            if (str_ErrorXML != null)
                             {
-                                return str_WhereClause3;
+                                return str_ErrorXML;
                             }
                         }
                     }
@@ -212,7 +212,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 			
 			
 			// Framing input XML for Process and process information and document check.
-			str_WhereClause = @"<SEARCH>
+			str_SearchXML = @"<SEARCH>
                                       <SESSIONINFO SessionID='" + SessionID + "' UserID='" + UserID + "' TenantName='" + TenantName + "' Language='" + Language + @"'/>
                                       <TARGETOBJECT>WORKFLOWPROCESS</TARGETOBJECT>
                                       <TARGETOBJECTTYPE>ENTITY</TARGETOBJECTTYPE>
@@ -480,17 +480,17 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 			//Search input xml frammed
 			
 			// Calling GetHierarchialData method to execute the search with process search input XML.
-			str_WhereClause3 = obj_deliverableSearch.GetHierarchialData(str_WhereClause, ref str_WhereClause1);
+			str_ErrorXML = obj_deliverableSearch.GetHierarchialData(str_SearchXML, ref str_SearchResultXML);
 			
-			if (str_WhereClause3 != null)
+			if (str_ErrorXML != null)
 			{
-				return str_WhereClause3;
+				return str_ErrorXML;
 			}
 			// The setting is read once and used only by the single-file route check.
 			GetDocumentRequiredSetting(ref str_DocumentRequired);
 
 			// Loading the search xml into a XElement (XML Object) to search for data more efficiently.
-			obj_Receivedxml1 = XElement.Load(XmlReader.Create(new StringReader(str_WhereClause1)));
+			obj_Receivedxml1 = XElement.Load(XmlReader.Create(new StringReader(str_SearchResultXML)));
 
 			// Child element (Workflowprocess) of the Whole Searched xml.
 			xmlelmt_wfp = obj_Receivedxml1.XPathSelectElement("WORKFLOWPROCESS");
@@ -658,16 +658,16 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 								// The queue XML replaces the input string. Execute receives it by
 								// ref, and a non-null return value is an error XML.
 								documentUpdationInputXML = oprtnQueue.Xml;
-								str_WhereClause3 = omInterface.Execute(ref documentUpdationInputXML);
-								if (str_WhereClause3 != null)
+								str_ErrorXML = omInterface.Execute(ref documentUpdationInputXML);
+								if (str_ErrorXML != null)
 								{
 									sDictionaryObj1 = new StringDictionary();
 									sDictionaryObj1.Add("WORKFLOWPROCESSID", str_WorkFlowProcessId);
 									sDictionaryObj1.Add("MOREINFO", "Error while updating annotation method for single file route.");
 									ALEngineErrorObj = new ALEngineError();
-									ALEngineErrorObj.AppendError("ERR_MWB_FailedToUpdateProcess", this.GetType().ToString(), "IsActivityInitiationValid()", null, sDictionaryObj1, null, str_WhereClause3);
-									str_WhereClause3 = ALEngineErrorObj.ErrorCollectionXML;
-									return str_WhereClause3;
+									ALEngineErrorObj.AppendError("ERR_MWB_FailedToUpdateProcess", this.GetType().ToString(), "IsActivityInitiationValid()", null, sDictionaryObj1, null, str_ErrorXML);
+									str_ErrorXML = ALEngineErrorObj.ErrorCollectionXML;
+									return str_ErrorXML;
 								}
 							}
 							break;
@@ -752,16 +752,16 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 									oprtn.AddParameter("INPUTXML", documentUpdationInputXML);
 									oprtnQueue.AddOperation(oprtn);
 									documentUpdationInputXML = oprtnQueue.Xml;
-									str_WhereClause3 = omInterface.Execute(ref documentUpdationInputXML);
-									if (str_WhereClause3 != null)
+									str_ErrorXML = omInterface.Execute(ref documentUpdationInputXML);
+									if (str_ErrorXML != null)
 									{
 										sDictionaryObj1 = new StringDictionary();
 										sDictionaryObj1.Add("WORKFLOWPROCESSID", str_WorkFlowProcessId);
 										sDictionaryObj1.Add("MOREINFO", "Error while creating files in PROCESSREVIEWDETAILS facet.");
 										ALEngineErrorObj = new ALEngineError();
-										ALEngineErrorObj.AppendError("ERR_MWB_FailedToUpdateProcess", this.GetType().ToString(), "IsActivityInitiationValid()", null, sDictionaryObj1, null, str_WhereClause3);
-										str_WhereClause3 = ALEngineErrorObj.ErrorCollectionXML;
-										return str_WhereClause3;
+										ALEngineErrorObj.AppendError("ERR_MWB_FailedToUpdateProcess", this.GetType().ToString(), "IsActivityInitiationValid()", null, sDictionaryObj1, null, str_ErrorXML);
+										str_ErrorXML = ALEngineErrorObj.ErrorCollectionXML;
+										return str_ErrorXML;
 									}
 								}
 							}
@@ -811,16 +811,16 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 								oprtn.AddParameter("INPUTXML", documentUpdationInputXML);
 								oprtnQueue.AddOperation(oprtn);
 								documentUpdationInputXML = oprtnQueue.Xml;
-								str_WhereClause3 = omInterface.Execute(ref documentUpdationInputXML);
-								if (str_WhereClause3 != null)
+								str_ErrorXML = omInterface.Execute(ref documentUpdationInputXML);
+								if (str_ErrorXML != null)
 								{
 									sDictionaryObj1 = new StringDictionary();
 									sDictionaryObj1.Add("WORKFLOWPROCESSID", str_WorkFlowProcessId);
 									sDictionaryObj1.Add("MOREINFO", "Error while updating annotation method of files in PROCESSREVIEWDETAILS facet.");
 									ALEngineErrorObj = new ALEngineError();
-									ALEngineErrorObj.AppendError("ERR_MWB_FailedToUpdateProcess", this.GetType().ToString(), "IsActivityInitiationValid()", null, sDictionaryObj1, null, str_WhereClause3);
-									str_WhereClause3 = ALEngineErrorObj.ErrorCollectionXML;
-									return str_WhereClause3;
+									ALEngineErrorObj.AppendError("ERR_MWB_FailedToUpdateProcess", this.GetType().ToString(), "IsActivityInitiationValid()", null, sDictionaryObj1, null, str_ErrorXML);
+									str_ErrorXML = ALEngineErrorObj.ErrorCollectionXML;
+									return str_ErrorXML;
 								}
 							}
 
@@ -890,7 +890,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 					obj_email = new EmailChannel(PriorityType.Default_Priority, false);
 					obj_email.AddRecipient("To", str_RecipientID, false);
 					// Wrap the notification xml as subject and message of the notification.
-					str_WhereClause3 = StampNotification(str_RecipientID, "5048", String.Concat("<SUBJECT>", obj_XMLDoc.ToString(), "</SUBJECT>"), String.Concat("<MESSAGE>", obj_XMLDoc.ToString(), "</MESSAGE>"), "TaskUrl", url.ToString(), obj_email, null);
+					str_ErrorXML = StampNotification(str_RecipientID, "5048", String.Concat("<SUBJECT>", obj_XMLDoc.ToString(), "</SUBJECT>"), String.Concat("<MESSAGE>", obj_XMLDoc.ToString(), "</MESSAGE>"), "TaskUrl", url.ToString(), obj_email, null);
 				}
 			}
 			// The process is set active only when no check cleared bol_IsSomethingMissingInProcess
@@ -901,9 +901,9 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 			if (bol_IsSomethingMissingInProcess && (xmlelmt_wfp != null))// Change state of process to active
 			{				
 				// The process ID must parse as an unsigned 64-bit number, or Convert throws.
-				str_WhereClause3 = obj_PMInterfaceClass.ChangeProcessState (Convert.ToUInt64 (xmlelmt_wfp.Element("WORKFLOWPROCESSID").Value), "Active", false, false);
+				str_ErrorXML = obj_PMInterfaceClass.ChangeProcessState (Convert.ToUInt64 (xmlelmt_wfp.Element("WORKFLOWPROCESSID").Value), "Active", false, false);
 			}
-			return str_WhereClause3;
+			return str_ErrorXML;
 		}		
 		#endregion		
 	}
