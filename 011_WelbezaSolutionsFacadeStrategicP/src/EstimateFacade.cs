@@ -1254,7 +1254,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
             HelperObj = new StrategicPlanner_Helper(SessionID, UserID, TenantName, CurrentLanguage);
 
             ConfigPath = ALSolutionCommon.GetConfigurationXMLPath
-                (TenantName,SolutionName,(string)null,"SolutionConfiguration");
+                (TenantName,SolutionName,null,"SolutionConfiguration");
 
             configFileDoc = new XPathDocument(ConfigPath);
             configNav = configFileDoc.CreateNavigator();

@@ -452,7 +452,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade {
                 // written back.
                 if (ReturnActivityListXML != null) {
                     loadDoc.LoadXml(ReturnActivityListXML);
-                    xmlNodeList = (XmlNodeList)loadDoc.SelectNodes("//MARKETINGACTIVITY/ACTIVITYPATH");
+                    xmlNodeList = loadDoc.SelectNodes("//MARKETINGACTIVITY/ACTIVITYPATH");
                     if (xmlNodeList != null && xmlNodeList.Count > 0) {
                         foreach (XmlElement node in xmlNodeList) {
                             strNodeValue = node.InnerText;
@@ -463,7 +463,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade {
                             node.InnerText = strNodeValue;
                         }
                     }
-                    SubActivityTypexmlNodeList = (XmlNodeList)loadDoc.SelectNodes("//MARKETINGACTIVITY/ACTIVITYTYPE");
+                    SubActivityTypexmlNodeList = loadDoc.SelectNodes("//MARKETINGACTIVITY/ACTIVITYTYPE");
                     if (SubActivityTypexmlNodeList != null && SubActivityTypexmlNodeList.Count > 0) {
                         foreach (XmlElement node in SubActivityTypexmlNodeList) {
                             strNodeValue = node.InnerText;
