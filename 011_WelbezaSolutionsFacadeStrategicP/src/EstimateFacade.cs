@@ -508,7 +508,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                         if (!("," + str_Users).Contains("," + str_UserID + ","))
                         {
                             str_Users += str_UserID + ",";
-                            strRetXMLOuputUsers = objusers.OuterXml.ToString().Replace("<USER>", "<Users>");
+                            strRetXMLOuputUsers = objusers.OuterXml.Replace("<USER>", "<Users>");
                             strRetXMLOuputUsers = strRetXMLOuputUsers.Replace("</USER>", "</Users>");
                             xml_EstimateCoordinatorFilter += strRetXMLOuputUsers;
                         }

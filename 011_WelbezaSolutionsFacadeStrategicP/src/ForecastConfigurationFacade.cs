@@ -230,7 +230,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
             {
                 ErrMsg = new StringBuilder(1024);
                 xdoc = new XmlDocument();
-                xpadocSource = new XPathDocument(new StringReader(DataXML.ToString()));
+                xpadocSource = new XPathDocument(new StringReader(DataXML));
                 docSourceNav = xpadocSource.CreateNavigator();
                 // Periods are sorted by PERIODNUMBER first so that the loop below sees them in
                 // numeric order; the later quarter-sequence check compares each period with the
@@ -241,7 +241,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                 DataXML = DataXML.Replace("SORTCOLLECTION", "FORECASTCONFIGURATION_FORECASTPERIODS");
                 // The document is parsed again because the navigator created above still points at
                 // the unsorted input.
-                xpadocSource = new XPathDocument(new StringReader(DataXML.ToString()));
+                xpadocSource = new XPathDocument(new StringReader(DataXML));
                 docSourceNav = xpadocSource.CreateNavigator();
                 ErrorObj = new StringDictionary();
                 PeriodList = new List<string>();

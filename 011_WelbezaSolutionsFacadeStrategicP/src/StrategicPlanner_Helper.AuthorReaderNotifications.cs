@@ -122,7 +122,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                          // <GROUPID>9</GROUPID> give
                          // <GROUPLIST><GROUPID>7</GROUPID><GROUPID>9</GROUPID></GROUPLIST>. With
                          // no groups the result is <GROUPLIST></GROUPLIST>.
-                         str_BUGroupXML += xItr_GroupList.Current.InnerXml.ToString();
+                         str_BUGroupXML += xItr_GroupList.Current.InnerXml;
                      }
                      str_BUGroupXML += "</GROUPLIST>";
 
@@ -135,7 +135,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                          // Each USER's fields are rewrapped in <Users>. A business unit with no
                          // users still yields
                          // <FilterCollection><PermittedUsers></PermittedUsers></FilterCollection>.
-                         sb.Append("<Users>" + xItr_UserList.Current.InnerXml.ToString() + "</Users>");
+                         sb.Append("<Users>" + xItr_UserList.Current.InnerXml + "</Users>");
                      }
 
                      sb.Append("</PermittedUsers></FilterCollection>");

@@ -342,7 +342,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                {
                    // InnerXml returns the element's content as markup, so characters such as &
                    // come back escaped.
-                   strDurationType = durationnav.InnerXml.ToString();
+                   strDurationType = durationnav.InnerXml;
                    return strDurationType;
                }
                else
@@ -562,7 +562,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                 if (NavPrevFM != null && !string.IsNullOrEmpty(NavPrevFM.Value) && NavPrevFM.Value.Equals("Yes", System.StringComparison.CurrentCultureIgnoreCase))
                 {
                     // since dates are calculated wrt current FY +1 then we have subtracted previous yr from the current fy if the flag is true
-                    FiscalYear = (int.Parse(FiscalYear.ToString()) - 1).ToString();
+                    FiscalYear = (int.Parse(FiscalYear) - 1).ToString();
                 }
 
                 try
@@ -583,7 +583,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                             // The largest value here is 12 + 9 = 21, so the modulo always lands
                             // between 1 and 12 and never gives 0.
                             iQuarter = iQuarter % 12;
-                            iFiscalyear = int.Parse(FiscalYear.ToString());
+                            iFiscalyear = int.Parse(FiscalYear);
                             stempFYear = (iFiscalyear + 1).ToString();
                         }
                         else
@@ -598,7 +598,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                         if (iTempMonth > 12)
                         {
                             iTempMonth = iTempMonth % 12;
-                            iFiscalyear = int.Parse(FiscalYear.ToString());
+                            iFiscalyear = int.Parse(FiscalYear);
                             stempFYear2 = (iFiscalyear + 1).ToString();
                         }
                         else

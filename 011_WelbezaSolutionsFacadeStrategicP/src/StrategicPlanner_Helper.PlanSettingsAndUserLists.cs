@@ -193,19 +193,19 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                     // Convert.ToBoolean accepts only "true" or "false" in any case, with
                     // surrounding whitespace allowed. "1", "yes" or an empty element throws
                     // FormatException.
-                    b_IsBFReallocationRequired = Convert.ToBoolean(objXPathNavigator.Value.ToString());
+                    b_IsBFReallocationRequired = Convert.ToBoolean(objXPathNavigator.Value);
                 }
 
                 objXPathNavigator = objSolutionNavigator.SelectSingleNode("SolutionConfiguration/BULKUPDATES/ADDNEWFORECASTATTRIBUTEATPLANLEVEL");
                 if (objXPathNavigator != null)
                 {
-                    b_IsAddForecastAttributes = Convert.ToBoolean(objXPathNavigator.Value.ToString());
+                    b_IsAddForecastAttributes = Convert.ToBoolean(objXPathNavigator.Value);
                 }
 
                 objXPathNavigator = objSolutionNavigator.SelectSingleNode("SolutionConfiguration/BULKUPDATES/MULTIYEARMA");
                 if (objXPathNavigator != null)
                 {
-                    b_IsMultiYearMA = Convert.ToBoolean(objXPathNavigator.Value.ToString());
+                    b_IsMultiYearMA = Convert.ToBoolean(objXPathNavigator.Value);
                 }
             }
             catch (Exception exception)

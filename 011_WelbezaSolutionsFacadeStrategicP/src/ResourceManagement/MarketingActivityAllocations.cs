@@ -746,7 +746,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade.ResourceManagement
                     // Both the exception and strError are logged before rethrowing. On the success
                     // path strError holds the search data, so the second log line records what was
                     // being parsed when parsing failed.
-                    ALCommon.WriteLog(TenantName, SolutionName, "Strategic Planner Resource Tab", SessionID, "Exception : " + ex.Message + "\r\n" + ex.StackTrace.ToString());
+                    ALCommon.WriteLog(TenantName, SolutionName, "Strategic Planner Resource Tab", SessionID, "Exception : " + ex.Message + "\r\n" + ex.StackTrace);
                     ALCommon.WriteLog(TenantName, SolutionName, "Strategic Planner Resource Tab", SessionID, "Search Result :" + strError);
                     throw (ex);
                 }
