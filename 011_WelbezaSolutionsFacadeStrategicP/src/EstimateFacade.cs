@@ -977,8 +977,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
 			Message.Append("<$MESSAGE_TEXT$>"+EstimateData+"</$MESSAGE_TEXT$>");
 			Message.Append("</MESSAGE>");
 
-			string _str_Event = EventType;
-			switch (_str_Event )
+			switch (EventType )
 			{
 				case ("ESTIMATE_SUBMIT_TO_VENDOR"):
 				{
