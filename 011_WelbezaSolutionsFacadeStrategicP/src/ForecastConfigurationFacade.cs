@@ -456,7 +456,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                 // the caller's value and the method returns true.
                 ErrorMessageXML = ErrMsg.ToString();
             }
-            return blnReturnValue; ;
+            return blnReturnValue;
         }
         
         #endregion
