@@ -456,8 +456,8 @@ namespace Welbeza.Solutions.Facade.DAMFacade
             string[] CurrentNHRelItems = null;
             string[] CurrentNHValueSeprator = null;
             string[] CurrentNHIDValueSeprator = null;
-            string ProvVooESel = null;
-            string ProVooELinkAttr = null;
+            string PredefinedQueryXML = null;
+            string LinkURLParams = null;
             XmlNode NrProcXML = null;
             string Operator = null;
             System.Xml.XPath.XPathDocument NewPathDoc = null;
@@ -484,11 +484,11 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                     if (null == QueryResultNode)
                     {
                         //Fetch all Data for Query and save in local Query List XML file.
-                        ProvVooESel = GetPredefineQuery(PredefinedQueryID);
-                        if (!string.IsNullOrEmpty(ProvVooESel))
+                        PredefinedQueryXML = GetPredefineQuery(PredefinedQueryID);
+                        if (!string.IsNullOrEmpty(PredefinedQueryXML))
                         {
                             QueryResultNode = PredefinedQueryListDoc.CreateElement("QUERY");
-                            QueryResultNode.InnerXml = ProvVooESel;
+                            QueryResultNode.InnerXml = PredefinedQueryXML;
                             NrProcXML.AppendChild(QueryResultNode);
                             File.WriteAllText(PredefinedQueryListFilePath.ToString(), PredefinedQueryListDoc.OuterXml);
                         }
@@ -615,9 +615,9 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                                     {
                                         NrURLNode = NamedHeirarchyDoc.SelectSingleNode("descendant::a");
 
-                                        ProVooELinkAttr = NrURLNode.Attributes.GetNamedItem("href").Value;
-                                        ProVooELinkAttr = GetURLParams(ProVooELinkAttr);
-                                        URLParamsCollection.AddRange(ProVooELinkAttr.Split('&'));
+                                        LinkURLParams = NrURLNode.Attributes.GetNamedItem("href").Value;
+                                        LinkURLParams = GetURLParams(LinkURLParams);
+                                        URLParamsCollection.AddRange(LinkURLParams.Split('&'));
                                         for (int i = 0; i < URLParamsCollection.Count; i++)
                                         {
                                             NrURLParamString.Remove(0, NrURLParamString.Length);
