@@ -21,7 +21,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
             string XMLResult = null;
             StringBuilder SearchXMLInput = null;
             string SelectListINLineXML = null;
-            StringBuilder SylvieString = null;
+            StringBuilder ActivityIDInList = null;
             SearchConfiguration SearchConfigurationObj = null;
             string strOutput = null;
             XmlDocument XMLDocObject = null;
@@ -71,10 +71,10 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
 
                 #region SearchCallForClosesetParents
                 SearchXMLInput = new StringBuilder();
-                SylvieString = new StringBuilder();
+                ActivityIDInList = new StringBuilder();
                 // One search fetches all three activities through an IN list. The ids are escaped
                 // because they are placed inside XML text.
-                SylvieString.AppendFormat("({0},{1},{2})", SecurityElement.Escape(SourceParentID), SecurityElement.Escape(ActivityID), SecurityElement.Escape(DestinationParentID));
+                ActivityIDInList.AppendFormat("({0},{1},{2})", SecurityElement.Escape(SourceParentID), SecurityElement.Escape(ActivityID), SecurityElement.Escape(DestinationParentID));
                 SelectListINLineXML = @"
                     <SELECTLIST>
                         <EXPRESSION>
@@ -249,7 +249,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                             </FILTERLIST>
                             {4}
                         </TARGETENTITY>
-                    </SEARCH>", this.CurrentLanguage, this.UserID, this.TenantName, SylvieString.ToString(), SelectListINLineXML.ToString(), this.SessionID);
+                    </SEARCH>", this.CurrentLanguage, this.UserID, this.TenantName, ActivityIDInList.ToString(), SelectListINLineXML.ToString(), this.SessionID);
         
                 XMLResult = SearchConfigurationObj.GetHierarchialData(SearchXMLInput.ToString(), ref strOutput);
 
