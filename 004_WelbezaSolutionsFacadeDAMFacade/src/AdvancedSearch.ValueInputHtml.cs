@@ -455,7 +455,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                     strBuild.Append("<tr>");
                     strBuild.Append("<td align=\"left\">");
 
-                    //EB#0023699 to make the calendar readonly
+                    //Make the calendar readonly
                     if (!string.IsNullOrEmpty(AttributeDispValue))
                     {
                         splitString = AttributeDispValue.Split(SplitCharSeparator, StringSplitOptions.RemoveEmptyEntries);
@@ -634,7 +634,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                     strBuild.Append("<table cellspacing=\"0\" cellpadding=\"0\" >");
                     strBuild.Append("<tr>");
                     strBuild.Append("<td>");
-                    //EB#0023699 to make the calendar readonly
+                    //Make the calendar readonly
                     if (!string.IsNullOrEmpty(AttributeDispValue))
                     {
                         splitString = AttributeDispValue.Split(SplitCharSeparator, StringSplitOptions.RemoveEmptyEntries);
@@ -712,7 +712,7 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                         ALSolutionCommon.TrimAndReplaceSpecialChars(Localization.GetString("ALResource", TenantName, "ANDOperator_Shared")));
                     strBuild.Append("</td>");
                     strBuild.Append("<td>");
-                    //EB#0023699 to make the calendar readonly
+                    //Make the calendar readonly
                     if (!string.IsNullOrEmpty(AttributeDispValue))
                     {
                         splitString = AttributeDispValue.Split(SplitCharSeparator, StringSplitOptions.RemoveEmptyEntries);

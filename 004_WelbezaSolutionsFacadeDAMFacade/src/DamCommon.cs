@@ -751,7 +751,6 @@ namespace Welbeza.Solutions.Facade.DAMFacade
             objNode = Document.SelectSingleNode("SEARCHOUTPUTXML/COLLECTIONCOLLECTION");
             if (objNode != null)
             {
-                //Added: 08-May-2013 for PRODUCTBACKLOG ID#48791
                 GetThumbnailFileTillOutBox(objNode);
                 objNodes = objNode.SelectNodes("COLLECTION");
                 // nextNumber cycles from 1 to maxDomainCount and then wraps to 1. This spreads

@@ -235,8 +235,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                             strBldr.Append("<ACTIVITY MODIFIED='TRUE'>");
                             strBldr.AppendFormat("<ACTIVITYID>{0}</ACTIVITYID>", DeliverableActivityID);
 
-                            //Bug 66351 - Production status is set to CompletedMVPContent in Production UI But team activities are marked as Closed with 100% Done
-                            //Based on the disucssion on bug 16536, team member activities will be cancelled after updating the contributor 
+                            //Team member activities are cancelled after updating the contributor
                             strBldr.Append("<STATUS>Cancelled</STATUS>");
 
                             strBldr.AppendFormat("<ACTUALENDDATE>", new object[0]);
@@ -261,7 +260,6 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                             strBldr.Append("</OPERATION>");
                         }
 
-                        //Bug 66833 - MVP4 11.11: "Failed to Save ACT Changes" message appears when user clicks on "Complete Task" 
                         strBldr.Append("<TRANSACTION>TRUE</TRANSACTION>");
                         strBldr.Append("</INPUTXML>");
                         InputXML = strBldr.ToString();

@@ -110,7 +110,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
                         FilterValue_Nav = Filters__Iter.Current.SelectSingleNode("FilterValueList/FilterValue/*");
                     }
 
-                    //Fix For PR1279:Enhanced textbox should not send null values as filer value
+                    //Enhanced textbox should not send null values as filer value
                     if (FilterValue_Nav == null)
                     {
                         // A FilterValue holding only text has no child element, so the element
