@@ -87,7 +87,7 @@ namespace HotFix.Tests
             Assert.DoesNotContain("aborting installer", fixture.Read(Logs + "WelbezaHotFixLog6_5_R1_U0_HF1.txt"));
         }
 
-        // what both programs rest on - the service address from the installed state, the tenant calls and AES256.
+        // What both programs rest on - the service address from the installed state, the tenant calls and AES256.
         [Fact]
         public void HotFixCommon_ReachesTheInfrastructureServiceFromTheInstalledState()
         {
