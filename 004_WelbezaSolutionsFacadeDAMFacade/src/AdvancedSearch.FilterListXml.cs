@@ -218,12 +218,12 @@ namespace Welbeza.Solutions.Facade.DAMFacade
                             ChangedNodeList = RowMatchingOrder.SelectSingleNode("//Row[@Order='" + ReceivedOrderNo + "']");
 
                             RowOrderElement = ListDoc.CreateElement("Row");
-                            // The copy keeps the old row's columns. Order and SelectionValue are
-                            // set again from ORDER, so the replacement row keeps its position.
-                            RowOrderElement.InnerXml = ChangedNodeList.InnerXml;
 
                             if (ChangedNodeList != null)
                             {
+                                // The copy keeps the old row's columns. Order and SelectionValue are
+                                // set again from ORDER, so the replacement row keeps its position.
+                                RowOrderElement.InnerXml = ChangedNodeList.InnerXml;
                                 ((XmlElement)RowOrderElement).SetAttribute("Order", ReceivedOrderNo);
                                 ((XmlElement)RowOrderElement).SetAttribute("SelectionValue", ReceivedOrderNo);
 

@@ -189,6 +189,21 @@ namespace DAMFacade.Tests
         }
 
         [Fact]
+        public void SavedQueryWhoseOrdersSkipEmptyRowsIsLaidOverTheGrid()
+        {
+            string listXml;
+            AdvancedSearch search = BuildNameContainsGrid(out listXml);
+            XmlNode query = Load("<ADVSEARCHLIST><FILTER><ORDER>1</ORDER><ATTRIBUTEVALUE>logo</ATTRIBUTEVALUE></FILTER>"
+                + "<FILTER><ORDER>4</ORDER><ATTRIBUTEVALUE>banner</ATTRIBUTEVALUE></FILTER></ADVSEARCHLIST>").DocumentElement;
+
+            search.GenerateListXMLWithData(query, false);
+
+            XmlNode row = Load(search.GetListXML()).SelectSingleNode("List/Data/Group/Row[@Order=1]");
+            Assert.Contains("logo", row.SelectSingleNode("Column[@Name='AttributeValue']").InnerText);
+            Assert.Equal("CONTAINS", ((XmlElement)row.SelectSingleNode("Column[@Name='Operator']")).GetAttribute("SelectedValue"));
+        }
+
+        [Fact]
         public void QueryIsSavedOnTheShippedTenantButNotWithoutItsFacet()
         {
             string listXml, queryID = null, names = null;
