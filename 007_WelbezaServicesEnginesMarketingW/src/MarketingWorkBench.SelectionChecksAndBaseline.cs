@@ -407,6 +407,11 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                             {
                                 // Get the activity StartDate
                                 xEltActivityStartDate = xEltActivity.Element("STARTDATE");
+                                // An activity without a complete STARTDATE is skipped, as an
+                                // allocation without a complete FROMDATE is.
+                                if (xEltActivityStartDate == null || string.IsNullOrEmpty(xEltActivityStartDate.Element("YEAR").Value) ||
+                                    string.IsNullOrEmpty(xEltActivityStartDate.Element("MONTH").Value) || string.IsNullOrEmpty(xEltActivityStartDate.Element("DAY").Value))
+                                    continue;
                                 // Convert to DateFormat
                                 dtActivityDate = new DateTime(Convert.ToInt32(xEltActivityStartDate.Element("YEAR").Value), Convert.ToInt32(xEltActivityStartDate.Element("MONTH").Value), Convert.ToInt32(xEltActivityStartDate.Element("DAY").Value));
 

@@ -46,6 +46,33 @@ namespace MarketingWorkBench.Tests
         }
 
         [Fact]
+        public void Assignment_WithAStepNotYetDated_PassesTheAllocationDateCheck()
+        {
+            // Package 21: a task whose third step, between its first and its last, has a performer and so is checked against its
+            // own start date (the second step is checked against today).
+            fixture.Write(@"T1\ProcessDefinitions\ProofPackage.xml", "<PACKAGE><PACKAGEDEFINITIONID>21</PACKAGEDEFINITIONID><NAME>PROOF PACKAGE</NAME><PACKAGE_PROCESS><WORKFLOWPROCESS>"
+                + "<WORKFLOWPROCESSID>PR</WORKFLOWPROCESSID><PROCESSNAME>Proof</PROCESSNAME><PROCESS_ACTIVITY>" + Step("PRA", "Send", 480, null) + Step("PRB", "Check", 480, null)
+                + Step("PRC", "Proof", 480, null).Replace("</ACTIVITY>", "<ACTIVITY_PERFORMER><PERFORMER><PERFORMERTYPE>GROUP</PERFORMERTYPE><PERFORMERID>1</PERFORMERID><HOURS>8</HOURS><COMMENTS>Proof</COMMENTS></PERFORMER></ACTIVITY_PERFORMER></ACTIVITY>")
+                + Step("PRD", "Close", 480, null) + "</PROCESS_ACTIVITY><PROCESS_TRANSITION>" + Transition("PRA", "PRB") + Transition("PRB", "PRC") + Transition("PRC", "PRD") + "</PROCESS_TRANSITION></WORKFLOWPROCESS></PACKAGE_PROCESS></PACKAGE>");
+            string projectID, first, task = null;
+            XmlDocument deliverable = CreateDeliverable(out projectID, out first);
+            Assert.Null(Engine().CreateTask("<WORKFLOWPROCESS><PROCESSNAME>Proofs</PROCESSNAME><WORKFLOWPROCESS_WORKFLOWINFORMATION TYPE='RELATION'><WORKFLOWINFORMATION><WORKFLOWCATEGORY>Task</WORKFLOWCATEGORY>"
+                + "<WORKFLOWSUBCATEGORY>Assignment</WORKFLOWSUBCATEGORY></WORKFLOWINFORMATION></WORKFLOWPROCESS_WORKFLOWINFORMATION><TASKINITIATOR TYPE='RELATION'>9</TASKINITIATOR></WORKFLOWPROCESS>",
+                "21", "PR", deliverable.SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText,
+                "<PREDECESSORLIST><ACTIVITY>" + deliverable.SelectSingleNode("//ACTIVITY[STARTACTIVITY='True']/ACTIVITYID").InnerText + "</ACTIVITY></PREDECESSORLIST>", ref task));
+            string taskID = Load(task).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+            // Neither the task's node nor its Proof step is dated yet.
+            XmlDocument activities = Load(fixture.Read("ACTIVITY"));
+            XmlNode node = activities.SelectSingleNode("//ACTIVITY[SUBFLOWACTIVITY='" + taskID + "']");
+            foreach (XmlNode undated in new[] { node, activities.SelectSingleNode("//ACTIVITY[ACTIVITYID='" + Load(task).SelectSingleNode("//ACTIVITY[ACTIVITYNAME='Proof']/ACTIVITYID").InnerText + "']") })
+                undated.RemoveChild(undated.SelectSingleNode("STARTDATE"));
+            activities.Save(fixture.DataFile("ACTIVITY"));
+
+            Assert.Null(Engine().IsActivityInitiationValid(node.SelectSingleNode("ACTIVITYID").InnerText));
+            Assert.Equal("FALSE", Notifications("5048", "9").Cast<XmlNode>().Last().SelectSingleNode("MESSAGE//WORKFLOWPROCESS[WORKFLOWPROCESSID='" + taskID + "']/ALLOCATIONDEFER").InnerText);
+        }
+
+        [Fact]
         public void ProjectFromABrief_WithAProjectManager_TellsTheBriefsInitiatorOfItsCompletionNamingTheManager()
         {
             string briefType = "<BRIEFTYPE><NAME>Stand</NAME></BRIEFTYPE>", projectAfter;
