@@ -484,8 +484,8 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                                 }
                                 strReviewDetailsXml.Append("</WORKFLOWPROCESS_PROCESSREVIEWDETAILS>");
                                 // The raw review rows are removed after being copied so they do
-                                // not reach the message twice. The rebuilt block is appended again
-                                // at 708.
+                                // not reach the message twice. The rebuilt block is appended to
+                                // WORKFLOWPROCESS once the subject is built.
                                 objTargetFileNavigator = objWFNavigator.SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESS_PROCESSREVIEWDETAILS");
                                 objTargetFileNavigator.DeleteSelf();
                             }
@@ -635,6 +635,12 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                             // The subject carries the full workflow data. The XSLT chosen per role
                             // decides what is actually shown.
                             strNotification.AppendFormat("<SUBJECT>{0}</SUBJECT>", objWFNavigator.InnerXml);
+                            // Every message then carries the file details, whatever its sender
+                            // and sending option.
+                            if (strReviewDetailsXml != null)
+                            {
+                                objWFNavigator.SelectSingleNode("WORKFLOWPROCESS").AppendChild(strReviewDetailsXml.ToString());
+                            }
                             // This is a second pass over the same USER_ROLE settings, this time to
                             // send. Each USER_ROLE element produces at most one notification run.
                             objUserRoleIterator = objProcessSettingNavigator.Select("USER_ROLE");
@@ -795,7 +801,7 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
                                                         if (strReviewDetailsXml.Length > 0)
                                                         {
                                                             strMessageNotification.Append(@"<MESSAGE>
-                                                                                    <WORKFLOWPROCESS>" + objWFNavigator.SelectSingleNode("WORKFLOWPROCESS").InnerXml + @" " + strReviewDetailsXml.ToString() + @"
+                                                                                    <WORKFLOWPROCESS>" + objWFNavigator.SelectSingleNode("WORKFLOWPROCESS").InnerXml + @"
                                                                                     </WORKFLOWPROCESS>
                                                                                 </MESSAGE>");
                                                         }

@@ -73,6 +73,28 @@ namespace MarketingWorkBench.Tests
         }
 
         [Fact]
+        public void FileApprovalCancelled_OfAMultiFileRoute_NamesEachReviewFileInTheMailsThatItsInitiatorSends()
+        {
+            string projectID, first;
+            string review = "<PROCESSREVIEWDETAILS><FILESYSTEM><FILE><FIELDNAME>FILEFORAPPROVAL</FIELDNAME><NAME>{0}</NAME><DISPLAYNAME>{0}</DISPLAYNAME><DESCRIPTION>Proof</DESCRIPTION><PATH>{0}</PATH></FILE></FILESYSTEM>"
+                + "<STATUS>Cancelled</STATUS><ANNOTATIONMETHOD>PDF</ANNOTATIONMETHOD></PROCESSREVIEWDETAILS>";
+            string taskID = CreateMultiFileRouteTask(CreateDeliverable(out projectID, out first), string.Format(review, "cover.pdf") + string.Format(review, "back.pdf"));
+            // The initiator is the sender of a mail of its own and of one for all.
+            string settings = Path.Combine(fixture.InstallationDir, "T1", "MarketingWorkBench", "Configuration", "XML", "NotificationConfiguration.xml");
+            File.WriteAllText(settings, File.ReadAllText(settings).Replace("</NOTIFICATIONCONFIGURATION>", "<EVENT TYPE='MF_APPROVALTASK_FILEAPPROVALCANCELLED'>"
+                + "<USER_ROLE XSLTID='5104' TYPE='EMAIL' SENDER='TaskInitiator' SENDINGOPTION='INDIVIDUAL'>TASKINITIATOR</USER_ROLE>"
+                + "<USER_ROLE XSLTID='5105' TYPE='EMAIL' SENDER='TaskInitiator' SENDINGOPTION='ALL'>TASKINITIATOR</USER_ROLE></EVENT></NOTIFICATIONCONFIGURATION>"));
+
+            Assert.Null(Engine().SendNotificationForProcess(taskID, "3", "T1", null, "MF_APPROVALTASK_FILEAPPROVALCANCELLED", null));
+
+            foreach (string template in new[] { "5104", "5105" })
+            {
+                Assert.Equal(new[] { "cover.pdf", "back.pdf" }, Notifications(template, "9").Cast<XmlNode>().Last().SelectNodes("MESSAGE//PROCESSREVIEWDETAILS/PROCESSFILE/NAME")
+                    .Cast<XmlNode>().Select(name => name.InnerText));
+            }
+        }
+
+        [Fact]
         public void ProjectFromABrief_WithAProjectManager_TellsTheBriefsInitiatorOfItsCompletionNamingTheManager()
         {
             string briefType = "<BRIEFTYPE><NAME>Stand</NAME></BRIEFTYPE>", projectAfter;
