@@ -171,6 +171,17 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine
 									str_PMAPM = "APM";
 									sbAdditionalInfo.Append("<PM_APM>APM</PM_APM>");
 								}
+								else
+								{
+									// The old user holds neither role, so the project keeps its
+									// managers and its operation carries only the task updates.
+									sbUpdateXML.AppendFormat(@"<OPERATION>
+		                                                                    <OBJECTNAME>ENTITY</OBJECTNAME>
+		                                                                    <METHOD>UPDATEDATA</METHOD>
+		                                                                    <PARAM Name='INPUTXML'>
+                                                                                <WORKFLOWPROCESS>
+	                                                                                <WORKFLOWPROCESSID>{0}</WORKFLOWPROCESSID>", str_ProjectID);
+								}
 							}
 							xpDeliverableIter = xpChildNavigator.Select("PROJECT_DELIVERABLE/WORKFLOWPROCESS");
 							xpDeliverableTaskIter = xpChildNavigator.Select("PROJECT_DELIVERABLE/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS");

@@ -150,6 +150,21 @@ namespace MarketingWorkBench.Tests
         }
 
         [Fact]
+        public void UpdateReassignRoles_OfBothRolesOfAnActiveProjectThatTheOldUserDoesNotManage_LeavesItsManagers()
+        {
+            string project = Load(CreateProject("<WORKFLOWPROCESS><PROCESSNAME>Roadshow</PROCESSNAME><PROJECTMANAGER TYPE='RELATION'>8</PROJECTMANAGER></WORKFLOWPROCESS>"))
+                .SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+
+            string error = Engine().UpdateReassignRoles("<OBJECTCOLLECTION><OBJECT><OBJECTID>" + project + "</OBJECTID><NEWUSERID>8</NEWUSERID><PROCESSDEFINITIONID>P1</PROCESSDEFINITIONID>"
+                + "<OBJECTSTATUS>Active</OBJECTSTATUS><CURRENTPM>8</CURRENTPM></OBJECT></OBJECTCOLLECTION>", "BOTH", "PROJECT", "9");
+
+            Assert.True(string.IsNullOrEmpty(error), error);
+            XmlNode stored = Load(fixture.Read("WORKFLOWPROCESS")).SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS[WORKFLOWPROCESSID='" + project + "']");
+            Assert.Equal("8", stored.SelectSingleNode("PROJECTMANAGER").InnerText);
+            Assert.Null(stored.SelectSingleNode("ACTINGPROJECTMANAGER"));
+        }
+
+        [Fact]
         public void CreateBriefType_IsListedByGetBriefTypesWithItsNewID()
         {
             string briefType = "<BRIEFTYPE><NAME>Print</NAME></BRIEFTYPE>";
