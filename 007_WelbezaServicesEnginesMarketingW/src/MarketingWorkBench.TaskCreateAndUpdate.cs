@@ -555,6 +555,10 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine {
 					if (!string.IsNullOrEmpty(deliverableProcessStateToUpdate) && deliverableProcessStateToUpdate.ToUpper() == "ACTIVE")
 					{
 						retVal = objPMInterface.ChangeActivityState(Convert.ToUInt64(deliverableActivityID), deliverableProcessStateToUpdate, Check_IsSubmissionValid, false);
+						if (retVal != null)
+						{
+							return retVal;
+						}
 					}
 				}
 				else if (!packageFound && !deliverableFound)
@@ -562,6 +566,10 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine {
 					if (anyProcessStateChanged == true)
 					{
 						retVal = objPMInterface.ChangeProcessState(Convert.ToUInt64(TaskID), "Active", Check_IsSubmissionValid, false);
+						if (retVal != null)
+						{
+							return retVal;
+						}
 					}
 				}	
 				// The parent's start mode is updated after any state change unless the caller
@@ -590,9 +598,8 @@ namespace Welbeza.Services.Engines.MarketingWorkBenchEngine {
 					UpdateRolledupRequestStatus_Project(TaskID, "TASK");
 				}
 				// On success this returns null, or any error collected from GetTask or
-				// UpdateProcess. Errors from ChangeActivityState, ChangeProcessState and
-				// UpdateParentActivityStartMode that are set into retVal after the early returns
-				// are not returned.
+				// UpdateProcess. An error from UpdateParentActivityStartMode that is set into
+				// retVal after the early returns is not returned.
 				return strExceptionXML;
 			}
 			catch (Exception ex)  {
