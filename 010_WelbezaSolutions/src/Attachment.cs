@@ -19,14 +19,14 @@ namespace Welbeza.Solutions
 {
     public class Attachment
     {
-        private static string m_TenantName;
-        private static string m_SessionID;
-        private static string m_UserID;
-        private static string m_Language;
-        private static string m_ThemeName;
-        private static string m_DigitalAssetRelationShip;
-        private static string m_BinderFieldName;
-        private static string m_BinderName;
+        [ThreadStatic] private static string m_TenantName;
+        [ThreadStatic] private static string m_SessionID;
+        [ThreadStatic] private static string m_UserID;
+        [ThreadStatic] private static string m_Language;
+        [ThreadStatic] private static string m_ThemeName;
+        [ThreadStatic] private static string m_DigitalAssetRelationShip;
+        [ThreadStatic] private static string m_BinderFieldName;
+        [ThreadStatic] private static string m_BinderName;
 
         public static string TenantName
         {

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml;
 using System.Xml.XPath;
 using Welbeza.Solutions;
@@ -108,6 +109,16 @@ namespace Solutions.Tests
             Assert.Equal(new[] { "/T1/App_Themes/Default/Images/small_Icon_DOCX.gif" }, Texts(Load(binder), "FILESYSTEM/BINDER/FILE/THUMBNAILFILE"));
             Assert.Equal("/T1/App_Themes/Default/Images/attachment.gif", Attachment.GetDefaultThumbnailAccordingToFileFormat("xyz"));
             Assert.Equal("/T1/App_Themes/Default/Images/small_Default_AssetThumbnail.gif", Attachment.GetDefaultThumbnailAccordingToFileFormat(""));
+        }
+
+        [Fact]
+        public void AnotherRequestSettingItsTenantLeavesThisRequestsTenant()
+        {
+            Thread otherRequest = new Thread(() => Attachment.TenantName = "T2");
+            otherRequest.Start();
+            otherRequest.Join();
+
+            Assert.Equal("/T1/App_Themes/Default/Images/attachment.gif", Attachment.GetDefaultThumbnailAccordingToFileFormat("xyz"));
         }
     }
 }
