@@ -618,7 +618,7 @@ namespace Welbeza.Solutions
                         }
                         else
                         {
-                            xnode_File = xDoc_Filesystem.SelectSingleNode("FILE[FIELDNAME='" + FieldName + "']");
+                            xnode_File = xDoc_Filesystem.SelectSingleNode("FILESYSTEM/FILE[FIELDNAME='" + FieldName + "']");
                             if (xnode_File != null)
                             {
                                 xnode_Child = xnode_File.SelectSingleNode("ORDER");
@@ -650,14 +650,14 @@ namespace Welbeza.Solutions
                         }
 
 
-                        xList_Filesystem = xDoc_Filesystem.SelectNodes("BINDER[FIELDNAME!='" + FieldName + "']");
+                        xList_Filesystem = xDoc_Filesystem.SelectNodes("FILESYSTEM/BINDER[FIELDNAME!='" + FieldName + "']");
 
                         foreach (XmlNode xnode in xList_Filesystem)
                         {
                             xnode.ParentNode.RemoveChild(xnode);
                         }
 
-                        xList_File = xDoc_Filesystem.SelectNodes("FILE[FIELDNAME!='" + FieldName + "']");
+                        xList_File = xDoc_Filesystem.SelectNodes("FILESYSTEM/FILE[FIELDNAME!='" + FieldName + "']");
 
                         foreach (XmlNode xnode in xList_File)
                         {

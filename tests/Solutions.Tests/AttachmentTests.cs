@@ -83,6 +83,18 @@ namespace Solutions.Tests
         }
 
         [Fact]
+        public void FilesystemNodeKeepsOnlyTheBinderOrFilesOfTheField()
+        {
+            string binders = "<DATA><FILESYSTEM><BINDER><FIELDNAME>F1</FIELDNAME><FILE><NAME>a.doc</NAME></FILE></BINDER>" +
+                             "<BINDER><FIELDNAME>F2</FIELDNAME><FILE><NAME>b.doc</NAME></FILE></BINDER></FILESYSTEM></DATA>";
+            string files = "<DATA><FILESYSTEM><FILE><NAME>a.doc</NAME><FIELDNAME>F1</FIELDNAME><ORDER>1</ORDER></FILE>" +
+                           "<FILE><NAME>b.doc</NAME><FIELDNAME>F2</FIELDNAME></FILE></FILESYSTEM></DATA>";
+
+            Assert.Equal(new[] { "a.doc" }, Texts(Load(Attachment.GetFilesystemNode(binders, "F1")), "//FILE/NAME"));
+            Assert.Equal("<FILESYSTEM><FILE><NAME>a.doc</NAME><FIELDNAME>F1</FIELDNAME></FILE></FILESYSTEM>", Attachment.GetFilesystemNode(files, "F1"));
+        }
+
+        [Fact]
         public void ReferencedAssetsAndUsersAreLookedUpThroughTheSearchService()
         {
             XPathNavigator fileSystem = Navigator("<FILESYSTEM><BINDER><FIELDNAME>F1</FIELDNAME><FILE><NAME>zeta.txt</NAME><DISPLAYNAME>zeta.txt</DISPLAYNAME></FILE></BINDER></FILESYSTEM>", "/");
