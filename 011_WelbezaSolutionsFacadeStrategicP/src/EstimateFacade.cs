@@ -1258,6 +1258,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
             configFileDoc = new XPathDocument(ConfigPath);
             configNav = configFileDoc.CreateNavigator();
             
+            sRetVal = HelperObj.CheckForCompleteAccess(configNav, UserID, ref CompleteAccessReq, ref CompleteAccess);
             if (!string.IsNullOrEmpty(sRetVal))
             {
                 return (sRetVal);

@@ -459,6 +459,21 @@ namespace StrategicPlanner.Tests
         }
 
         [Fact]
+        public void Estimates_AreAllListedForAMemberOfTheCompleteAccessGroup()
+        {
+            fixture.WriteStore("GROUP", "<GROUPCOLLECTION><GROUP><GROUPID>9</GROUPID><GROUP_MEMBERUSER TYPE='RELATION' OBJECT='USER'>42</GROUP_MEMBERUSER></GROUP></GROUPCOLLECTION>");
+            EstimateFacade estimates = Facade<EstimateFacade>();
+            string mine = "<ESTIMATE><ESTIMATENAME>Booth</ESTIMATENAME><ESTIMATE_CREATOR TYPE='RELATION' OBJECT='USER'>42</ESTIMATE_CREATOR></ESTIMATE>";
+            string other = "<ESTIMATE><ESTIMATENAME>Print run</ESTIMATENAME><ESTIMATE_CREATOR TYPE='RELATION' OBJECT='USER'>43</ESTIMATE_CREATOR></ESTIMATE>";
+            Assert.Null(estimates.CreateEstimate(ref mine));
+            Assert.Null(estimates.CreateEstimate(ref other));
+
+            string list = estimates.getEstimateData("");
+
+            Assert.Equal(new[] { "Booth", "Print run" }, new XPathDocument(new System.IO.StringReader(list)).CreateNavigator().Select("ESTIMATELIST/ROW/@NAME").Cast<XPathNavigator>().Select(x => x.Value).OrderBy(x => x));
+        }
+
+        [Fact]
         public void UserRoles_AreRemovedAtLowerLevelsAndTheCacheIsCleared()
         {
             StrategicPlanner_Helper helper = Helper();
