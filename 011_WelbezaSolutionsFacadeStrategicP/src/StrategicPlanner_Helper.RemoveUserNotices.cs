@@ -44,7 +44,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade
             XmlNode objCustomXMLNode = null;
 
             XPathDocument solconfigurationdoc = null;
-            string path = null;
+            string path = ALSolutionCommon.GetConfigurationXMLPath(TenantName, SolutionName, "", "SolutionConfiguration");
             string Separator = null;
 
             // When the configuration file is absent, Separator stays null and the path placeholder

@@ -202,6 +202,17 @@ namespace StrategicPlanner.Tests
         }
 
         [Fact]
+        public void RemoveUsersNotice_ShowsTheActivityPathWithTheSeparator()
+        {
+            string details = "<MARKETINGACTIVITY><MARKETINGACTIVITYID>7</MARKETINGACTIVITYID><NAME>Harbour parade</NAME>"
+                + "<ACTIVITYPATH>Harbour Festival$ALP$Harbour parade</ACTIVITYPATH><MARKETING_ACTIVITY_READERS TYPE='RELATION' DISASSOCIATE='TRUE'>43</MARKETING_ACTIVITY_READERS></MARKETINGACTIVITY>";
+
+            Assert.Null(Helper().SendRemoveUsersNotification(details, "Readers", "Campaign"));
+
+            Assert.Contains("Harbour Festival > Harbour parade", Values(fixture.ReadStore("NOTIFICATION").OuterXml, "//ACTIVITYPATH"));
+        }
+
+        [Fact]
         public void ActivityStatusFilter_OffersTheStatusesWithTheirDisplayTexts()
         {
             string values = Helper().GetActivityStatusValues(null);
