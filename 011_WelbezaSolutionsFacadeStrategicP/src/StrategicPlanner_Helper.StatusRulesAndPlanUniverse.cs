@@ -108,7 +108,7 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade {
                         // Only a CLOSED status also has to match the BUDGETAPPROVED attribute, so
                         // a closed entity can offer different next statuses depending on budget
                         // approval. Every other status is matched on STATUS alone.
-                        if (MarketingActivityStatus.ToUpper().Equals(("CLOSED"))) {
+                        if (MarketingActivityStatus != null && MarketingActivityStatus.ToUpper().Equals(("CLOSED"))) {
                             // GetXpathValueString turns the status into an XPath literal, so a
                             // status containing quotes still forms a valid predicate. The lookup
                             // path is built from the entity name, for example
@@ -144,11 +144,12 @@ namespace Welbeza.Solutions.Facade.StrategicPlannerFacade {
                             }
                         }
                     }
-                    // After the configured options are added, the current status is guaranteed to
-                    // be selectable. If the configuration did not list it as a target of itself,
-                    // an Item holding the current value is appended so the form can still show it.
+                    // After the configured options are added, the current status, if the field has
+                    // one, is guaranteed to be selectable. If the configuration did not list it as a
+                    // target of itself, an Item holding the current value is appended so the form
+                    // can still show it.
                     xmlMode = xmlTempNode != null ? (XmlElement)xmlTempNode.SelectSingleNode("Item[Value=" + ALXmlUtil.GetXpathValueString(MarketingActivityStatus) + "]") : null;
-                    if (xmlTempNode != null && xmlMode == null) {
+                    if (xmlTempStatus != null && xmlMode == null) {
                         xmlMode = xDoc.CreateElement("Item");
                         xmlModeSub = xDoc.CreateElement("Value");
                         xmlStatusNode = xDoc.CreateElement("DisplayValue");

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
 using Welbeza.Solutions.Facade.StrategicPlannerFacade;
@@ -57,6 +58,18 @@ namespace StrategicPlanner.Tests
                 + "</FORECASTCONFIGURATION></FORECASTCONFIGURATIONCOLLECTION>");
 
             Assert.Equal("2030", Helper().CalculateFisalYear_Year(Configuration("YES"), new DateTime(2023, 5, 10)));
+        }
+
+        [Theory]
+        [InlineData("<Value>Approved</Value>", "Approved Closed")]
+        [InlineData("", "")]
+        public void ActivityStatus_InEdit_OffersTheStatusesConfiguredForTheCurrentOne(string current, string expected)
+        {
+            string form = "<Form><Field Name='MARKETINGACTIVITY_STATUS'>" + current + "<Item><Value>Planned</Value></Item></Field></Form>";
+
+            Helper().DisplayDependentStatusInfo(ref form, "ACTIVITY", "EDIT", "0");
+
+            Assert.Equal(expected, string.Join(" ", new XPathDocument(new System.IO.StringReader(form)).CreateNavigator().Select("Form/Field/Item/Value").Cast<XPathNavigator>().Select(x => x.Value)));
         }
 
         [Fact]
