@@ -370,7 +370,7 @@ namespace Welbeza.ProcessManager
                 {
                     foreach (XPathNavigator performerRelationRequest in Performer_Relations_Iterator)
                     {
-                        sbTempPerformerRequest.AppendFormat(performerRelationRequest.OuterXml);
+                        sbTempPerformerRequest.Append(performerRelationRequest.OuterXml);
                     }
                 }
                 else

@@ -237,6 +237,22 @@ namespace ProcessManager.Tests
         }
 
         [Fact]
+        public void PerformerRelationsOfTheRequestAreKeptAsTheyAre()
+        {
+            // A relation's text with braces in it is XML, not a format string.
+            XmlDocument process = CreateProject("P", false, "<WORKFLOWPROCESS><PROCESS_ACTIVITY><ACTIVITY><ACTIVITYDEFINITIONID>A</ACTIVITYDEFINITIONID>"
+                + "<ACTIVITY_PERFORMERTYPE><PERFORMERTYPE ResourceDefinitionID='7'><PERFORMERTYPE_GROUP TYPE='RELATION'>7</PERFORMERTYPE_GROUP>"
+                + "<PERFORMERTYPE_NOTE TYPE='RELATION'><NOTE><TEXT>Use the {brand} kit</TEXT></NOTE></PERFORMERTYPE_NOTE></PERFORMERTYPE></ACTIVITY_PERFORMERTYPE>"
+                + "</ACTIVITY></PROCESS_ACTIVITY></WORKFLOWPROCESS>");
+            XmlNode performer = process.SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYNAME='A']/ACTIVITY_PERFORMERTYPE/PERFORMERTYPE");
+
+            Assert.Equal("7", Text(performer, "PERFORMERTYPE_GROUP"));
+            XmlDocument notes = new XmlDocument();
+            notes.Load(Path.Combine(fixture.InstallationDir, "T1", "Data", "NOTE.xml"));
+            Assert.Equal("Use the {brand} kit", Text(notes, "NOTECOLLECTION/NOTE[NOTEID='" + Text(performer, "PERFORMERTYPE_NOTE") + "']/TEXT"));
+        }
+
+        [Fact]
         public void DueDateSkipsTheNightAndTheWeekend()
         {
             DateTime dueDate = default(DateTime);
