@@ -147,6 +147,7 @@ namespace PostInstallationUpdateForHotFix
                 MediaGeneratorIP = HotFixCommon.ReadMigrationConfiguration("MigrationConfiguration/DeploymentDetails/MediaGenerator");
                 IndesignIP = HotFixCommon.ReadMigrationConfiguration("MigrationConfiguration/DeploymentDetails/InDesign");
                 MediaServerIp = HotFixCommon.ReadMigrationConfiguration("MigrationConfiguration/DeploymentDetails/MediaServer");
+                AspNetStateServiceIP = HotFixCommon.ReadMigrationConfiguration("MigrationConfiguration/DeploymentDetails/AspNetStateService");
                 MSOfficeProcessorIP = HotFixCommon.ReadMigrationConfiguration("MigrationConfiguration/DeploymentDetails/MSOfficeProcessor");
                 SolutionsIP = HotFixCommon.ReadMigrationConfiguration("MigrationConfiguration/DeploymentDetails/Solutions");
                 InternetAddress = HotFixCommon.ReadMigrationConfiguration("MigrationConfiguration/DeploymentDetails/InternetAccessibleNameforWebserver");

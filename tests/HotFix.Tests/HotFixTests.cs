@@ -87,6 +87,20 @@ namespace HotFix.Tests
             Assert.DoesNotContain("aborting installer", fixture.Read(Logs + "WelbezaHotFixLog6_5_R1_U0_HF1.txt"));
         }
 
+        // With a share root, the tenant template's session state points at the configured state service machine.
+        [Fact]
+        public void PostInstallationUpdate_GivesTheTenantTemplateTheStateServiceAddress()
+        {
+            fixture.Write(@"GARRETRA MOM Updates\MigrationConfiguration.xml", "<MigrationConfiguration><DeploymentDetails><WebServices>127.0.0.1</WebServices><SharedDriveRoot_Solutions>"
+                + Path.Combine(fixture.Root, "share") + "/</SharedDriveRoot_Solutions><AspNetStateService>10.0.0.5</AspNetStateService></DeploymentDetails></MigrationConfiguration>");
+            fixture.Write(@"ClientTemplate\Web.Config", "<sessionState mode=\"StateServer\" stateConnectionString=\"tcpip=$ASPNETSTATESERVICEIP$:42424\"/>");
+            fixture.Write("ALBackupFileList_6_5_R1_U0_HF1.xml", "<Files><File>" + fixture.InstallDir + @"ClientTemplate\Web.Config</File></Files>");
+
+            HotFixFixture.RunProgram("PostInstallationUpdateForHotFix");
+
+            Assert.Equal("<sessionState mode=\"StateServer\" stateConnectionString=\"tcpip=10.0.0.5:42424\"/>", fixture.Read(@"ClientTemplate\Web.Config"));
+        }
+
         // What both programs rest on - the service address from the installed state, the tenant calls and AES256.
         [Fact]
         public void HotFixCommon_ReachesTheInfrastructureServiceFromTheInstalledState()
