@@ -1845,7 +1845,7 @@ namespace PostInstallationUpdateForHotFix
                             else
                             {
                                 string FLVGeneratorUNCaccessable = null;
-                                FLVGeneratorUNCaccessable = HotFixCommon.getValueFromBackupFile(BasePath + @"Binaries\Cataloger.exe.Config", "configuration/appSettings/add [@key='IMAGEPROCESSOR_ISONSAMENETWORK']", "value");
+                                FLVGeneratorUNCaccessable = HotFixCommon.getValueFromBackupFile(BasePath + @"Binaries\Cataloger.exe.Config", "configuration/appSettings/add [@key='FLVGENERATOR_ISONSAMENETWORK']", "value");
                                 // A missing backup value is treated as "TRUE", so the TCP path is
                                 // the default for this placeholder.
                                 if (string.IsNullOrEmpty(FLVGeneratorUNCaccessable))

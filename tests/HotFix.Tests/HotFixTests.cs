@@ -101,6 +101,32 @@ namespace HotFix.Tests
             Assert.Equal("<sessionState mode=\"StateServer\" stateConnectionString=\"tcpip=10.0.0.5:42424\"/>", fixture.Read(@"ClientTemplate\Web.Config"));
         }
 
+        // On a Cataloger without the web service, the FLV queue path follows the FLV generator's own network setting.
+        [Fact]
+        public void PostInstallationUpdate_OnACataloger_TakesTheFLVQueuePathFromTheFLVGeneratorsNetworkSetting()
+        {
+            fixture.Write(@"GARRETRA MOM Updates\MigrationConfiguration.xml", "<MigrationConfiguration><DeploymentDetails><FLVGenerator>10.0.0.7</FLVGenerator></DeploymentDetails></MigrationConfiguration>");
+            fixture.Write(@"Binaries\Cataloger.exe.Config", "<configuration><appSettings><add key=\"IMAGEPROCESSOR_ISONSAMENETWORK\" value=\"TRUE\"/>" +
+                "<add key=\"FLVGENERATOR_ISONSAMENETWORK\" value=\"FALSE\"/></appSettings></configuration>");
+            fixture.Write(@"Configuration\XML\MediaRequestRouter.xml", "<MEDIAPROCESSORS><UNDELIVEREDQPATH/><FLV>$MP_FLVGENERATORPROCESSOR_QPATH$</FLV></MEDIAPROCESSORS>");
+            fixture.Write("ALBackupFileList_6_5_R1_U0_HF1.xml", "<Files><File>" + fixture.InstallDir + @"Configuration\XML\MediaRequestRouter.xml</File></Files>");
+            Registry.SetValue(HotFixFixture.WelbezaKey, "CatalogerInstalled", "1");
+            Registry.SetValue(HotFixFixture.WelbezaKey, "SolutionsInstalled", "0");
+            Registry.SetValue(HotFixFixture.WelbezaKey, "WebServicesInstalled", "0");
+            try
+            {
+                HotFixFixture.RunProgram("PostInstallationUpdateForHotFix");
+            }
+            finally
+            {
+                Registry.SetValue(HotFixFixture.WelbezaKey, "CatalogerInstalled", "0");
+                Registry.SetValue(HotFixFixture.WelbezaKey, "SolutionsInstalled", "1");
+                Registry.SetValue(HotFixFixture.WelbezaKey, "WebServicesInstalled", "1");
+            }
+
+            Assert.Contains("<FLV>HTTP://10.0.0.7/msmq/Private$/</FLV>", fixture.Read(@"Configuration\XML\MediaRequestRouter.xml"));
+        }
+
         // What both programs rest on - the service address from the installed state, the tenant calls and AES256.
         [Fact]
         public void HotFixCommon_ReachesTheInfrastructureServiceFromTheInstalledState()
