@@ -435,7 +435,7 @@ namespace StrategicPlanner.Tests
         }
 
         [Fact]
-        public void Estimates_AreListedForTheUserAndNoticesAreQueued()
+        public void Estimates_AreListedForTheUserOrAllForTheCompleteAccessGroupAndNoticesAreQueued()
         {
             EstimateFacade estimates = Facade<EstimateFacade>();
             string mine = "<ESTIMATE><ESTIMATENAME>Booth</ESTIMATENAME><ESTIMATESTATUS>Draft</ESTIMATESTATUS><ESTIMATE_CREATOR TYPE='RELATION' OBJECT='USER'>42</ESTIMATE_CREATOR></ESTIMATE>";
@@ -456,21 +456,10 @@ namespace StrategicPlanner.Tests
             Assert.Null(estimates.SendEstimateNotification(eventType, data, ""));
 
             Assert.Equal("43", Value(fixture.ReadStore("NOTIFICATION").OuterXml, "//NOTIFICATION/RECIPIENTS//RECIPIENT[@TYPE='TO']"));
-        }
 
-        [Fact]
-        public void Estimates_AreAllListedForAMemberOfTheCompleteAccessGroup()
-        {
+            // A member of the complete-access group sees every estimate.
             fixture.WriteStore("GROUP", "<GROUPCOLLECTION><GROUP><GROUPID>9</GROUPID><GROUP_MEMBERUSER TYPE='RELATION' OBJECT='USER'>42</GROUP_MEMBERUSER></GROUP></GROUPCOLLECTION>");
-            EstimateFacade estimates = Facade<EstimateFacade>();
-            string mine = "<ESTIMATE><ESTIMATENAME>Booth</ESTIMATENAME><ESTIMATE_CREATOR TYPE='RELATION' OBJECT='USER'>42</ESTIMATE_CREATOR></ESTIMATE>";
-            string other = "<ESTIMATE><ESTIMATENAME>Print run</ESTIMATENAME><ESTIMATE_CREATOR TYPE='RELATION' OBJECT='USER'>43</ESTIMATE_CREATOR></ESTIMATE>";
-            Assert.Null(estimates.CreateEstimate(ref mine));
-            Assert.Null(estimates.CreateEstimate(ref other));
-
-            string list = estimates.getEstimateData("");
-
-            Assert.Equal(new[] { "Booth", "Print run" }, new XPathDocument(new System.IO.StringReader(list)).CreateNavigator().Select("ESTIMATELIST/ROW/@NAME").Cast<XPathNavigator>().Select(x => x.Value).OrderBy(x => x));
+            Assert.Equal(new[] { "Booth", "Print run" }, new XPathDocument(new System.IO.StringReader(estimates.getEstimateData(""))).CreateNavigator().Select("ESTIMATELIST/ROW/@NAME").Cast<XPathNavigator>().Select(x => x.Value).OrderBy(x => x));
         }
 
         [Fact]
